@@ -1,0 +1,68 @@
+using System.ComponentModel;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace TreeSettingsModule.UserControls
+{
+    /// <summary>
+    /// Interaction logic for TreeByteTitle.xaml
+    /// </summary>
+    public partial class TreeByteTitle : UserControl, INotifyPropertyChanged
+    {
+        public bool _visible = false;
+        public event PropertyChangedEventHandler PropertyChanged;
+        public bool _isbasic = true;
+
+        protected virtual void OnPropertyChanged(string propertyName)
+        {
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+        }
+
+        /// <summary>
+        /// Defaults to false. It is a dependency property so it can be a binding target, unlike
+        /// IsBasic.
+        /// </summary>
+        public static readonly DependencyProperty VisibleProperty = DependencyProperty.Register("Visible", typeof(bool), typeof(TreeByteTitle), new PropertyMetadata(false));
+
+        public TreeByteTitle()
+        {
+            InitializeComponent();
+        }
+
+        /// <summary>
+        /// Has no backing field; it reads and writes the header TextBlock directly.
+        /// </summary>
+        public string Title
+        {
+            get
+            {
+                return GroupHeader.Text;
+            }
+            set
+            {
+                GroupHeader.Text = value;
+            }
+        }
+
+        public bool IsBasic
+        {
+            get
+            {
+                return _isbasic;
+            }
+            set
+            {
+                _isbasic = value;
+                // This string must match the property name, or bindings on IsBasic will not
+                // refresh.
+                OnPropertyChanged("IsBasic");
+            }
+        }
+
+        public bool Visible
+        {
+            get { return (bool)GetValue(VisibleProperty); }
+            set { SetValue(VisibleProperty, value); }
+        }
+    }
+}
