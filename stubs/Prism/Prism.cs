@@ -2,6 +2,15 @@
 // here. Only the members that the program calls, written from its callers.
 using System;
 using System.Collections.Generic;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Markup;
+using Prism.Ioc;
+using Prism.Modularity;
+using Prism.Regions;
+using Unity;
+
+[assembly: XmlnsDefinition("http://prismlibrary.com/", "Prism.Unity")]
 
 namespace Prism.Events
 {
@@ -74,16 +83,219 @@ namespace Prism.Events
     }
 }
 
+namespace Prism.Ioc
+{
+    public interface IContainerProvider
+    {
+        object Resolve(Type type);
+        object Resolve(Type type, string name);
+    }
+
+    public interface IContainerRegistry
+    {
+        IContainerRegistry Register(Type from, Type to, string name);
+    }
+
+    public static class ContainerExtensions
+    {
+        public static T Resolve<T>(this IContainerProvider provider) => (T)provider.Resolve(typeof(T));
+
+        /// <summary>
+        /// Registers T under a name, so that Resolve(typeof(T), name) builds it.
+        /// </summary>
+        public static IContainerRegistry Register<T>(this IContainerRegistry registry, string name) => registry.Register(typeof(T), typeof(T), name);
+    }
+
+    /// <summary>
+    /// Both faces of the Unity container that the application and its modules see.
+    /// </summary>
+    public class UnityContainerExtension : IContainerProvider, IContainerRegistry
+    {
+        public IUnityContainer Instance { get; } = new UnityContainer();
+
+        public object Resolve(Type type) => Instance.Resolve(type);
+
+        public object Resolve(Type type, string name) => Instance.Resolve(type, name);
+
+        public IContainerRegistry Register(Type from, Type to, string name)
+        {
+            Instance.RegisterType(from, to, name);
+            return this;
+        }
+    }
+}
+
 namespace Prism.Modularity
 {
+    /// <summary>
+    /// A module has either the old form, Initialize(), or the new one, RegisterTypes(IContainerRegistry)
+    /// and OnInitialized(IContainerProvider). net48 has no default interface members, so the interface
+    /// names none and ModuleCatalog.InitializeModules calls whichever form the module has.
+    /// </summary>
     public interface IModule
     {
+    }
+
+    public interface IModuleCatalog
+    {
+        IModuleCatalog AddModule(Type moduleType);
+    }
+
+    public static class ModuleCatalogExtensions
+    {
+        public static IModuleCatalog AddModule<T>(this IModuleCatalog catalog) where T : IModule => catalog.AddModule(typeof(T));
+    }
+
+    public class ModuleCatalog : IModuleCatalog
+    {
+        private readonly List<Type> modules = new List<Type>();
+
+        public IModuleCatalog AddModule(Type moduleType)
+        {
+            modules.Add(moduleType);
+            return this;
+        }
+
+        /// <summary>
+        /// Builds each module through the container, in the order added, and runs its initialisation.
+        /// </summary>
+        public void InitializeModules(UnityContainerExtension container)
+        {
+            foreach (Type type in modules)
+            {
+                object module = container.Resolve(type);
+                Invoke(module, "RegisterTypes", typeof(IContainerRegistry), container);
+                Invoke(module, "OnInitialized", typeof(IContainerProvider), container);
+                Invoke(module, "Initialize", null, null);
+            }
+        }
+
+        private static void Invoke(object module, string name, Type parameterType, object argument)
+        {
+            Type[] types = parameterType == null ? Type.EmptyTypes : new[] { parameterType };
+            module.GetType().GetMethod(name, types)?.Invoke(module, parameterType == null ? null : new[] { argument });
+        }
+    }
+}
+
+namespace Prism.Regions
+{
+    public interface IRegionManager
+    {
+    }
+
+    /// <summary>
+    /// Views are registered by region name in one registry for the whole process, whichever region
+    /// manager they were registered through. A ContentControl that gets a RegionName shows the first
+    /// view registered under that name, made through the container; a view registered later fills a
+    /// region that is still empty.
+    /// </summary>
+    public class RegionManager : IRegionManager
+    {
+        public static readonly DependencyProperty RegionNameProperty = DependencyProperty.RegisterAttached(
+            "RegionName", typeof(string), typeof(RegionManager), new PropertyMetadata(null, OnRegionNameChanged));
+
+        /// <summary>
+        /// Set by the application to build views through its container.
+        /// </summary>
+        public static Func<Type, object> CreateView = Activator.CreateInstance;
+
+        private static readonly Dictionary<string, List<Type>> views = new Dictionary<string, List<Type>>();
+        private static readonly Dictionary<string, List<ContentControl>> regions = new Dictionary<string, List<ContentControl>>();
+
+        internal static void Register(string regionName, Type viewType)
+        {
+            if (!views.TryGetValue(regionName, out List<Type> list))
+                views[regionName] = list = new List<Type>();
+            list.Add(viewType);
+            if (regions.TryGetValue(regionName, out List<ContentControl> hosts))
+                foreach (ContentControl host in hosts)
+                    Fill(host, regionName);
+        }
+
+        private static void OnRegionNameChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            if (!(d is ContentControl host) || !(e.NewValue is string regionName))
+                return;
+            if (!regions.TryGetValue(regionName, out List<ContentControl> hosts))
+                regions[regionName] = hosts = new List<ContentControl>();
+            hosts.Add(host);
+            Fill(host, regionName);
+        }
+
+        private static void Fill(ContentControl host, string regionName)
+        {
+            if (host.Content == null && views.TryGetValue(regionName, out List<Type> list))
+                host.Content = CreateView(list[0]);
+        }
+    }
+
+    public static class RegionManagerExtensions
+    {
+        public static IRegionManager RegisterViewWithRegion(this IRegionManager regionManager, string regionName, Type viewType)
+        {
+            RegionManager.Register(regionName, viewType);
+            return regionManager;
+        }
+    }
+}
+
+namespace Prism.Unity
+{
+    /// <summary>
+    /// Startup handlers run first, then RegisterTypes, ConfigureModuleCatalog and CreateShell; the shell
+    /// becomes the main window, the modules are initialised and the shell is shown.
+    /// </summary>
+    public abstract class PrismApplication : Application
+    {
+        private readonly UnityContainerExtension container = new UnityContainerExtension();
+
+        public IContainerProvider Container => container;
+
+        protected abstract void RegisterTypes(IContainerRegistry containerRegistry);
+
+        protected abstract Window CreateShell();
+
+        protected virtual void ConfigureModuleCatalog(IModuleCatalog moduleCatalog)
+        {
+        }
+
+        protected override void OnStartup(StartupEventArgs e)
+        {
+            base.OnStartup(e);
+            container.Instance.RegisterInstance<IRegionManager>(new RegionManager());
+            RegionManager.CreateView = container.Resolve;
+            RegisterTypes(container);
+            var catalog = new ModuleCatalog();
+            ConfigureModuleCatalog(catalog);
+            Window shell = CreateShell();
+            MainWindow = shell;
+            catalog.InitializeModules(container);
+            shell?.Show();
+        }
     }
 }
 
 namespace Prism.Mvvm
 {
+    /// <summary>Anchor of a namespace that files import; no member is used.</summary>
     public abstract class BindableBase
+    {
+    }
+}
+
+namespace Prism.Commands
+{
+    /// <summary>Anchor of a namespace that files import; no member is used.</summary>
+    public class DelegateCommand
+    {
+    }
+}
+
+namespace Prism.Services.Dialogs
+{
+    /// <summary>Anchor of a namespace that files import; no member is used.</summary>
+    public interface IDialogService
     {
     }
 }
