@@ -276,8 +276,8 @@ namespace BackEnd
                             if ((StreamingStarted == true) && (StreamingIdentifiers.Contains(packet[11])))
                             {
                                 List<byte> templist2 = new List<byte> { packet[4], packet[11] };
-                                DS200_message receivedmsg = new DS200_message(new DS200_parse(packet.ToArray()).MSG_DATA);
-                                templist2.AddRange(receivedmsg.MSG_DATA);
+                                DS200_message receivedmsg = new DS200_parse(packet.ToArray()).MSG;
+                                templist2.AddRange(receivedmsg._data_buffer);
                                 streaming_queue.Add(templist2.ToArray());
                                 found_packet = true;
                             }
@@ -288,12 +288,12 @@ namespace BackEnd
                                 // identifier.
                                 if (!DataReceivedDict.ContainsKey(packet[11]))
                                 {
-                                    DataReceivedDict.Add(packet[11], new DS200_message(new DS200_parse(packet.ToArray()).MSG_DATA));
+                                    DataReceivedDict.Add(packet[11], new DS200_parse(packet.ToArray()).MSG);
                                 }
                                 else
                                 {
                                     DataReceivedDict.Remove(packet[11]);
-                                    DataReceivedDict.Add(packet[11], new DS200_message(new DS200_parse(packet.ToArray()).MSG_DATA));
+                                    DataReceivedDict.Add(packet[11], new DS200_parse(packet.ToArray()).MSG);
                                 }
                             }
                         }

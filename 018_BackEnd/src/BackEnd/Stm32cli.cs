@@ -145,7 +145,7 @@ namespace BackEnd
         private static bool DefaultDs200BootloadCommand()
         {
             Console.WriteLine("DS200_enter_bootload_serial_command, default stub");
-            DeviceDictionary.dev devDict = DeviceDictionary.GetDevDict(1);
+            DeviceWrapper devDict = DeviceDictionary.GetDevDict(1);
             devDict?.ds200.Bootload();
             return true;
         }

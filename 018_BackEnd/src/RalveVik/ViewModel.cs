@@ -1,0 +1,120 @@
+using System;
+using System.Collections.ObjectModel;
+using System.ComponentModel;
+using System.Windows;
+using System.Windows.Media;
+using System.Windows.Threading;
+
+namespace RalveVik
+{
+    /// <summary>
+    /// The upgrade window's model: the list of progress messages, the busy indicator, the done
+    /// status and the engineering-mode "Custom DFU" button. The upgrade writes to it from a worker
+    /// thread, so changes to the message list are passed to the UI thread.
+    /// </summary>
+    public class ViewModel : INotifyPropertyChanged
+    {
+        public static ViewModel Instance { get; } = new ViewModel();
+
+        /// <summary>One line of the message list, in its colour.</summary>
+        public class Message
+        {
+            public Message(string text, Brush colour)
+            {
+                Text = text;
+                Colour = colour;
+            }
+
+            public string Text { get; private set; }
+            public Brush Colour { get; private set; }
+        }
+
+        private ViewModel()
+        {
+        }
+
+        public event PropertyChangedEventHandler PropertyChanged;
+        protected virtual void OnPropertyChanged(string propertyName)
+        {
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+        }
+
+        public ObservableCollection<Message> Messages { get; } = new ObservableCollection<Message>();
+
+        /// <summary>Shown while an upgrade runs.</summary>
+        public Visibility BusyVisibility
+        {
+            get { return _busyvisibility; }
+            set
+            {
+                _busyvisibility = value;
+                OnPropertyChanged("BusyVisibility");
+            }
+        }
+        private Visibility _busyvisibility = Visibility.Collapsed;
+
+        /// <summary>Shown once an upgrade is done.</summary>
+        public Visibility StatusVisibility
+        {
+            get { return _statusvisibility; }
+            set
+            {
+                _statusvisibility = value;
+                OnPropertyChanged("StatusVisibility");
+            }
+        }
+        private Visibility _statusvisibility = Visibility.Collapsed;
+
+        /// <summary>Shown only in engineering mode (the shell sets it when the mode toggles).</summary>
+        public Visibility CustomDFUButtonVisibility
+        {
+            get { return _customdfubuttonvisibility; }
+            set
+            {
+                _customdfubuttonvisibility = value;
+                OnPropertyChanged("CustomDFUButtonVisibility");
+            }
+        }
+        private Visibility _customdfubuttonvisibility = Visibility.Collapsed;
+
+        /// <summary>
+        /// Adds a line to the message list. May be called from any thread; a brush that is not
+        /// frozen is frozen as a copy so that the UI thread can draw it.
+        /// </summary>
+        public void AddMessage(string message, Brush colour)
+        {
+            if (colour != null && !colour.IsFrozen && colour.CanFreeze)
+            {
+                colour = (Brush)colour.GetCurrentValueAsFrozen();
+            }
+            Message item = new Message(message, colour);
+            OnUIThread(() => Messages.Add(item));
+        }
+
+        /// <summary>
+        /// Empties the window for the next tool: clears the messages and hides the busy indicator
+        /// and the status. The Custom DFU button keeps the engineering-mode setting.
+        /// </summary>
+        public void ResetUpdateWindow()
+        {
+            OnUIThread(() => Messages.Clear());
+            BusyVisibility = Visibility.Collapsed;
+            StatusVisibility = Visibility.Collapsed;
+        }
+
+        // The message list is bound to the window, so it may only change on the UI thread. Without
+        // a running application there is no UI thread and the list is changed directly.
+        private static void OnUIThread(Action action)
+        {
+            Dispatcher dispatcher = Application.Current?.Dispatcher;
+            if (dispatcher == null || dispatcher.CheckAccess())
+            {
+                action();
+            }
+            else
+            {
+                dispatcher.Invoke(action);
+            }
+        }
+    }
+}
