@@ -21,7 +21,7 @@ namespace ScopeModule
         /// does not add the items twice.
         /// </summary>
         bool done = false;
-        CheckBox SelectAllCheck = new CheckBox() { Content = "Select All", IsChecked = true, HorizontalAlignment = HorizontalAlignment.Center };
+        CheckBox SelectAllCheck = new CheckBox() { Content = "Select All", IsChecked = true, HorizontalAlignment = System.Windows.HorizontalAlignment.Center };
 
         ScopeModel scopeModel;
 

@@ -1,0 +1,148 @@
+using System;
+using System.Collections.Generic;
+using OxyPlot;
+using ScopeModule;
+using Xunit;
+
+namespace GenericGUI.Tests
+{
+    /// <summary>
+    /// The scope's statistics and line drawing. ScopeModel itself holds its windows (statistics,
+    /// help), which Mono cannot load: its decoding, enabled-channel and capture jobs are checked by
+    /// reading.
+    /// </summary>
+    public class ScopeModuleTests
+    {
+        private static ScopeStatsCalculator Calculator(params int[] samples)
+        {
+            var calculator = new ScopeStatsCalculator();
+            foreach (int sample in samples)
+                calculator.AddNumber(sample);
+            calculator.SortNumbers();
+            return calculator;
+        }
+
+        /// <summary>
+        /// The statistics window's figures, read in the order the statistics timer reads them
+        /// (the calculator caches point count, min/max and mean/deviation for later getters).
+        /// </summary>
+        [Fact]
+        public void StatisticsOfARunAreReadFromTheSamples()
+        {
+            var calculator = new ScopeStatsCalculator();
+            foreach (int sample in new[] { 100, 2, 5, 1, 4, 2, 3 })
+                calculator.AddNumber(sample);
+            calculator.SortNumbers();
+
+            Assert.Equal(7, calculator.GetAmountOfPoints());
+            Assert.Equal(1, calculator.GetMin());
+            Assert.Equal(100, calculator.GetMax());
+            Assert.Equal(99, calculator.GetRange());
+            Assert.Equal(16.71, Math.Round(calculator.GetMean(), 2));
+            Assert.Equal(34.02, Math.Round(calculator.GetStandardDeviation(), 2));
+            Assert.Equal(1157.633, calculator.GetVariance());
+            Assert.Equal(2.04, calculator.GetSkewness());
+            Assert.Equal(3, calculator.GetMedian());
+            Assert.Equal("2 (x2)", calculator.GetMode());
+            Assert.Equal(new double[] { 1, 2, 5, 100 },
+                new[] { calculator.GetPercentile(10), calculator.GetPercentile(25), calculator.GetPercentile(75), calculator.GetPercentile(90) });
+            Assert.Equal(3, calculator.GetIQR());
+            Assert.Equal(1, calculator.CountOutliers());
+        }
+
+        /// <summary>
+        /// Percentiles are nearest-rank: always a sample, never an interpolation.
+        /// </summary>
+        [Fact]
+        public void PercentilesAreNearestRankSamples()
+        {
+            var calculator = Calculator(10, 9, 8, 7, 6, 5, 4, 3, 2, 1);
+            Assert.Equal(5, calculator.GetMedian());
+            Assert.Equal(3, calculator.GetPercentile(25));
+            Assert.Equal(10, calculator.GetPercentile(100));
+        }
+
+        /// <summary>
+        /// The deviation and variance divide by n (the population of the run), not n-1.
+        /// </summary>
+        [Fact]
+        public void DeviationIsThePopulationDeviation()
+        {
+            var calculator = Calculator(2, 4, 4, 4, 5, 5, 7, 9);
+            Assert.Equal(2, calculator.GetStandardDeviation());
+            Assert.Equal(4, calculator.GetVariance());
+        }
+
+        /// <summary>
+        /// Outliers lie strictly outside Q1 - 1.5 IQR and Q3 + 1.5 IQR; here Q1 10, Q3 20, so
+        /// the upper fence is 35.
+        /// </summary>
+        [Theory]
+        [InlineData(35, 0)]
+        [InlineData(36, 1)]
+        public void OutliersLieBeyondOneAndAHalfIQR(int top, int outliers)
+        {
+            Assert.Equal(outliers, Calculator(10, 10, 20, top).CountOutliers());
+        }
+
+        /// <summary>
+        /// Until a sample arrives nothing can be computed: the getters throw, so the statistics
+        /// timer skips an empty channel.
+        /// </summary>
+        [Fact]
+        public void AnEmptyRunHasNoStatistics()
+        {
+            var calculator = new ScopeStatsCalculator();
+            Assert.Throws<InvalidOperationException>(() => calculator.GetMean());
+            Assert.Throws<InvalidOperationException>(() => calculator.GetMode());
+            Assert.Throws<InvalidOperationException>(() => calculator.GetPercentile(50));
+            Assert.Throws<InvalidOperationException>(() => calculator.GetStandardDeviation());
+        }
+
+        /// <summary>
+        /// A scope channel is drawn aliased with round joins, in its own colour and dash style.
+        /// </summary>
+        [Fact]
+        public void AScopeLineIsDrawnAliasedWithRoundJoins()
+        {
+            var line = new MyLineSeries { Color = OxyColors.Red, LineStyle = LineStyle.Dash };
+            line.Points.AddRange(new[] { new DataPoint(0, 1), new DataPoint(1, 3), new DataPoint(2, 2) });
+            var plot = new PlotModel();
+            plot.Series.Add(line);
+            var context = new RecordingRenderContext();
+
+            ((IPlotModel)plot).Update(true);
+            ((IPlotModel)plot).Render(context, 400, 300);
+
+            var drawn = Assert.Single(context.Lines, l => l.Color == OxyColors.Red);
+            Assert.True(drawn.Aliased);
+            Assert.Equal(LineJoin.Round, drawn.LineJoin);
+            Assert.NotNull(drawn.DashArray);
+            Assert.Equal(3, drawn.PointCount);
+        }
+
+        private class RecordingRenderContext : RenderContextBase
+        {
+            public readonly List<(OxyColor Color, bool Aliased, LineJoin LineJoin, double[] DashArray, int PointCount)> Lines =
+                new List<(OxyColor, bool, LineJoin, double[], int)>();
+
+            public override void DrawLine(IList<ScreenPoint> points, OxyColor stroke, double thickness, double[] dashArray, LineJoin lineJoin, bool aliased)
+            {
+                Lines.Add((stroke, aliased, lineJoin, dashArray, points.Count));
+            }
+
+            public override void DrawPolygon(IList<ScreenPoint> points, OxyColor fill, OxyColor stroke, double thickness, double[] dashArray, LineJoin lineJoin, bool aliased)
+            {
+            }
+
+            public override void DrawText(ScreenPoint p, string text, OxyColor fill, string fontFamily, double fontSize, double fontWeight, double rotation, HorizontalAlignment halign, VerticalAlignment valign, OxySize? maxSize)
+            {
+            }
+
+            public override OxySize MeasureText(string text, string fontFamily, double fontSize, double fontWeight)
+            {
+                return new OxySize((text ?? "").Length * fontSize / 2, fontSize);
+            }
+        }
+    }
+}
