@@ -125,7 +125,7 @@ namespace TrackpadModule
         public readonly List<BoxVisual3D> _histogramBars = new List<BoxVisual3D>();
 
         // bar => (row, column, index now stored so it is directly accessible instead of needing calculations performed)
-        public readonly Dictionary<BoxVisual3D, (int Row, int Column, int Index)> _histogramBarInfo = new Dictionary<BoxVisual3D, (int Row, int Column, int Index)>();
+        public readonly Dictionary<BoxVisual3D, (int index, int row, int col)> _histogramBarInfo = new Dictionary<BoxVisual3D, (int index, int row, int col)>();
         /// <summary>
         /// Also used to centre the gesture spheres: with 10 rows and a cell size of 1 the centre X
         /// is (10 - 1) / 2 = 4.5, the middle of bars placed at 0 to 9.
@@ -1200,7 +1200,7 @@ namespace TrackpadModule
                                             if (currCustomOption_AmountOfByte == 2)
                                                 curCell.CustomStreamingValues[customStreamingIndexForCurrentOption][l] = CommonFunctions.CalculateValueFromByte(tp, $"{startIndex + customOptionValuesStartIndex}-{startIndex + 1 + customOptionValuesStartIndex}", "false", currentCustomOption_BitIndexCombos[l]).ToString();
                                             else if (currCustomOption_AmountOfByte == 1)
-                                                curCell.CustomStreamingValues[customStreamingIndexForCurrentOption][l] = CommonFunctions.CalculateValueFromBytes(tp, $"{startIndex + customOptionValuesStartIndex}", "false", currentCustomOption_BitIndexCombos[l]).ToString();
+                                                curCell.CustomStreamingValues[customStreamingIndexForCurrentOption][l] = CommonFunctions.CalculateValueFromByte(tp, $"{startIndex + customOptionValuesStartIndex}", "false", currentCustomOption_BitIndexCombos[l]).ToString();
                                         }
                                         // In 1D, startIndex then advances by the option's width
                                         // instead of 2. In 2D the step stays at 2 bytes.

@@ -364,6 +364,7 @@ namespace GridModule
                                     // StartOffsetInGrid. The offsets then advance per cell and per
                                     // row.
                                     option.CurrentOffsetInStream = option.StartOffsetInGrid;
+                                    option.CurrentBitIndex = 0;
                                 }
                             }
                             // Walks the grid row by row. Within a row, each cell takes the next
@@ -474,7 +475,7 @@ namespace GridModule
                                                 // byte from bit 0.
                                                 option.CurrentBitIndex = option.CurrentBitIndex + 1;
 
-                                                if (option.CurrentBitIndex == 8) // Bit index reached amount of bits in byte
+                                                if (option.CurrentBitIndex % 8 == 0) // Bit index reached amount of bits in byte
                                                 {
                                                     option.CurrentOffsetInStream = option.CurrentOffsetInStream + 1;
                                                 }
