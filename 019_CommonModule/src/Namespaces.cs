@@ -2,3 +2,9 @@
 namespace CommonModule.Event { }
 
 namespace CommonModule.CustomControls { }
+
+// Other projects import these two (006 TreeSettingsModel.7.cs): a namespace exists in an assembly
+// only through a type in it.
+namespace CommonModule.ModelClasses { internal static class NamespaceAnchor { } }
+
+namespace CommonModule.ViewModelClasses { internal static class NamespaceAnchor { } }
