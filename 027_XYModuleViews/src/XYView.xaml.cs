@@ -4,8 +4,8 @@ using System.Windows;
 using System.Windows.Controls;
 using OxyPlot.Axes;
 using OxyPlot.Series;
-using TempBackEnd;
-using static TempBackEnd.CT210_constants;
+using BackEnd;
+using static BackEnd.CT210_constants;
 using System.Timers;
 
 namespace XYModule.Views
@@ -19,33 +19,37 @@ namespace XYModule.Views
         public XYView()
         {
             InitializeComponent();
+            xyModel = new XYModel() { xy_id = XYModule.ModelCounter++ };
+            xyModel.SetupXYModel();
+            XYModule.XYModels.Add(xyModel);
             this.DataContext = xyModel;
         }
         /// <summary>
-        /// Static, so every XYView instance shares this one model as its DataContext.
+        /// Each view has its own model, at its xy_id in XYModule.XYModels.
         /// </summary>
-        public static XYModel xyModel = new XYModel();
+        public XYModel xyModel;
         List<int> xarray = new List<int> { };
         List<int> yarray = new List<int> { };
         private void StartXY_Click(object sender, RoutedEventArgs e)
         {
                 //temporarily using one device...expand to have more devices/trasducites
-            CT210 ctDevice = DeviceDictionary.GetDevDict(1);
+            DeviceWrapper ctDevice = DeviceDictionary.GetDevDict(1);
             byte[] bytearry = new byte[] { 0x03 };
             int[] intarray = new int[] { 0x02 };
 
             // Any stream already running is stopped first, so the type, bus and I2C settings below
             // are applied to an idle device.
             ctDevice.StopStreaming();
-            ctDevice.SetICType(IC_TYPE.CT210);
-            ctDevice.SetupComms(COMMS_TYPE.I2C, COMMS_SPEED.I2C_20KHZ);
-            ctDevice.ConfigI2C(I2C_TYPE.I2C_CUSTOM, I2C_PULLUP.MINIMUM, I2C_ADDRESS.I2CAD_68H, I2C_RDYPIN.USERIO0, I2C_STOP.FALSE, I2C_POLL.FALSE, I2C_FASTLEVELSHIFTERS.DISABLE, I2C_PORTNUM.I2CPORT_0, I2C_ADDRSIZE.I2CAS_8BIT);
-            ctDevice.EventMode(2, 100, 100, 20);
+            ctDevice.SetICType(IC_TYPE.SPEC);
+            ctDevice.SetupComms(COMMS_TYPE.TWI, ctDevice.CommsSpeed);
+            ctDevice.ConfigI2C(ctDevice.RDYUsage, ctDevice.PullUp, 0x68, ctDevice.RDYPin, I2C_STOP.I2C_STOP_END, ctDevice.I2CPolling, I2C_FASTLEVELSHIFTERS.DISABLE, I2C_PORTNUM.PORT0, I2C_ADDRSIZE.ADDR_1BYTE);
+            ctDevice.EventMode(2, 100, 100, 20, 1);
             ctDevice.PowerOn();
 
             // A short pause after power-on, before the stream setup is sent to the device.
             Thread.Sleep(5);
-            ctDevice.LongStreamSetupByAddr_8bitaddr(bytearry, intarray);
+            // The back end has no stream set-up by address (the older back end's
+            // LongStreamSetupByAddr_8bitaddr(bytearry, intarray)): EventMode above starts the stream.
         }
 
         private void xyPlot_SizeChanged(object sender, SizeChangedEventArgs e)
