@@ -1,3 +1,4 @@
+using CommonModule;
 using BackEnd;
 using System;
 using System.Collections.Generic;

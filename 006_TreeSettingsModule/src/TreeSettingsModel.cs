@@ -570,21 +570,21 @@ namespace TreeSettingsModule
             {
                 if (property.TreeCheck && treeModel.EventModeValue == 1)
                 {
-                    foreach (var v in EventsModule.EventsModule.EventsModels)
+                    foreach (var v in EventsModule.EventsModule1.EventsModels)
                     {
                         v.EventMode = true;
                     }
                 }
                 else if (!property.TreeCheck && treeModel.EventModeValue == 0)
                 {
-                    foreach (var v in EventsModule.EventsModule.EventsModels)
+                    foreach (var v in EventsModule.EventsModule1.EventsModels)
                     {
                         v.EventMode = true;
                     }
                 }
                 else
                 {
-                    foreach (var v in EventsModule.EventsModule.EventsModels)
+                    foreach (var v in EventsModule.EventsModule1.EventsModels)
                     {
                         v.EventMode = false;
                     }
@@ -598,14 +598,14 @@ namespace TreeSettingsModule
                     {
                         if (i == treeModel.EventModeValue)
                         {
-                            foreach (var v in EventsModule.EventsModule.EventsModels)
+                            foreach (var v in EventsModule.EventsModule1.EventsModels)
                             {
                                 v.EventMode = true;
                             }
                         }
                         else
                         {
-                            foreach (var v in EventsModule.EventsModule.EventsModels)
+                            foreach (var v in EventsModule.EventsModule1.EventsModels)
                             {
                                 v.EventMode = false;
                             }
@@ -616,7 +616,7 @@ namespace TreeSettingsModule
             }
             // The message and button change fire only when the mode actually changes. On leaving,
             // the button is collapsed only while streaming.
-            if (EventsModule.EventsModule.EventsModels.Any(x => x.EventMode))
+            if (EventsModule.EventsModule1.EventsModels.Any(x => x.EventMode))
             {
                 if (!ICModel.CurrentIC.IsICInEventMode)
                 {
@@ -653,7 +653,7 @@ namespace TreeSettingsModule
             int barcounter = 0;
             int seriescounter = 0;
             // For Each bar module
-            foreach (var barModel in BarModule.BarModule.barModels)
+            foreach (var barModel in BarModule.BarModule1.barModels)
             {
                 // Get bar module for tree enable/disable bit checks
                 XmlNode bar = ICModel.CurrentIC.ICDocument.DocumentElement.SelectSingleNode("/IC/Modules/Bar") ?? ICModel.CurrentIC.ICDocument.DocumentElement.SelectSingleNode("/IC/Modules/Bar_" + barcounter.ToString());
@@ -663,7 +663,7 @@ namespace TreeSettingsModule
                 if (bar != null)
                 {
                     // Go through all series
-                    for (int i = 0; i < BarModule.BarModule.barModels[barcounter].AmountOfSeries; i++)
+                    for (int i = 0; i < BarModule.BarModule1.barModels[barcounter].AmountOfSeries; i++)
                     {
                         // Go through all bars
                         for (int j = 0; j < bar.SelectSingleNode("Series" + i.ToString()).ChildNodes.Count; j++)
@@ -717,14 +717,14 @@ namespace TreeSettingsModule
             int seriescounter = 0;
             int enablebitscounter = 0;
             // For Each bar module
-            foreach (var barModel in BarModule.BarModule.barModels)
+            foreach (var barModel in BarModule.BarModule1.barModels)
             {
                 // Update bar enabled/disabled status, based on fetched properties
                 XmlNode bar = ICModel.CurrentIC.ICDocument.DocumentElement.SelectSingleNode("/IC/Modules/Bar") ?? ICModel.CurrentIC.ICDocument.DocumentElement.SelectSingleNode("/IC/Modules/Bar_" + barcounter.ToString());
                 if (bar != null)
                 {
                     // Go through all series
-                    for (int i = 0; i < BarModule.BarModule.barModels[barcounter].AmountOfSeries; i++)
+                    for (int i = 0; i < BarModule.BarModule1.barModels[barcounter].AmountOfSeries; i++)
                     {
                         // Go through all bars
                         for (int j = 0; j < bar.SelectSingleNode("Series" + i.ToString()).ChildNodes.Count; j++)
@@ -741,11 +741,11 @@ namespace TreeSettingsModule
                                     // seriescounter is the flat bar index across all series of one
                                     // bar model. Example: with 3 bars in Series0, Bar0 of Series1
                                     // is item 3.
-                                    BarModule.BarModule.barModels[barcounter].BarItemsActive[seriescounter] = true;
+                                    BarModule.BarModule1.barModels[barcounter].BarItemsActive[seriescounter] = true;
                                 }
                                 else if (!BarEnableBitProperties[barcounter][enablebitscounter].TreeCheck)
                                 {
-                                    BarModule.BarModule.barModels[barcounter].BarItemsActive[seriescounter] = false;
+                                    BarModule.BarModule1.barModels[barcounter].BarItemsActive[seriescounter] = false;
                                 }
                                 enablebitscounter++;
                             }
@@ -753,11 +753,11 @@ namespace TreeSettingsModule
                             {
                                 if (BarEnableBitProperties[barcounter][enablebitscounter].TreeCheck)
                                 {
-                                    BarModule.BarModule.barModels[barcounter].BarItemsActive[seriescounter] = false;
+                                    BarModule.BarModule1.barModels[barcounter].BarItemsActive[seriescounter] = false;
                                 }
                                 else if (!BarEnableBitProperties[barcounter][enablebitscounter].TreeCheck)
                                 {
-                                    BarModule.BarModule.barModels[barcounter].BarItemsActive[seriescounter] = true;
+                                    BarModule.BarModule1.barModels[barcounter].BarItemsActive[seriescounter] = true;
                                 }
                                 enablebitscounter++;
                             }

@@ -12,7 +12,7 @@ using TreeSettingsModule;
 using BackEnd;
 using CommonModule;
 using Xceed.Wpf.Toolkit;
-using TextModule.TextModel;
+using static TextModule.TextModel;
 
 namespace TreeSettingsModule.PopUpSettings
 {

@@ -5,7 +5,7 @@ using System.Windows.Threading;
 using TreeSettingsModule;
 using BackEnd;
 using CommonModule;
-using TextModule.TextModel;
+using static TextModule.TextModel;
 
 
 

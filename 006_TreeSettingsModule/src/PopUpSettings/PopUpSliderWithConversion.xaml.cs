@@ -1,3 +1,4 @@
+using CommonModule;
 using org.mariuszgromada.math.mxparser;
 using System.Collections.Generic;
 using System.Linq;

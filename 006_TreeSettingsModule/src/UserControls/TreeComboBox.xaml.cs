@@ -1,3 +1,4 @@
+using CommonModule;
 using System.Windows;
 using System.Windows.Controls;
 
