@@ -138,6 +138,11 @@ namespace TreeSettingsModule
         /// <summary>IQS625: 1-based entry of the hall ATI arrays to take from a .h file (0: none).</summary>
         public int TrimValue { get; set; }
 
+        /// <summary>IQS625: the hall-wheel calibration's ATI target byte (with its base) for each trim value, left and right.</summary>
+        public List<byte> LeftATISettings { get; set; }
+
+        public List<byte> RightATISettings { get; set; }
+
         /// <summary>Write an imported .h file to the chip.</summary>
         public bool DoWriteHFile { get; set; } = true;
 

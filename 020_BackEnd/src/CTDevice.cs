@@ -48,6 +48,8 @@ namespace BackEnd
         public const byte CMD_EVENT_MODE_700 = 0x31;
         public const byte CMD_STOP_STREAMING = 0x32;
         public const byte CMD_OPEN_COMMS_WINDOW = 0x33;
+        /// <summary>One block of the streamed sample (payload: block, blocks, address length, address high byte first, length low, length high).</summary>
+        public const byte CMD_STREAM_SETUP = 0x34;
 
         /// <summary>How long a command waits for its reply.</summary>
         internal int ReplyTimeoutMs = 1000;
@@ -58,7 +60,7 @@ namespace BackEnd
         private volatile bool streamingHeld;
 
         /// <summary>Stream packets as the tool sent them ([1] 0x0F, [3] sequence, [4..] data).</summary>
-        internal BlockingCollection<byte[]> read_queue { get; private set; } = new BlockingCollection<byte[]>();
+        public BlockingCollection<byte[]> read_queue { get; private set; } = new BlockingCollection<byte[]>();
 
         internal CTDevice(Stream stream)
         {

@@ -158,6 +158,30 @@ namespace BackEnd
             if (command.Count > 0) CT(command[0], command.Skip(1).ToArray());
         }
 
+        /// <summary>
+        /// The registers that make up one streamed sample, in order: block i is lengths[i] bytes from addresses[i]. The
+        /// CT210 takes them one block per command; the DS200 queues one read per block, which polling then streams.
+        /// </summary>
+        public void LongStreamSetupByAddr_8bitaddr(byte[] addresses, int[] lengths) =>
+            StreamSetup(addresses.Select(a => new[] { a }).ToArray(), lengths);
+
+        public void LongStreamSetupByAddr_16bitaddr(ushort[] addresses, int[] lengths) =>
+            StreamSetup(addresses.Select(a => new[] { (byte)(a >> 8), (byte)a }).ToArray(), lengths);
+
+        private void StreamSetup(byte[][] addresses, int[] lengths)
+        {
+            if (ds200 != null)
+            {
+                ds200.QueueStreamingReads(I2C_ADDRESS, addresses, lengths);
+                return;
+            }
+            for (int i = 0; i < addresses.Length; i++)
+            {
+                CT(CTDevice.CMD_STREAM_SETUP, new[] { (byte)i, (byte)addresses.Length, (byte)addresses[i].Length }
+                   .Concat(addresses[i]).Concat(new[] { (byte)lengths[i], (byte)(lengths[i] >> 8) }).ToArray());
+            }
+        }
+
         public override bool StopStreaming()
         {
             if (ds200 != null) return ds200.StopStreaming();
@@ -200,6 +224,9 @@ namespace BackEnd
 
         public void SetInterrupt(INTERRUPT_TYPES type, INTERRUPT_STATE_SELECT state, int readyIO) =>
             ds200?.SetInterrupt(new[] { (byte)type, (byte)state, (byte)readyIO });
+
+        /// <summary>The clock the DS200 puts out on IO8, in MHz; 0 turns it off.</summary>
+        public void SetGPIO8Freq(int mhz) => ds200?.SetClockOutput(IO_NR.IO8, mhz);
 
         public void SetupRaspberryPiPicoW() => raspberryPiPicoW?.Setup(Addressing_16bit || AddressSize == I2C_ADDRSIZE.ADDR_2BYTE, IsLittleEndian_Address);
     }

@@ -48,8 +48,7 @@ namespace XYModule.Views
 
             // A short pause after power-on, before the stream setup is sent to the device.
             Thread.Sleep(5);
-            // The back end has no stream set-up by address (the older back end's
-            // LongStreamSetupByAddr_8bitaddr(bytearry, intarray)): EventMode above starts the stream.
+            ctDevice.LongStreamSetupByAddr_8bitaddr(bytearry, intarray);
         }
 
         private void xyPlot_SizeChanged(object sender, SizeChangedEventArgs e)
