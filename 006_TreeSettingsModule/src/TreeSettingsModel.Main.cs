@@ -200,8 +200,14 @@ namespace TreeSettingsModule
             }
         }
 
-        public Visibility IsEngineeringVisibility => IsEngineering ? Visibility.Visible : Visibility.Collapsed;
-        public Visibility EngineeringButtonVisibility => IsEngineering ? Visibility.Visible : Visibility.Collapsed;
+        // The shell sets these with IsEngineering when it toggles engineering mode (Ctrl+E).
+        private Visibility _isEngineeringVisibility = Visibility.Collapsed;
+        public Visibility IsEngineeringVisibility { get => _isEngineeringVisibility; set => Set(ref _isEngineeringVisibility, value); }
+        private Visibility _engineeringButtonVisibility = Visibility.Collapsed;
+        public Visibility EngineeringButtonVisibility { get => _engineeringButtonVisibility; set => Set(ref _engineeringButtonVisibility, value); }
+        /// <summary>The shell's "Reload XML": an engineering option in the generic program.</summary>
+        private Visibility _reloadButtonVisibility = Visibility.Collapsed;
+        public Visibility ReloadButtonVisibility { get => _reloadButtonVisibility; set => Set(ref _reloadButtonVisibility, value); }
 
         /// <summary>The generic program (any chip XML) rather than a chip's own build.</summary>
         public bool IsGenericSoftware { get; set; }

@@ -17,7 +17,9 @@ public class FTPChecker
     public string UpdateURL;
 
 
-    public const string FTPHost = "ftp://203.0.113.10";
+    // The update server's hosts are settings of the program (GenericGUI.exe.config).
+    public static string FTPHost = AlvoLio.Properties.Settings.Default.UpdateCheckFTPHost;
+    public static string DownloadFTPHost = AlvoLio.Properties.Settings.Default.UpdateDownloadFTPHost;
     private const string BasePath = "/gui-development/obvevo-generic-gui/";
     public static string LatestUpdateURL;
 

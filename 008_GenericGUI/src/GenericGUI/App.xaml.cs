@@ -75,7 +75,9 @@ namespace GenericGUI
             Exception e = args.ExceptionObject as Exception;
             string timestamp = $"{DateTime.Now:yyyy-MM-dd HH:mm:ss}";
             string guiVersion = Assembly.GetExecutingAssembly().GetName().Version?.ToString().TrimEnd('0').TrimEnd('.') ?? "Unknown";
-            string safeErrorFileName = "Unknown";
+            // The log and session are named after the device, as "Open Error Log" and StartGUI look
+            // for them; "Unknown" before a chip is opened.
+            string safeErrorFileName = string.IsNullOrWhiteSpace(CommonModule.ICModel.CurrentIC.DeviceName) ? "Unknown" : CommonModule.ICModel.CurrentIC.DeviceName;
 
             // AppDataPath is only set when the app starts with a file argument; when it is blank
             // the log goes to the fallback folder below.

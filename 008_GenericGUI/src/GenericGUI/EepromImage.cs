@@ -7,8 +7,6 @@ using System.ComponentModel;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Windows;
-using static GenericGUI.TreeSettings;
-using static GenericGUI.XYGraph;
 using FluentFTP;
 using Newtonsoft.Json;
 using System.Collections.ObjectModel;               // for ObservableCollection

@@ -645,6 +645,15 @@ namespace GenericGUI
                 var document = new XmlDocument();
                 ICModel.CurrentIC.DeviceName = DeviceName;
 
+                // The chip XML ships beside the program; the first start puts it in the user's
+                // folder, where it is opened from (and kept with the session) from then on.
+                string shippedXML = AppDomain.CurrentDomain.BaseDirectory + DeviceName + "_GUI.xml";
+                if (!File.Exists(ICModel.CurrentIC.XMLDataPath + DeviceName + "_GUIS.xml") && !File.Exists(ICModel.CurrentIC.XMLDataPath + DeviceName + "_GUI.xml") && File.Exists(shippedXML))
+                {
+                    Directory.CreateDirectory(ICModel.CurrentIC.XMLDataPath);
+                    File.Copy(shippedXML, ICModel.CurrentIC.XMLDataPath + DeviceName + "_GUI.xml");
+                }
+
                 //Only one XML corresponding to .exe
                 if (
                     !File.Exists(
@@ -1742,6 +1751,7 @@ namespace GenericGUI
             EngineeringSettingsModel.engineeringSettingsModel.PopulateEngineeringSettings();
 
             // Save the layout root to the layout file.
+            Directory.CreateDirectory(ICModel.CurrentIC.AppDataPath);
             var layoutSerializer = new XmlLayoutSerializer(DockingManager);
             using (
                 var writer = new StreamWriter(
@@ -1795,6 +1805,8 @@ namespace GenericGUI
                 }
                 else
                 {
+                    // First start with a file argument: there is no gen.json yet to read.
+                    GenShell.shell ??= new GenShell();
                     GenShell.shell.LastUsedXMLFileName = ICModel.CurrentIC.FileName;
                     string json2 = JsonConvert.SerializeObject(GenShell.shell, Newtonsoft.Json.Formatting.Indented);
                     System.IO.File.WriteAllText(appDataPath, json2);
@@ -2115,7 +2127,7 @@ namespace GenericGUI
             {
                 string folderPath = dialog.FileName;
                 string newFolderPath = System.IO.Path.GetDirectoryName(folderPath) + "\\";
-                using (FtpClient client = new FtpClient("ftp://192.168.11.109"))
+                using (FtpClient client = new FtpClient(FTPChecker.DownloadFTPHost))
                 {
                     client.Config.ConnectTimeout = 1500;
                     client.Config.ReadTimeout = 1500;
@@ -2196,7 +2208,7 @@ namespace GenericGUI
             {
                 string folderPath = dialog.FileName;
                 string newFolderPath = System.IO.Path.GetDirectoryName(folderPath) + "\\";
-                using (FtpClient client = new FtpClient("ftp://192.168.11.109"))
+                using (FtpClient client = new FtpClient(FTPChecker.DownloadFTPHost))
                 {
                     client.Config.ConnectTimeout = 1500;
                     client.Config.ReadTimeout = 1500;
@@ -2208,7 +2220,7 @@ namespace GenericGUI
                     catch (Exception er)
                     {
                         Xceed.Wpf.Toolkit.MessageBox.Show(
-                            "Could not connect to FTP server 'ftp://192.168.11.109': " + er.Message,
+                            "Could not connect to FTP server '" + FTPChecker.DownloadFTPHost + "': " + er.Message,
                             "ERROR",
                             MessageBoxButton.OK,
                             MessageBoxImage.Error
