@@ -21,41 +21,21 @@ namespace TreeSettingsModule
         public static List<uint> ReplaceBytes(List<string> lines, IDictionary<uint, byte> bytes)
         {
             HashSet<uint> placed = new HashSet<uint>();
-            uint upper = 0;
-            for (int line = 0; line < lines.Count; line++)
+            foreach ((int line, byte[] record, uint address) in DataRecords(lines))
             {
-                byte[] record = Parse(lines[line]);
-                if (record == null)
+                bool changed = false;
+                for (int i = 0; i < record[0]; i++)
                 {
-                    continue;
+                    if (bytes.TryGetValue(address + (uint)i, out byte value))
+                    {
+                        record[4 + i] = value;
+                        placed.Add(address + (uint)i);
+                        changed = true;
+                    }
                 }
-                int length = record[0];
-                uint offset = (uint)(record[1] << 8 | record[2]);
-                switch (record[3])
+                if (changed)
                 {
-                    case 0x00:
-                        bool changed = false;
-                        for (int i = 0; i < length; i++)
-                        {
-                            uint address = upper + offset + (uint)i;
-                            if (bytes.TryGetValue(address, out byte value))
-                            {
-                                record[4 + i] = value;
-                                placed.Add(address);
-                                changed = true;
-                            }
-                        }
-                        if (changed)
-                        {
-                            lines[line] = Format(record);
-                        }
-                        break;
-                    case 0x02:
-                        upper = (uint)(record[4] << 8 | record[5]) << 4;
-                        break;
-                    case 0x04:
-                        upper = (uint)(record[4] << 8 | record[5]) << 16;
-                        break;
+                    lines[line] = Format(record);
                 }
             }
 
@@ -78,26 +58,38 @@ namespace TreeSettingsModule
         public static byte?[] ReadBytes(List<string> lines, uint start, int count)
         {
             byte?[] result = new byte?[count];
-            uint upper = 0;
-            foreach (string text in lines)
+            foreach ((int line, byte[] record, uint address) in DataRecords(lines))
             {
-                byte[] record = Parse(text);
+                for (int i = 0; i < record[0]; i++)
+                {
+                    long index = (long)(address + (uint)i) - start;
+                    if (index >= 0 && index < count)
+                    {
+                        result[index] = record[4 + i];
+                    }
+                }
+            }
+            return result;
+        }
+
+        /// <summary>
+        /// Each data record with its line and the absolute address of its first byte; extended
+        /// segment (02) and extended linear (04) address records set the upper part.
+        /// </summary>
+        private static IEnumerable<(int line, byte[] record, uint address)> DataRecords(List<string> lines)
+        {
+            uint upper = 0;
+            for (int line = 0; line < lines.Count; line++)
+            {
+                byte[] record = Parse(lines[line]);
                 if (record == null)
                 {
                     continue;
                 }
-                uint offset = (uint)(record[1] << 8 | record[2]);
                 switch (record[3])
                 {
                     case 0x00:
-                        for (int i = 0; i < record[0]; i++)
-                        {
-                            long index = (long)(upper + offset + (uint)i) - start;
-                            if (index >= 0 && index < count)
-                            {
-                                result[index] = record[4 + i];
-                            }
-                        }
+                        yield return (line, record, upper + (uint)(record[1] << 8 | record[2]));
                         break;
                     case 0x02:
                         upper = (uint)(record[4] << 8 | record[5]) << 4;
@@ -107,7 +99,6 @@ namespace TreeSettingsModule
                         break;
                 }
             }
-            return result;
         }
 
         /// <summary>The bytes of a record line (length, address, type, data, checksum), or null for a line that is no record.</summary>
