@@ -443,20 +443,7 @@ namespace BarModule
                 {
                     bar.MathExpression.setArgumentValue("prevcalcvalue", bar.PrevCalcValue);
                 }
-                foreach (string argument in bar.MathArguments)
-                {
-                    string name = argument.Split('=')[0];
-                    string source = argument.Split('=')[1];
-                    if (argument.Contains("i:"))
-                    {
-                        string signed = bar.SignedArguments.Contains(name) ? "true" : "false";
-                        bar.MathExpression.setArgumentValue(name, CommonFunctions.CalculateValueFromBytes(frame, source.Split(':')[1], signed, bar.Endianness));
-                    }
-                    else if (ICModel.CurrentIC.SettingPathsForMath_Logging.TryGetValue(source, out int setting))
-                    {
-                        bar.MathExpression.setArgumentValue(name, setting);
-                    }
-                }
+                MathArguments.SetFromSample(bar.MathExpression.setArgumentValue, bar.MathArguments, bar.SignedArguments, frame, bar.Endianness);
                 result = Math.Round(bar.MathExpression.calculate(), bar.DecimalPlaces);
                 bar.PrevCalcValue = result;
             }

@@ -70,20 +70,7 @@ namespace CTManagerModule
                 {
                     MathExpression.setArgumentValue("prevcalcvalue", PrevCalcValue);
                 }
-                foreach (string argument in MathArguments)
-                {
-                    string name = argument.Split('=')[0];
-                    string source = argument.Split('=')[1];
-                    if (argument.Contains("i:"))
-                    {
-                        string signed = SignedArguments.Contains(name) ? "true" : "false";
-                        MathExpression.setArgumentValue(name, CommonFunctions.CalculateValueFromBytes(sample, source.Split(':')[1], signed, "little"));
-                    }
-                    else if (ICModel.CurrentIC.SettingPathsForMath_Logging.TryGetValue(source, out int setting))
-                    {
-                        MathExpression.setArgumentValue(name, setting);
-                    }
-                }
+                CommonModule.MathArguments.SetFromSample(MathExpression.setArgumentValue, MathArguments, SignedArguments, sample, "little");
                 double result = Math.Round(MathExpression.calculate(), DecimalPlaces);
                 PrevCalcValue = result;
                 text = result.ToString(CultureInfo.InvariantCulture);

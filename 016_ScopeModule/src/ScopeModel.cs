@@ -391,20 +391,7 @@ namespace ScopeModule
             {
                 lineModel.MathExpression.setArgumentValue("prevvalue", prevValue);
             }
-            foreach (string argument in lineModel.MathArguments)
-            {
-                string name = argument.Split('=')[0];
-                string source = argument.Split('=')[1];
-                if (source.Contains("i:"))
-                {
-                    string signed = lineModel.SignedArguments.Contains(name) ? "true" : "false";
-                    lineModel.MathExpression.setArgumentValue(name, CommonFunctions.CalculateValueFromBytes(data, source.Split(':')[1], signed, lineModel.Endianness));
-                }
-                else if (ICModel.CurrentIC.SettingPathsForMath_Logging.TryGetValue(source, out int settingValue))
-                {
-                    lineModel.MathExpression.setArgumentValue(name, settingValue);
-                }
-            }
+            MathArguments.SetFromSample(lineModel.MathExpression.setArgumentValue, lineModel.MathArguments, lineModel.SignedArguments, data, lineModel.Endianness);
             return Math.Round(lineModel.MathExpression.calculate(), lineModel.DecimalPlaces);
         }
 
