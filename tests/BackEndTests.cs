@@ -5,6 +5,8 @@ using System.Linq;
 using System.Text;
 using BackEnd;
 using Bridge;
+using CommonModule;
+using Prism.Events;
 using Xunit;
 using static BackEnd.CT210_constants;
 using static BackEnd.DS200_constants;
@@ -12,7 +14,7 @@ using static BackEnd.DS200_constants;
 namespace GenericGUI.Tests
 {
     /// <summary>
-    /// The back end's device layer driving the bridge stand-ins (stubs/Bridge) in the place of the CT210 and DS200.
+    /// The back end's device layer driving the bridge stand-ins (stubs/Bridge) in the place of the CT210, DS200 and Pico W.
     /// </summary>
     public class BackEndTests
     {
@@ -28,6 +30,9 @@ namespace GenericGUI.Tests
         private static List<byte[]> Take(BlockingCollection<byte[]> queue, int count) =>
             Enumerable.Range(0, count).Select(_ => { Assert.True(queue.TryTake(out byte[] item, 2000)); return item; }).ToList();
 
+        /// <summary>register's bytes in the stand-in's memory.</summary>
+        private static IEnumerable<byte> At(BridgeStream bridge, int register, int count) => bridge.Memory.Skip(register * bridge.RegisterWidth).Take(count);
+
         [Fact]
         public void ConnectingToACT210ReadsItsFirmwareVersion()
         {
@@ -35,23 +40,49 @@ namespace GenericGUI.Tests
             Assert.Equal(new byte[] { 1, 0, 8 }, tool.FirmwareVersion.Skip(6).Take(3));
         }
 
+        /// <summary>The Update button shows when the bridge that was connected runs older firmware than the program carries.</summary>
         [Fact]
-        public void RegistersWrittenThroughTheCT210ReadBack()
+        public void TheFirmwareUpgradeIsOfferedForOlderFirmware()
+        {
+            Ct210(new Ct210Bridge { Version = new byte[] { 1, 0, 7 } });
+            Assert.True(RalveVik.STFirmwareUpgrader.IsOutOfDate());
+            Ct210(new Ct210Bridge { Version = new byte[] { 1, 1, 0 } });
+            Assert.False(RalveVik.STFirmwareUpgrader.IsOutOfDate());
+
+            Assert.True(RalveVik.STFirmwareUpgrader.IsOutOfDate_DS200(Ds200(new Ds200Bridge { GitTag = "v1.0.3" }).ds200.buildInfo.Gittag));
+            Assert.False(RalveVik.STFirmwareUpgrader.IsOutOfDate_DS200(Ds200(new Ds200Bridge { GitTag = "v1.0.4-3-g1a2b3c4" }).ds200.buildInfo.Gittag));
+            Assert.True(RalveVik.STFirmwareUpgrader.IsOutOfDate_DS200(Ds200(new Ds200Bridge { Silent = true }).ds200.buildInfo.Gittag));
+        }
+
+        /// <summary>
+        /// The register address is as wide as the chip's (the tool's address size), whatever the text's digits; a leading
+        /// "0x" is read as the memory map gives it.
+        /// </summary>
+        [Fact]
+        public void RegistersWrittenThroughTheCT210ReadBackAtTheChipsAddressWidth()
         {
             Ct210Bridge bridge = new Ct210Bridge();
             DeviceWrapper tool = Ct210(bridge);
+            tool.AddressSize = I2C_ADDRSIZE.ADDR_1BYTE;
             byte[] data = Enumerable.Range(1, 40).Select(i => (byte)i).ToArray();
             Assert.Equal(CTDevice.STATUS_OK, tool.CommsWrite("20", data)[1]);
-            byte[] reply = tool.I2CRead("20", 40);
-            Assert.Equal(data, reply.Skip(4));
-            Assert.Equal(data, bridge.Memory.Skip(0x20).Take(40));
-            // Four hex digits are a 16-bit register address.
-            tool.CommsWrite("F23C", new byte[] { 0xAB });
-            Assert.Equal(0xAB, tool.I2CRead_16bitAddr("F23C", 1)[4]);
+            Assert.Equal(data, tool.I2CRead("20", 40).Skip(4));
+            Assert.Equal(data, At(bridge, 0x20, 40));
+            tool.CommsWrite("0050", new byte[] { 0xAB });
+            Assert.Equal(0xAB, tool.I2CRead("0x50", 1)[4]);
+            Assert.Equal(0xAB, bridge.Memory[0x50]);
+
+            bridge = new Ct210Bridge { AddressBytes = 2 };
+            tool = Ct210(bridge);
+            tool.AddressSize = I2C_ADDRSIZE.ADDR_2BYTE;
+            tool.CommsWrite("50", new byte[] { 0xCD });
+            Assert.Equal(0xCD, tool.I2CRead("0x0050", 1)[4]);
+            Assert.Equal(0xCD, bridge.Memory[0x50]);
         }
 
+        /// <summary>Failed transfers, and a bridge that does not answer, give the bridge's error reply: [1] 0x0E, [5] the code.</summary>
         [Fact]
-        public void AReadThatTimesOutOrIsNotAcknowledgedReturnsTheErrorStatus()
+        public void AFailedTransferReturnsTheErrorStatusAndCode()
         {
             Ct210Bridge bridge = new Ct210Bridge { TimeOut = true };
             DeviceWrapper tool = Ct210(bridge);
@@ -65,34 +96,39 @@ namespace GenericGUI.Tests
             reply = tool.I2CRead("00", 2);
             Assert.Equal((byte)REPLY_STATUS.I2C_ERROR, reply[1]);
             Assert.Equal(CTDevice.ERR_NACK, reply[5]);
-        }
 
-        [Fact]
-        public void ABridgeThatDoesNotAnswerGivesAReplyWithoutData()
-        {
-            DeviceWrapper tool = Ct210(new Ct210Bridge { Silent = true });
+            bridge.Silent = true;
             ((CTDevice)tool).ReplyTimeoutMs = 50;
-            Assert.Equal(4, tool.I2CRead("00", 2).Length);
+            Assert.Equal(new[] { (byte)REPLY_STATUS.I2C_ERROR, CTDevice.ERR_TIMEOUT }, tool.I2CRead("00", 2).Where((_, i) => i == 1 || i == 5));
             Assert.False(tool.StopStreaming());
+            Assert.Equal(CTDevice.ERR_TIMEOUT, new DeviceWrapper().I2CRead("00", 1)[5]);
         }
 
+        /// <summary>The CT210 streams the blocks its stream set-up named, in sequenced packets, in either event mode, until stopped.</summary>
         [Fact]
-        public void TheCT210StreamsSamplesInSequencedPacketsUntilStopped()
+        public void TheCT210StreamsTheRegistersOfItsStreamSetUp()
         {
-            Ct210Bridge bridge = new Ct210Bridge { StreamAddress = 0x40, StreamLength = 70 };
+            Ct210Bridge bridge = new Ct210Bridge();
+            new Random(1).NextBytes(bridge.Memory);
             DeviceWrapper tool = Ct210(bridge);
-            tool.EventMode(1, 5, 3000, 10, 0);
             BlockingCollection<byte[]> queue = ((CTDevice)tool).read_queue;
-            List<byte[]> packets = Take(queue, 6);
+            byte[] sample = At(bridge, 0x10, 8).Concat(At(bridge, 0x40, 40)).ToArray();
+
+            tool.LongStreamSetupByAddr_8bitaddr(new byte[] { 0x10, 0x40 }, new[] { 8, 40 });
+            tool.EventMode(1, 5, 3000, 10, 0);
+            List<byte[]> packets = Take(queue, 2);
             Assert.All(packets, p => Assert.Equal(CTDevice.STATUS_STREAM, p[1]));
-            Assert.Equal(new byte[] { 0, 1, 2, 0, 1, 2 }, packets.Select(p => p[3]));
-            byte first = packets[0][4];
-            Assert.Equal((byte)(first + 1), packets[3][4]);
+            Assert.Equal(new byte[] { 0, 1 }, packets.Select(p => p[3]));
+            Assert.Equal(sample, packets.SelectMany(p => p.Skip(4)).Take(48));
 
             Assert.True(tool.StopStreaming());
             System.Threading.Thread.Sleep(50);
             tool.ClearQueue();
             Assert.False(queue.TryTake(out _, 100));
+
+            tool.EventMode700_ForceComms(5, 3000, 10, 1, 0, 0, 0);
+            Assert.Equal(sample.Take(32), Take(queue, 1)[0].Skip(4));
+            tool.StopStreaming();
         }
 
         private static FrameResult Receive(byte[] frame)
@@ -133,16 +169,20 @@ namespace GenericGUI.Tests
             Assert.Equal(FrameResult.BYTE_ERROR, receiver.Add((byte)FrameFormat.EXTENDED));
         }
 
+        /// <summary>On a chip of two bytes per register address, a transfer over 64 bytes goes on a register per two bytes.</summary>
         [Fact]
-        public void ConnectingToADS200ReadsItsBuildAndRegistersReadBack()
+        public void ConnectingToADS200ReadsItsBuildAndRegistersReadBackAcrossMessages()
         {
-            Ds200Bridge bridge = new Ds200Bridge { GitTag = "v2.3.1" };
+            Ds200Bridge bridge = new Ds200Bridge { GitTag = "v2.3.1", RegisterWidth = 2, AddressBytes = 2 };
             DeviceWrapper tool = Ds200(bridge);
+            tool.AddressSize = I2C_ADDRSIZE.ADDR_2BYTE;
+            tool.BytesPerAddress = 2;
             Assert.Equal("v2.3.1", tool.ds200.buildInfo.Gittag);
 
             byte[] data = Enumerable.Range(0, 100).Select(i => (byte)(i * 3)).ToArray();
-            Assert.Equal(CTDevice.STATUS_OK, tool.CommsWrite("30", data)[1]);
-            Assert.Equal(data, tool.I2CRead("30", 100).Skip(4));
+            Assert.Equal(CTDevice.STATUS_OK, tool.CommsWrite("1000", data)[1]);
+            Assert.Equal(data, At(bridge, 0x1000, 100));
+            Assert.Equal(data, tool.I2CRead("1000", 100).Skip(4));
             tool.WriteIO(IO_NR.IO4, IO_STATE.HIGH);
             Assert.Equal((byte)IO_STATE.HIGH, tool.ReadIO(IO_NR.IO4)[4]);
 
@@ -166,23 +206,83 @@ namespace GenericGUI.Tests
             Assert.All(all.Skip(4).Take(0x40), b => Assert.Equal(0xFF, b));
         }
 
+        /// <summary>
+        /// The DS200 streams each queued read under the identifier the back end kept for it, with the registers it named
+        /// (left as they were), once per polling interval, until the queue is held.
+        /// </summary>
         [Fact]
-        public void TheDS200StreamsItsFramesInOrderUntilHeld()
+        public void TheDS200StreamsTheQueuedReadsOfItsStreamSetUp()
         {
-            Ds200Bridge bridge = new Ds200Bridge { StreamIds = new byte[] { 1, 2 }, StreamAddress = 0x40 };
+            Ds200Bridge bridge = new Ds200Bridge();
+            new Random(2).NextBytes(bridge.Memory);
+            byte[] before = bridge.Memory.Take(0x100).ToArray();
             DeviceWrapper tool = Ds200(bridge);
+            tool.LongStreamSetupByAddr_8bitaddr(new byte[] { 0x10, 0x30 }, new[] { 8, 40 });
+            Assert.Equal(before, bridge.Memory.Take(0x100));
+            List<byte> ids = tool.ds200.StreamingIdentifiers;
+            Assert.Equal(2, ids.Count);
+
             tool.SetupDevice(DEVICE_POLLING_STATE.POLLING_ON, 5, 1, 1, 10, 0x44, FORCE_COMMS.DISABLE, 0, 0, 0, 0, 0, 0, false).Wait();
             List<byte[]> items = Take(tool.ds200.streaming_queue, 4);
-            // {frame ID, identifier, timestamp (4 bytes, ms), 8 data bytes}
-            Assert.Equal(new byte[] { 1, 2, 1, 2 }, items.Select(i => i[1]));
-            Assert.All(items, i => Assert.Equal(14, i.Length));
+            // {frame ID, identifier, timestamp (4 bytes, ms), data}
+            Assert.Equal(ids.Concat(ids), items.Select(i => i[1]));
+            Assert.Equal(At(bridge, 0x10, 8), items[0].Skip(6));
+            Assert.Equal(At(bridge, 0x30, 40), items[1].Skip(6));
             Assert.Equal(5u, BitConverter.ToUInt32(items[2], 2) - BitConverter.ToUInt32(items[0], 2));
-            Assert.Equal((byte)(items[0][6] + 1), items[2][6]);
 
             tool.HoldQueue();
             System.Threading.Thread.Sleep(50);
             tool.ClearQueue();
             Assert.False(tool.ds200.streaming_queue.TryTake(out _, 100));
+        }
+
+        /// <summary>
+        /// The Pico W is set up for the chip the loaded chip XML names (its command codes) with 16-bit little-endian
+        /// addresses, reads and writes registers, and streams the blocks of its stream set-up at the report interval.
+        /// </summary>
+        [Fact]
+        public void ThePicoWTalksToTheChipTheChipXmlNamesAndStreamsItsBlocks()
+        {
+            PicoWBridge bridge = new PicoWBridge { Chip = 1, AddressBytes = 2 };
+            new Random(3).NextBytes(bridge.Memory);
+            DeviceWrapper tool = new DeviceWrapper { TypeOfTool = "Raspberry Pi Pico W", raspberryPiPicoW = new RaspberryPiPicoW(bridge) };
+            ICModel.CurrentIC.DeviceName = "IQS7320A";
+            tool.Addressing_16bit = true;
+            tool.IsLittleEndian_Address = true;
+            tool.SetupRaspberryPiPicoW();
+
+            byte[] data = { 1, 2, 3, 4, 5 };
+            Assert.Equal(CTDevice.STATUS_OK, tool.CommsWrite("0x1234", data)[1]);
+            Assert.Equal(data, At(bridge, 0x1234, 5));
+            Assert.Equal(data, tool.I2CRead("1234", 5).Skip(4));
+
+            tool.LongStreamSetupByAddr_16bitaddr(new ushort[] { 0x0010, 0x0200 }, new[] { 4, 20 });
+            tool.EventMode(1, 5, 0, 0, 0);
+            List<byte[]> samples = Take(tool.raspberryPiPicoW.streaming_queue, 2);
+            Assert.All(samples, s => Assert.Equal(At(bridge, 0x10, 4).Concat(At(bridge, 0x200, 20)), s));
+            Assert.True(tool.StopStreaming());
+        }
+
+        /// <summary>A bridge unplugged while in use stops the GUI, through each transport's reader; one the program released does not.</summary>
+        [Fact]
+        public void AnUnpluggedBridgeStopsTheGUI()
+        {
+            int stops = 0;
+            EventAg.StopGUIAggregator.GetEvent<PubSubEvent>().Subscribe(() => System.Threading.Interlocked.Increment(ref stops));
+            Ct210Bridge ct210 = new Ct210Bridge();
+            Ct210(ct210);
+            Ds200Bridge ds200 = new Ds200Bridge();
+            Ds200(ds200);
+            ct210.Unplug();
+            ds200.Unplug();
+            Assert.True(System.Threading.SpinWait.SpinUntil(() => stops == 2, 2000));
+
+            Ds200Bridge released = new Ds200Bridge();
+            Ds200(released);
+            BackEnd.BackEnd.Instance.AddSessionStream(released);
+            BackEnd.BackEnd.Instance.RemoveCurrentSessionDevs();
+            System.Threading.Thread.Sleep(200);
+            Assert.Equal(2, stops);
         }
     }
 }

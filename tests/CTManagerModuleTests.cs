@@ -17,31 +17,16 @@ namespace GenericGUI.Tests
     /// </summary>
     public class CTManagerModuleTests
     {
-        /// <summary>A logged column as LoggingView builds it from a Logging sub-option and its Math node.</summary>
-        private static SingleLogOptionModel Column(string label, string index, string expression = null, string arguments = null,
-                                                   string signedArguments = null, int decimalPlaces = 0, string display = "int")
+        /// <summary>A logged column: its Logging sub-option, and the Math node's expression with the arguments it names.</summary>
+        private static SingleLogOptionModel Column(string label, string index, string expression = null, params Argument[] arguments)
         {
-            SingleLogOptionModel option = new SingleLogOptionModel { Label = label, Index = index, DisplayStyle = display };
+            SingleLogOptionModel option = new SingleLogOptionModel { Label = label, Index = index };
             if (expression != null)
             {
                 option.IsMathDefined = true;
+                option.IsPrevValueUsedInMath = expression.Contains("prevvalue");
                 option.MathExpression = new Expression(expression);
-                option.MathArguments = arguments?.Split(',').Select(x => x.Trim()).ToList() ?? new List<string>();
-                option.SignedArguments = signedArguments?.Split(',').Select(x => x.Trim()).ToList() ?? new List<string>();
-                option.DecimalPlaces = decimalPlaces;
-                option.MathExpression.addArguments(new Argument("value", 0));
-                if (expression.Contains("prevvalue"))
-                {
-                    option.IsPrevValueUsedInMath = true;
-                    option.MathExpression.addArguments(new Argument("prevvalue", 0));
-                }
-                foreach (string argument in option.MathArguments)
-                {
-                    string source = argument.Split('=')[1];
-                    double number = 0;
-                    bool isNumber = !argument.Contains("i:") && double.TryParse(source, out number);
-                    option.MathExpression.addArguments(new Argument(argument.Split('=')[0], isNumber ? number : 0));
-                }
+                option.MathExpression.addArguments(arguments);
             }
             return option;
         }
@@ -55,8 +40,8 @@ namespace GenericGUI.Tests
         {
             LoggingModel log = new LoggingModel { FileName = LogFile(), initial_stamp_counter = 7 };
             log.LoggingOptions.Add(Column("Raw", "0-1"));
-            log.LoggingOptions.Add(Column("Scaled", "2", "value*2+prevvalue"));
-            log.LoggingOptions.Add(Column("Flags", "3", display: "hex"));
+            log.LoggingOptions.Add(Column("Scaled", "2", "value*2+prevvalue", new Argument("value", 0), new Argument("prevvalue", 0)));
+            log.LoggingOptions.Add(new SingleLogOptionModel { Label = "Flags", Index = "3", DisplayStyle = "hex" });
             log.LoggingOptions.Add(new SingleLogOptionModel { Label = "Off", Index = "0", IsEnabled = false });
 
             log.StartLogging();
@@ -112,8 +97,11 @@ namespace GenericGUI.Tests
         public void MathArgumentsAreReadFromTheSampleSignedOrNotAndFromTheTreeSettings()
         {
             ICModel.CurrentIC.SettingPathsForMath_Logging["Gain/Offset"] = 3;
-            SingleLogOptionModel option = Column("Calc", "0", "value + a*gain + b + setting",
-                                                 "a=i:1, gain=2.5, b=i:2, setting=Gain/Offset", signedArguments: "a", decimalPlaces: 1);
+            SingleLogOptionModel option = Column("Calc", "0", "value + a*gain + b + setting", new Argument("value", 0), new Argument("a", 0),
+                                                 new Argument("gain", 2.5), new Argument("b", 0), new Argument("setting", 0));
+            option.MathArguments = new List<string> { "a=i:1", "gain=2.5", "b=i:2", "setting=Gain/Offset" };
+            option.SignedArguments = new List<string> { "a" };
+            option.DecimalPlaces = 1;
             try
             {
                 // a = 0xFF signed = -1, b = 0xFF unsigned = 255: 10 - 2.5 + 255 + 3.

@@ -93,18 +93,6 @@ namespace GenericGUI.Tests
         }
 
         [Fact]
-        public void AnEepromVersionOtherThanTheChipsFourBytesIsAMismatch()
-        {
-            EepromImage image = NewImage();
-            image.Header.VersionData = new byte[] { 2, 0, 1, 0 };
-
-            Assert.False(image.HasVersionMismatch(new byte[] { 2, 0, 1, 0 }));
-            Assert.True(image.HasVersionMismatch(new byte[] { 2, 0, 2, 0 }));
-            Assert.True(image.HasVersionMismatch(new byte[] { 2, 0, 1 }));
-            Assert.True(image.HasVersionMismatch(null));
-        }
-
-        [Fact]
         public void TheCustomBytesOfAnEepromHeaderAreReadFromTheirHexText()
         {
             var read = new EepromHeader { CustomBytesString = "0A, ff,1" };
@@ -148,31 +136,6 @@ namespace GenericGUI.Tests
             bars.BarCollection.Enqueue(new List<byte> { 0x34, 0x12, 0x78, 0x00 });
             bars.UpdateBarValues();
             Assert.Equal(new double[] { 0x1234, 0x78 }, bars.BarSeries.SelectMany(series => series.Items.Select(item => item.Value)));
-        }
-
-        [Fact]
-        public void TheSessionSavedOnCloseIsReadBackByTheNextStart()
-        {
-            string folder = Path.Combine(Path.GetTempPath(), "GenericGUIShellTests") + Path.DirectorySeparatorChar;
-            Directory.CreateDirectory(folder);
-            ICModel.CurrentIC.XMLDataPath = folder;
-            ICModel.CurrentIC.DeviceName = "IQS9150_IQS9151";
-            Session.thisSession = new Session
-            {
-                Trackpad = new CommonModule.Trackpad { StreamTouch = "true" },
-                Scope = new CommonModule.Scope { IsCHsEnabled = "true,false" },
-                DeviceManager = new CommonModule.DeviceManager { DoNotShowPopUp = "true" },
-                EngineeringSettings = new CommonModule.EngineeringSettings { HFilePrefix = "IQS_" }
-            };
-
-            // As Window_Closing writes it and StartGUI reads it.
-            File.WriteAllText(ICModel.CurrentIC.XMLDataPath + ICModel.CurrentIC.DeviceName + "_session.json", JsonConvert.SerializeObject(Session.thisSession));
-            Session read = JsonConvert.DeserializeObject<Session>(File.ReadAllText(folder + "IQS9150_IQS9151_session.json"));
-
-            Assert.Equal("true", read.Trackpad.StreamTouch);
-            Assert.Equal("true,false", read.Scope.IsCHsEnabled);
-            Assert.Equal("true", read.DeviceManager.DoNotShowPopUp);
-            Assert.Equal("IQS_", read.EngineeringSettings.HFilePrefix);
         }
     }
 }

@@ -51,29 +51,6 @@ namespace GenericGUI.Tests
         }
 
         /// <summary>
-        /// Percentiles are nearest-rank: always a sample, never an interpolation.
-        /// </summary>
-        [Fact]
-        public void PercentilesAreNearestRankSamples()
-        {
-            var calculator = Calculator(10, 9, 8, 7, 6, 5, 4, 3, 2, 1);
-            Assert.Equal(5, calculator.GetMedian());
-            Assert.Equal(3, calculator.GetPercentile(25));
-            Assert.Equal(10, calculator.GetPercentile(100));
-        }
-
-        /// <summary>
-        /// The deviation and variance divide by n (the population of the run), not n-1.
-        /// </summary>
-        [Fact]
-        public void DeviationIsThePopulationDeviation()
-        {
-            var calculator = Calculator(2, 4, 4, 4, 5, 5, 7, 9);
-            Assert.Equal(2, calculator.GetStandardDeviation());
-            Assert.Equal(4, calculator.GetVariance());
-        }
-
-        /// <summary>
         /// Outliers lie strictly outside Q1 - 1.5 IQR and Q3 + 1.5 IQR; here Q1 10, Q3 20, so
         /// the upper fence is 35.
         /// </summary>

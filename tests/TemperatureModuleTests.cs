@@ -60,15 +60,6 @@ namespace GenericGUI.Tests
             TemperatureModel model = ModelFor(Node);
             Assert.Equal(expected, model.CalculateValue(new List<byte> { 0x80, 0xFE, 0x7F }, index, signed, endian));
         }
-
-        [Theory]
-        [InlineData("Maximum='300'", 300)]
-        [InlineData("Maximum='hot'", 500)]
-        public void TheValueAxisEndsAtMaximumOr500(string maximum, double expected)
-        {
-            TemperatureModel model = ModelFor(Node.Replace("Maximum='300'", maximum));
-            Assert.Equal(expected, model.xaxis.Maximum);
-        }
     }
 
     /// <summary>

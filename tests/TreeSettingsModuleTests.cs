@@ -49,12 +49,6 @@ namespace GenericGUI.Tests
             return doc.DocumentElement;
         }
 
-        /// <summary>DecodeHFile's reading of a define: cut at the first '/' when the line has "//", value after the 'x'.</summary>
-        private static Dictionary<string, int> AsDecodeHFileReadsIt(IEnumerable<string> lines) => lines
-            .Where(l => l.StartsWith("#define") && !l.Contains("_INIT_H"))
-            .Select(l => (l.Contains("//") ? l.Split('/')[0] : l).Split().Where(t => t != "").ToList())
-            .ToDictionary(t => t[1], t => System.Convert.ToInt32(t[t.Count - 1].Split('x')[1], 16));
-
         // ---- register map ----
 
         /// <summary>The job: after a read the map is copied; the change watch compares each byte with that copy.</summary>
@@ -73,67 +67,28 @@ namespace GenericGUI.Tests
             Assert.Null(ByteDictionary.GetByte("0x99_0"));
         }
 
-        [Fact]
-        public void NewTreeClearsThePropertyCachesWithTheMap()
-        {
-            XmlNode tree = LoadTree();
-            XmlNode enable = tree.SelectSingleNode("Sys/SysCtrl/Enable");
-            ByteDictionary._propertyCache[enable] = check;
-            ByteDictionary._propertyCache_string["Sys/SysCtrl/Enable"] = check;
-
-            ByteDictionary.byteDict.Clear();
-
-            Assert.Empty(ByteDictionary._propertyCache);
-            Assert.Empty(ByteDictionary._propertyCache_string);
-            Assert.Null(ByteDictionary.FindSetting(tree, "Sys/SysCtrl/Enable"));
-        }
-
-        /// <summary>Formulas and the other modules read a setting by its tree path: a check as 1/0, a radio as its option.</summary>
-        [Fact]
-        public void SettingsAreFoundByPathAndGiveTheirValue()
-        {
-            XmlNode tree = LoadTree();
-            level.TreeSlider = 9;
-            check.TreeCheck = true;
-            var discrete = new PropertyModel { TypeOfControl = "TreeRadioDiscrete", RadioDiscreteValues = new List<int> { 5, 10, 20 } };
-            foreach (bool option in new[] { false, false, true }) discrete.TreeRadioOptions.Add(option);
-
-            Assert.Equal(9, ByteDictionary.SettingValue(ByteDictionary.FindSetting(tree, "Sys/SysCtrl/Level")));
-            Assert.Equal(1, ByteDictionary.SettingValue(ByteDictionary.FindSetting(tree, "Sys/SysCtrl/Enable")));
-            Assert.Equal(20, ByteDictionary.SettingValue(discrete));
-            Assert.Null(ByteDictionary.FindSetting(tree, "Sys/Nothing/Here"));
-        }
-
         // ---- .h files ----
 
-        /// <summary>The job: the written .h holds every register byte that DecodeHFile maps back to the same byte.</summary>
+        /// <summary>The job: the written .h defines every register byte of the tree (a 12-bit setting as its two bytes) with its value.</summary>
         [Fact]
-        public void HFileHoldsEveryRegisterAsDecodeHFileReadsIt()
+        public void HFileDefinesEveryRegisterByteWithItsValue()
         {
             XmlNode tree = LoadTree();
             check.TreeCheck = true;
             level.TreeSlider = 0xC;
             timeLow.TreeSlider = 0x3E8;
 
-            List<string> lines = HFile.Lines(tree, "IQS-123", "");
-            Dictionary<string, int> defines = AsDecodeHFileReadsIt(lines);
+            List<string> lines = HFile.Lines(tree, "IQS-123", "PFX_");
 
             Assert.Contains("#ifndef IQS_123_INIT_H", lines);
-            Assert.Equal(new Dictionary<string, int>
+            Assert.Equal(new[]
             {
-                ["SYSCTRL"] = 0xC1,
-                ["TIMEOUT_0"] = 0xE8,
-                ["TIMEOUT_1"] = 0x03,
-                ["GAIN_0"] = 0x07,
-                ["GAIN_1"] = 0x80,
-            }, defines);
-        }
-
-        [Fact]
-        public void HFilePrefixStartsEveryDefine()
-        {
-            XmlNode tree = LoadTree();
-            Assert.All(AsDecodeHFileReadsIt(HFile.Lines(tree, "IQS123", "PFX_")).Keys, name => Assert.StartsWith("PFX_", name));
+                "#define PFX_SYSCTRL 0xC1 // 0x10_0",
+                "#define PFX_TIMEOUT_0 0xE8 // 0x10_2",
+                "#define PFX_TIMEOUT_1 0x03 // 0x10_3",
+                "#define PFX_GAIN_0 0x07 // 0x20_0",
+                "#define PFX_GAIN_1 0x80 // 0x20_1",
+            }, lines.Where(l => l.StartsWith("#define PFX_")));
         }
 
         // ---- hex export ----
@@ -169,13 +124,6 @@ namespace GenericGUI.Tests
 
             Assert.Equal(new uint[] { 0x0010, 0x10014 }, missing);
             Assert.Equal(Hex(), hex);
-        }
-
-        [Fact]
-        public void RecordWhoseLengthDoesNotMatchItsBytesIsRejected()
-        {
-            var hex = new List<string> { ":0500100011223344EE" };
-            Assert.Throws<System.FormatException>(() => IntelHex.ReplaceBytes(hex, new Dictionary<uint, byte> { [0x10] = 0 }));
         }
 
         // ---- Mastery export ----

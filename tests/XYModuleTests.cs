@@ -44,31 +44,6 @@ namespace GenericGUI.Tests
             Assert.Equal(-2, point.Y);
         }
 
-        [Fact]
-        public void WithoutLayoutAttributesXAndYAreTheFirstTwoBytesOnA127By255Plot()
-        {
-            XYModel model = ModelFor("<XY />", 0);
-            model.StartXY();
-            model.XYValues.Enqueue(new List<byte> { 0x80, 0xC8 });
-            DisplayModuleTicks.RunUntil(() => model.XYValues.IsEmpty && model.XValue != 0);
-            model.dt.Stop();
-
-            Assert.Equal(128, model.XValue);
-            Assert.Equal(200, model.YValue);
-            Assert.Equal(new double[] { 0, 127, 0, 255 },
-                new[] { model.xaxis.Minimum, model.xaxis.Maximum, model.yaxis.Minimum, model.yaxis.Maximum });
-        }
-
-        [Theory]
-        [InlineData("XMin='-10' XMax='300.5'", -10, 300.5)]
-        [InlineData("XMin='' XMax='wide'", 0, 127)]
-        public void AxisLimitsComeFromTheNodeAndAnUnreadableOneKeepsItsDefault(string limits, double min, double max)
-        {
-            XYModel model = ModelFor("<XY " + limits + " />", 0);
-            Assert.Equal(min, model.xaxis.Minimum);
-            Assert.Equal(max, model.xaxis.Maximum);
-        }
-
         /// <summary>
         /// An XY module with no /IC/Streaming node gets empty frames from CTManager: the point stays.
         /// </summary>

@@ -336,6 +336,7 @@ namespace CTManagerModule
             dev.AddressSize = Addressing_16bit ? I2C_ADDRSIZE.ADDR_2BYTE : I2C_ADDRSIZE.ADDR_1BYTE;
             dev.IsLittleEndian_Address = IsLittleEndian_Address;
             dev.DoOpenCommsWindow = DoOpenCommsWindow;
+            dev.BytesPerAddress = Math.Max(1, TreeSettingsModel.treeModel?.amountofbytesperaddress ?? 1);
         }
 
         /// <summary>
@@ -462,6 +463,9 @@ namespace CTManagerModule
             }
             else if (dev.TypeOfTool.Contains("Raspberry"))
             {
+                // The Pico W streams the blocks at the report interval that the engineering window sets.
+                SendStreamLayout(dev);
+                dev.EventMode(1, ICModel.CurrentIC.ReportInterval_ms, PollingDuration, PollingWindow, 0);
                 StartQueueReader(dev, HandleQueue_RPI);
             }
             CTStreaming = true;

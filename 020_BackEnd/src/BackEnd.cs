@@ -55,6 +55,7 @@ namespace BackEnd
             {
                 foreach (Stream s in SessionStreams)
                 {
+                    released.Add(s);
                     try { s.Close(); } catch (Exception) { }
                 }
                 SessionStreams.Clear();
@@ -70,6 +71,21 @@ namespace BackEnd
         internal void AddSessionStream(Stream s)
         {
             lock (SessionStreams) SessionStreams.Add(s);
+        }
+
+        private readonly HashSet<Stream> released = new HashSet<Stream>();
+
+        /// <summary>
+        /// A transport's reader found its stream ended: unless RemoveCurrentSessionDevs released it, the bridge was
+        /// unplugged, and the GUI stops, as Serial does when its port is lost.
+        /// </summary>
+        internal void ReaderEnded(Stream s)
+        {
+            lock (SessionStreams)
+            {
+                if (released.Remove(s)) return;
+            }
+            CommonModule.StopGUIClass.StopGUI();
         }
     }
 

@@ -91,9 +91,10 @@ namespace BackEnd
             {
                 // The tool is gone or the stream was closed.
             }
+            BackEnd.Instance.ReaderEnded(stream);
         }
 
-        /// <summary>Sends one command and returns its reply; a reply of the 4 header bytes alone when none came.</summary>
+        /// <summary>Sends one command and returns its reply; the tool's time-out reply when none came.</summary>
         internal byte[] Command(byte command, params byte[] payload)
         {
             byte[] report = new byte[REPORT_LEN];
@@ -110,16 +111,19 @@ namespace BackEnd
                 }
                 catch (Exception)
                 {
-                    return new byte[] { 0, STATUS_ERROR, command, 0 };
+                    return ErrorReply(command, ERR_TIMEOUT);
                 }
                 if (replies.TryTake(out byte[] reply, ReplyTimeoutMs)) return reply;
-                return new byte[] { 0, STATUS_ERROR, command, 0 };
+                return ErrorReply(command, ERR_TIMEOUT);
             }
         }
 
         /// <summary>The reply cut to its header and the data bytes it holds.</summary>
         internal static byte[] Trim(byte[] reply) =>
             reply.Length <= HEADER_LEN ? reply : reply.Take(HEADER_LEN + Math.Min(reply[3], reply.Length - HEADER_LEN)).ToArray();
+
+        /// <summary>An error reply as the tool lays it out: [1] 0x0E, [2] the command, two data bytes: 0 and the error code.</summary>
+        internal static byte[] ErrorReply(byte command, byte code) => new byte[] { 0, STATUS_ERROR, command, 2, 0, code };
 
         internal static bool IsOk(byte[] reply) => reply.Length > 1 && reply[1] == STATUS_OK;
 

@@ -14,7 +14,7 @@ namespace BackEnd
     /// <summary>
     /// The tool that the modules drive, whatever bridge it is: the CT210/DS100 HID bridge, the DS200 or the
     /// Raspberry Pi Pico W. Register and IO calls return replies laid out as the CT210's: [1] status
-    /// (0x0E error), [4..] data; a reply of only the 4 header bytes holds no data.
+    /// (0x0E error, [5] its code), [4..] data.
     /// </summary>
     public class DeviceWrapper : DeviceBase
     {
@@ -33,6 +33,8 @@ namespace BackEnd
         public I2C_POLL I2CPolling { get; set; }
         public I2C_ADDRSIZE AddressSize { get; set; }
         public bool Addressing_16bit { get; set; }
+        /// <summary>Bytes of register memory at one register address (the chip XML's Tree@AmountOfBytesPerAddress).</summary>
+        public int BytesPerAddress { get; set; } = 1;
         public bool IsLittleEndian_Address { get; set; }
         public bool DoOpenCommsWindow { get; set; }
         public double Voltage { get; set; }
@@ -48,7 +50,6 @@ namespace BackEnd
             stream.ReadTimeout = Timeout.Infinite;
             BackEnd.Instance.AddSessionStream(stream);
             InitializeModel(stream);
-            RalveVik.STFirmwareUpgrader.Version_CurrentDev = FirmwareVersion;
         }
 
         /// <summary>The CT210's reply to CMD_VERSION: [6].[7].[8] is its firmware version.</summary>
@@ -59,18 +60,24 @@ namespace BackEnd
             ct210 = new CTDevice(stream);
             byte[] version = ct210.Command(CTDevice.CMD_VERSION);
             FirmwareVersion = CTDevice.IsOk(version) ? version : null;
+            RalveVik.STFirmwareUpgrader.Version_CurrentDev = FirmwareVersion;
         }
 
-        private static readonly byte[] NoReply = { 0, CTDevice.STATUS_ERROR, 0, 0 };
+        private static readonly byte[] NoReply = CTDevice.ErrorReply(0, CTDevice.ERR_TIMEOUT);
 
         private byte[] CT(byte command, params byte[] payload) =>
             ct210 == null ? NoReply : CTDevice.Trim(ct210.Command(command, payload));
 
-        /// <summary>Register address from hex text without "0x": up to 2 digits is one byte, more is two, high byte first.</summary>
-        internal static byte[] Address(string hex)
+        /// <summary>
+        /// Register address from hex text, with or without "0x", high byte first: as many bytes as the tool's address
+        /// size; when that is automatic, up to 2 digits is one byte, more is two.
+        /// </summary>
+        internal byte[] Address(string hex)
         {
+            if (hex.StartsWith("0x", StringComparison.OrdinalIgnoreCase)) hex = hex.Substring(2);
             int a = int.Parse(hex, NumberStyles.HexNumber);
-            return hex.Length <= 2 ? new[] { (byte)a } : new[] { (byte)(a >> 8), (byte)a };
+            bool twoBytes = Addressing_16bit || AddressSize == I2C_ADDRSIZE.ADDR_2BYTE || (AddressSize == I2C_ADDRSIZE.AUTO && hex.Length > 2);
+            return twoBytes ? new[] { (byte)(a >> 8), (byte)a } : new[] { (byte)a };
         }
 
         // ---- power and comms set-up ----
@@ -120,14 +127,14 @@ namespace BackEnd
 
         private byte[] Read(byte[] address, int count, bool lastTransfer)
         {
-            if (ds200 != null) return ds200.Read(I2C_ADDRESS, address, count);
+            if (ds200 != null) return ds200.Read(I2C_ADDRESS, address, count, BytesPerAddress);
             if (raspberryPiPicoW != null) return raspberryPiPicoW.Read(address, count);
             return ct210 == null ? NoReply : ct210.Read(address, count, stopAtEnd || lastTransfer);
         }
 
         private byte[] Write(byte[] address, byte[] data, bool lastTransfer)
         {
-            if (ds200 != null) return ds200.Write(I2C_ADDRESS, address, data);
+            if (ds200 != null) return ds200.Write(I2C_ADDRESS, address, data, BytesPerAddress);
             if (raspberryPiPicoW != null) return raspberryPiPicoW.Write(address, data);
             return ct210 == null ? NoReply : ct210.Write(address, data, stopAtEnd || lastTransfer);
         }
@@ -142,15 +149,21 @@ namespace BackEnd
             ds200 != null ? ds200.ConfigureIO(pin, type, direction) : CT(CTDevice.CMD_IO_CONFIG, (byte)pin, (byte)type, (byte)direction);
 
         // ---- event mode and streaming ----
-        /// <summary>Puts the CT210 in event mode, in which it streams the chip's data.</summary>
-        public void EventMode(int mode, int pollingSpeed, int pollingDuration, int pollingWindow, int useRdy) =>
-            CT(CTDevice.CMD_EVENT_MODE, (byte)mode, (byte)pollingSpeed, (byte)(pollingSpeed >> 8), (byte)pollingDuration,
+        /// <summary>Puts the CT210 in event mode, in which it streams the chip's data; the Pico W streams, pollingSpeed ms apart.</summary>
+        public void EventMode(int mode, int pollingSpeed, int pollingDuration, int pollingWindow, int useRdy)
+        {
+            if (raspberryPiPicoW != null) raspberryPiPicoW.StartStreaming(pollingSpeed);
+            else CT(CTDevice.CMD_EVENT_MODE, (byte)mode, (byte)pollingSpeed, (byte)(pollingSpeed >> 8), (byte)pollingDuration,
                (byte)(pollingDuration >> 8), (byte)pollingWindow, (byte)useRdy);
+        }
 
         public void EventMode700_ForceComms(int pollingSpeed, int pollingDuration, int pollingWindow, int streamingEnable, int mode,
-                                            int useReady, int forceCommsWindowAddress) =>
-            CT(CTDevice.CMD_EVENT_MODE_700, (byte)pollingSpeed, (byte)(pollingSpeed >> 8), (byte)pollingDuration, (byte)(pollingDuration >> 8),
+                                            int useReady, int forceCommsWindowAddress)
+        {
+            if (raspberryPiPicoW != null) EventMode(mode, pollingSpeed, pollingDuration, pollingWindow, useReady);
+            else CT(CTDevice.CMD_EVENT_MODE_700, (byte)pollingSpeed, (byte)(pollingSpeed >> 8), (byte)pollingDuration, (byte)(pollingDuration >> 8),
                (byte)pollingWindow, (byte)streamingEnable, (byte)mode, (byte)useReady, (byte)forceCommsWindowAddress);
+        }
 
         /// <summary>A command written in the chip XML: its first byte is the command, the rest its payload.</summary>
         public void CustomCTCommand(List<byte> command)
@@ -160,7 +173,8 @@ namespace BackEnd
 
         /// <summary>
         /// The registers that make up one streamed sample, in order: block i is lengths[i] bytes from addresses[i]. The
-        /// CT210 takes them one block per command; the DS200 queues one read per block, which polling then streams.
+        /// CT210 takes them one block per command; the DS200 queues one read per block, which polling then streams; the
+        /// Pico W takes them all with its stream command (EventMode).
         /// </summary>
         public void LongStreamSetupByAddr_8bitaddr(byte[] addresses, int[] lengths) =>
             StreamSetup(addresses.Select(a => new[] { a }).ToArray(), lengths);
@@ -172,7 +186,12 @@ namespace BackEnd
         {
             if (ds200 != null)
             {
-                ds200.QueueStreamingReads(I2C_ADDRESS, addresses, lengths);
+                ds200.QueueStreamingReads(I2C_ADDRESS, addresses, lengths, BytesPerAddress);
+                return;
+            }
+            if (raspberryPiPicoW != null)
+            {
+                raspberryPiPicoW.StreamSetup(addresses, lengths);
                 return;
             }
             for (int i = 0; i < addresses.Length; i++)
@@ -228,6 +247,12 @@ namespace BackEnd
         /// <summary>The clock the DS200 puts out on IO8, in MHz; 0 turns it off.</summary>
         public void SetGPIO8Freq(int mhz) => ds200?.SetClockOutput(IO_NR.IO8, mhz);
 
-        public void SetupRaspberryPiPicoW() => raspberryPiPicoW?.Setup(Addressing_16bit || AddressSize == I2C_ADDRSIZE.ADDR_2BYTE, IsLittleEndian_Address);
+        /// <summary>Sets the Pico W up for the chip that the loaded chip XML names, and its register address size.</summary>
+        public void SetupRaspberryPiPicoW()
+        {
+            if (raspberryPiPicoW == null) return;
+            raspberryPiPicoW.Device = RaspberryPiPicoW.DeviceFor(CommonModule.ICModel.CurrentIC.DeviceName ?? "");
+            raspberryPiPicoW.Setup(Addressing_16bit || AddressSize == I2C_ADDRSIZE.ADDR_2BYTE, IsLittleEndian_Address);
+        }
     }
 }
