@@ -94,15 +94,15 @@ namespace GenericGUI.Tests
             ICModel.CurrentIC.AckResetSet = true;
             ICModel.CurrentIC.IsStreaming = false;
 
-            ButtonsModel.buttonsModel.WaitForAckReset = false;
+            ICModel.CurrentIC.WaitForAckReset = false;
             ButtonsClass.ClickAckResetButton();
             Assert.Equal(0, starts);
             Assert.Equal(0x01, bridge.Memory[0xD0] & 0x01);
 
-            ButtonsModel.buttonsModel.WaitForAckReset = true;
+            ICModel.CurrentIC.WaitForAckReset = true;
             ButtonsClass.ClickAckResetButton();
             Assert.Equal(1, starts);
-            ICModel.CurrentIC.AckResetSet = false;
+            ICModel.CurrentIC.AckResetSet = ICModel.CurrentIC.WaitForAckReset = false;
         }
 
         [Fact]

@@ -109,7 +109,10 @@ namespace ButtonsModule
             }
         }
 
-        /// <summary>Whether streaming waits for the chip's reset to be acknowledged.</summary>
+        /// <summary>
+        /// The engineering window's copy of "Wait for ACK reset"; the Ack Reset press reads ICModel.CurrentIC.WaitForAckReset,
+        /// which the chip XML sets as well.
+        /// </summary>
         public bool WaitForAckReset
         {
             get { return _waitforackreset; }
@@ -197,7 +200,7 @@ namespace ButtonsModule
                 await Task.Delay(ATIDelay);
                 ReadButtonPress.ExecuteRead();
             }
-            else if (IsNamedBy(button, "AckResetButtonID") && WaitForAckReset && ICModel.CurrentIC.AckResetSet && !ICModel.CurrentIC.IsStreaming)
+            else if (IsNamedBy(button, "AckResetButtonID") && ICModel.CurrentIC.WaitForAckReset && ICModel.CurrentIC.AckResetSet && !ICModel.CurrentIC.IsStreaming)
             {
                 StartStreamingClass.StartStreaming();
                 ClearResetClass.ClearReset();

@@ -152,6 +152,9 @@ namespace CTManagerModule
         /// <summary>Opens the selected CT210 and puts it in slot 1; Start then sets it up (LoadCT).</summary>
         public async Task HandleCTDeviceAsync(HidDevice device)
         {
+            // The streams and ports this session opened (the tool in slot 1, or one that did not answer) are closed first:
+            // that ends their reader threads and frees the port to be opened again.
+            BackEnd.BackEnd.Instance.RemoveCurrentSessionDevs();
             if (device == null)
             {
                 MessageClass.PublishMessage("CT210 not found, plug it in again and select it", Brushes.Red);
@@ -190,6 +193,7 @@ namespace CTManagerModule
         /// <summary>Opens the selected DS200 (BackEnd.ConnectedSerialDevice) and puts it in slot 1; Start then sets it up (LoadDS200).</summary>
         public async Task HandleDS200DeviceAsync()
         {
+            BackEnd.BackEnd.Instance.RemoveCurrentSessionDevs();
             ComPort port = BackEnd.BackEnd.Instance.ConnectedSerialDevice;
             if (port == null)
             {
@@ -217,6 +221,7 @@ namespace CTManagerModule
             }
             DeviceWrapper DS = new DeviceWrapper { TypeOfTool = "DS200", ds200 = ds200 };
             DeviceDictionary.SetDevDict((int)devType.DevI2C, DS);
+            BackEnd.BackEnd.Instance.CTConnected = true;
             MessageClass.PublishMessage("Connected to DS200 on " + port.name + " (" + ds200.buildInfo.Gittag + ")", Brushes.Green);
             DS200BuildInfoButtonVisibility = Visibility.Visible;
             if (STFirmwareUpgrader.IsOutOfDate_DS200(ds200.buildInfo.Gittag))
@@ -230,6 +235,7 @@ namespace CTManagerModule
         /// <summary>Opens the keyboard's Raspberry Pi Pico W and puts it in slot 1 and in the keyboard model.</summary>
         public void HandleKeyboardDevice()
         {
+            BackEnd.BackEnd.Instance.RemoveCurrentSessionDevs();
             ComPort port = BackEnd.BackEnd.Instance.ConnectedSerialDevice;
             if (port == null)
             {
@@ -238,6 +244,7 @@ namespace CTManagerModule
             }
             DeviceWrapper RPi = new DeviceWrapper { TypeOfTool = "Raspberry Pi Pico W", raspberryPiPicoW = new RaspberryPiPicoW(port) };
             DeviceDictionary.SetDevDict((int)devType.DevI2C, RPi);
+            BackEnd.BackEnd.Instance.CTConnected = true;
             KeyboardModel.keyboardModel.RPi = RPi;
             MessageClass.PublishMessage("Connected to keyboard on " + port.name, Brushes.Green);
             StartButton = true;
@@ -280,6 +287,7 @@ namespace CTManagerModule
                 CT.PowerOff();
                 return false;
             }
+            I2CAddress = CT.I2C_ADDRESS;
             CTSetup = true;
             isConnectionMade = true;
             return true;
@@ -306,6 +314,7 @@ namespace CTManagerModule
             DS.SetupPeripheral(DS200_BusSpeed, DS200SPIMode, DS200SPIBitOrder, DS200SPIFreq, IsSPI);
             DS.SetInterrupt(INTERRUPT_TYPES.DEVICE_READY_INTERRUPT, DS200_InterruptState, DS200_ReadyIO);
             ApplyI2CSettings(DS);
+            DS.I2C_ADDRESS = DS200_I2CAddress;
             SetGPIO8Freq(DS);
             DS.PowerOn();
             if (!IsPORActive)
@@ -330,7 +339,7 @@ namespace CTManagerModule
             dev.PullUp = PullUp_Enabled ? I2C_PULLUP.PULLUP_ON : I2C_PULLUP.NO_PULLUP;
             dev.RDYUsage = NoRDY ? I2C_TYPE.NO_RDY : RDYActiveHigh ? I2C_TYPE.RDY_ACTIVE_HIGH : I2C_TYPE.RDY_ACTIVE_LOW;
             dev.RDYPin = RDYPin6 ? I2C_RDYPIN.RDY_PIN6 : RDYPin8 ? I2C_RDYPIN.RDY_PIN8 : I2C_RDYPIN.RDY_PIN10;
-            dev.I2CPolling = I2C_POLL.TX_PHASE;
+            dev.I2CPolling = I2CPollingEnabled ? I2C_POLL.TX_PHASE : I2C_POLL.NONE;
             dev.I2C_ADDRESS = I2CAddress;
             dev.Addressing_16bit = Addressing_16bit;
             dev.AddressSize = Addressing_16bit ? I2C_ADDRSIZE.ADDR_2BYTE : I2C_ADDRSIZE.ADDR_1BYTE;
@@ -339,13 +348,14 @@ namespace CTManagerModule
         }
 
         /// <summary>
-        /// Reads the chip's first register at I2CAddress, then at each of the PossibleAddresses; the first address that
-        /// answers becomes I2CAddress. False, with a message, when none answers.
+        /// Reads the chip's first register at the tool's I2C address (I2CAddress on a CT210, DS200_I2CAddress on a DS200),
+        /// then at each of the PossibleAddresses; the first address that answers stays the tool's. False, with a message,
+        /// when none answers.
         /// </summary>
         private bool FindIC(DeviceWrapper dev)
         {
-            List<byte> addresses = new List<byte> { I2CAddress };
-            addresses.AddRange(PossibleI2CAddresses.Where(a => a != I2CAddress));
+            List<byte> addresses = new List<byte> { dev.I2C_ADDRESS };
+            addresses.AddRange(PossibleI2CAddresses.Where(a => a != dev.I2C_ADDRESS));
             foreach (byte address in addresses)
             {
                 if (address != dev.I2C_ADDRESS)
@@ -360,7 +370,6 @@ namespace CTManagerModule
                 byte[] reply = dev.I2CRead(Addressing_16bit ? "0000" : "00", 1, true);
                 if (reply.Length > 4 && reply[1] != (byte)REPLY_STATUS.I2C_ERROR)
                 {
-                    I2CAddress = address;
                     MessageClass.PublishMessage($"{ICModel.CurrentIC.DeviceName} found at I2C address 0x{address:X2}", Brushes.Green);
                     return true;
                 }
@@ -412,7 +421,9 @@ namespace CTManagerModule
 
         /// <summary>
         /// Start (and StartStreamingClass): shows the start-up pop-ups, sets up and starts the tool's stream, starts the
-        /// modules and reads the chip's settings (HandleSettingsAtStartup).
+        /// modules and reads the chip's settings (HandleSettingsAtStartup). With "Wait for ACK reset" the stream waits
+        /// (ICModel.AckResetSet) until the chip's reset is acknowledged: the Ack Reset button (ButtonsModel) or the
+        /// IQS269A demo then call this again through StartStreamingClass, which starts the stream alone.
         /// </summary>
         public void StartStreamingReadSettings()
         {
@@ -422,12 +433,23 @@ namespace CTManagerModule
                 FailConnecting();
                 return;
             }
+            if (ICModel.CurrentIC.AckResetSet)
+            {
+                ICModel.CurrentIC.AckResetSet = false;
+                StartStreaming(dev);
+                StartButton = true;
+                return;
+            }
             ShowStartUpPopUps();
-            StartStreaming(dev);
+            ICModel.CurrentIC.AckResetSet = ICModel.CurrentIC.WaitForAckReset;
+            if (!ICModel.CurrentIC.AckResetSet)
+            {
+                StartStreaming(dev);
+            }
             StartListeningForDataInModules();
             LoaderIconVisibility = Visibility.Collapsed;
             StartIconVisibility = Visibility.Visible;
-            StartButton = true;
+            StartButton = !ICModel.CurrentIC.AckResetSet;
             AutoStreamCheckbox = false;
             HandleSettingsAtStartup();
         }

@@ -148,9 +148,8 @@ namespace CTManagerModule
                 BackEnd.BackEnd.Instance.ConnectedDevice = selectedHIDDevice;
                 ctManModel.PrevSelectedDevice = (string)selectedDevice;
             }
-            // The serial port is matched by its name appearing anywhere in the selected text, so
-            // the first port in comList whose name is a substring wins.
-            ComPort selectedSerial = BackEnd.SerialComms.comList.FirstOrDefault(dev => selectedDevice.Contains(dev.name));
+            // The serial port is matched by its whole name, the text after the colon ("DS200  :  COM10" is COM10, not COM1).
+            ComPort selectedSerial = BackEnd.SerialComms.comList.FirstOrDefault(dev => dev.name == ctManModel.GetSerialNumber(selectedDevice));
             if (selectedSerial != null)
             {
                 BackEnd.BackEnd.Instance.ConnectedSerialDevice = selectedSerial;
@@ -195,7 +194,8 @@ namespace CTManagerModule
                 return;
             }
 
-            // START
+            // START: a wait for the chip's reset left by an earlier run ends here.
+            ICModel.CurrentIC.AckResetSet = false;
             ctManModel.StartLoader();
 
             // Initialize device
@@ -230,7 +230,9 @@ namespace CTManagerModule
             }
             else
             {
+                // The tool stays open, so Start can be tried again.
                 ctManModel.HandleFailedConnection();
+                ctManModel.StartButton = true;
             }
         }
 

@@ -54,9 +54,11 @@ namespace BackEnd
             CT210_43SEC = 2,
         }
 
+        /// <summary>Whether the tool polls the chip (CTSettings@I2CPolling, the engineering "I2C polling" check box).</summary>
         public enum I2C_POLL
         {
             TX_PHASE = 0,
+            NONE = 1,
         }
 
         public enum I2C_FASTLEVELSHIFTERS

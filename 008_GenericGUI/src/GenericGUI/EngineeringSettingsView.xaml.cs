@@ -540,8 +540,8 @@ namespace GenericGUI
                 devWrap.I2C_ADDRESS = (byte)Convert.ToInt32(I2CAddressText.Text, 16);
                 CTManagerModule.CTManagerModel.ctManModel.I2CAddress = devWrap.I2C_ADDRESS;
                 // The stop timing, level shifter, port and 7-bit address size are fixed here. The
-                // polling argument is the adapter's I2CPolling property; the I2C polling checkbox
-                // is bound to the model's I2CPollingEnabled.
+                // polling follows the I2C polling checkbox (bound to the model's I2CPollingEnabled).
+                devWrap.I2CPolling = CTManagerModule.CTManagerModel.ctManModel.I2CPollingEnabled ? BackEnd.CT210_constants.I2C_POLL.TX_PHASE : BackEnd.CT210_constants.I2C_POLL.NONE;
                 devWrap.ConfigI2C(devWrap.RDYUsage, devWrap.PullUp, devWrap.I2C_ADDRESS, devWrap.RDYPin, BackEnd.CT210_constants.I2C_STOP.CT210_43SEC, devWrap.I2CPolling, BackEnd.CT210_constants.I2C_FASTLEVELSHIFTERS.FAST_LEVELSHIFTER_OFF , BackEnd.CT210_constants.I2C_PORTNUM.I2C_TOP, BackEnd.CT210_constants.I2C_ADDRSIZE.I2C_ADDR_7bit);
 
                 // UserControl_Loaded hides this tab when the XML has no CTSettings node. So, from
