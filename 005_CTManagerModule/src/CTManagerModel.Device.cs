@@ -372,14 +372,14 @@ namespace CTManagerModule
         }
 
         /// <summary>
-        /// For 700-series versioning, reads the device version and checks it against IC@DeviceVersion: a device newer than
+        /// Reads the device version. For 700-series versioning it is checked against IC@DeviceVersion: a device newer than
         /// the software is refused when IC@HideOnOutdatedGUI is "true" (HandleOutdatedGUISingleVersion).
         /// </summary>
         private bool CheckDeviceVersion()
         {
             if (!ICModel.CurrentIC.Is700VersioningEnabled)
             {
-                return true;
+                return ReadDeviceVersion();
             }
             if (!Read700VersionInfo())
             {
@@ -405,6 +405,31 @@ namespace CTManagerModule
             }
             return true;
         }
+
+        /// <summary>
+        /// The version of a chip without 700-series versioning: one number a byte, read from IC@VersionStartAddress (the
+        /// chip's first register without it), as IC@DeviceVersion and the tree's Version attributes give it ("product:version").
+        /// The EEPROM image's header holds its first four bytes.
+        /// </summary>
+        private bool ReadDeviceVersion()
+        {
+            DeviceWrapper dev = DeviceDictionary.GetDevDict((int)devType.DevI2C);
+            string start = ICNode?.Attributes["VersionStartAddress"]?.Value.Split('x')[1] ?? (Addressing_16bit ? "0000" : "00");
+            byte[] reply = dev.I2CRead(start, DEVICE_VERSION_LENGTH, true);
+            if (reply.Length < 4 + DEVICE_VERSION_LENGTH || reply[1] == (byte)REPLY_STATUS.I2C_ERROR)
+            {
+                MessageClass.PublishMessage("Could not read the device version", Brushes.Red);
+                return false;
+            }
+            CurrentDeviceVersion = reply.Skip(4).Take(DEVICE_VERSION_LENGTH).ToList();
+            ICModel.CurrentIC.DeviceVersionBytes = CurrentDeviceVersion.Take(4).ToArray();
+            ICModel.CurrentIC.CurrentDeviceVersion = CurrentDeviceVersion.Select(b => (int)b).ToList();
+            MessageClass.PublishMessage("Device Version: " + string.Join(":", CurrentDeviceVersion.Take(2)), Brushes.Green);
+            return true;
+        }
+
+        // As many version numbers as IC@DeviceVersion may hold (XMLValidator allows 20).
+        private const int DEVICE_VERSION_LENGTH = 20;
 
         #endregion
 
@@ -781,6 +806,7 @@ namespace CTManagerModule
             byte[] reply = ds200?.I2CRead_EEPROM(0, 1, false, true, "16bit", EEPROMI2CAddress_Byte);
             bool present = reply != null && reply.Length > 4 && reply[1] != (byte)REPLY_STATUS.I2C_ERROR;
             EEPROMStatusClass.PublishStatus(present ? "Detected" : "Not Detected", present ? Brushes.Green : Brushes.Red);
+            IsEEPROMPresentBool = present;
             return present;
         }
 

@@ -361,6 +361,14 @@ namespace CTManagerModule
             int thestate = 0;
             if(DeviceDictionary.GetDevDict(1)?.TypeOfTool.ToLower() == "ct210")
             {
+                // The bundled CT210A image is an empty placeholder, so there is nothing to flash: the upgrade stops here,
+                // before any DfuSe call.
+                if (RalveVik.STFirmwareUpgrader.CT210AImage.Length == 0)
+                {
+                    Xceed.Wpf.Toolkit.MessageBox.Show("The CT210A firmware image shipped with this software (v1.00.08) is an empty placeholder, " +
+                        "so the CT210A cannot be upgraded with it. Nothing was written to the CT210A.", "CT210A upgrade", MessageBoxButton.OK, MessageBoxImage.Information);
+                    return;
+                }
                 
                 // The unmanaged buffer is sized for one int to receive the operation status. A
                 // throw from the native call is taken to mean the upgrader dependency is missing.
@@ -446,6 +454,7 @@ namespace CTManagerModule
                         System.Diagnostics.Process.Start("https://www.obvevo.com/images/stories/software/Obvevo_DS200_Firmware_Upgrader_Tools_V1.0.4_Setup.exe");
                     }
                 }
+                JoinDS200Upgrade(STM32CLIPath);
             }
 
             // The CT was found
@@ -456,6 +465,47 @@ namespace CTManagerModule
             {
                 RalveVik.STFirmwareUpgrader.UpdateWindow.WindowState = WindowState.Normal;
             }
+        }
+
+        /// <summary>
+        /// Joins the upgrade window to Stm32cli for the connected DS200: the programmer that UpdateCTButton_Click found,
+        /// its lines and its result in the window, the boot loader command through the back end. The upgrade starts when
+        /// the user chooses the firmware image (.hex) with "Custom DFU".
+        /// </summary>
+        private void JoinDS200Upgrade(string cliPath)
+        {
+            RalveVik.ViewModel window = RalveVik.ViewModel.Instance;
+            Stm32cli cli = Stm32cli.stm32Cli;
+            cli.SetWriteLine(line => window.AddMessage(line, line.StartsWith("WARNING") ? Brushes.DarkOrange
+                : line.StartsWith("ERROR") || line.StartsWith("CATCH") ? Brushes.Red : Brushes.Black));
+            cli.SetExePath(cliPath);
+            cli.SetDs200BootloadCommand(() =>
+            {
+                DS200 ds200 = DeviceDictionary.GetDevDict(1)?.ds200;
+                ds200?.Bootload();
+                return ds200 != null;
+            });
+            cli.SetDs200BootloadRes(result =>
+            {
+                if (result == Stm32cli.ThreadResult.DISCONNECT)
+                {
+                    window.AddMessage("The DS200 restarts in its boot loader", Brushes.Green);
+                }
+                else if (result == Stm32cli.ThreadResult.ERROR)
+                {
+                    window.BusyVisibility = Visibility.Collapsed;
+                    window.AddMessage("Upgrade failed", Brushes.Red);
+                }
+            });
+            window.UpgradeWithImage = path =>
+            {
+                window.StatusVisibility = Visibility.Collapsed;
+                window.BusyVisibility = Visibility.Visible;
+                cli.SetHexPath(path);
+                cli.DoDfuProgram();
+            };
+            window.CustomDFUButtonVisibility = Visibility.Visible;
+            window.AddMessage("Choose the DS200 firmware image (.hex) with 'Custom DFU' to start the upgrade.", Brushes.Black);
         }
 
         private void Button_Click(object sender, RoutedEventArgs e)

@@ -1168,13 +1168,14 @@ namespace GenericGUI
         /// <summary>
         /// This runs on every keystroke. Text that fails to parse is ignored and the model keeps
         /// the last valid address; for example, typing "4" then "44" stores 0x04 and then 0x44. For
-        /// values above FF, only the low byte is kept.
+        /// values above FF, only the low byte is kept. It goes through the text property, which
+        /// does not write the box back, so the text being typed stays as typed.
         /// </summary>
         private void DS200I2CAddress_TextChanged(object sender, TextChangedEventArgs e)
         {
             try
             {
-                CTManagerModule.CTManagerModel.ctManModel.DS200_I2CAddress = (byte)Convert.ToInt32(DS200I2CAddress.Text, 16);
+                CTManagerModule.CTManagerModel.ctManModel.DS200_I2CAddress_Text = DS200I2CAddress.Text;
             }
             catch
             {

@@ -134,7 +134,7 @@ namespace GenericGUI
 
                 if (DeviceDictionary.GetDevDict(1) != null)
                 {
-                    if (DeviceDictionary.GetDevDict(1).TypeOfTool.ToLower().Contains("ct210a"))
+                    if (DeviceDictionary.GetDevDict(1).TypeOfTool.ToLower().Contains("ct210"))
                     {
                         if (STFirmwareUpgrader.IsOutOfDate())
                         {
@@ -539,21 +539,27 @@ namespace GenericGUI
                 //If true, the user needs to update
                 if (await FTPChecker.CheckForGenGUIUpdate())
                 {
-                    UpdateNotification.Visibility = Visibility.Visible;
-                    txtFileName.Text = FTPChecker.LatestFileName;
-                    txtCurrentVersion.Text =
-                        Assembly.GetExecutingAssembly().GetName().Version.Major.ToString()
-                        + "."
-                        + Assembly.GetExecutingAssembly().GetName().Version.Minor.ToString()
-                        + "."
-                        + Assembly.GetExecutingAssembly().GetName().Version.Build.ToString();
-                    txtLatestVersion.Text = FTPChecker
-                        .LatestFileName.Split(' ')
-                        .Last()
-                        .Split('-')[0]
-                        .Split('_')[0];
+                    FillUpdateNotification();
                 }
             }
+        }
+
+        // Shows the update panel with the installer's name and the current and latest versions.
+        private void FillUpdateNotification()
+        {
+            UpdateNotification.Visibility = Visibility.Visible;
+            txtFileName.Text = FTPChecker.LatestFileName;
+            txtCurrentVersion.Text =
+                Assembly.GetExecutingAssembly().GetName().Version.Major.ToString()
+                + "."
+                + Assembly.GetExecutingAssembly().GetName().Version.Minor.ToString()
+                + "."
+                + Assembly.GetExecutingAssembly().GetName().Version.Build.ToString();
+            txtLatestVersion.Text = FTPChecker
+                .LatestFileName.Split(' ')
+                .Last()
+                .Split('-')[0]
+                .Split('_')[0];
         }
 
         //Generic Software Startup page
@@ -2277,7 +2283,7 @@ namespace GenericGUI
                 //If true, the user needs to update
                 if (await FTPChecker.CheckForGenGUIUpdate())
                 {
-                    UpdateNotification.Visibility = Visibility.Visible;
+                    FillUpdateNotification();
                 }
                 else
                 {

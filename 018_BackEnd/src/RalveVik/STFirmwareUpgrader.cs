@@ -45,6 +45,15 @@ namespace RalveVik
         }
 
         /// <summary>
+        /// The bundled CT210A firmware image (Resources.CT210A_v1_00_08). The shipped file is an empty placeholder, so
+        /// this is empty and the CT210A upgrade stops before it reaches DfuSe.
+        /// </summary>
+        public static byte[] CT210AImage
+        {
+            get { return Resources.CT210A_v1_00_08 ?? new byte[0]; }
+        }
+
+        /// <summary>
         /// The connected CT210A's firmware version reply, as the code that connects the tool reads
         /// it; bytes [6], [7] and [8] are major, minor and patch. Null while no version is known.
         /// </summary>

@@ -65,7 +65,10 @@ namespace RalveVik
         }
         private Visibility _statusvisibility = Visibility.Collapsed;
 
-        /// <summary>Shown only in engineering mode (the shell sets it when the mode toggles).</summary>
+        /// <summary>
+        /// Shown in engineering mode (the shell sets it when the mode toggles), and while a DS200 is upgraded, as its
+        /// image always comes from a file.
+        /// </summary>
         public Visibility CustomDFUButtonVisibility
         {
             get { return _customdfubuttonvisibility; }
@@ -76,6 +79,12 @@ namespace RalveVik
             }
         }
         private Visibility _customdfubuttonvisibility = Visibility.Collapsed;
+
+        /// <summary>
+        /// Runs the upgrade with the image file that the user chose through "Custom DFU"; the code that opens the
+        /// window for a tool sets it (for the DS200, BackEnd.Stm32cli programs the .hex file).
+        /// </summary>
+        public Action<string> UpgradeWithImage { get; set; }
 
         /// <summary>
         /// Adds a line to the message list. May be called from any thread; a brush that is not
