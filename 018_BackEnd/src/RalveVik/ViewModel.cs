@@ -9,7 +9,7 @@ namespace RalveVik
 {
     /// <summary>
     /// The upgrade window's model: the list of progress messages, the busy indicator, the done
-    /// status and the engineering-mode "Custom DFU" button. The upgrade writes to it from a worker
+    /// status and the "Custom DFU" button. The upgrade writes to it from a worker
     /// thread, so changes to the message list are passed to the UI thread.
     /// </summary>
     public class ViewModel : INotifyPropertyChanged
