@@ -1,5 +1,5 @@
 // Stand-in for FontAwesome.WPF, which NuGet does not serve here. Only the members that the program
-// uses, written from its callers: the two icons it names, drawn as plain shapes.
+// uses, written from its callers: the icon it names, drawn as a plain shape.
 using System;
 using System.Windows;
 using System.Windows.Controls;
@@ -8,19 +8,16 @@ using System.Windows.Media;
 using System.Windows.Media.Animation;
 
 [assembly: XmlnsDefinition("http://schemas.fontawesome.io/icons/", "FontAwesome.WPF")]
-[assembly: XmlnsDefinition("http://schema.fontawesome.io/icons/", "FontAwesome.WPF")]
 
 namespace FontAwesome.WPF
 {
     public enum FontAwesomeIcon
     {
-        Spinner,
-        Refresh
+        Spinner
     }
 
     /// <summary>
-    /// Draws its icon as an open ring (Spinner) or a ring with a wider gap (Refresh) and turns it
-    /// round once a second while Spin is true.
+    /// Draws its icon as an open ring (Spinner) and turns it round once a second while Spin is true.
     /// </summary>
     public class ImageAwesome : Control
     {
@@ -63,7 +60,7 @@ namespace FontAwesome.WPF
             if (size <= 0)
                 return;
             double radius = size * 0.4;
-            double gap = Icon == FontAwesomeIcon.Spinner ? 45 : 90;
+            double gap = 45;
             var center = new Point(ActualWidth / 2, ActualHeight / 2);
             Point At(double degrees) => new Point(center.X + radius * Math.Cos(degrees * Math.PI / 180), center.Y + radius * Math.Sin(degrees * Math.PI / 180));
             var figure = new PathFigure { StartPoint = At(gap) };

@@ -88,7 +88,6 @@ namespace Prism.Ioc
     public interface IContainerProvider
     {
         object Resolve(Type type);
-        object Resolve(Type type, string name);
     }
 
     public interface IContainerRegistry
@@ -101,7 +100,7 @@ namespace Prism.Ioc
         public static T Resolve<T>(this IContainerProvider provider) => (T)provider.Resolve(typeof(T));
 
         /// <summary>
-        /// Registers T under a name, so that Resolve(typeof(T), name) builds it.
+        /// Registers T under a name.
         /// </summary>
         public static IContainerRegistry Register<T>(this IContainerRegistry registry, string name) => registry.Register(typeof(T), typeof(T), name);
     }
@@ -114,8 +113,6 @@ namespace Prism.Ioc
         public IUnityContainer Instance { get; } = new UnityContainer();
 
         public object Resolve(Type type) => Instance.Resolve(type);
-
-        public object Resolve(Type type, string name) => Instance.Resolve(type, name);
 
         public IContainerRegistry Register(Type from, Type to, string name)
         {
@@ -186,9 +183,9 @@ namespace Prism.Regions
 
     /// <summary>
     /// Views are registered by region name in one registry for the whole process, whichever region
-    /// manager they were registered through. A ContentControl that gets a RegionName shows the first
-    /// view registered under that name, made through the container; a view registered later fills a
-    /// region that is still empty.
+    /// manager they were registered through. A ContentControl that gets a RegionName shows, once it is
+    /// loaded, the first view registered under that name, made through the container; a view
+    /// registered later fills a loaded region that is still empty.
     /// </summary>
     public class RegionManager : IRegionManager
     {
@@ -220,12 +217,13 @@ namespace Prism.Regions
             if (!regions.TryGetValue(regionName, out List<ContentControl> hosts))
                 regions[regionName] = hosts = new List<ContentControl>();
             hosts.Add(host);
+            host.Loaded += (sender, args) => Fill(host, regionName);
             Fill(host, regionName);
         }
 
         private static void Fill(ContentControl host, string regionName)
         {
-            if (host.Content == null && views.TryGetValue(regionName, out List<Type> list))
+            if (host.IsLoaded && host.Content == null && views.TryGetValue(regionName, out List<Type> list))
                 host.Content = CreateView(list[0]);
         }
     }

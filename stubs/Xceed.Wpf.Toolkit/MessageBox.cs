@@ -9,11 +9,6 @@ namespace Xceed.Wpf.Toolkit
     /// </summary>
     public static class MessageBox
     {
-        public static MessageBoxResult Show(string messageText)
-        {
-            return System.Windows.MessageBox.Show(messageText);
-        }
-
         public static MessageBoxResult Show(string messageText, string caption, MessageBoxButton button)
         {
             return System.Windows.MessageBox.Show(messageText, caption, button);

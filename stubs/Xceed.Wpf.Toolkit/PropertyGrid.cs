@@ -6,23 +6,16 @@ using System.Windows.Controls;
 namespace Xceed.Wpf.Toolkit.PropertyGrid
 {
     /// <summary>
-    /// Holds the object being inspected and the property item chosen in it. It has no look of its
-    /// own: the program's style supplies the template, which shows SelectedPropertyItem's
-    /// DisplayName, Value and Description.
+    /// Only the shell's unused style names it (its SelectedObject and SelectedPropertyItem); no
+    /// view shows one.
     /// </summary>
     public class PropertyGrid : Control
     {
         public static readonly DependencyProperty SelectedObjectProperty = DependencyProperty.Register(
-            nameof(SelectedObject), typeof(object), typeof(PropertyGrid),
-            new FrameworkPropertyMetadata(null, OnSelectedObjectChanged));
+            nameof(SelectedObject), typeof(object), typeof(PropertyGrid));
 
         public static readonly DependencyProperty SelectedPropertyItemProperty = DependencyProperty.Register(
-            nameof(SelectedPropertyItem), typeof(object), typeof(PropertyGrid), new FrameworkPropertyMetadata(null));
-
-        static PropertyGrid()
-        {
-            DefaultStyleKeyProperty.OverrideMetadata(typeof(PropertyGrid), new FrameworkPropertyMetadata(typeof(PropertyGrid)));
-        }
+            nameof(SelectedPropertyItem), typeof(object), typeof(PropertyGrid));
 
         public object SelectedObject
         {
@@ -34,12 +27,6 @@ namespace Xceed.Wpf.Toolkit.PropertyGrid
         {
             get { return GetValue(SelectedPropertyItemProperty); }
             set { SetValue(SelectedPropertyItemProperty, value); }
-        }
-
-        // An item chosen in the old object does not belong to the new one.
-        private static void OnSelectedObjectChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
-        {
-            d.SetCurrentValue(SelectedPropertyItemProperty, null);
         }
     }
 }

@@ -4,6 +4,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Text;
 using NCalc;
 using NCalc.Handlers;
 
@@ -106,8 +107,18 @@ namespace org.mariuszgromada.math.mxparser
         }
 
         /// <summary>
-        /// mXparser's power "^" is NCalc's "**" (NCalc's "^" is XOR); mXparser's modulo "#" is
-        /// NCalc's "%". Everything else is written the same in both.
+        /// mXparser's operators that NCalc writes otherwise, longest first: bitwise "@<<", "@>>",
+        /// "@&", "@|"; logical "&&", "||", not-equal "~=", not "~", and "&", "|" (logical in
+        /// mXparser, bitwise in NCalc); power "^" (NCalc's "^" is XOR) and modulo "#".
+        /// </summary>
+        private static readonly string[,] Operators =
+        {
+            { "@<<", "<<" }, { "@>>", ">>" }, { "@&", "&" }, { "@|", "|" }, { "&&", "&&" }, { "||", "||" },
+            { "~=", "!=" }, { "~", "!" }, { "&", "&&" }, { "|", "||" }, { "^", "**" }, { "#", "%" },
+        };
+
+        /// <summary>
+        /// Rewrites the Operators in NCalc's form; all other text goes to NCalc as written.
         /// </summary>
         private static string Translate(string mxparserText)
         {
@@ -115,7 +126,19 @@ namespace org.mariuszgromada.math.mxparser
             {
                 return null;
             }
-            return mxparserText.Replace("^", "**").Replace("#", "%");
+            var ncalcText = new StringBuilder();
+            for (int i = 0; i < mxparserText.Length;)
+            {
+                int found = 0;
+                while (found < Operators.GetLength(0) && string.CompareOrdinal(mxparserText, i, Operators[found, 0], 0, Operators[found, 0].Length) != 0)
+                {
+                    found++;
+                }
+                bool isOperator = found < Operators.GetLength(0);
+                ncalcText.Append(isOperator ? Operators[found, 1] : mxparserText[i].ToString());
+                i += isOperator ? Operators[found, 0].Length : 1;
+            }
+            return ncalcText.ToString();
         }
 
         /// <summary>

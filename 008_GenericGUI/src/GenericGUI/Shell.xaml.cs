@@ -417,17 +417,9 @@ namespace GenericGUI
                         + "Generic Software"
                         + "\\";
 
-                    if (!ICModel.CurrentIC.FileName.Contains("_GUIS"))
-                    {
-                        doc.Load(ICModel.CurrentIC.FileName);
-                        ICModel.CurrentIC.ICDocument = doc;
-                        StartGUI();
-                        ResetLayoutMenuItem.Visibility = Visibility.Visible;
-                    }
-                    else
-                    {
-                        StartGUIwithSelection();
-                    }
+                    // A new process opens the file, as Reload XML does: a second start in this one
+                    // would build a second layout over views that are still subscribed.
+                    ReloadXMLMenuOption_Click(sender, e);
                 }
             }
         }
@@ -1763,6 +1755,7 @@ namespace GenericGUI
             if (TreeSettingsModel.treeModel.IsGenericSoftware)
             {
                 ReloadXMLMenuOption.Visibility = Visibility.Visible;
+                ValidationLogMenuItem.Visibility = Visibility.Visible;
                 ShowUpdateAvailableOption.Visibility = Visibility.Visible;
 
                 // Get the path to the './LocalApplicationFolder/Obvevo/Generic Software/' folder
