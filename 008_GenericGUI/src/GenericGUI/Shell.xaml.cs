@@ -366,59 +366,10 @@ namespace GenericGUI
                         .Equals(".xml", StringComparison.OrdinalIgnoreCase)
                 )
                 {
-                    var list = files[0].Split(new char[] { '\\' });
-
-                    ICModel.CurrentIC.FileName = files[0];
-
-                    var lastWord = list[list.Count() - 1];
-
-                    string suffix1 = "_GUI.xml";
-                    string suffix2 = "_GUIS.xml";
-                    string suffix3 = ".xml";
-
-                    if (lastWord.EndsWith(suffix1))
-                    {
-                        ICModel.CurrentIC.DeviceName = lastWord.Substring(
-                            0,
-                            lastWord.Length - suffix1.Length
-                        );
-                    }
-                    else if (lastWord.EndsWith(suffix2))
-                    {
-                        ICModel.CurrentIC.DeviceName = lastWord.Substring(
-                            0,
-                            lastWord.Length - suffix2.Length
-                        );
-                    }
-                    else if (lastWord.EndsWith(suffix3))
-                    {
-                        ICModel.CurrentIC.DeviceName = lastWord.Substring(
-                            0,
-                            lastWord.Length - suffix3.Length
-                        );
-                    }
-                    else
-                    {
-                        ICModel.CurrentIC.DeviceName = lastWord;
-                    }
-
-                    ProductName.Text = ICModel.CurrentIC.DeviceName;
-
-                    XmlDocument doc = new XmlDocument();
-                    doc.Load(files[0]);
-                    ICModel.CurrentIC.ICDocument = doc;
-                    char[] delimiter = lastWord.ToCharArray();
-                    ICModel.CurrentIC.XMLDataPath = files[0].TrimEnd(delimiter);
-                    ICModel.CurrentIC.AppDataPath =
-                        Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData)
-                        + "\\"
-                        + "Obvevo"
-                        + "\\"
-                        + "Generic Software"
-                        + "\\";
-
                     // A new process opens the file, as Reload XML does: a second start in this one
-                    // would build a second layout over views that are still subscribed.
+                    // would build a second layout over views that are still subscribed. Only the
+                    // file name changes here, so closing saves this chip's session under its own name.
+                    ICModel.CurrentIC.FileName = files[0];
                     ReloadXMLMenuOption_Click(sender, e);
                 }
             }
