@@ -102,6 +102,30 @@ namespace GenericGUI.Tests
         }
 
         [Fact]
+        public void DiscreteOptionsWithoutValuesAreOneBitEach()
+        {
+            // The tree builder's radio of discrete values: one option per bit of BitsIndex ("2-4", or a bit list).
+            var range = new PropertyModel { Name = "CH", TypeOfControl = "TreeRadioDiscrete", StartIndex = 2, EndIndex = 4 };
+            var listed = new PropertyModel { Name = "RX", TypeOfControl = "TreeRadioDiscrete", Indices = new List<int> { 0, 6 } };
+            for (int i = 0; i < 3; i++) range.TreeRadioOptions.Add(false);
+            for (int i = 0; i < 2; i++) listed.TreeRadioOptions.Add(false);
+            var register = new ByteModel { Properties = { range, listed }, HexValue = 0x50 }; // bits 4 and 6
+
+            register.CalculatePropertiesFromHexValue();
+            Assert.Equal(2, range.TreeRadioOptions.IndexOf(true));
+            Assert.Equal(1, listed.TreeRadioOptions.IndexOf(true));
+
+            range.SelectOptionForTest(0);
+            listed.SelectOptionForTest(0);
+            register.CalculateHexValueFromProperties();
+            Assert.Equal(0x05, register.HexValue); // bits 2 and 0 alone
+
+            register.HexValue = 0x18; // two bits of the range: no single option
+            register.CalculatePropertiesFromHexValue();
+            Assert.DoesNotContain(true, range.TreeRadioOptions);
+        }
+
+        [Fact]
         public void ComboOfDiscreteValuesAcrossTwoBytesWritesTheSelectedValue()
         {
             var combo = new PropertyModel { Name = "PERIOD", TypeOfControl = "MultiByteProperty_0_ComboBox_Discrete", StartIndex = 0, EndIndex = 7, MultiByteStartIndex = 0, MultiByteEndIndex = 7, RadioDiscreteValues = new List<int> { 0x010, 0x120, 0x3FF }, OtherAddress = "0x20_1" };

@@ -57,9 +57,8 @@ namespace ButtonsModule
             NewButton.Attributes.Append(Action);
 
             buttons.AppendChild(NewButton);
-            // Writes the whole document to lib/<DeviceName>_GUI.xml relative to the working
-            // directory.
-            ICModel.CurrentIC.ICDocument.Save("lib/" + ICModel.CurrentIC.DeviceName + "_GUI.xml");
+            // Writes the whole document to <XMLDataPath><DeviceName>_GUI.xml.
+            ICModel.CurrentIC.ICDocument.Save(ICModel.CurrentIC.XMLDataPath + ICModel.CurrentIC.DeviceName + "_GUI.xml");
             UpdateButtonsListBox();
 
         }
@@ -91,7 +90,7 @@ namespace ButtonsModule
                 currentbutton.Attributes["Action"].Value = "ClearBit";
             }
             currentbutton.Attributes["Address"].Value = ButtonAddressText.Text + "_" + ButtonOffsetText.Text;
-            ICModel.CurrentIC.ICDocument.Save("lib/" + ICModel.CurrentIC.DeviceName + "_GUI.xml");
+            ICModel.CurrentIC.ICDocument.Save(ICModel.CurrentIC.XMLDataPath + ICModel.CurrentIC.DeviceName + "_GUI.xml");
             }
             else
             {

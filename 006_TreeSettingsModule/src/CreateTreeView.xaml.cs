@@ -42,9 +42,9 @@ namespace TreeSettingsModule
             memBlockElement.Attributes.Append(nameAtt);
             memBlockElement.Attributes.Append(amountAtt);
             treeNode.AppendChild(memBlockElement);
-            // Every edit writes the whole document to lib/<DeviceName>_GUI.xml, relative to the
-            // working directory, so the file always mirrors the in-memory tree after each change.
-            ICModel.CurrentIC.ICDocument.Save("lib/" + ICModel.CurrentIC.DeviceName + "_GUI.xml");
+            // Every edit writes the whole document to <XMLDataPath><DeviceName>_GUI.xml, so the file
+            // always mirrors the in-memory tree after each change.
+            ICModel.CurrentIC.ICDocument.Save(ICModel.CurrentIC.XMLDataPath + ICModel.CurrentIC.DeviceName + "_GUI.xml");
 
             //Update list
             UpdateMemBlockList();
@@ -82,7 +82,7 @@ namespace TreeSettingsModule
 
                     memBlockNode.Attributes["AmountOfBytes"].Value = this.MemBlockAmountOfBytesText.Text;
                     memBlockNode.Attributes["Name"].Value = this.MemBlockNameText.Text;
-                    ICModel.CurrentIC.ICDocument.Save("lib/" + ICModel.CurrentIC.DeviceName + "_GUI.xml");
+                    ICModel.CurrentIC.ICDocument.Save(ICModel.CurrentIC.XMLDataPath + ICModel.CurrentIC.DeviceName + "_GUI.xml");
 
                     //Form update not needed
                 }
@@ -116,7 +116,7 @@ namespace TreeSettingsModule
             byteElement.Attributes.Append(addressAtt);
             byteElement.Attributes.Append(nameAtt);
             memBlockNode.AppendChild(byteElement);
-            ICModel.CurrentIC.ICDocument.Save("lib/" + ICModel.CurrentIC.DeviceName + "_GUI.xml");
+            ICModel.CurrentIC.ICDocument.Save(ICModel.CurrentIC.XMLDataPath + ICModel.CurrentIC.DeviceName + "_GUI.xml");
 
             //Update list
             UpdateByteList(this.MemBlockIDText.Text);
@@ -142,7 +142,7 @@ namespace TreeSettingsModule
                 byteNode.Attributes["Address"].Value = this.MemBlockStartAdrText.Text;
                 byteNode.Attributes["Address"].Value = byteNode.Attributes["Address"].Value + "_" + this.ByteOffsetText.Text;
                 byteNode.Attributes["Name"].Value = this.ByteNameText.Text;
-                ICModel.CurrentIC.ICDocument.Save("lib/" + ICModel.CurrentIC.DeviceName + "_GUI.xml");
+                ICModel.CurrentIC.ICDocument.Save(ICModel.CurrentIC.XMLDataPath + ICModel.CurrentIC.DeviceName + "_GUI.xml");
 
                 //Update list
                 UpdateByteList(this.MemBlockIDText.Text);
@@ -259,7 +259,7 @@ namespace TreeSettingsModule
                     break;
             }
             byteNode.AppendChild(propertyElement);
-            ICModel.CurrentIC.ICDocument.Save("lib/" + ICModel.CurrentIC.DeviceName + "_GUI.xml");
+            ICModel.CurrentIC.ICDocument.Save(ICModel.CurrentIC.XMLDataPath + ICModel.CurrentIC.DeviceName + "_GUI.xml");
 
             //Update list
             UpdatePropertyList(this.MemBlockIDText.Text, this.ByteIDText.Text);
@@ -345,7 +345,7 @@ namespace TreeSettingsModule
                         break;
                 }
 
-                ICModel.CurrentIC.ICDocument.Save("lib/" + ICModel.CurrentIC.DeviceName + "_GUI.xml");
+                ICModel.CurrentIC.ICDocument.Save(ICModel.CurrentIC.XMLDataPath + ICModel.CurrentIC.DeviceName + "_GUI.xml");
 
                 //Update list
                 UpdatePropertyList(this.MemBlockIDText.Text, this.ByteIDText.Text);
@@ -600,7 +600,7 @@ namespace TreeSettingsModule
                 this.ByteIDText.Text);
             // Removing a byte drops its properties with it, since they are child elements.
             memBlockNode.RemoveChild(byteNode);
-            ICModel.CurrentIC.ICDocument.Save("lib/" + ICModel.CurrentIC.DeviceName + "_GUI.xml");
+            ICModel.CurrentIC.ICDocument.Save(ICModel.CurrentIC.XMLDataPath + ICModel.CurrentIC.DeviceName + "_GUI.xml");
 
             //Update list
             UpdateByteList(this.MemBlockIDText.Text);
@@ -613,7 +613,7 @@ namespace TreeSettingsModule
             XmlNode memBlockNode = ICModel.CurrentIC.ICDocument.SelectSingleNode("/IC/Modules/Tree/" + this.MemBlockIDText.Text);
             // Deletes the block with all its bytes and properties, then saves.
             treeNode.RemoveChild(memBlockNode);
-            ICModel.CurrentIC.ICDocument.Save("lib/" + ICModel.CurrentIC.DeviceName + "_GUI.xml");
+            ICModel.CurrentIC.ICDocument.Save(ICModel.CurrentIC.XMLDataPath + ICModel.CurrentIC.DeviceName + "_GUI.xml");
 
             //Update lists
             UpdateMemBlockList();
@@ -662,7 +662,7 @@ namespace TreeSettingsModule
                 // The byte dictionary is cleared before regeneration, so no entries from the old
                 // tree survive into the new one.
                 ByteDictionary.byteDict.Clear();
-                ICModel.CurrentIC.ICDocument.Save("lib/" + ICModel.CurrentIC.DeviceName + "_GUI.xml");
+                ICModel.CurrentIC.ICDocument.Save(ICModel.CurrentIC.XMLDataPath + ICModel.CurrentIC.DeviceName + "_GUI.xml");
 
                 //Update
                 UpdateMemBlockList();

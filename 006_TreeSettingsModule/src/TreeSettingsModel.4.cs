@@ -167,7 +167,7 @@ namespace TreeSettingsModule
 
 
           }
-        case "RadioDiscreteValuesDependant":
+        case "TreeRadioDiscreteDependant":
           {
 
             if (propModel.UIControlUsed_Tree.GetType() == typeof(TreeComboBox))

@@ -274,7 +274,7 @@ namespace TreeSettingsModule
 
                 case "advanced":
                     {//Control is only visible when the program is in advance mode.
-                        CommonFunctions.BindData(treeModel, control, "IsAdvanced", UIElement.VisibilityProperty);
+                        CommonFunctions.BindData(treeModel, control, "IsAdvanced", UIElement.VisibilityProperty, new BooleanToVisibilityConverter());
                         break;
                     }
                 case "engineering":

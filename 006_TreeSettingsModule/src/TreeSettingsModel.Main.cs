@@ -274,9 +274,9 @@ namespace TreeSettingsModule
 
         /// <summary>Per input-grid setting: its cells' controls by "row-col".</summary>
         public Dictionary<string, Dictionary<string, UIElement>> TrackpadInputGridDictionary { get; set; } = new Dictionary<string, Dictionary<string, UIElement>>();
-        public List<string> TrackpadInputGridFinalValues { get; set; } = new List<string>();
-        public List<int> TrackpadInputGridSelectedValues { get; set; } = new List<int>();
-        public List<string> TrackpadInputGridSelectedValuesText { get; set; } = new List<string>();
+        public System.Collections.ObjectModel.ObservableCollection<string> TrackpadInputGridFinalValues { get; set; } = new System.Collections.ObjectModel.ObservableCollection<string>();
+        public System.Collections.ObjectModel.ObservableCollection<int> TrackpadInputGridSelectedValues { get; set; } = new System.Collections.ObjectModel.ObservableCollection<int>();
+        public System.Collections.ObjectModel.ObservableCollection<string> TrackpadInputGridSelectedValuesText { get; set; } = new System.Collections.ObjectModel.ObservableCollection<string>();
 
         #endregion
     }

@@ -198,7 +198,7 @@ namespace TreeSettingsModule
 
             dt.Start();
 
-            if (DoWriteHFile)
+            if (DoWriteHFile && BackEnd.DeviceDictionary.GetDevDict(1) != null)
             {
                 await treeModel.Write(false);
 
@@ -454,6 +454,10 @@ namespace TreeSettingsModule
         /// </summary>
         public void CheckStandaloneBit()
         {
+            if (!treeModel.IsStandAloneModeDefined)
+            {
+                return;
+            }
             PropertyClass property = GetPropertyModelByNode(treeModel.StandAloneNode);
 
             BackEnd.DeviceWrapper tool = BackEnd.DeviceDictionary.GetDevDict(1);
@@ -652,6 +656,7 @@ namespace TreeSettingsModule
         {
             int barcounter = 0;
             int seriescounter = 0;
+            BarEnableBitProperties.Clear();
             // For Each bar module
             foreach (var barModel in BarModule.BarModule1.barModels)
             {
@@ -706,7 +711,7 @@ namespace TreeSettingsModule
         }
         public void CheckBarEnableBits()
         {
-            // Setup runs only once, because each call appends another list per bar model.
+            // Setup runs once per built tree (SetupTree sets the flag again).
             if (FirstBarEnableBitsCheck)
             {
                 SetupBarEnableBitProperties();
@@ -769,6 +774,24 @@ namespace TreeSettingsModule
                 barcounter++;
                 seriescounter = 0;
                 enablebitscounter = 0;
+            }
+
+            // The hall flags view reads relative mode and swapped directions every frame; these
+            // tree nodes must exist whenever a HallFlags module is present.
+            if (ICModel.CurrentIC.ICDocument.DocumentElement.SelectSingleNode("/IC/Modules/HallFlags") != null)
+            {
+                HallFlagsModule.HallFlagsModel.hallFlagsModel.IsRelativeModeOn = FindProperty("HallSwitchUISettings/HALL_SWITCH_UI_SETTINGS/RelativeEnable").TreeCheck;
+                HallFlagsModule.HallFlagsModel.hallFlagsModel.IsSwapDirOn = FindProperty("HallSwitchUISettings/HALL_SWITCH_UI_SETTINGS/SwapDirections").TreeCheck;
+            }
+
+            // On IQS630 the RX select of channels 0 to 2 is disabled while option 2 of the
+            // channel's sensor mode is selected.
+            if (ICModel.CurrentIC.DeviceName.Contains("630"))
+            {
+                for (int ch = 0; ch < 3; ch++)
+                {
+                    FindProperty($"PXSSensorSettings0/PXSSettings0_CH{ch}/RXSelectCH{ch}_0").IsEnabled = !FindProperty($"PXSSensorSettings0/PXSSettings0_CH{ch}/SensorModeCH{ch}").TreeRadioOptions[2];
+                }
             }
         }
         public void CheckGridEnableBits()

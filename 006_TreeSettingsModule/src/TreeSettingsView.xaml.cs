@@ -646,6 +646,7 @@ namespace TreeSettingsModule
         public void SetupTree()
         {
             TreeSettingsModel.treeModel.TreeNode = ICModel.CurrentIC.ICDocument.DocumentElement.SelectSingleNode("/IC/Modules/Tree");
+            TreeSettingsModel.treeModel.FirstBarEnableBitsCheck = true;
             // When the attribute is missing, 2 bytes per address is used for the model, but an
             // error is still logged and tree addresses are not shown.
             TreeSettingsModel.treeModel.amountofbytesperaddress = int.Parse(TreeSettingsModel.treeModel.TreeNode.Attributes["AmountOfBytesPerAddress"]?.Value ?? "2");

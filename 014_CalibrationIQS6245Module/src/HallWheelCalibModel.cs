@@ -466,9 +466,8 @@ namespace CalibrationIQS624_5Module
             rootElement.Attributes["RightCurrent"].Value = "2.6";
             rootElement.Attributes["BaseCounts"].Value = "200";
             rootElement.Attributes["MaxCounts"].Value = "1500";
-            // This saves under "lib/" rather than XMLDataPath, then reloads so the defaults are
-            // also written to the device.
-            ICModel.CurrentIC.ICDocument.Save("lib/" + ICModel.CurrentIC.DeviceName + "_GUI.xml");
+            // This saves, then reloads so the defaults are also written to the device.
+            ICModel.CurrentIC.ICDocument.Save(ICModel.CurrentIC.XMLDataPath + ICModel.CurrentIC.DeviceName + "_GUI.xml");
             LoadCalibrationData();
         }
         #endregion

@@ -63,7 +63,7 @@ namespace CommonModule
                         break;
 
                     case "TreeRadioDiscrete":
-                        property.SelectOption(property.RadioDiscreteValues?.IndexOf(GetField(property)) ?? -1);
+                        property.SelectOption(property.RadioDiscreteValues?.IndexOf(GetField(property)) ?? OptionOfBit(GetField(property)));
                         break;
 
                     case "TreeRadioDiscreteDependant":
@@ -123,6 +123,10 @@ namespace CommonModule
                         if (discrete >= 0 && property.RadioDiscreteValues != null && discrete < property.RadioDiscreteValues.Count)
                         {
                             hex = SetField(hex, property, property.RadioDiscreteValues[discrete]);
+                        }
+                        else if (discrete >= 0 && property.RadioDiscreteValues == null)
+                        {
+                            hex = SetField(hex, property, 1 << discrete);
                         }
                         break;
 
@@ -219,6 +223,19 @@ namespace CommonModule
         {
             ByteModel other = part.OtherAddress != null ? FindByte?.Invoke(part.OtherAddress) : null;
             return other?.Properties.FirstOrDefault(p => p.Name == part.Name && (p.TypeOfControl?.StartsWith("MultiByteProperty_0") ?? false));
+        }
+
+        /// <summary>Without RadioDiscreteValues option i is bit i of the field alone: the set bit, or -1.</summary>
+        private static int OptionOfBit(int field)
+        {
+            for (int i = 0; i < 8; i++)
+            {
+                if (field == 1 << i)
+                {
+                    return i;
+                }
+            }
+            return -1;
         }
 
         private static int IndexOfDependantValue(PropertyModel property, int value)

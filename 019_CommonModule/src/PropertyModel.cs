@@ -17,7 +17,8 @@ namespace CommonModule
     /// "TreeCheck" uses Index and TreeCheck; "TreeRadio" uses StartIndex..EndIndex (or the bit
     /// list Indices) and TreeRadioOptions, one entry per field value; "TreeRadioDiscrete" and
     /// "TreeRadioDiscreteDependant" select the option whose RadioDiscreteValues(Dependant) entry
-    /// equals the field; "TreeSlider" and "TreeHexIntInput" hold the field in TreeSlider;
+    /// equals the field (a "TreeRadioDiscrete" without RadioDiscreteValues has one option per bit
+    /// of the field: option i is bit i set alone); "TreeSlider" and "TreeHexIntInput" hold the field in TreeSlider;
     /// "MultiByteProperty_0" (and its _HexIntInput and _ComboBox_Discrete forms) hold the whole
     /// value of a setting that spans bytes, this byte's bits StartIndex..EndIndex being its bits
     /// MultiByteStartIndex..MultiByteEndIndex; "MultiByteProperty_1" is the part in another

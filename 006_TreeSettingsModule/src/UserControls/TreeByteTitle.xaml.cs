@@ -19,10 +19,10 @@ namespace TreeSettingsModule.UserControls
         }
 
         /// <summary>
-        /// Defaults to false. It is a dependency property so it can be a binding target, unlike
-        /// IsBasic.
+        /// Shows (true, the default) or collapses the control. It is a dependency property so it
+        /// can be a binding target, unlike IsBasic.
         /// </summary>
-        public static readonly DependencyProperty VisibleProperty = DependencyProperty.Register("Visible", typeof(bool), typeof(TreeByteTitle), new PropertyMetadata(false));
+        public static readonly DependencyProperty VisibleProperty = DependencyProperty.Register("Visible", typeof(bool), typeof(TreeByteTitle), new PropertyMetadata(true, (d, e) => ((UIElement)d).Visibility = (bool)e.NewValue ? Visibility.Visible : Visibility.Collapsed));
 
         public TreeByteTitle()
         {

@@ -5,7 +5,7 @@ namespace TreeSettingsModule.UserControls
 {
     public partial class TreeCheckBox : UserControl
     {
-        public static readonly DependencyProperty VisibleProperty = DependencyProperty.Register("Visible", typeof(bool), typeof(TreeCheckBox), new PropertyMetadata(false));
+        public static readonly DependencyProperty VisibleProperty = DependencyProperty.Register("Visible", typeof(bool), typeof(TreeCheckBox), new PropertyMetadata(true, (d, e) => ((UIElement)d).Visibility = (bool)e.NewValue ? Visibility.Visible : Visibility.Collapsed));
 
         public TreeCheckBox()
         {

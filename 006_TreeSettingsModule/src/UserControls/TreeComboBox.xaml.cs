@@ -9,7 +9,7 @@ namespace TreeSettingsModule.UserControls
     /// </summary>
     public partial class TreeComboBox : UserControl
     {
-        public static readonly DependencyProperty VisibleProperty = DependencyProperty.Register("Visible", typeof(bool), typeof(TreeComboBox), new PropertyMetadata(false));
+        public static readonly DependencyProperty VisibleProperty = DependencyProperty.Register("Visible", typeof(bool), typeof(TreeComboBox), new PropertyMetadata(true, (d, e) => ((UIElement)d).Visibility = (bool)e.NewValue ? Visibility.Visible : Visibility.Collapsed));
 
         public TreeComboBox()
         {

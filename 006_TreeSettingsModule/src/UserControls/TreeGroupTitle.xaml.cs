@@ -23,9 +23,10 @@ namespace TreeSettingsModule.UserControls
         }
 
         /// <summary>
-        /// Defaults to false. It is a dependency property so it can be a binding target.
+        /// Shows (true, the default) or collapses the control. It is a dependency property so it
+        /// can be a binding target.
         /// </summary>
-        public static readonly DependencyProperty VisibleProperty = DependencyProperty.Register("Visible", typeof(bool), typeof(TreeGroupTitle), new PropertyMetadata(false));
+        public static readonly DependencyProperty VisibleProperty = DependencyProperty.Register("Visible", typeof(bool), typeof(TreeGroupTitle), new PropertyMetadata(true, (d, e) => ((UIElement)d).Visibility = (bool)e.NewValue ? Visibility.Visible : Visibility.Collapsed));
 
         public TreeGroupTitle()
         {
