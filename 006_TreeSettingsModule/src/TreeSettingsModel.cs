@@ -290,9 +290,10 @@ namespace TreeSettingsModule
                 }
 
             }
-            else
+            else if (BackEnd.DeviceDictionary.GetDevDict(1) != null)
             {
-                // Enabled tree button when dealing with no H-file write
+                // Enabled tree button when dealing with no H-file write; without a bridge the
+                // buttons stay off.
                 treeModel.TreeButtonEnabled = true;
             }
 
