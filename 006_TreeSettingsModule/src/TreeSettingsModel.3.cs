@@ -32,11 +32,11 @@ namespace TreeSettingsModule
             // The description must contain /IC/Modules/Tree. Without it, the attribute access
             // below throws.
             XmlNode node = ICModel.CurrentIC.ICDocument.DocumentElement.SelectSingleNode("/IC/Modules/Tree");
+
             // Read and write walk these, as after TreeSettingsView.SetupTree.
             treeModel.TreeNode = node;
             treeModel.FirstBarEnableBitsCheck = true;
             treeModel.amountofbytesperaddress = int.Parse(node.Attributes["AmountOfBytesPerAddress"]?.Value ?? "2");
-
             // The hex export button only appears when the Tree node declares a data block.
             // HexFileDataBlockAddress is read as hexadecimal and must fit in 16 bits, e.g. "1A0"
             // gives 416. When the address is present, HexFileDataBlockLength is required and is

@@ -712,7 +712,7 @@ namespace TreeSettingsModule
         }
         public void CheckBarEnableBits()
         {
-            // Setup runs once per built tree (SetupTree sets the flag again).
+            // Setup runs once per built tree: each tree build sets the flag again.
             if (FirstBarEnableBitsCheck)
             {
                 SetupBarEnableBitProperties();
