@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Xml;
 using BarModule;
@@ -54,6 +55,22 @@ namespace GenericGUI.Tests
 
             // Rounded to DecimalPlaces: (1 - 2) * 2 / 3.
             Assert.Equal(-0.67, Draw(model, new byte[] { 0x01, 0x00, 0xFE })[0]);
+        }
+
+        [Fact]
+        public void AMathConstantReadsTheSameOnACommaDecimalSystem()
+        {
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                BarModel model = ReadBar("<Bar><Series0><Bar0 StreamingIndex='0'><Math Expression='value * half' Arguments='half=0.5'/></Bar0></Series0></Bar>");
+                Assert.Equal(5, Draw(model, new byte[] { 10 })[0]);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Fact]

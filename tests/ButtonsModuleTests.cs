@@ -105,8 +105,18 @@ namespace GenericGUI.Tests
             ICModel.CurrentIC.AckResetSet = false;
         }
 
+        /// <summary>The chip takes reads but a write (commands 0x10, 0x12) times out.</summary>
+        private class WriteTimeOutBridge : Ct210Bridge
+        {
+            protected override void Receive(byte[] r)
+            {
+                TimeOut = r[1] == 0x10 || r[1] == 0x12;
+                base.Receive(r);
+            }
+        }
+
         [Fact]
-        public void AFailedReadWritesNothing()
+        public void AFailedReadWritesNothingAndAFailedWriteMarksNothing()
         {
             ButtonsClass.GenerateButtons();
             bridge.Memory[0xE1] = 0x02;
@@ -114,6 +124,12 @@ namespace GenericGUI.Tests
             Assert.False(ButtonsModel.buttonsModel.PressButton(Button("Reconfig")));
             bridge.TimeOut = false;
             Assert.Equal(0x02, bridge.Memory[0xE1]);
+
+            var tool = new DeviceWrapper { TypeOfTool = "CT210" };
+            tool.InitializeModel(new WriteTimeOutBridge());
+            DeviceDictionary.SetDevDict(1, tool);
+            Assert.False(ButtonsModel.buttonsModel.PressButton(Button("LP")));
+            Assert.False(Button("LP").IsActive);
         }
 
         [Fact]
@@ -121,11 +137,12 @@ namespace GenericGUI.Tests
         {
             ButtonsClass.GenerateButtons();
             treeBytes["0xE0_1"] = new ByteModel { HexValue = 0x20 };
-            treeBytes["0xD1"] = new ByteModel { HexValue = 0x80 };
+            // "0xD1" is byte 0 of D1, which the tree keys "0xD1_0".
+            treeBytes["0xD1_0"] = new ByteModel { HexValue = 0x00 };
             ButtonsClass.CheckToggleButtonStatus();
             Assert.True(Button("Reconfig").IsActive);
             // A ClearBit button is marked while its bit is clear.
-            Assert.False(Button("LP").IsActive);
+            Assert.True(Button("LP").IsActive);
         }
     }
 }

@@ -91,13 +91,37 @@ namespace GenericGUI.Tests
             Assert.Equal(2, started);
         }
 
+        /// <summary>
+        /// The job: the trackpad's gesture demo is offered for the chip's gesture events (by node
+        /// name or Name) and plays each one the events model has seen.
+        /// </summary>
         [Fact]
-        public void AnEventWithoutAStreamingIndexOnItOrItsGroupIsNamed()
+        public void AGestureEventIsHandedToTheTrackpadsGestureDemoWhenSeen()
+        {
+            ICModel.CurrentIC.GestureDemoEvents.Clear();
+            Load("<Events><Gestures StreamingIndex='0'><SingleTap BitIndex='0' /><Zoom Name='Zoom In' BitIndex='1' /><Prox BitIndex='2' /></Gestures></Events>");
+            var model = new EventsModel();
+            model.CreateEventsIfViewNotIncluded();
+            Assert.Equal(new[] { "singletap", "zoomin" }, ICModel.CurrentIC.GestureDemoEvents.Keys.OrderBy(k => k));
+            Assert.DoesNotContain(true, ICModel.CurrentIC.GestureDemoEvents.Values);
+
+            model.EventsCollection.Enqueue(new List<byte> { 0x06 });
+            model.UpdateEvents(DateTime.Now);
+            Assert.Equal((false, true), (ICModel.CurrentIC.GestureDemoEvents["singletap"], ICModel.CurrentIC.GestureDemoEvents["zoomin"]));
+            ICModel.CurrentIC.GestureDemoEvents.Clear();
+        }
+
+        /// <summary>
+        /// An event without a StreamingIndex is reported to XMLValidator, not thrown; Mono cannot
+        /// load XMLValidator (its log window is WPF), so reaching it is what shows here.
+        /// </summary>
+        [Fact]
+        public void AnEventWithoutAStreamingIndexOnItOrItsGroupGoesToTheValidationLog()
         {
             Load("<Events><System><Prox BitIndex='1' /></System></Events>");
             var model = new EventsModel();
-            Exception error = Assert.ThrowsAny<Exception>(() => model.CreateEventsIfViewNotIncluded());
-            Assert.Contains("System/Prox", error.Message);
+            TypeLoadException error = Assert.Throws<TypeLoadException>(() => model.CreateEventsIfViewNotIncluded());
+            Assert.Contains("XMLValidator", error.Message);
         }
     }
 }

@@ -43,11 +43,15 @@ namespace GenericGUI.Tests
             Assert.Equal(new[] { "4660", "-2", "13330", "10" }, model.TextValues.Select(v => v.Value));
         }
 
+        /// <summary>
+        /// A value without a StreamingIndex is reported to XMLValidator, not thrown; Mono cannot
+        /// load XMLValidator (its log window is WPF), so reaching it is what shows here.
+        /// </summary>
         [Fact]
-        public void AValueWithoutAStreamingIndexIsNamed()
+        public void AValueWithoutAStreamingIndexGoesToTheValidationLog()
         {
-            Exception error = Assert.ThrowsAny<Exception>(() => ModelFor("<Text><Speed Label='Speed' /></Text>", 0));
-            Assert.Contains("Text/Speed", error.Message);
+            TypeLoadException error = Assert.Throws<TypeLoadException>(() => ModelFor("<Text><Speed Label='Speed' /></Text>", 0));
+            Assert.Contains("XMLValidator", error.Message);
         }
     }
 }

@@ -278,7 +278,7 @@ namespace BarModule
             {
                 string name = argument.Split('=')[0];
                 string source = argument.Split('=')[1];
-                if (argument.Contains("i:") || !double.TryParse(source, out double number))
+                if (argument.Contains("i:") || !double.TryParse(source, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double number))
                 {
                     if (!argument.Contains("i:") && !ICModel.CurrentIC.SettingPathsForMath_Logging.ContainsKey(source))
                     {

@@ -37,7 +37,7 @@ namespace ButtonsModule
 
         public string ID => Node.Name;
 
-        /// <summary>The address as the settings tree keys its bytes, e.g. "0xE0_1".</summary>
+        /// <summary>The address as the Buttons node gives it, e.g. "0xE0_1"; the settings tree keys "0xE0" as "0xE0_0".</summary>
         public string Address { get; }
 
         /// <summary>The register in hex without "0x", as the back end takes it.</summary>
@@ -156,7 +156,7 @@ namespace ButtonsModule
         {
             foreach (ButtonNodeModel button in Buttons.ToList())
             {
-                ByteModel byteModel = ByteModel.FindByte?.Invoke(button.Address);
+                ByteModel byteModel = ByteModel.FindByte?.Invoke(button.Address.Contains("_") ? button.Address : button.Address + "_0");
                 if (byteModel != null)
                 {
                     button.IsActive = CommonFunctions.IsBitSet(byteModel.HexValue, button.BitIndex) == button.SetsBit;
@@ -207,7 +207,8 @@ namespace ButtonsModule
 
         /// <summary>
         /// Writes the button's bit: false, writing nothing, when no device is connected or the
-        /// read fails (an error status 0x0E, or fewer data bytes than asked for).
+        /// read fails (an error status 0x0E, or fewer data bytes than asked for); false, and not
+        /// marked, when the write fails.
         /// </summary>
         public bool PressButton(ButtonNodeModel button)
         {
@@ -226,7 +227,10 @@ namespace ButtonsModule
             data[button.ByteIndex] = button.SetsBit
                 ? CommonFunctions.SetBit(data[button.ByteIndex], button.BitIndex)
                 : CommonFunctions.ClearBit(data[button.ByteIndex], button.BitIndex);
-            device.CommsWrite(button.Register, data);
+            if (device.CommsWrite(button.Register, data)[1] == 0x0e)
+            {
+                return false;
+            }
             button.IsActive = true;
             return true;
         }

@@ -307,7 +307,12 @@ namespace TrackpadModule
         public int WheelAngleOffset;
 
         // general properties
-        public bool RxTxMappingAvailable { get; set; }
+        private bool _rxtxmappingavailable;
+        public bool RxTxMappingAvailable
+        {
+            get { return _rxtxmappingavailable; }
+            set { _rxtxmappingavailable = value; OnPropertyChanged("RxTxMappingAvailable"); }
+        }
         public XmlNode TrackpadNode { get; set; }
         public XmlNode TrackpadInputGridNode { get; set; }
         public ObservableCollection<int> PrevRxTxMapping = new ObservableCollection<int>(); // uses the OC index, so changes in the txs/rxs are refreshed with variable streaming

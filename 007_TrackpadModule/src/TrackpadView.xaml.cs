@@ -1943,6 +1943,7 @@ namespace TrackpadModule
         /// </summary>
         private void ThreeDToggle_Checked(object sender, RoutedEventArgs e)
         {
+            TrackpadModel.trackpadModel.IsTrackpad3D = true;
             Trackpad2DView.Visibility = Visibility.Collapsed;
             TrackpadModel.trackpadModel.ThreeDViewPortVisibility = Visibility.Visible;
             TrackpadModel.trackpadModel.FingerDataVisibility = Visibility.Collapsed;
@@ -1960,6 +1961,7 @@ namespace TrackpadModule
 
         private void ThreeDToggle_Unchecked(object sender, RoutedEventArgs e)
         {
+            TrackpadModel.trackpadModel.IsTrackpad3D = false;
             Trackpad2DView.Visibility = Visibility.Visible;
             TrackpadModel.trackpadModel.ThreeDViewPortVisibility = Visibility.Collapsed;
             TrackpadModel.trackpadModel.FingerDataVisibility = Visibility.Visible;

@@ -59,9 +59,11 @@ namespace ScopeModule
             int saveMin = startRange;
             int saveMax = endRange;
 
+            // The sliders were set when the window opened; points dropped from the front since
+            // (past MaxAmountOfPoints) are no longer there to save.
             if (!SaveEntireRangeCheck.IsChecked.Value)
             {
-                saveMin = (int)this.MinimumSlider.Value;
+                saveMin = Math.Max((int)this.MinimumSlider.Value, startRange);
                 saveMax = (int)this.MaximumSlider.Value;
             }
             // Assumes X increases by 1 per point. For example, with X from 100 to 199, saveMin 120

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Windows.Threading;
 using System.Xml;
 using CommonModule;
+using CommonModule.XMLErrorMessages;
 
 namespace EventsModule
 {
@@ -50,6 +51,19 @@ namespace EventsModule
         /// </summary>
         public bool IsEventLoggingStarted { get; private set; }
 
+        /// <summary>
+        /// The gestures that the trackpad's 3-D demo (TrackpadModel.Update3DGesture) reads from
+        /// ICModel.CurrentIC.GestureDemoEvents. An event is one of them when its node name or its
+        /// Name, in lower case and without spaces, is one of these (e.g. SingleTap, "Zoom In").
+        /// </summary>
+        public static readonly string[] GestureDemoEventNames =
+        {
+            "singletap", "doubletap", "tripletap", "pressandhold", "twofingersingletap", "twofingerdoubletap",
+            "twofingertripletap", "twofingerpressandhold", "palm", "swipexplus", "swipexminus", "swipeyplus",
+            "swipeyminus", "swipeholdxplus", "swipeholdxminus", "swipeholdyplus", "swipeholdyminus",
+            "verticalscroll", "horizontalscroll", "zoomin", "zoomout"
+        };
+
         public EventsModel()
         {
             dt_Events.Tick += Dt_Events_Tick;
@@ -86,7 +100,14 @@ namespace EventsModule
                     string streamingIndex = eventNode.Attributes["StreamingIndex"]?.Value ?? groupNode.Attributes["StreamingIndex"]?.Value;
                     if (streamingIndex == null || eventNode.Attributes["BitIndex"] == null)
                     {
-                        throw new Exception("Events: " + groupNode.Name + "/" + eventNode.Name + " needs a 'BitIndex' and a 'StreamingIndex' (on it or on " + groupNode.Name + ").");
+                        ReportUndefinedIndex(EventsNode.Name, groupNode.Name + "/" + eventNode.Name, "'BitIndex' and 'StreamingIndex' (on the event or its group) must be defined.");
+                        continue;
+                    }
+                    string gesture = new[] { eventNode.Name, eventNode.Attributes["Name"]?.Value ?? "" }.Select(n => n.Replace(" ", "").ToLower()).FirstOrDefault(GestureDemoEventNames.Contains);
+                    if (gesture != null)
+                    {
+                        // StartTrackpad offers the gesture demo once the chip has one of its events.
+                        ICModel.CurrentIC.GestureDemoEvents[gesture] = false;
                     }
                     group.Events.Add(new SingleEventModel()
                     {
@@ -96,11 +117,21 @@ namespace EventsModule
                         ColorRGB = eventNode.Attributes["ColorRGB"]?.Value,
                         // Matched as LoggingView's XPath matches it.
                         IsLoggingEvent = eventNode.Attributes["IsLoggingEvent"]?.Value == "true",
-                        ValueToStartLogging = int.Parse(eventNode.Attributes["ValueToStartLogging"]?.Value ?? "1")
+                        ValueToStartLogging = int.Parse(eventNode.Attributes["ValueToStartLogging"]?.Value ?? "1"),
+                        GestureDemoEvent = gesture
                     });
                 }
                 EventGroups.Add(group);
             }
+        }
+
+        /// <summary>
+        /// Reports to the validation log as the Bar module does. Kept out of CreateEvents: the
+        /// log's window is WPF, which a method naming XMLValidator needs even to be compiled.
+        /// </summary>
+        private static void ReportUndefinedIndex(string module, string node, string message)
+        {
+            XMLValidator.AddMessage("ERROR", module, "", node, message);
         }
 
         /// <summary>
@@ -153,6 +184,10 @@ namespace EventsModule
                     singleEvent.Value = value;
                     singleEvent.LastSeen = now;
                     singleEvent.IsActive = true;
+                    if (singleEvent.GestureDemoEvent != null)
+                    {
+                        ICModel.CurrentIC.GestureDemoEvents[singleEvent.GestureDemoEvent] = true;
+                    }
                 }
 
                 // LoggingView subscribes its LoggingModel to this event.

@@ -24,6 +24,11 @@ namespace EventsModule
         public bool IsLoggingEvent { get; set; }
         public int ValueToStartLogging { get; set; }
         public DateTime LastSeen { get; set; }
+        /// <summary>
+        /// The key of this event in ICModel.CurrentIC.GestureDemoEvents, set true when it is seen,
+        /// or null when the gesture demo does not read it.
+        /// </summary>
+        public string GestureDemoEvent { get; set; }
 
         private bool _isactive;
         public bool IsActive

@@ -7,6 +7,7 @@ using System.Linq;
 using System.Windows.Threading;
 using System.Xml;
 using CommonModule;
+using CommonModule.XMLErrorMessages;
 
 namespace TextModule
 {
@@ -68,7 +69,8 @@ namespace TextModule
             {
                 if (valueNode.Attributes["StreamingIndex"] == null)
                 {
-                    throw new Exception("Text: " + TextNode.Name + "/" + valueNode.Name + " needs a 'StreamingIndex'.");
+                    ReportUndefinedStreamingIndex(TextNode.Name, valueNode.Name);
+                    continue;
                 }
                 TextValues.Add(new SingleTextModel()
                 {
@@ -80,6 +82,15 @@ namespace TextModule
                     Value = "0"
                 });
             }
+        }
+
+        /// <summary>
+        /// Reports to the validation log as the Bar module does. Kept out of SetupTextModel: the
+        /// log's window is WPF, which a method naming XMLValidator needs even to be compiled.
+        /// </summary>
+        private static void ReportUndefinedStreamingIndex(string module, string node)
+        {
+            XMLValidator.AddMessage("ERROR", module, "", node, "'StreamingIndex' attribute undefined.");
         }
 
         /// <summary>
