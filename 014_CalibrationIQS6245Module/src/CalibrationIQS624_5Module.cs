@@ -94,10 +94,10 @@ namespace CalibrationIQS624_5Module
             HallWheelWindow.Show();
         }
 
-        private void EVKitButton_Click(object sender, RoutedEventArgs e)
+        private async void EVKitButton_Click(object sender, RoutedEventArgs e)
         {
             // The settings file is looked for under the lib folder next to the executable.
-            TreeSettingsModule.TreeSettingsModel.treeModel.DecodeHFile(AppDomain.CurrentDomain.BaseDirectory + @"/lib/IQS625EVKit_init.h", false, true);
+            await TreeSettingsModule.TreeSettingsModel.treeModel.DecodeHFile(AppDomain.CurrentDomain.BaseDirectory + @"/lib/IQS625EVKit_init.h", false, true);
             var _device = DeviceDictionary.GetDevDict(1);
             // Reads one byte from register D0. The byte is taken from index 4 of the returned
             // list, so the register value follows four other bytes.

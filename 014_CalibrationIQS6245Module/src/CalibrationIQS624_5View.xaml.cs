@@ -1,6 +1,7 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Data;
 using System.Windows.Media.Animation;
 using CommonModule;
 
@@ -15,6 +16,9 @@ namespace CalibrationIQS624_5Module
         public HallWheelCalibrationTableView()
         {
             InitializeComponent();
+            // A calibration recalculates the targets on a pool thread (HallWheelCalculations locks them).
+            BindingOperations.EnableCollectionSynchronization(HallWheelCalibModel.hallWheelCalibModel.LeftTarget, HallWheelCalibModel.hallWheelCalibModel.LeftTarget);
+            BindingOperations.EnableCollectionSynchronization(HallWheelCalibModel.hallWheelCalibModel.RightTarget, HallWheelCalibModel.hallWheelCalibModel.RightTarget);
         }
         #endregion
         #region Button Methods

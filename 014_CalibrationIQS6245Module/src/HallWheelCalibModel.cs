@@ -44,7 +44,8 @@ namespace CalibrationIQS624_5Module
                 OnPropertyChanged("LeftCurrent");
             }
         }
-        private string _leftcurrent = "2.6";
+        // Shown, and read by "Calculate Table", in the current culture.
+        private string _leftcurrent = 2.6m.ToString();
 
         public string RightCurrent
         {
@@ -55,7 +56,7 @@ namespace CalibrationIQS624_5Module
                 OnPropertyChanged("RightCurrent");
             }
         }
-        private string _rightcurrent = "2.6";
+        private string _rightcurrent = 2.6m.ToString();
 
         public int MaxCounts
         {
@@ -131,10 +132,12 @@ namespace CalibrationIQS624_5Module
         public List<byte> LeftATISettings { get; set; } = new List<byte>();
         public List<byte> RightATISettings { get; set; } = new List<byte>();
 
-        public ObservableCollection<string> LeftTarget { get; set; } = new ObservableCollection<string>();
-        public ObservableCollection<string> RightTarget { get; set; } = new ObservableCollection<string>();
+        // One entry per trim value, 0 to 15, from the start: "Calculate Table" before Start, or on
+        // an IQS624 (which ReadTrimValue never reads), writes them by index.
+        public ObservableCollection<string> LeftTarget { get; set; } = new ObservableCollection<string>(Enumerable.Repeat("0", 16));
+        public ObservableCollection<string> RightTarget { get; set; } = new ObservableCollection<string>(Enumerable.Repeat("0", 16));
 
-        public ObservableCollection<Brush> TrimValueColor { get; set; } = new ObservableCollection<Brush>();
+        public ObservableCollection<Brush> TrimValueColor { get; set; } = new ObservableCollection<Brush>(Enumerable.Repeat<Brush>(Brushes.Black, 16));
 
         public decimal[] I_R = new decimal[16]
         {
@@ -240,8 +243,9 @@ namespace CalibrationIQS624_5Module
                 N_L = Math.Round((1 / (1 / MaxCounts + 1 / BaseCounts * iaL / I_L[i])) / 32) * 32;
                 N_R = Math.Round((1 / (1 / MaxCounts + 1 / BaseCounts * iaR / I_R[i])) / 32) * 32;
 
-                LeftTarget[i] = N_L.ToString();
-                RightTarget[i] = N_R.ToString();
+                // A calibration runs this on a pool thread; the target table reads under these locks.
+                lock (LeftTarget) LeftTarget[i] = N_L.ToString();
+                lock (RightTarget) RightTarget[i] = N_R.ToString();
             }
         }
 
@@ -415,6 +419,7 @@ namespace CalibrationIQS624_5Module
             BackEnd.DeviceDictionary.GetDevDict(1).CommsWrite("79", new byte[] { (byte)Math.Truncate(SinValue), (byte)Math.Truncate(CosValue) });
             // The default phase 0.638361155986786 rad shows as "Phase: 36.58".
             CalibrationModel.calibModel.Phase = ("Phase: " + ((double)CosAngle * (180 / Math.PI)).ToString("#.##"));
+            CalibrationModel.calibModel.PhaseDecimal = CosAngle;
 
             decimal BaseCounts = decimal.Parse(rootElement.Attributes["BaseCounts"].Value, CultureInfo.InvariantCulture);
             decimal MaxCounts = decimal.Parse(rootElement.Attributes["MaxCounts"].Value, CultureInfo.InvariantCulture);
@@ -443,9 +448,10 @@ namespace CalibrationIQS624_5Module
         {
             XmlNode rootElement = ICModel.CurrentIC.ICDocument.DocumentElement.SelectSingleNode("/IC/Modules/CalibrationIQS624_5");
 
-            rootElement.Attributes["Phase"].Value = CalibrationModel.calibModel.PhaseDecimal.ToString();
-            rootElement.Attributes["LeftCurrent"].Value = this.LeftCurrent;
-            rootElement.Attributes["RightCurrent"].Value = this.RightCurrent;
+            // Written invariantly, as LoadCalibrationData reads them.
+            rootElement.Attributes["Phase"].Value = CalibrationModel.calibModel.PhaseDecimal.ToString(CultureInfo.InvariantCulture);
+            rootElement.Attributes["LeftCurrent"].Value = decimal.Parse(this.LeftCurrent).ToString(CultureInfo.InvariantCulture);
+            rootElement.Attributes["RightCurrent"].Value = decimal.Parse(this.RightCurrent).ToString(CultureInfo.InvariantCulture);
 
             // The last set flag wins, as in ApplyTargetsAndBase. With none set, the stored base is
             // left unchanged.

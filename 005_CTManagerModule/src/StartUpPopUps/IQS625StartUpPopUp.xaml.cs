@@ -28,12 +28,12 @@ namespace CTManagerModule.StartUpPopUps
             PopUpModel.StartUpPopUpWindow.Close();
         }
 
-        private void LoadEVKitSetupButton_Click(object sender, RoutedEventArgs e)
+        private async void LoadEVKitSetupButton_Click(object sender, RoutedEventArgs e)
         {
             PopUpModel.popupModel.DoStartStreaming = true;
             // The EV kit file is applied before D0 is read, so bit 1 is set on top of whatever
             // that setup left in the register.
-            TreeSettingsModel.treeModel.DecodeHFile(AppDomain.CurrentDomain.BaseDirectory + "/lib/IQS625EVKit_init.h", false, true);
+            await TreeSettingsModel.treeModel.DecodeHFile(AppDomain.CurrentDomain.BaseDirectory + "/lib/IQS625EVKit_init.h", false, true);
             MessageClass.PublishMessage("EV kit setup loaded", Brushes.Green);
 
             DeviceWrapper dev = DeviceDictionary.GetDevDict(1);
