@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Xml;
 using BarModule;
@@ -67,6 +68,22 @@ namespace GenericGUI.Tests
                 "</Series0></Bar>");
             // value 0x0110 = 272: true and not(272 != 272); not 272 or (2 and 0); (17 & 15) | 8.
             Assert.Equal(new double[] { 1, 0, 9 }, Draw(model, new byte[] { 0x10, 0x01 }));
+        }
+
+        [Fact]
+        public void AMathConstantReadsTheSameOnACommaDecimalSystem()
+        {
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                BarModel model = ReadBar("<Bar><Series0><Bar0 StreamingIndex='0'><Math Expression='value * half' Arguments='half=0.5'/></Bar0></Series0></Bar>");
+                Assert.Equal(5, Draw(model, new byte[] { 10 })[0]);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Fact]
