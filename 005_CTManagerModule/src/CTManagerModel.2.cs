@@ -488,7 +488,7 @@ namespace CTManagerModule
                                     CalibrationBytes.Add(TempStreamedBytes[CalibrationIndex[j] + k]);
                                 }
                             }
-                            CalibrationModel.calibModel.CalibrationCollection.Add(CalibrationBytes);
+                            CalibrationModel.calibModel.CalibrationCollection.Add(CalibrationBytes.ToList());
                         }
                         break;
                     case "Interval":
@@ -500,7 +500,7 @@ namespace CTManagerModule
                                 IntervalBytes.Add(TempStreamedBytes[IntervalIndex[j] + k]);
                             }
                         }
-                        CalibrationModel.calibModel.IntervalCollection.Add(IntervalBytes);
+                        CalibrationModel.calibModel.IntervalCollection.Add(IntervalBytes.ToList());
                         break;
                     case "Slider":
                         SliderBytes.Clear();
@@ -742,7 +742,10 @@ namespace CTManagerModule
                     TimeSpan timeSpan = TimeSpan.FromMilliseconds(ts_counter - ds200_dev.PowerOnTimeStampCounter);
                     DateTime ts_time = ds200_dev.FirstStreamingMsgTimeStamp + timeSpan;
 
-                    ScopeModule.TimestampConverter.seriesTimeMaps.Add(stamp_counter, ts_time);
+                    lock (ScopeModule.TimestampConverter.seriesTimeMaps)
+                    {
+                        ScopeModule.TimestampConverter.seriesTimeMaps[stamp_counter] = ts_time;
+                    }
 
                     // An out-of-range Index throws inside SendDataToModules and is swallowed here.
                     // Modules after the failing one get nothing for this packet, but the counters
@@ -795,11 +798,17 @@ namespace CTManagerModule
                     // Each queued item is one whole packet with no header or timestamp stripped,
                     // so module Index values count from byte 0 of the item. A packet that throws
                     // is skipped and the loop goes on.
+                    lock (ScopeModule.TimestampConverter.seriesTimeMaps)
+                    {
+                        ScopeModule.TimestampConverter.seriesTimeMaps[stamp_counter] = DateTime.Now;
+                    }
                     SendDataToModules(data.ToList(), StreamingNode);
                 }
                 catch
                 {
                 }
+                // One stamp a packet, as on the other tools: the scope's samples count the same packets.
+                stamp_counter += 1;
 
 
             }

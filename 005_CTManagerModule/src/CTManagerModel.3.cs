@@ -158,10 +158,8 @@ namespace CTManagerModule
 				isFirstStart = false;
 			}
 			List<byte> StreamedBytes_DS200 = new List<byte>();
-			// Counters restart on every call, so timestamp keys from an earlier session are
-			// overwritten.
+			// The stamp counter runs on across tools, as the scope's sample count does.
 			packetcounter_ds200 = 0;
-			stamp_counter = 0;
 			foreach (var item in read_queue.GetConsumingEnumerable())
 			{
 				// item[3] is the packet's position within a frame. On a mismatch the partial frame
@@ -194,8 +192,11 @@ namespace CTManagerModule
 					// finishes.
 					List<byte> read_collection = StreamedBytes_DS200.ToList();
 					DateTime new_timestamp = DateTime.Now.AddMilliseconds(3); //3ms added to sync with DS200
-					// stamp_counter counts frames in this session and keys the time map.
-					TimestampConverter.seriesTimeMaps[stamp_counter] = new_timestamp;
+					// stamp_counter counts frames and keys the time map.
+					lock (TimestampConverter.seriesTimeMaps)
+					{
+						TimestampConverter.seriesTimeMaps[stamp_counter] = new_timestamp;
+					}
 
 					foreach (XmlNode node in streaming.ChildNodes)
 					{
@@ -322,7 +323,7 @@ namespace CTManagerModule
 									CalibrationBytes.Add(read_collection[CalibrationIndex[i] + j]);
 								}
 							}
-							CalibrationIQS624_5Module.CalibrationModel.calibModel.CalibrationCollection.Add(CalibrationBytes);
+							CalibrationIQS624_5Module.CalibrationModel.calibModel.CalibrationCollection.Add(CalibrationBytes.ToList());
 						}
 						if (node.Name == "Interval")
 						{
@@ -334,7 +335,7 @@ namespace CTManagerModule
 									IntervalBytes.Add(read_collection[IntervalIndex[i] + j]);
 								}
 							}
-							CalibrationIQS624_5Module.CalibrationModel.calibModel.IntervalCollection.Add(IntervalBytes);
+							CalibrationIQS624_5Module.CalibrationModel.calibModel.IntervalCollection.Add(IntervalBytes.ToList());
 						}
 						if (node.Name == "Slider")
 						{
@@ -371,18 +372,6 @@ namespace CTManagerModule
 								}
 							}
 							HallFlagsModule.HallFlagsModel.hallFlagsModel.HallFlagsQueue.Enqueue(HallFlagsBytes.ToList());
-						}
-						if (ICModel.CurrentIC.ICDocument.DocumentElement.SelectSingleNode("/IC/Modules/Trackpad") != null)
-						{
-							TrackpadBytes.Clear();
-							for (int i = 0; i < TrackpadIndex.Count; i++)
-							{
-								for (int j = 0; j < TrackpadLengths[i]; j++)
-								{
-									TrackpadBytes.Add(read_collection[TrackpadIndex[i] + j]);
-								}
-							}
-							TrackpadModule.TrackpadModel.trackpadModel.TPCollection.Enqueue(TrackpadBytes.ToList());
 						}
 						if (node.Name == "Keyboard")
 						{
@@ -428,18 +417,32 @@ namespace CTManagerModule
 							// emptied here before the next frame.
 							LoggingBytes.Clear();
 						}
-						if (ICModel.CurrentIC.ICDocument.DocumentElement.SelectSingleNode("/IC/Modules/Grid") != null && GridModule.GridModel.gridModel.IsGridActive)
+					}
+					// Trackpad and Grid take their blocks once a frame when /IC/Modules declares them,
+					// whatever the Streaming children are.
+					if (ICModel.CurrentIC.ICDocument.DocumentElement.SelectSingleNode("/IC/Modules/Trackpad") != null)
+					{
+						TrackpadBytes.Clear();
+						for (int i = 0; i < TrackpadIndex.Count; i++)
 						{
-							GridBytes.Clear();
-							for (int i = 0; i < GridIndex.Count; i++)
+							for (int j = 0; j < TrackpadLengths[i]; j++)
 							{
-								for (int j = 0; j < GridLengths[i]; j++)
-								{
-									GridBytes.Add(read_collection[GridIndex[i] + j]);
-								}
+								TrackpadBytes.Add(read_collection[TrackpadIndex[i] + j]);
 							}
-							GridModule.GridModel.gridModel.GridValues.Enqueue(GridBytes.ToList());
 						}
+						TrackpadModule.TrackpadModel.trackpadModel.TPCollection.Enqueue(TrackpadBytes.ToList());
+					}
+					if (ICModel.CurrentIC.ICDocument.DocumentElement.SelectSingleNode("/IC/Modules/Grid") != null && GridModule.GridModel.gridModel.IsGridActive)
+					{
+						GridBytes.Clear();
+						for (int i = 0; i < GridIndex.Count; i++)
+						{
+							for (int j = 0; j < GridLengths[i]; j++)
+							{
+								GridBytes.Add(read_collection[GridIndex[i] + j]);
+							}
+						}
+						GridModule.GridModel.gridModel.GridValues.Enqueue(GridBytes.ToList());
 					}
 					// Resets assembly for the next frame and advances the timestamp key.
 					StreamedBytes_DS200.Clear();

@@ -438,6 +438,21 @@ namespace CTManagerModule
             isStreaming = true;
             isStreamingPaused = false;
             IsLoggingStart = false;
+            StartToolStream(dev);
+            CTStreaming = true;
+            ICModel.CurrentIC.IsStreaming = true;
+            UpdateButtonForRestart();
+            EnableScopeSaving(false);
+            if (!ICModel.CurrentIC.IsICInEventMode) UpdateStreamingDataButtonVisibilityMethod(Visibility.Collapsed);
+            MessageClass.PublishMessage("STREAMING STARTED", Brushes.Green);
+        }
+
+        /// <summary>
+        /// The tool's part of a start, also that of a restart (RestartStreaming): the stream layout goes to the tool, its
+        /// stream starts and one reader takes its queue.
+        /// </summary>
+        private void StartToolStream(DeviceWrapper dev)
+        {
             if (dev.TypeOfTool.Contains("CT210"))
             {
                 SendStreamLayout(dev);
@@ -464,12 +479,6 @@ namespace CTManagerModule
             {
                 StartQueueReader(dev, HandleQueue_RPI);
             }
-            CTStreaming = true;
-            ICModel.CurrentIC.IsStreaming = true;
-            UpdateButtonForRestart();
-            EnableScopeSaving(false);
-            if (!ICModel.CurrentIC.IsICInEventMode) UpdateStreamingDataButtonVisibilityMethod(Visibility.Collapsed);
-            MessageClass.PublishMessage("STREAMING STARTED", Brushes.Green);
         }
 
         /// <summary>One reader thread per connected tool: the queue outlives a pause or a restart of the stream.</summary>
@@ -494,6 +503,8 @@ namespace CTManagerModule
             if (root.SelectSingleNode("/IC/Modules/Trackpad") != null || root.SelectSingleNode("/IC/Modules/Grid") != null)
             {
                 AddVariableLengthStreaming();
+                // The new blocks are set: the trackpad draws again (AddVariableLengthStreaming held it).
+                TrackpadModule.TrackpadModel.trackpadModel.VariableStreamingDone = true;
             }
             else if (!isStreamingDataSetup && root.SelectSingleNode("/IC/Streaming") != null)
             {
@@ -550,30 +561,24 @@ namespace CTManagerModule
         }
 
         /// <summary>
-        /// Restarts the stream after the chip was talked to or the streamed blocks changed (ReStartStreamingClass): the
-        /// CT210 gets its blocks and event mode again, the DS200 runs its queue again. Nothing happens while not
-        /// streaming.
+        /// Restarts the stream after the chip was talked to or the streamed blocks changed (ReStartStreamingClass), and
+        /// after PAUSE (HandleRestartStreaming): every tool gets the new stream layout and starts as at Start
+        /// (StartToolStream); while paused the tool stays stopped until RESTART. Nothing happens before Start or after Stop.
         /// </summary>
         public void RestartStreaming()
         {
             DeviceWrapper dev = DeviceDictionary.GetDevDict((int)devType.DevI2C);
-            if (dev == null || !ICModel.CurrentIC.IsStreaming)
+            if (dev == null || !CTStreaming)
             {
                 return;
             }
-            if (dev.TypeOfTool.Contains("CT210"))
+            dev.StopStreaming();
+            SetupStreamLayout();
+            if (!isStreamingPaused)
             {
-                dev.StopStreaming();
-                adress_array = Addresses_8bit.ToArray();
-                adress_array_16bit = Addresses_16bit.ToArray();
-                length_array = Lengths.ToArray();
-                SendStreamLayout(dev);
-                SetupEventMode(dev);
+                StartToolStream(dev);
             }
-            else if (dev.TypeOfTool.Contains("DS200"))
-            {
-                dev.ReleaseQueue();
-            }
+            ICModel.CurrentIC.IsStreaming = true;
         }
 
         /// <summary>PAUSE: the stream stops (CT210) or is held (DS200) and the button offers RESTART.</summary>
@@ -627,6 +632,9 @@ namespace CTManagerModule
                 if (root.SelectSingleNode("/IC/Modules/Slider") != null) SliderModel.sliderModel?.StopSlider();
                 if (root.SelectSingleNode("/IC/Modules/Grid") != null) GridModel.gridModel?.StopGrid();
                 if (root.SelectSingleNode("/IC/Modules/Keyboard") != null) KeyboardModel.keyboardModel?.StopKeyboard();
+                if (root.SelectSingleNode("/IC/Modules/Trackpad") != null) TrackpadModule.TrackpadModel.StopTrackpad();
+                if (root.SelectSingleNode("/IC/Modules/Temperature") != null) TemperatureModule.TemperatureModel.temperatureModel?.ClearBar();
+                if (root.SelectSingleNode("/IC/Modules/HallFlags") != null) HallFlagsModule.HallFlagsModel.hallFlagsModel?.ClearBar();
                 if (root.SelectSingleNode("/IC/Modules/Buttons") != null) ButtonsModel.buttonsModel.ButtonsEnabled = false;
                 if (root.SelectSingleNode("/IC/Modules/CalibrationIQS624_5") != null) CalibrationModel.calibModel.CalibrationButtonEnabled = false;
                 if (isTreeIncluded)
@@ -668,7 +676,8 @@ namespace CTManagerModule
 
         /// <summary>
         /// After the chip's settings were written or read (CheckCommsForceBitClass): the tool's force-comms set-up is
-        /// applied again, the IQS700's force-comms event mode on a CT210, the chosen ForceComms on a DS200.
+        /// applied again, the IQS700's force-comms event mode on a CT210, the chosen ForceComms on a DS200, whose queue a
+        /// write held (TreeSettingsModel.Write) and which then streams again unless the user paused it.
         /// </summary>
         public void CheckCommsForceBit()
         {
@@ -685,7 +694,11 @@ namespace CTManagerModule
             {
                 dev.SetupDevice(DS200_PollingState, DS200_PollingInterval, DS200PeriphType, DS200PeriphSelect, DS200_ReadyIO, dev.I2C_ADDRESS,
                                 DS200_ForceComms, 0, DS200SPIChipSelectIO, DS200SPIChipSelectActive, DS200SPIPollingMode, DS200SPIAugmentFunc,
-                                DS200SPIAugmentParms, IsAugmentSPI);
+                                DS200SPIAugmentParms, IsAugmentSPI).Wait();
+                if (!isStreamingPaused)
+                {
+                    dev.ReleaseQueue();
+                }
             }
         }
 

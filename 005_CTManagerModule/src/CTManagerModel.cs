@@ -590,21 +590,13 @@ using RalveVik;
         public string AutoLoadHFile_FileName { get; set; }
 
         /// <summary>
-        /// Resumes a paused stream. A CT210 restarts through the model and a DS200 releases its
-        /// queued data. Any other tool type skips the device step but is still marked unpaused and
-        /// announced.
+        /// Resumes a paused stream: every tool restarts through the model (RestartStreaming), with
+        /// the stream layout that may have changed during the pause.
         /// </summary>
         public void HandleRestartStreaming(DeviceWrapper dev)
         {
-            if (dev.TypeOfTool == "CT210")
-            {
-                ctManModel.RestartStreaming();
-            }
-            else if (dev.TypeOfTool == "DS200")
-            {
-                dev.ReleaseStreamingQueue();
-            }
             isStreamingPaused = false;
+            ctManModel.RestartStreaming();
             CommonModule.MessageClass.PublishMessage("STREAMING RESTARTED", Brushes.Green);
 
             UpdateButtonForRestart();
@@ -945,8 +937,7 @@ using RalveVik;
         public async Task<bool> LoadDevice(DeviceWrapper dev)
         {
             bool result = false;
-            // Tool types are matched by substring here, whereas HandleRestartStreaming compares
-            // exact names. An unrecognised tool returns false.
+            // Tool types are matched by substring. An unrecognised tool returns false.
             if (dev.TypeOfTool.Contains("CT210"))
             {
                 result = await ctManModel.LoadCT();

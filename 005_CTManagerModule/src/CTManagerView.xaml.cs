@@ -62,6 +62,9 @@ namespace CTManagerModule
             // Initialize node references
             ctManModel.DSSettingsNode = ICModel.CurrentIC.ICDocument.DocumentElement.SelectSingleNode("/IC/DS200Settings");
             ctManModel.ICNode = ICModel.CurrentIC.ICDocument.DocumentElement.SelectSingleNode("/IC");
+            // The logging view is built now, not at the first Logging click: Start reads the chip
+            // XML's LogWithStreaming/LogWithEvent and log columns that it sets.
+            LoggingUC.CreateLoggingView();
             // Subscribe to events
             EventAg.MessagesAggregator.GetEvent<PubSubEvent<CommonModule.Message>>().Subscribe(AddMessage);
             EventAg.ReadStreamingDataEventAggregator.GetEvent<PubSubEvent>().Subscribe(ReadStreamingData);
@@ -681,10 +684,12 @@ namespace CTManagerModule
             XmlNode streaming = ICModel.CurrentIC.ICDocument.DocumentElement.SelectSingleNode("/IC/Streaming");
             // The recorded timestamp is offset 3 ms past the read completion.
             DateTime stamp = DateTime.Now.AddMilliseconds(3);
-            // seriesTimeMaps is keyed by stamp_counter, which is only incremented after the data
-            // is sent. Every read therefore gets a new key, and a repeated key would make Add
-            // throw.
-            TimestampConverter.seriesTimeMaps.Add(ctManModel.stamp_counter, stamp);
+            // seriesTimeMaps is keyed by stamp_counter, which the streaming thread advances too; a
+            // key the stream took at the same moment gets this read's time.
+            lock (TimestampConverter.seriesTimeMaps)
+            {
+                TimestampConverter.seriesTimeMaps[ctManModel.stamp_counter] = stamp;
+            }
             ctManModel.SendDataToModules(bytesList, streaming);
             ctManModel.stamp_counter += 1;
         }
@@ -725,6 +730,8 @@ namespace CTManagerModule
             {
                 EventsModule.EventsModule1.EventsModels.Add(new EventsModule.EventsModel());
                 EventsModule.EventsModule1.EventsModels[0].CreateEventsIfViewNotIncluded();
+                // LoggingView set LogWithEvent only on the models that existed when it was built.
+                EventsModule.EventsModule1.EventsModels[0].LogWithEvent = logModel.LogWithEvent;
             }
         }
         public void HandleTreeModule()

@@ -891,6 +891,8 @@ namespace TrackpadModule
                 }
             }
 
+            // One handler however often Start is pressed.
+            dt.Tick -= Dt_Tick;
             dt.Tick += Dt_Tick;
             // The fifth TimeSpan argument is milliseconds, so a TrackpadRefreshRate of 20 gives 50
             // ticks per second.

@@ -282,13 +282,13 @@ namespace GridModule
         }
 
         /// <summary>
-        /// Tick is subscribed on every call, so a second call would run Dt_Tick twice per 30 ms
-        /// tick. DispatcherTimer fires on the dispatcher thread, so the bound cell models are
-        /// updated there.
+        /// DispatcherTimer fires on the dispatcher thread, so the bound cell models are updated
+        /// there.
         /// </summary>
         public void StartGrid()
         {
-            
+            // One handler however often Start is pressed.
+            dt.Tick -= Dt_Tick;
             dt.Tick += Dt_Tick;
             dt.Interval = new System.TimeSpan(0, 0, 0, 0, 30);
             dt.Start();

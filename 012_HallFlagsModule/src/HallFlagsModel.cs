@@ -250,6 +250,8 @@ namespace HallFlagsModule
         /// </summary>
         public void StartTemperature()
         {
+            // One handler however often Start is pressed.
+            dt.Tick -= Dt_Tick;
             dt.Tick += new EventHandler(Dt_Tick);
             dt.Interval = new TimeSpan(0, 0, 0, 0, 30);
             dt.Start();

@@ -133,7 +133,7 @@ namespace ScopeModule
         }
 
         /// <summary>
-        /// X of the next point: frames since StartScope, the key CTManager uses in
+        /// X of the next point: frames streamed so far, the key CTManager uses in
         /// TimestampConverter.seriesTimeMaps.
         /// </summary>
         private int sampleCounter = 0;
@@ -284,8 +284,8 @@ namespace ScopeModule
         }
 
         /// <summary>
-        /// Starts a new trace: the points and the sample count restart, matching CTManager's
-        /// stamp_counter, which restarts with every streaming run. Safe to call on every start.
+        /// Starts a new trace: the points restart, the sample count runs on with CTManager's
+        /// stamp_counter, which counts every streamed frame. Safe to call on every start.
         /// </summary>
         public void StartScope()
         {
@@ -293,7 +293,6 @@ namespace ScopeModule
             {
                 line.Points.Clear();
             }
-            sampleCounter = 0;
             dt.Interval = TimeSpan.FromMilliseconds(ICModel.CurrentIC.ScopeRefreshRate);
             dt.Start();
             ScopePlotModel.InvalidatePlot(true);
@@ -334,6 +333,8 @@ namespace ScopeModule
                 }
                 catch (Exception ex) when (ex is ArgumentOutOfRangeException || ex is FormatException)
                 {
+                    // The dropped frame keeps its stamp: the next one is still at its own time.
+                    sampleCounter++;
                     continue;
                 }
 
@@ -492,9 +493,12 @@ namespace ScopeModule
         /// </summary>
         private string FormatTimeLabel(double x)
         {
-            if (x >= 0 && x <= int.MaxValue && TimestampConverter.seriesTimeMaps.ContainsKey(Convert.ToInt32(Math.Round(x))))
+            lock (TimestampConverter.seriesTimeMaps)
             {
-                return (string)timestampConverter.Convert(x, typeof(string), null, CultureInfo.CurrentCulture);
+                if (x >= 0 && x <= int.MaxValue && TimestampConverter.seriesTimeMaps.ContainsKey(Convert.ToInt32(Math.Round(x))))
+                {
+                    return (string)timestampConverter.Convert(x, typeof(string), null, CultureInfo.CurrentCulture);
+                }
             }
             return Math.Round(x).ToString(CultureInfo.CurrentCulture);
         }

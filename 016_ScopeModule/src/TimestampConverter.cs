@@ -16,7 +16,12 @@ namespace ScopeModule
             // Rounds to the nearest whole number: 4.6 becomes 5. A value with no entry in the map
             // throws KeyNotFoundException.
             int idx = System.Convert.ToInt32(Math.Round(System.Convert.ToDouble(value)));
-            DateTime val = seriesTimeMaps[idx];
+            DateTime val;
+            // The streaming thread adds to the map while the UI reads it.
+            lock (seriesTimeMaps)
+            {
+                val = seriesTimeMaps[idx];
+            }
             // The label is in hours:minutes:seconds.milliseconds, for example 14:03:27.250.
             return string.Format("{0:HH:mm:ss.fff}", val);
         }

@@ -143,6 +143,8 @@ namespace TemperatureModule
         /// </summary>
         public void StartTemperature()
         {
+            // One handler however often Start is pressed.
+            dt.Tick -= Dt_Tick;
             dt.Tick += Dt_Tick;
             dt.Interval = new TimeSpan(0, 0, 0, 0, 30);
             dt.Start();
@@ -150,6 +152,7 @@ namespace TemperatureModule
 
         public void ClearBar()
         {
+            dt.Stop();
             TemperatureItem.Value = 0;
             TemperaturePlotModel.InvalidatePlot(true);
         }
