@@ -109,6 +109,27 @@ namespace GenericGUI.Tests
         }
 
         [Fact]
+        public async Task LoggingAddsTheCheckedTrackpadColumnsAlsoWhenNoLoggingBlockIsStreamed()
+        {
+            // As LoggingView builds them: one TPLogGroups entry and one column a trackpad checkbox.
+            LoggingModel log = new LoggingModel { FileName = LogFile(), initial_stamp_counter = 3 };
+            log.TPLogGroups.Add(true);
+            log.TPLogColumns.Add(("Finger0 X", () => 120));
+            log.TPLogGroups.Add(false);
+            log.TPLogColumns.Add(("Finger0 Y", () => 7));
+            // A cell that the trackpad is rebuilding leaves its column empty.
+            log.TPLogGroups.Add(true);
+            log.TPLogColumns.Add(("Counts CH0", () => new List<int>()[0]));
+
+            log.StartLogging();
+            // A trackpad-only chip feeds an empty Logging sample a frame (LogTrackpadFrame).
+            log.LoggingCollection.Add(new List<byte>());
+            await log.StopLogging();
+            Assert.Equal("Sample,Time,Finger0 X,Counts CH0", File.ReadLines(log.FileName).First());
+            Assert.Equal(new[] { "3", "120", "" }, Rows(log.FileName).Single().Where((_, i) => i != 1));
+        }
+
+        [Fact]
         public void MathArgumentsAreReadFromTheSampleSignedOrNotAndFromTheTreeSettings()
         {
             ICModel.CurrentIC.SettingPathsForMath_Logging["Gain/Offset"] = 3;

@@ -603,6 +603,7 @@ namespace CTManagerModule
                     }
                 }
                 TrackpadModule.TrackpadModel.trackpadModel.TPCollection.Enqueue(TrackpadBytes.ToList());
+                LogTrackpadFrame();
             }
 
             if (ICModel.CurrentIC.ICDocument.DocumentElement.SelectSingleNode("/IC/Modules/Grid") != null)
@@ -621,6 +622,31 @@ namespace CTManagerModule
                     GridModule.GridModel.gridModel.GridValues.Enqueue(GridBytes.ToList());
                 }
                 
+            }
+        }
+
+        /// <summary>
+        /// A log that rests on the Trackpad alone (no Logging block in the stream) gets a row a frame, which holds the
+        /// trackpad columns chosen in LoggingView (LoggingModel.TPLogGroups).
+        /// </summary>
+        private void LogTrackpadFrame()
+        {
+            if (!LoggingModel.logModel.DoLogging || LoggingIndex.Count != 0 || LoggingModel.logModel.TPLogColumns.Count == 0)
+            {
+                return;
+            }
+            if (!IsLoggingStart)
+            {
+                LoggingModel.logModel.initial_stamp_counter = stamp_counter;
+                IsLoggingStart = true;
+            }
+            if (LoggingModel.logModel.LoggingInterval == 0)
+            {
+                LoggingModel.logModel.LoggingCollection.Add(new List<byte>());
+            }
+            else
+            {
+                LoggingModel.logModel.LatestLoggingSample = new List<byte>();
             }
         }
 

@@ -431,6 +431,7 @@ namespace CTManagerModule
 							}
 						}
 						TrackpadModule.TrackpadModel.trackpadModel.TPCollection.Enqueue(TrackpadBytes.ToList());
+						LogTrackpadFrame();
 					}
 					if (ICModel.CurrentIC.ICDocument.DocumentElement.SelectSingleNode("/IC/Modules/Grid") != null && GridModule.GridModel.gridModel.IsGridActive)
 					{

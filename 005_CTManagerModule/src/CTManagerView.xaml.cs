@@ -62,9 +62,6 @@ namespace CTManagerModule
             // Initialize node references
             ctManModel.DSSettingsNode = ICModel.CurrentIC.ICDocument.DocumentElement.SelectSingleNode("/IC/DS200Settings");
             ctManModel.ICNode = ICModel.CurrentIC.ICDocument.DocumentElement.SelectSingleNode("/IC");
-            // The logging view is built now, not at the first Logging click: Start reads the chip
-            // XML's LogWithStreaming/LogWithEvent and log columns that it sets.
-            LoggingUC.CreateLoggingView();
             // Subscribe to events
             EventAg.MessagesAggregator.GetEvent<PubSubEvent<CommonModule.Message>>().Subscribe(AddMessage);
             EventAg.ReadStreamingDataEventAggregator.GetEvent<PubSubEvent>().Subscribe(ReadStreamingData);
@@ -697,6 +694,9 @@ namespace CTManagerModule
         {
             HandleTreeModule();
             HandleEventsModule();
+            // The logging view is built by Start, not only at the first Logging click: it sets the
+            // chip XML's LogWithStreaming/LogWithEvent and log columns that the logging here uses.
+            LoggingUC.CreateLoggingView();
             HandleLoggingModule();
             CheckLastSettings();
         }

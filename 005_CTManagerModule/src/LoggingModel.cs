@@ -62,6 +62,12 @@ namespace CTManagerModule
             set { _tploggroups = value; OnPropertyChanged(nameof(TPLogGroups)); }
         }
 
+        /// <summary>
+        /// The trackpad column of each TPLogGroups entry, in the same order: its label and the trackpad's decoded value,
+        /// read as the row is written. LoggingView builds them with the trackpad's checkboxes.
+        /// </summary>
+        public List<(string Label, Func<object> Value)> TPLogColumns { get; set; } = new List<(string Label, Func<object> Value)>();
+
         /// <summary>The streamed Logging bytes of each sample, while logging every sample.</summary>
         public BlockingCollection<List<byte>> LoggingCollection { get; } = new BlockingCollection<List<byte>>();
         /// <summary>The newest streamed Logging bytes, while logging every LoggingInterval ms.</summary>
@@ -199,13 +205,14 @@ namespace CTManagerModule
                 // Samples queued before the session belong to no row of it.
                 while (LoggingCollection.TryTake(out _)) { }
                 List<SingleLogOptionModel> columns = LoggingOptions.Where(o => o.IsEnabled).ToList();
+                List<(string Label, Func<object> Value)> tpColumns = TPLogColumns.Where((c, i) => i < TPLogGroups.Count && TPLogGroups[i]).ToList();
                 StreamWriter file;
                 try
                 {
                     string folder = Path.GetDirectoryName(Path.GetFullPath(FileName));
                     Directory.CreateDirectory(folder);
                     file = new StreamWriter(FileName, false);
-                    file.WriteLine(string.Join(",", new[] { "Sample", "Time" }.Concat(columns.Select(c => c.Label))));
+                    file.WriteLine(string.Join(",", new[] { "Sample", "Time" }.Concat(columns.Select(c => c.Label)).Concat(tpColumns.Select(c => c.Label))));
                 }
                 catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException || ex is ArgumentException || ex is NotSupportedException)
                 {
@@ -221,7 +228,8 @@ namespace CTManagerModule
                 {
                     file.WriteLine(string.Join(",", new[] { (initial_stamp_counter + row).ToString(CultureInfo.InvariantCulture),
                                                             DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff", CultureInfo.InvariantCulture) }
-                                                    .Concat(columns.Select(c => c.CalculateValue(sample)))));
+                                                    .Concat(columns.Select(c => c.CalculateValue(sample)))
+                                                    .Concat(tpColumns.Select(c => TrackpadValue(c.Value)))));
                     row++;
                 };
                 writer = Task.Run(() =>
@@ -294,6 +302,22 @@ namespace CTManagerModule
             LoggingGroupsPanelEnabled = true;
             TPLoggingGroupsPanelEnabled = true;
             SelectAllCheckEnabled = true;
+        }
+
+        /// <summary>
+        /// A trackpad column's value; the trackpad redraws its model on the UI thread meanwhile, so a value that it is
+        /// rebuilding (fingers or cells after a settings change) is left empty in this row.
+        /// </summary>
+        private static string TrackpadValue(Func<object> value)
+        {
+            try
+            {
+                return Convert.ToString(value(), CultureInfo.InvariantCulture);
+            }
+            catch (Exception ex) when (ex is ArgumentException || ex is KeyNotFoundException || ex is InvalidOperationException)
+            {
+                return "";
+            }
         }
 
         private static void ReportFailure(string text)

@@ -374,6 +374,7 @@ namespace CTManagerModule
             //Clear out always, since user can go back and forth between EDS c settings
             TPLoggingGroupsPanel.Children.Clear();
             LoggingModel.logModel.TPLogGroups = new ObservableCollection<bool>();
+            LoggingModel.logModel.TPLogColumns = new List<(string Label, Func<object> Value)>();
 
             //Finger Data
             if (TPNode1.Attributes["RelativeXYStartAddress"] != null || 
@@ -386,27 +387,27 @@ namespace CTManagerModule
             // counts-and-references streaming.
             bool shouldCreateCounts = ((TPNode1.Attributes["TrackpadCountValues"] != null ||
                     TPNode1.Attributes["CountValuesStartAddress"] != null) && (TPModel.StreamCountsAndRefEnabled || TPModel.StreamCountsEnabled));
-            CreateChannelLoggingGroup("Counts", shouldCreateCounts, TPModel);
+            CreateChannelLoggingGroup("Counts", shouldCreateCounts, TPModel, cell => cell.Counts);
 
             bool shouldCreateReferences = ((TPNode1.Attributes["TrackpadReferenceValues"] != null ||
                     TPNode1.Attributes["ReferenceValuesStartAddress"] != null) && (TPModel.StreamCountsAndRefEnabled));
-            CreateChannelLoggingGroup("References", shouldCreateReferences, TPModel);
+            CreateChannelLoggingGroup("References", shouldCreateReferences, TPModel, cell => cell.LTA);
 
             bool shouldCreateDeltas = ((TPNode1.Attributes["TrackpadDeltaValues"] != null ||
                     TPNode1.Attributes["DeltaValuesStartAddress"] != null) && TPModel.StreamDeltasEnabled);
-            CreateChannelLoggingGroup("Deltas", shouldCreateDeltas, TPModel);
+            CreateChannelLoggingGroup("Deltas", shouldCreateDeltas, TPModel, cell => cell.Delta);
 
             bool shouldCreateATI = ((TPNode1.Attributes["TrackpadATICompensationValues"] != null ||
                     TPNode1.Attributes["ATICompensationValuesStartAddress"] != null) && TPModel.StreamATICompensationEnabled);
-            CreateChannelLoggingGroup("ATI Compensation", shouldCreateATI, TPModel);
+            CreateChannelLoggingGroup("ATI Compensation", shouldCreateATI, TPModel, cell => cell.ATICompensation);
 
             bool shouldCreateTouchStatus = ((TPNode1.Attributes["TouchStatusValues"] != null ||
                     TPNode1.Attributes["TouchStatusStartAddress"] != null) && TPModel.StreamTouchBitsEnabled);
-            CreateChannelLoggingGroup("Touch", shouldCreateTouchStatus, TPModel);
+            CreateChannelLoggingGroup("Touch", shouldCreateTouchStatus, TPModel, cell => cell.TouchActive ? 1 : 0);
 
             bool shouldCreateSnapStatus = ((TPNode1.Attributes["SnapStatusValues"] != null ||
                 TPNode1.Attributes["SnapStatusStartAddress"] != null) && TPModel.StreamSnapBitsEnabled);
-            CreateChannelLoggingGroup("Snap", shouldCreateSnapStatus, TPModel);
+            CreateChannelLoggingGroup("Snap", shouldCreateSnapStatus, TPModel, cell => cell.SnapActive ? 1 : 0);
 
             var customOptions = TPNode1.SelectSingleNode("CustomStreamingOptions");
 
@@ -418,13 +419,14 @@ namespace CTManagerModule
                 int counter = 0;
                 foreach (XmlNode child in customOptions.ChildNodes)
                 {
+                    int option = counter;
                     if (TPModel.CustomStreamingOptionsEnabled[counter])
-                        CreateChannelLoggingGroup(child.Attributes["Name"].Value, true, TPModel);
+                        CreateChannelLoggingGroup(child.Attributes["Name"].Value, true, TPModel, cell => string.Join(" ", cell.CustomStreamingValues[option]));
                     counter++;
                 }
             }
         }
-        private void CreateChannelLoggingGroup(string headerText, bool shouldCreate, dynamic tpModel)
+        private void CreateChannelLoggingGroup(string headerText, bool shouldCreate, dynamic tpModel, Func<TrackpadCellModel, object> cellValue)
         {
             if (!shouldCreate)
                 return;
@@ -458,7 +460,9 @@ namespace CTManagerModule
             {
                 for (int column = 0; column < amountOfColumns; column++)
                 {
-                    AddLogGroupCheckbox(stackPanel, $"CH{channelIndex}");
+                    // The channel's cell as the trackpad keys it (Dt_Tick): row-column, or column-row with SwitchXY.
+                    string cellKey = TrackpadModel.trackpadModel.SwitchXY ? $"{column}-{row}" : $"{row}-{column}";
+                    AddLogGroupCheckbox(stackPanel, $"CH{channelIndex}", () => cellValue(TrackpadModel.trackpadModel.trackpadDict[cellKey]), $"{headerText} CH{channelIndex}");
                     channelIndex++;
                 }
             }
@@ -489,8 +493,8 @@ namespace CTManagerModule
             //Relative X & Y
             if ((tpNode.Attributes["RelativeXYStartAddress"] != null) && (tpModel.RelativeXYAvailable))
             {
-                AddLogGroupCheckbox(stackPanel, "Relative X");
-                AddLogGroupCheckbox(stackPanel, "Relative Y");
+                AddLogGroupCheckbox(stackPanel, "Relative X", () => TrackpadModel.trackpadModel.RelativeX);
+                AddLogGroupCheckbox(stackPanel, "Relative Y", () => TrackpadModel.trackpadModel.RelativeY);
             }
 
             //Fingers X & Y
@@ -502,14 +506,15 @@ namespace CTManagerModule
                     // fingers with touch strength only give 6 checkboxes.
                     for (int i = 0; i < tpModel.MaxAmountOfFingers; i++)
                     {
-                        AddLogGroupCheckbox(stackPanel, $"Finger{i} X");
-                        AddLogGroupCheckbox(stackPanel, $"Finger{i} Y");
+                        int finger = i;
+                        AddLogGroupCheckbox(stackPanel, $"Finger{i} X", () => TrackpadModel.trackpadModel.FingerX[finger]);
+                        AddLogGroupCheckbox(stackPanel, $"Finger{i} Y", () => TrackpadModel.trackpadModel.FingerY[finger]);
 
                         if (tpModel.TSAvailable)
-                            AddLogGroupCheckbox(stackPanel, $"Finger{i} Touch Strength");
+                            AddLogGroupCheckbox(stackPanel, $"Finger{i} Touch Strength", () => TrackpadModel.trackpadModel.FingerTouchStrength[finger]);
 
                         if (tpModel.AreaAvailable)
-                            AddLogGroupCheckbox(stackPanel, $"Finger{i} Area");
+                            AddLogGroupCheckbox(stackPanel, $"Finger{i} Area", () => TrackpadModel.trackpadModel.FingerArea[finger]);
                     }
                 }
                 else
@@ -523,7 +528,8 @@ namespace CTManagerModule
                     {
                         foreach(dynamic subItem in item)
                         {
-                            AddLogGroupCheckbox(stackPanel, $"Finger{counter} {subItem.Name}");
+                            CustomFingerDataProperty property = subItem;
+                            AddLogGroupCheckbox(stackPanel, $"Finger{counter} {subItem.Name}", () => property.FinalDisplayedValue);
                         }                        
                         counter++;
                         if (counter == tpModel.MaxAmountOfFingers)
@@ -534,13 +540,15 @@ namespace CTManagerModule
             AddSelectAllCheckbox(gridForScroll);
         }
 
-        private void AddLogGroupCheckbox(StackPanel panel, string content)
+        /// <summary>A trackpad checkbox and its log column (LoggingModel.TPLogColumns): value, labelled label or content.</summary>
+        private void AddLogGroupCheckbox(StackPanel panel, string content, Func<object> value, string label = null)
         {
             var lgCheckbox = new CheckBox { Content = content };
             // Each checkbox's position in TPLogGroups follows creation order. Reordering the group
             // or checkbox calls changes which index each label maps to. Every entry starts true,
             // matching the checked Select All boxes.
             LoggingModel.logModel.TPLogGroups.Add(true);
+            LoggingModel.logModel.TPLogColumns.Add((label ?? content, value));
             BindData(LoggingModel.logModel, lgCheckbox, $"TPLogGroups[{tp_logcounter}]", ToggleButton.IsCheckedProperty);
             panel.Children.Add(lgCheckbox);
             tp_logcounter += 1;
