@@ -48,6 +48,22 @@ namespace GenericGUI.Tests
             Assert.Equal(OxyColor.FromRgb(0, 128, 0), model.TemperatureItem.Color);
         }
 
+        /// <summary>Stop clears the bar and stops its timer (StopEntireGUI); the next Start draws again.</summary>
+        [Fact]
+        public void AClearedBarDrawsNoFrameUntilItIsStartedAgain()
+        {
+            TemperatureModel model = ModelFor(Node);
+            model.StartTemperature();
+            model.ClearBar();
+            model.TemperatureCollection.Enqueue(new List<byte> { 0x00, 0x32, 0x00 });
+            DisplayModuleTicks.RunUntil(() => false, 0.2);
+            Assert.Equal(0, model.TemperatureItem.Value);
+
+            model.StartTemperature();
+            DisplayModuleTicks.RunUntil(() => model.TemperatureItem.Value == 50);
+            Assert.Equal(50, model.TemperatureItem.Value);
+        }
+
         [Theory]
         [InlineData("0-1", "false", "little", 0xFE80)]
         [InlineData("0-1", "false", "big", 0x80FE)]

@@ -461,8 +461,9 @@ namespace CTManagerModule
                 for (int column = 0; column < amountOfColumns; column++)
                 {
                     // The channel's cell as the trackpad keys it (Dt_Tick): row-column, or column-row with SwitchXY.
-                    string cellKey = TrackpadModel.trackpadModel.SwitchXY ? $"{column}-{row}" : $"{row}-{column}";
-                    AddLogGroupCheckbox(stackPanel, $"CH{channelIndex}", () => cellValue(TrackpadModel.trackpadModel.trackpadDict[cellKey]), $"{headerText} CH{channelIndex}");
+                    int r = row, c = column;
+                    Func<object> value = () => cellValue(TrackpadModel.trackpadModel.trackpadDict[TrackpadModel.trackpadModel.SwitchXY ? $"{c}-{r}" : $"{r}-{c}"]);
+                    AddLogGroupCheckbox(stackPanel, $"CH{channelIndex}", value, $"{headerText} CH{channelIndex}");
                     channelIndex++;
                 }
             }
