@@ -632,14 +632,14 @@ namespace CTManagerModule
             ICModel.CurrentIC.IsStreaming = true;
         }
 
-        /// <summary>PAUSE: the stream stops (CT210) or is held (DS200) and the button offers RESTART.</summary>
+        /// <summary>PAUSE: the stream stops (CT210, Pico W) or is held (DS200) and the button offers RESTART.</summary>
         public void HandlePauseStreaming(DeviceWrapper dev)
         {
             if (dev == null)
             {
                 return;
             }
-            if (dev.TypeOfTool == "CT210")
+            if (dev.TypeOfTool != "DS200")
             {
                 dev.StopStreaming();
             }
