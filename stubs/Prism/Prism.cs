@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Markup;
+using System.Windows.Threading;
 using Prism.Ioc;
 using Prism.Modularity;
 using Prism.Regions;
@@ -183,9 +184,11 @@ namespace Prism.Regions
 
     /// <summary>
     /// Views are registered by region name in one registry for the whole process, whichever region
-    /// manager they were registered through. A ContentControl that gets a RegionName shows, once it is
-    /// loaded, the first view registered under that name, made through the container; a view
-    /// registered later fills a loaded region that is still empty.
+    /// manager they were registered through. A ContentControl that gets a RegionName shows the first
+    /// view registered under that name, made through the container, once the layout that holds it is
+    /// built and loaded (the dispatcher's Loaded priority), not while the shell is still building it;
+    /// hosts in tabs not shown yet are filled too, as the shell and the CT manager expect every pane's
+    /// model. A view registered later fills a region that is still empty, in the same way.
     /// </summary>
     public class RegionManager : IRegionManager
     {
@@ -207,7 +210,7 @@ namespace Prism.Regions
             list.Add(viewType);
             if (regions.TryGetValue(regionName, out List<ContentControl> hosts))
                 foreach (ContentControl host in hosts)
-                    Fill(host, regionName);
+                    FillWhenLoaded(host, regionName);
         }
 
         private static void OnRegionNameChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
@@ -217,14 +220,16 @@ namespace Prism.Regions
             if (!regions.TryGetValue(regionName, out List<ContentControl> hosts))
                 regions[regionName] = hosts = new List<ContentControl>();
             hosts.Add(host);
-            host.Loaded += (sender, args) => Fill(host, regionName);
-            Fill(host, regionName);
+            FillWhenLoaded(host, regionName);
         }
 
-        private static void Fill(ContentControl host, string regionName)
+        private static void FillWhenLoaded(ContentControl host, string regionName)
         {
-            if (host.IsLoaded && host.Content == null && views.TryGetValue(regionName, out List<Type> list))
-                host.Content = CreateView(list[0]);
+            host.Dispatcher.BeginInvoke(DispatcherPriority.Loaded, new Action(() =>
+            {
+                if (host.Content == null && views.TryGetValue(regionName, out List<Type> list))
+                    host.Content = CreateView(list[0]);
+            }));
         }
     }
 
