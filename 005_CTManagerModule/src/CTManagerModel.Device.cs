@@ -345,7 +345,6 @@ namespace CTManagerModule
             dev.AddressSize = Addressing_16bit ? I2C_ADDRSIZE.ADDR_2BYTE : I2C_ADDRSIZE.ADDR_1BYTE;
             dev.IsLittleEndian_Address = IsLittleEndian_Address;
             dev.DoOpenCommsWindow = DoOpenCommsWindow;
-            dev.BytesPerAddress = Math.Max(1, TreeSettingsModel.treeModel?.amountofbytesperaddress ?? 1);
         }
 
         /// <summary>
@@ -459,6 +458,8 @@ namespace CTManagerModule
                 FailConnecting();
                 return;
             }
+            // The tree knows its bytes per address by now, also a tree that is not docked (HandleTreeModule).
+            dev.BytesPerAddress = Math.Max(1, TreeSettingsModel.treeModel?.amountofbytesperaddress ?? 1);
             if (ICModel.CurrentIC.AckResetSet)
             {
                 ICModel.CurrentIC.AckResetSet = false;
