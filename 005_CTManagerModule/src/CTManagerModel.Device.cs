@@ -673,6 +673,8 @@ namespace CTManagerModule
             ReadingAtInterval = false;
             IsLoggingStart = false;
             ICModel.CurrentIC.IsStreaming = false;
+            // A wait for the chip's reset ends with the run: an Ack Reset after Stop starts nothing.
+            ICModel.CurrentIC.AckResetSet = false;
             if (LoggingModel.logModel.DoLogging)
             {
                 _ = LoggingModel.logModel.StopLogging();

@@ -194,8 +194,7 @@ namespace CTManagerModule
                 return;
             }
 
-            // START: a wait for the chip's reset left by an earlier run ends here.
-            ICModel.CurrentIC.AckResetSet = false;
+            // START
             ctManModel.StartLoader();
 
             // Initialize device
