@@ -613,8 +613,9 @@ namespace CTManagerModule
 
         /// <summary>
         /// Restarts the stream after the chip was talked to or the streamed blocks changed (ReStartStreamingClass), and
-        /// after PAUSE (HandleRestartStreaming): every tool gets the new stream layout and starts as at Start
-        /// (StartToolStream); while paused the tool stays stopped until RESTART. Nothing happens before Start or after Stop.
+        /// after PAUSE (HandleRestartStreaming): every tool gets the stream layout as Start or AddVariableStreaming last built
+        /// it, not rebuilt here while the reader cuts frames with it, and starts as at Start (StartToolStream); while paused
+        /// the tool stays stopped until RESTART. Nothing happens before Start or after Stop.
         /// </summary>
         public void RestartStreaming()
         {
@@ -624,7 +625,6 @@ namespace CTManagerModule
                 return;
             }
             dev.StopStreaming();
-            SetupStreamLayout();
             if (!isStreamingPaused)
             {
                 StartToolStream(dev);
