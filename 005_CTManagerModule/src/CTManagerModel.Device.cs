@@ -511,6 +511,9 @@ namespace CTManagerModule
             else if (dev.TypeOfTool.Contains("DS200"))
             {
                 SendStreamLayout(dev);
+                // The reader starts a sample afresh with the new reads' identifiers (it may have stopped inside an old one).
+                streamingidentifierscounter_ds200 = 0;
+                StreamedBytes_DS200.Clear();
                 DS200_PollingState = DS200_Polling_Enabled ? DEVICE_POLLING_STATE.POLLING_ON : DEVICE_POLLING_STATE.POLLING_OFF;
                 dev.SetupDevice(DS200_PollingState, DS200_PollingInterval, DS200PeriphType, DS200PeriphSelect, DS200_ReadyIO, dev.I2C_ADDRESS,
                                 DS200_ForceComms, 0, DS200SPIChipSelectIO, DS200SPIChipSelectActive, DS200SPIPollingMode, DS200SPIAugmentFunc,
@@ -614,8 +617,9 @@ namespace CTManagerModule
 
         /// <summary>
         /// Restarts the stream after the chip was talked to or the streamed blocks changed (ReStartStreamingClass), and
-        /// after PAUSE (HandleRestartStreaming): every tool gets the new stream layout and starts as at Start
-        /// (StartToolStream); while paused the tool stays stopped until RESTART. Nothing happens before Start or after Stop.
+        /// after PAUSE (HandleRestartStreaming): every tool gets the stream layout as Start or AddVariableStreaming last built
+        /// it, not rebuilt here while the reader cuts frames with it, and starts as at Start (StartToolStream); while paused
+        /// the tool stays stopped until RESTART. Nothing happens before Start or after Stop.
         /// </summary>
         public void RestartStreaming()
         {
@@ -625,7 +629,6 @@ namespace CTManagerModule
                 return;
             }
             dev.StopStreaming();
-            SetupStreamLayout();
             if (!isStreamingPaused)
             {
                 StartToolStream(dev);
