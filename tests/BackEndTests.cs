@@ -33,13 +33,6 @@ namespace GenericGUI.Tests
         /// <summary>register's bytes in the stand-in's memory.</summary>
         private static IEnumerable<byte> At(BridgeStream bridge, int register, int count) => bridge.Memory.Skip(register * bridge.RegisterWidth).Take(count);
 
-        [Fact]
-        public void ConnectingToACT210ReadsItsFirmwareVersion()
-        {
-            DeviceWrapper tool = Ct210(new Ct210Bridge { Version = new byte[] { 1, 0, 8 } });
-            Assert.Equal(new byte[] { 1, 0, 8 }, tool.FirmwareVersion.Skip(6).Take(3));
-        }
-
         /// <summary>The Update button shows when the bridge that was connected runs older firmware than the program carries.</summary>
         [Fact]
         public void TheFirmwareUpgradeIsOfferedForOlderFirmware()

@@ -18,13 +18,13 @@ namespace GenericGUI.Tests
     public class CTManagerModuleTests
     {
         /// <summary>A logged column: its Logging sub-option, and the Math node's expression with the arguments it names.</summary>
-        private static SingleLogOptionModel Column(string label, string index, string expression = null, params Argument[] arguments)
+        private static SingleLogOptionModel Column(string label, string index, string expression = null, bool prevValue = false, params Argument[] arguments)
         {
             SingleLogOptionModel option = new SingleLogOptionModel { Label = label, Index = index };
             if (expression != null)
             {
                 option.IsMathDefined = true;
-                option.IsPrevValueUsedInMath = expression.Contains("prevvalue");
+                option.IsPrevValueUsedInMath = prevValue;
                 option.MathExpression = new Expression(expression);
                 option.MathExpression.addArguments(arguments);
             }
@@ -40,7 +40,7 @@ namespace GenericGUI.Tests
         {
             LoggingModel log = new LoggingModel { FileName = LogFile(), initial_stamp_counter = 7 };
             log.LoggingOptions.Add(Column("Raw", "0-1"));
-            log.LoggingOptions.Add(Column("Scaled", "2", "value*2+prevvalue", new Argument("value", 0), new Argument("prevvalue", 0)));
+            log.LoggingOptions.Add(Column("Scaled", "2", "value*2+prevvalue", true, new Argument("value", 0), new Argument("prevvalue", 0)));
             log.LoggingOptions.Add(new SingleLogOptionModel { Label = "Flags", Index = "3", DisplayStyle = "hex" });
             log.LoggingOptions.Add(new SingleLogOptionModel { Label = "Off", Index = "0", IsEnabled = false });
 
@@ -118,7 +118,7 @@ namespace GenericGUI.Tests
         public void MathArgumentsAreReadFromTheSampleSignedOrNotAndFromTheTreeSettings()
         {
             ICModel.CurrentIC.SettingPathsForMath_Logging["Gain/Offset"] = 3;
-            SingleLogOptionModel option = Column("Calc", "0", "value + a*gain + b + setting", new Argument("value", 0), new Argument("a", 0),
+            SingleLogOptionModel option = Column("Calc", "0", "value + a*gain + b + setting", false, new Argument("value", 0), new Argument("a", 0),
                                                  new Argument("gain", 2.5), new Argument("b", 0), new Argument("setting", 0));
             option.MathArguments = new List<string> { "a=i:1", "gain=2.5", "b=i:2", "setting=Gain/Offset" };
             option.SignedArguments = new List<string> { "a" };
