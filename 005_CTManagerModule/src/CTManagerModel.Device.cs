@@ -383,13 +383,14 @@ namespace CTManagerModule
 
         /// <summary>
         /// Reads the device version. For 700-series versioning it is checked against IC@DeviceVersion: a device newer than
-        /// the software is refused when IC@HideOnOutdatedGUI is "true" (HandleOutdatedGUISingleVersion).
+        /// the software is refused when IC@HideOnOutdatedGUI is "true" (HandleOutdatedGUISingleVersion). Other chips are
+        /// refused for a failed read only when the EEPROM check, which needs their version, runs at start.
         /// </summary>
         private bool CheckDeviceVersion()
         {
             if (!ICModel.CurrentIC.Is700VersioningEnabled)
             {
-                return ReadDeviceVersion();
+                return ReadDeviceVersion() || !DoCheckForEEPROM;
             }
             if (!Read700VersionInfo())
             {
