@@ -465,6 +465,7 @@ namespace CTManagerModule
             {
                 ICModel.CurrentIC.AckResetSet = false;
                 StartStreaming(dev);
+                if (GridModel.gridModel != null) GridModel.gridModel.IsStreamingOptionsEnabled = true;
                 StartButton = true;
                 return;
             }
@@ -475,6 +476,8 @@ namespace CTManagerModule
                 StartStreaming(dev);
             }
             StartListeningForDataInModules();
+            // A Grid option restarts the stream and waits for it: while the reset waits, there is no stream to restart.
+            if (ICModel.CurrentIC.AckResetSet && GridModel.gridModel != null) GridModel.gridModel.IsStreamingOptionsEnabled = false;
             LoaderIconVisibility = Visibility.Collapsed;
             StartIconVisibility = Visibility.Visible;
             StartButton = !ICModel.CurrentIC.AckResetSet;
