@@ -187,8 +187,10 @@ namespace Prism.Regions
     /// manager they were registered through. A ContentControl that gets a RegionName shows the first
     /// view registered under that name, made through the container, once the layout that holds it is
     /// built and loaded (the dispatcher's Loaded priority), not while the shell is still building it;
-    /// hosts in tabs not shown yet are filled too, as the shell and the CT manager expect every pane's
-    /// model. A view registered later fills a region that is still empty, in the same way.
+    /// all hosts waiting then are filled in one operation, so every region's view exists before any
+    /// view's Loaded runs, as under Prism. Hosts in tabs not shown yet are filled too, as the shell
+    /// and the CT manager expect every pane's model. A view registered later fills a region that is
+    /// still empty, in the same way.
     /// </summary>
     public class RegionManager : IRegionManager
     {
@@ -202,6 +204,7 @@ namespace Prism.Regions
 
         private static readonly Dictionary<string, List<Type>> views = new Dictionary<string, List<Type>>();
         private static readonly Dictionary<string, List<ContentControl>> regions = new Dictionary<string, List<ContentControl>>();
+        private static readonly List<KeyValuePair<ContentControl, string>> unfilled = new List<KeyValuePair<ContentControl, string>>();
 
         internal static void Register(string regionName, Type viewType)
         {
@@ -225,10 +228,16 @@ namespace Prism.Regions
 
         private static void FillWhenLoaded(ContentControl host, string regionName)
         {
+            unfilled.Add(new KeyValuePair<ContentControl, string>(host, regionName));
+            if (unfilled.Count > 1)
+                return;
             host.Dispatcher.BeginInvoke(DispatcherPriority.Loaded, new Action(() =>
             {
-                if (host.Content == null && views.TryGetValue(regionName, out List<Type> list))
-                    host.Content = CreateView(list[0]);
+                KeyValuePair<ContentControl, string>[] hosts = unfilled.ToArray();
+                unfilled.Clear();
+                foreach (KeyValuePair<ContentControl, string> entry in hosts)
+                    if (entry.Key.Content == null && views.TryGetValue(entry.Value, out List<Type> list))
+                        entry.Key.Content = CreateView(list[0]);
             }));
         }
     }
