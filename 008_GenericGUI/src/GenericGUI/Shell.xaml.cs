@@ -1910,7 +1910,7 @@ namespace GenericGUI
             }
 
             var json = JsonConvert.SerializeObject(Session.thisSession);
-            if(ICModel.CurrentIC.XMLDataPath != null)
+            if(Session.thisSession != null && ICModel.CurrentIC.XMLDataPath != null)
             {
                 System.IO.File.WriteAllText(ICModel.CurrentIC.XMLDataPath + ICModel.CurrentIC.DeviceName + "_session.json", json);
             }
