@@ -116,6 +116,8 @@ public class KeyboardModel:INotifyPropertyChanged
 					if (i == Count - 1 && input.Count != 0)
 					{
 						int devNumber = 0;
+						// Read afresh, as the view's Reload replaces the document.
+						KeyboardNode = CurrentIC.ICDocument.DocumentElement.SelectSingleNode("/IC/Modules/Keyboard");
 						// For all devices
 						foreach (XmlNode device in KeyboardNode.SelectSingleNode("Devices").ChildNodes)
 						{
