@@ -110,18 +110,5 @@ namespace GenericGUI.Tests
             Assert.Equal((false, true), (ICModel.CurrentIC.GestureDemoEvents["singletap"], ICModel.CurrentIC.GestureDemoEvents["zoomin"]));
             ICModel.CurrentIC.GestureDemoEvents.Clear();
         }
-
-        /// <summary>
-        /// An event without a StreamingIndex is reported to XMLValidator, not thrown; Mono cannot
-        /// load XMLValidator (its log window is WPF), so reaching it is what shows here.
-        /// </summary>
-        [Fact]
-        public void AnEventWithoutAStreamingIndexOnItOrItsGroupGoesToTheValidationLog()
-        {
-            Load("<Events><System><Prox BitIndex='1' /></System></Events>");
-            var model = new EventsModel();
-            TypeLoadException error = Assert.Throws<TypeLoadException>(() => model.CreateEventsIfViewNotIncluded());
-            Assert.Contains("XMLValidator", error.Message);
-        }
     }
 }

@@ -17,7 +17,7 @@ namespace GenericGUI.Tests
 {
     /// <summary>
     /// The application's own logic where Mono reaches it: the update check against an FTP server
-    /// that .ci/run serves on 127.0.0.1:21 (tests/ftp-root), the EEPROM image and headers and the
+    /// that tests/run serves on 127.0.0.1:21 (tests/ftp-root), the EEPROM image and headers and the
     /// shipped chip XML. App, Shell and the Engineering Settings window are WPF types
     /// (PrismApplication_Startup's file-name rules, docking, menus, the session file, the crash handler,
     /// image building and the 1024-byte read), and FTPChecker.GetLatestVersion names a message box:

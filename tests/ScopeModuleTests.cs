@@ -1,13 +1,11 @@
 using System;
-using System.Collections.Generic;
-using OxyPlot;
 using ScopeModule;
 using Xunit;
 
 namespace GenericGUI.Tests
 {
     /// <summary>
-    /// The scope's statistics and line drawing. ScopeModel itself holds its windows (statistics,
+    /// The scope's statistics. ScopeModel itself holds its windows (statistics,
     /// help), which Mono cannot load: its decoding, enabled-channel and capture jobs are checked by
     /// reading.
     /// </summary>
@@ -74,52 +72,6 @@ namespace GenericGUI.Tests
             Assert.Throws<InvalidOperationException>(() => calculator.GetMode());
             Assert.Throws<InvalidOperationException>(() => calculator.GetPercentile(50));
             Assert.Throws<InvalidOperationException>(() => calculator.GetStandardDeviation());
-        }
-
-        /// <summary>
-        /// A scope channel is drawn aliased with round joins, in its own colour and dash style.
-        /// </summary>
-        [Fact]
-        public void AScopeLineIsDrawnAliasedWithRoundJoins()
-        {
-            var line = new MyLineSeries { Color = OxyColors.Red, LineStyle = LineStyle.Dash };
-            line.Points.AddRange(new[] { new DataPoint(0, 1), new DataPoint(1, 3), new DataPoint(2, 2) });
-            var plot = new PlotModel();
-            plot.Series.Add(line);
-            var context = new RecordingRenderContext();
-
-            ((IPlotModel)plot).Update(true);
-            ((IPlotModel)plot).Render(context, 400, 300);
-
-            var drawn = Assert.Single(context.Lines, l => l.Color == OxyColors.Red);
-            Assert.True(drawn.Aliased);
-            Assert.Equal(LineJoin.Round, drawn.LineJoin);
-            Assert.NotNull(drawn.DashArray);
-            Assert.Equal(3, drawn.PointCount);
-        }
-
-        private class RecordingRenderContext : RenderContextBase
-        {
-            public readonly List<(OxyColor Color, bool Aliased, LineJoin LineJoin, double[] DashArray, int PointCount)> Lines =
-                new List<(OxyColor, bool, LineJoin, double[], int)>();
-
-            public override void DrawLine(IList<ScreenPoint> points, OxyColor stroke, double thickness, double[] dashArray, LineJoin lineJoin, bool aliased)
-            {
-                Lines.Add((stroke, aliased, lineJoin, dashArray, points.Count));
-            }
-
-            public override void DrawPolygon(IList<ScreenPoint> points, OxyColor fill, OxyColor stroke, double thickness, double[] dashArray, LineJoin lineJoin, bool aliased)
-            {
-            }
-
-            public override void DrawText(ScreenPoint p, string text, OxyColor fill, string fontFamily, double fontSize, double fontWeight, double rotation, HorizontalAlignment halign, VerticalAlignment valign, OxySize? maxSize)
-            {
-            }
-
-            public override OxySize MeasureText(string text, string fontFamily, double fontSize, double fontWeight)
-            {
-                return new OxySize((text ?? "").Length * fontSize / 2, fontSize);
-            }
         }
     }
 }

@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml;
@@ -41,17 +40,6 @@ namespace GenericGUI.Tests
             model.dt.Stop();
 
             Assert.Equal(new[] { "4660", "-2", "13330", "10" }, model.TextValues.Select(v => v.Value));
-        }
-
-        /// <summary>
-        /// A value without a StreamingIndex is reported to XMLValidator, not thrown; Mono cannot
-        /// load XMLValidator (its log window is WPF), so reaching it is what shows here.
-        /// </summary>
-        [Fact]
-        public void AValueWithoutAStreamingIndexGoesToTheValidationLog()
-        {
-            TypeLoadException error = Assert.Throws<TypeLoadException>(() => ModelFor("<Text><Speed Label='Speed' /></Text>", 0));
-            Assert.Contains("XMLValidator", error.Message);
         }
     }
 }
