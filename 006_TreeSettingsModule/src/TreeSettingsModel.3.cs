@@ -48,18 +48,21 @@ namespace TreeSettingsModule
                 treeModel.AmountOfHexBytes = Convert.ToInt32(node.Attributes["HexFileDataBlockLength"].Value);
             }
 
-            // The description must also contain /IC/Modules/Buttons.
+            // A description without /IC/Modules/Buttons has no reconfigure button to find.
             XmlNode buttonsNode = ICModel.CurrentIC.ICDocument.DocumentElement.SelectSingleNode("/IC/Modules/Buttons");
 
-            foreach (XmlNode button in buttonsNode.ChildNodes)
+            if (buttonsNode != null)
             {
-                // Button element names are compared case-insensitively with
-                // ReconfigureDeviceButtonID. If that attribute is missing, nothing matches. This
-                // method only ever sets the flag to true and never clears it.
-                if (button.Name.ToLower() == buttonsNode.Attributes["ReconfigureDeviceButtonID"]?.Value.ToLower())
+                foreach (XmlNode button in buttonsNode.ChildNodes)
                 {
-                    treeModel.IsReconfigureDeviceButtonAvailable = true;
-                    break;
+                    // Button element names are compared case-insensitively with
+                    // ReconfigureDeviceButtonID. If that attribute is missing, nothing matches. This
+                    // method only ever sets the flag to true and never clears it.
+                    if (button.Name.ToLower() == buttonsNode.Attributes["ReconfigureDeviceButtonID"]?.Value.ToLower())
+                    {
+                        treeModel.IsReconfigureDeviceButtonAvailable = true;
+                        break;
+                    }
                 }
             }
 
