@@ -161,8 +161,8 @@ namespace TreeSettingsModule
             }
             else
             {
-
-              return propModel.RadioButtonNames[propModel.TreeRadioOptions.IndexOf(true)];
+              // A per-bit field that holds no single bit (0, or several bits) has no option set.
+              return propModel.RadioButtonNames.ElementAtOrDefault(propModel.TreeRadioOptions.IndexOf(true)) ?? "ERROR";
             }
 
 
