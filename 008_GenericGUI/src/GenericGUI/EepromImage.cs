@@ -420,8 +420,10 @@ namespace GenericGUI
             // ----- ENTRIES -----
             for (int i = 0; i < EngineeringSettingsModel.engineeringSettingsModel.eepromImage.Header.EntryCount; i++)
             {
-                // Entries must already hold at least EntryCount items, because they are updated in
-                // place and never added.
+                // Entries are updated in place; an entry the image holds past the list (no live
+                // refresh yet, or more entries than the live tree) is added to be filled.
+                if (i >= EngineeringSettingsModel.engineeringSettingsModel.eepromImage.Entries.Count)
+                    EngineeringSettingsModel.engineeringSettingsModel.eepromImage.Entries.Add(new EepromEntry { ParentImage = EngineeringSettingsModel.engineeringSettingsModel.eepromImage });
                 var entry = EngineeringSettingsModel.engineeringSettingsModel.eepromImage.Entries[i];
 
                 if (!CTManagerModel.ctManModel.Addressing_16bit)

@@ -186,6 +186,8 @@ namespace GenericGUI
             {
                 entry.ParentImage = eepromImage;
             }
+            // The table's rows and filter take up the values just read.
+            eepromImage.FilteredEntries.Refresh();
 
             // Update header checkbox state after loading
             eepromImage.UpdateSelectAllHeaderState();
