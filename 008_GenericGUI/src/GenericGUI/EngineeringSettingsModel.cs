@@ -1272,6 +1272,12 @@ namespace GenericGUI
                     Value = readArray.ToString().TrimEnd(',');
                 }
             }
+
+            // Value is now in the selected style and byte order.
+            DisplayHexActive = HexDisplay;
+            DisplayIntActive = IntDisplay;
+            LittleEndianActive = LittleEndian;
+            BigEndianActive = BigEndian;
         }
 
         /// <summary>
@@ -1414,7 +1420,8 @@ namespace GenericGUI
         /// </summary>
         public void EndianChange()
         {
-            if (string.IsNullOrWhiteSpace(Value)) return;
+            // With no text to swap, the selected order is simply recorded as active.
+            if (string.IsNullOrWhiteSpace(Value)) { LittleEndianActive = LittleEndian; BigEndianActive = BigEndian; return; }
             try
             {
                 // Exit early if nothing needs changing
@@ -1484,7 +1491,7 @@ namespace GenericGUI
         /// </summary>
         public void DisplayStyleChange()
         {
-            if (string.IsNullOrWhiteSpace(Value)) return;
+            if (string.IsNullOrWhiteSpace(Value)) { DisplayHexActive = HexDisplay; DisplayIntActive = IntDisplay; return; }
             try
             {
                 if (HexDisplay)
