@@ -500,6 +500,8 @@ namespace CTManagerModule
             });
             window.UpgradeWithImage = path =>
             {
+                // A pick acts only for a connected DS200 whose upgrade is not already running.
+                if (window.BusyVisibility == Visibility.Visible || DeviceDictionary.GetDevDict(1)?.TypeOfTool.ToLower() != "ds200") return;
                 window.StatusVisibility = Visibility.Collapsed;
                 window.BusyVisibility = Visibility.Visible;
                 cli.SetHexPath(path);

@@ -91,7 +91,9 @@ namespace GenericGUI
 
                 CTManagerModel.ctManModel.CTUpgradeButtonVisibility = Visibility.Visible;
 
-                ViewModel.Instance.CustomDFUButtonVisibility = Visibility.Visible;
+                // Custom DFU acts only for the DS200 upgrade that the upgrade window was opened for.
+                if (ViewModel.Instance.UpgradeWithImage != null && DeviceDictionary.GetDevDict(1)?.TypeOfTool.ToLower() == "ds200")
+                    ViewModel.Instance.CustomDFUButtonVisibility = Visibility.Visible;
 
                 CTManagerModel.ctManModel.HFileButtonEnabled = true;
 

@@ -66,8 +66,8 @@ namespace RalveVik
         private Visibility _statusvisibility = Visibility.Collapsed;
 
         /// <summary>
-        /// Shown in engineering mode (the shell sets it when the mode toggles), and while a DS200 is upgraded, as its
-        /// image always comes from a file.
+        /// Shown while the window is open for a DS200 upgrade, as its image always comes from a file (in engineering
+        /// mode too: the shell shows it only for that upgrade).
         /// </summary>
         public Visibility CustomDFUButtonVisibility
         {
@@ -102,13 +102,16 @@ namespace RalveVik
 
         /// <summary>
         /// Empties the window for the next tool: clears the messages and hides the busy indicator
-        /// and the status. The Custom DFU button keeps the engineering-mode setting.
+        /// and the status. The last DS200's upgrade is dropped with its Custom DFU button, so a
+        /// pick cannot run it for another tool.
         /// </summary>
         public void ResetUpdateWindow()
         {
             OnUIThread(() => Messages.Clear());
             BusyVisibility = Visibility.Collapsed;
             StatusVisibility = Visibility.Collapsed;
+            UpgradeWithImage = null;
+            CustomDFUButtonVisibility = Visibility.Collapsed;
         }
 
         // The message list is bound to the window, so it may only change on the UI thread. Without
