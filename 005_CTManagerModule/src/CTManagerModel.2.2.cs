@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Runtime.CompilerServices;
+using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Media;
 using System.Xml;
@@ -181,7 +182,7 @@ namespace CTManagerModule
             ctManModel.isDeviceListDone = false;
         }
 
-        public void HandleSettingsAtStartup()
+        public Task HandleSettingsAtStartup()
         {
             // Settings are loaded only when both the startup option and the tree are present.
             if (ctManModel.DoReadSettingsAtStartUp && ctManModel.isTreeIncluded)
@@ -195,10 +196,11 @@ namespace CTManagerModule
                 if ( ctManModel.AutoLoadHFile )
                 {
                     // The file name is relative to the IC's XML data path.
-                    TreeSettingsModel.treeModel.DecodeHFile( CommonModule.ICModel.CurrentIC.XMLDataPath + ctManModel.AutoLoadHFile_FileName , false, true );
+                    return TreeSettingsModel.treeModel.DecodeHFile( CommonModule.ICModel.CurrentIC.XMLDataPath + ctManModel.AutoLoadHFile_FileName , false, true );
                 }
-                else TreeSettingsModel.treeModel.Read();
+                else return TreeSettingsModel.treeModel.Read();
             }
+            return Task.CompletedTask;
         }
     }
 }

@@ -296,13 +296,9 @@ namespace CTManagerModule
                         TreeSettingsModel.treeModel.TreeButtonEnabled = true;
                         break;
                     case "Logging":
-                        // With DoLogging set, logging starts at once. Otherwise only its start
-                        // button and output settings are enabled.
-                        if (LoggingModel.logModel.DoLogging)
-                        {
-                            LoggingModel.logModel?.StartLogging();
-                        }
-                        else
+                        // With DoLogging set, logging starts once the start-up settings read is done
+                        // (StartStreamingReadSettings). Otherwise only its start button and output settings are enabled.
+                        if (!LoggingModel.logModel.DoLogging)
                         {
                             LoggingModel.logModel.StartLoggingButtonEnabled = true;
                             LoggingModel.logModel.OutputSettingsEnabled = true;

@@ -183,10 +183,15 @@ namespace CTManagerModule
             StartButton = true;
         }
 
-        /// <summary>The selected tool could not be opened: back to device selection, which listens for devices again.</summary>
-        private void FailConnecting()
+        /// <summary>
+        /// The selected tool could not be opened or started: back to device selection, which listens for devices again and
+        /// in which the same tool can be chosen (and started) again.
+        /// </summary>
+        public void FailConnecting()
         {
             HandleFailedConnection();
+            SelectedDevice = null;
+            isConnectionMade = false;
             DoListenForDevice = true;
         }
 
@@ -242,7 +247,18 @@ namespace CTManagerModule
                 FailConnecting();
                 return;
             }
-            DeviceWrapper RPi = new DeviceWrapper { TypeOfTool = "Raspberry Pi Pico W", raspberryPiPicoW = new RaspberryPiPicoW(port) };
+            RaspberryPiPicoW pico;
+            try
+            {
+                pico = new RaspberryPiPicoW(port);
+            }
+            catch (Exception ex)
+            {
+                MessageClass.PublishMessage("Could not open the keyboard on " + port.name + ": " + ex.Message, Brushes.Red);
+                FailConnecting();
+                return;
+            }
+            DeviceWrapper RPi = new DeviceWrapper { TypeOfTool = "Raspberry Pi Pico W", raspberryPiPicoW = pico };
             DeviceDictionary.SetDevDict((int)devType.DevI2C, RPi);
             BackEnd.BackEnd.Instance.CTConnected = true;
             KeyboardModel.keyboardModel.RPi = RPi;
@@ -383,13 +399,13 @@ namespace CTManagerModule
         /// <summary>
         /// Reads the device version. For 700-series versioning it is checked against IC@DeviceVersion: a device newer than
         /// the software is refused when IC@HideOnOutdatedGUI is "true" (HandleOutdatedGUISingleVersion). Other chips are
-        /// refused for a failed read only when the EEPROM check, which needs their version, runs at start.
+        /// refused for a failed read only when the EEPROM check, which needs their version, runs at start (on a DS200).
         /// </summary>
         private bool CheckDeviceVersion()
         {
             if (!ICModel.CurrentIC.Is700VersioningEnabled)
             {
-                return ReadDeviceVersion() || !DoCheckForEEPROM;
+                return ReadDeviceVersion() || !DoCheckForEEPROM || DeviceDictionary.GetDevDict((int)devType.DevI2C).ds200 == null;
             }
             if (!Read700VersionInfo())
             {
@@ -447,11 +463,12 @@ namespace CTManagerModule
 
         /// <summary>
         /// Start (and StartStreamingClass): shows the start-up pop-ups, sets up and starts the tool's stream, starts the
-        /// modules and reads the chip's settings (HandleSettingsAtStartup). With "Wait for ACK reset" the stream waits
-        /// (ICModel.AckResetSet) until the chip's reset is acknowledged: the Ack Reset button (ButtonsModel) or the
-        /// IQS269A demo then call this again through StartStreamingClass, which starts the stream alone.
+        /// modules, reads the chip's settings (HandleSettingsAtStartup) and then starts LogWithStreaming's log. With "Wait
+        /// for ACK reset" the stream waits (ICModel.AckResetSet) until the chip's reset is acknowledged: the Ack Reset
+        /// button (ButtonsModel) or the IQS269A demo then call this again through StartStreamingClass, which starts the
+        /// stream alone.
         /// </summary>
-        public void StartStreamingReadSettings()
+        public async void StartStreamingReadSettings()
         {
             DeviceWrapper dev = DeviceDictionary.GetDevDict((int)devType.DevI2C);
             if (dev == null)
@@ -465,7 +482,7 @@ namespace CTManagerModule
             {
                 ICModel.CurrentIC.AckResetSet = false;
                 StartStreaming(dev);
-                if (GridModel.gridModel != null) GridModel.gridModel.IsStreamingOptionsEnabled = true;
+                GridModel.gridModel.IsStreamingOptionsEnabled = true;
                 StartButton = true;
                 return;
             }
@@ -477,12 +494,14 @@ namespace CTManagerModule
             }
             StartListeningForDataInModules();
             // A Grid option restarts the stream and waits for it: while the reset waits, there is no stream to restart.
-            if (ICModel.CurrentIC.AckResetSet && GridModel.gridModel != null) GridModel.gridModel.IsStreamingOptionsEnabled = false;
+            if (ICModel.CurrentIC.AckResetSet) GridModel.gridModel.IsStreamingOptionsEnabled = false;
             LoaderIconVisibility = Visibility.Collapsed;
             StartIconVisibility = Visibility.Visible;
             StartButton = !ICModel.CurrentIC.AckResetSet;
             AutoStreamCheckbox = false;
-            HandleSettingsAtStartup();
+            await HandleSettingsAtStartup();
+            // The read may rebuild the trackpad's logging columns (DoVariableStreamingUpdate): the log starts with them.
+            if (LoggingModel.logModel.DoLogging) LoggingModel.logModel.StartLogging();
         }
 
         private void StartStreaming(DeviceWrapper dev)
@@ -713,8 +732,11 @@ namespace CTManagerModule
                 StopButton = false;
                 HFileButtonEnabled = false;
                 DeviceListActive = true;
+                // The same tool can be chosen again, also after it was unplugged (BackEnd.ReaderEnded) and set up anew.
+                SelectedDevice = null;
             });
             CTSetup = false;
+            isConnectionMade = false;
             isDeviceListDone = false;
             DoListenForDevice = true;
         }
@@ -774,6 +796,9 @@ namespace CTManagerModule
                 AckResetPopUp ackResetPopUp = new AckResetPopUp { Owner = Application.Current.MainWindow };
                 ackResetPopUp.ShowDialog();
                 DoNotShowAckResetPopUpAtStartUp = ackResetPopUp.DoNotShowAgainCheck.IsChecked == true;
+                // The next start reads the choice from the session (EngineeringSettingsModel), which is saved at closing.
+                Session.thisSession.DeviceManager ??= new DeviceManager();
+                Session.thisSession.DeviceManager.DoNotShowPopUp = DoNotShowAckResetPopUpAtStartUp ? "true" : "false";
             }
             string device = ICModel.CurrentIC.DeviceName ?? "";
             // The hall-wheel calibration table works from the chip's trim value.

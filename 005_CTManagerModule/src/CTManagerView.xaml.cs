@@ -229,8 +229,8 @@ namespace CTManagerModule
             }
             else
             {
-                // The tool stays open, so Start can be tried again.
-                ctManModel.HandleFailedConnection();
+                // The tool stays open, so Start can be tried again, or the tool chosen again.
+                ctManModel.FailConnecting();
                 ctManModel.StartButton = true;
             }
         }
@@ -748,6 +748,8 @@ namespace CTManagerModule
             // The logging view is built by Start, not only at the first Logging click: it sets the
             // chip XML's LogWithStreaming/LogWithEvent and log columns that the logging here uses.
             LoggingUC.CreateLoggingView();
+            // A chip with a Trackpad has its logging columns from the start; a start-up read or a streaming option rebuilds them.
+            if (logModel.TPNode == null) LoggingUC.CreateTrackpadLoggingView();
             HandleLoggingModule();
             CheckLastSettings();
         }

@@ -873,7 +873,7 @@ namespace TrackpadModule
 
         /// <summary>
         /// Shows the gesture demo option only when the IC defines gesture events, shows the 3D
-        /// viewport when needed, and starts the decode timer.
+        /// viewport when needed, starts the decode timer and draws the trackpad.
         /// </summary>
         public void StartTrackpad()
         {
@@ -903,6 +903,8 @@ namespace TrackpadModule
             // ticks per second.
             dt.Interval = new TimeSpan(0, 0, 0, 0, ICModel.CurrentIC.TrackpadRefreshRate);
             dt.Start();
+            // Stop emptied the canvases; a settings read at Start may not come to draw them again.
+            DrawTPClass.DrawTrackpad();
         }
 
         /// <summary>

@@ -158,12 +158,9 @@ namespace BackEnd
         }
 
         public void EventMode700_ForceComms(int pollingSpeed, int pollingDuration, int pollingWindow, int streamingEnable, int mode,
-                                            int useReady, int forceCommsWindowAddress)
-        {
-            if (raspberryPiPicoW != null) EventMode(mode, pollingSpeed, pollingDuration, pollingWindow, useReady);
-            else CT(CTDevice.CMD_EVENT_MODE_700, (byte)pollingSpeed, (byte)(pollingSpeed >> 8), (byte)pollingDuration, (byte)(pollingDuration >> 8),
+                                            int useReady, int forceCommsWindowAddress) =>
+            CT(CTDevice.CMD_EVENT_MODE_700, (byte)pollingSpeed, (byte)(pollingSpeed >> 8), (byte)pollingDuration, (byte)(pollingDuration >> 8),
                (byte)pollingWindow, (byte)streamingEnable, (byte)mode, (byte)useReady, (byte)forceCommsWindowAddress);
-        }
 
         /// <summary>A command written in the chip XML: its first byte is the command, the rest its payload.</summary>
         public void CustomCTCommand(List<byte> command)
