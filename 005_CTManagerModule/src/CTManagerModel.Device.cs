@@ -499,7 +499,14 @@ namespace CTManagerModule
             StartIconVisibility = Visibility.Visible;
             StartButton = !ICModel.CurrentIC.AckResetSet;
             AutoStreamCheckbox = false;
-            await HandleSettingsAtStartup();
+            try
+            {
+                await HandleSettingsAtStartup();
+            }
+            catch (Exception ex)
+            {
+                MessageClass.PublishMessage("Reading the settings at start failed: " + ex.Message, Brushes.Red);
+            }
             // The read may rebuild the trackpad's logging columns (DoVariableStreamingUpdate): the log starts with them.
             if (LoggingModel.logModel.DoLogging) LoggingModel.logModel.StartLogging();
         }

@@ -750,8 +750,8 @@ namespace CTManagerModule
             // The logging view is built by Start, not only at the first Logging click: it sets the
             // chip XML's LogWithStreaming/LogWithEvent and log columns that the logging here uses.
             LoggingUC.CreateLoggingView();
-            // A chip with a Trackpad has its logging columns from the start; a start-up read or a streaming option rebuilds them.
-            if (logModel.TPNode == null) LoggingUC.CreateTrackpadLoggingView();
+            // A chip with a Trackpad has its logging columns from its first Start; a start-up read or a streaming option rebuilds them.
+            if (logModel.TPNode?.OwnerDocument != ICModel.CurrentIC.ICDocument) LoggingUC.CreateTrackpadLoggingView();
             HandleLoggingModule();
             CheckLastSettings();
         }
