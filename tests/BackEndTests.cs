@@ -201,27 +201,29 @@ namespace GenericGUI.Tests
 
         /// <summary>
         /// The DS200 streams each queued read under the identifier the back end kept for it, with the registers it named
-        /// (left as they were), once per polling interval, until the queue is held.
+        /// (left as they were), once per polling interval, until the queue is held. A block over 64 bytes on two-byte
+        /// registers is queued as reads a register per two bytes on.
         /// </summary>
         [Fact]
         public void TheDS200StreamsTheQueuedReadsOfItsStreamSetUp()
         {
-            Ds200Bridge bridge = new Ds200Bridge();
+            Ds200Bridge bridge = new Ds200Bridge { RegisterWidth = 2 };
             new Random(2).NextBytes(bridge.Memory);
             byte[] before = bridge.Memory.Take(0x100).ToArray();
             DeviceWrapper tool = Ds200(bridge);
-            tool.LongStreamSetupByAddr_8bitaddr(new byte[] { 0x10, 0x30 }, new[] { 8, 40 });
+            tool.BytesPerAddress = 2;
+            tool.LongStreamSetupByAddr_8bitaddr(new byte[] { 0x10, 0x30 }, new[] { 8, 100 });
             Assert.Equal(before, bridge.Memory.Take(0x100));
             List<byte> ids = tool.ds200.StreamingIdentifiers;
-            Assert.Equal(2, ids.Count);
+            Assert.Equal(3, ids.Count);
 
             tool.SetupDevice(DEVICE_POLLING_STATE.POLLING_ON, 5, 1, 1, 10, 0x44, FORCE_COMMS.DISABLE, 0, 0, 0, 0, 0, 0, false).Wait();
-            List<byte[]> items = Take(tool.ds200.streaming_queue, 4);
+            List<byte[]> items = Take(tool.ds200.streaming_queue, 6);
             // {frame ID, identifier, timestamp (4 bytes, ms), data}
             Assert.Equal(ids.Concat(ids), items.Select(i => i[1]));
             Assert.Equal(At(bridge, 0x10, 8), items[0].Skip(6));
-            Assert.Equal(At(bridge, 0x30, 40), items[1].Skip(6));
-            Assert.Equal(5u, BitConverter.ToUInt32(items[2], 2) - BitConverter.ToUInt32(items[0], 2));
+            Assert.Equal(At(bridge, 0x30, 100), items[1].Skip(6).Concat(items[2].Skip(6)));
+            Assert.Equal(5u, BitConverter.ToUInt32(items[3], 2) - BitConverter.ToUInt32(items[0], 2));
 
             tool.HoldQueue();
             System.Threading.Thread.Sleep(50);
@@ -231,28 +233,30 @@ namespace GenericGUI.Tests
 
         /// <summary>
         /// The Pico W is set up for the chip the loaded chip XML names (its command codes) with 16-bit little-endian
-        /// addresses, reads and writes registers, and streams the blocks of its stream set-up at the report interval.
+        /// addresses, reads and writes registers, and streams the blocks of its stream set-up at the report interval; reads,
+        /// writes and samples longer than a frame holds go in frames a register per two bytes on (two-byte registers).
         /// </summary>
         [Fact]
         public void ThePicoWTalksToTheChipTheChipXmlNamesAndStreamsItsBlocks()
         {
-            PicoWBridge bridge = new PicoWBridge { Chip = 1, AddressBytes = 2 };
+            PicoWBridge bridge = new PicoWBridge { Chip = 1, AddressBytes = 2, RegisterWidth = 2 };
             new Random(3).NextBytes(bridge.Memory);
             DeviceWrapper tool = new DeviceWrapper { TypeOfTool = "Raspberry Pi Pico W", raspberryPiPicoW = new RaspberryPiPicoW(bridge) };
             ICModel.CurrentIC.DeviceName = "IQS7320A";
             tool.Addressing_16bit = true;
             tool.IsLittleEndian_Address = true;
+            tool.BytesPerAddress = 2;
             tool.SetupRaspberryPiPicoW();
 
-            byte[] data = { 1, 2, 3, 4, 5 };
+            byte[] data = Enumerable.Range(0, 150).Select(i => (byte)(i * 7)).ToArray();
             Assert.Equal(CTDevice.STATUS_OK, tool.CommsWrite("0x1234", data)[1]);
-            Assert.Equal(data, At(bridge, 0x1234, 5));
-            Assert.Equal(data, tool.I2CRead("1234", 5).Skip(4));
+            Assert.Equal(data, At(bridge, 0x1234, 150));
+            Assert.Equal(data, tool.I2CRead("1234", 150).Skip(4));
 
-            tool.LongStreamSetupByAddr_16bitaddr(new ushort[] { 0x0010, 0x0200 }, new[] { 4, 20 });
+            tool.LongStreamSetupByAddr_16bitaddr(new ushort[] { 0x0010, 0x0200 }, new[] { 4, 150 });
             tool.EventMode(1, 5, 0, 0, 0);
             List<byte[]> samples = Take(tool.raspberryPiPicoW.streaming_queue, 2);
-            Assert.All(samples, s => Assert.Equal(At(bridge, 0x10, 4).Concat(At(bridge, 0x200, 20)), s));
+            Assert.All(samples, s => Assert.Equal(At(bridge, 0x10, 4).Concat(At(bridge, 0x200, 150)), s));
             Assert.True(tool.StopStreaming());
         }
 

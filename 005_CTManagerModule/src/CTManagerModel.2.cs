@@ -731,7 +731,9 @@ namespace CTManagerModule
             }
             packetcounter_ds200 = 0;
             bool isFirstdata = true;
+            // Each frame is taken under the lock that StartToolStream resets the sample under.
             foreach (var data in ds200_dev.streaming_queue.GetConsumingEnumerable())
+            lock (StreamedBytes_DS200)
             {
 
                 packetcounter_ds200 = data[0];
@@ -752,8 +754,8 @@ namespace CTManagerModule
                 }
 
                 // Once every identifier has arrived, the first 4 bytes are a little-endian
-                // millisecond counter. For example, 0x10,0x27,0x00,0x00 gives 10000.
-                if(streamingidentifierscounter_ds200 == ds200_dev.StreamingIdentifiers.Count)
+                // millisecond counter. For example, 0x10,0x27,0x00,0x00 gives 10000. No identifiers make no sample.
+                if(ds200_dev.StreamingIdentifiers.Count > 0 && streamingidentifierscounter_ds200 == ds200_dev.StreamingIdentifiers.Count)
                 {
                     //process and put the streamedbytes in their respective module datalist
                     int ts_counter = (StreamedBytes_DS200[3] << 24) + (StreamedBytes_DS200[2] << 16) + (StreamedBytes_DS200[1] << 8) + (StreamedBytes_DS200[0] << 0);

@@ -514,10 +514,14 @@ namespace CTManagerModule
             }
             else if (dev.TypeOfTool.Contains("DS200"))
             {
-                SendStreamLayout(dev);
-                // The reader starts a sample afresh with the new reads' identifiers (it may have stopped inside an old one).
-                streamingidentifierscounter_ds200 = 0;
-                StreamedBytes_DS200.Clear();
+                // The reader starts a sample afresh with the new reads' identifiers (it may have stopped inside an old one);
+                // it takes a frame under the same lock, so it never sees the identifiers or its sample half reset.
+                lock (StreamedBytes_DS200)
+                {
+                    SendStreamLayout(dev);
+                    streamingidentifierscounter_ds200 = 0;
+                    StreamedBytes_DS200.Clear();
+                }
                 DS200_PollingState = DS200_Polling_Enabled ? DEVICE_POLLING_STATE.POLLING_ON : DEVICE_POLLING_STATE.POLLING_OFF;
                 dev.SetupDevice(DS200_PollingState, DS200_PollingInterval, DS200PeriphType, DS200PeriphSelect, DS200_ReadyIO, dev.I2C_ADDRESS,
                                 DS200_ForceComms, 0, DS200SPIChipSelectIO, DS200SPIChipSelectActive, DS200SPIPollingMode, DS200SPIAugmentFunc,

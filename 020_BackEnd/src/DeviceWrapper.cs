@@ -128,14 +128,14 @@ namespace BackEnd
         private byte[] Read(byte[] address, int count, bool lastTransfer)
         {
             if (ds200 != null) return ds200.Read(I2C_ADDRESS, address, count, BytesPerAddress);
-            if (raspberryPiPicoW != null) return raspberryPiPicoW.Read(address, count);
+            if (raspberryPiPicoW != null) return raspberryPiPicoW.Read(address, count, BytesPerAddress);
             return ct210 == null ? NoReply : ct210.Read(address, count, stopAtEnd || lastTransfer);
         }
 
         private byte[] Write(byte[] address, byte[] data, bool lastTransfer)
         {
             if (ds200 != null) return ds200.Write(I2C_ADDRESS, address, data, BytesPerAddress);
-            if (raspberryPiPicoW != null) return raspberryPiPicoW.Write(address, data);
+            if (raspberryPiPicoW != null) return raspberryPiPicoW.Write(address, data, BytesPerAddress);
             return ct210 == null ? NoReply : ct210.Write(address, data, stopAtEnd || lastTransfer);
         }
 
@@ -191,7 +191,7 @@ namespace BackEnd
             }
             if (raspberryPiPicoW != null)
             {
-                raspberryPiPicoW.StreamSetup(addresses, lengths);
+                raspberryPiPicoW.StreamSetup(addresses, lengths, BytesPerAddress);
                 return;
             }
             for (int i = 0; i < addresses.Length; i++)
