@@ -507,8 +507,9 @@ namespace CTManagerModule
             {
                 MessageClass.PublishMessage("Reading the settings at start failed: " + ex.Message, Brushes.Red);
             }
-            // The read may rebuild the trackpad's logging columns (DoVariableStreamingUpdate): the log starts with them.
-            if (LoggingModel.logModel.DoLogging) LoggingModel.logModel.StartLogging();
+            // The read may rebuild the trackpad's logging columns (DoVariableStreamingUpdate): the log starts with them, and
+            // its Sample column at the first sample it logs, not at one streamed during the read.
+            if (LoggingModel.logModel.DoLogging) { LoggingModel.logModel.StartLogging(); IsLoggingStart = false; }
         }
 
         private void StartStreaming(DeviceWrapper dev)
