@@ -385,7 +385,8 @@ namespace GenericGUI
             // 3. Custom data length (1 byte)
             EngineeringSettingsModel.engineeringSettingsModel.eepromImage.Header.AmountOfCustomBytes = bytesRead[pos];
             // The custom-byte fields are copied into both the image header and currentICHeader,
-            // while the entry count goes only into the image header.
+            // while the entry count goes only into the image header (currentICHeader's count
+            // follows the entry list, after the entries below).
             EngineeringSettingsModel.engineeringSettingsModel.currentICHeader.AmountOfCustomBytes = bytesRead[pos];
 
             pos++;
@@ -451,6 +452,9 @@ namespace GenericGUI
                 pos += 1;
 
             }
+            // Export writes this count ahead of every entry in the list, so it follows the list
+            // (entries added above included), as a live refresh keeps it.
+            EngineeringSettingsModel.engineeringSettingsModel.currentICHeader.EntryCount = EngineeringSettingsModel.engineeringSettingsModel.eepromImage.Entries.Count;
 
             // ----- CRC -----
             EngineeringSettingsModel.engineeringSettingsModel.eepromImage.Crc = (ushort)(bytesRead[pos] | (bytesRead[pos + 1] << 8));
