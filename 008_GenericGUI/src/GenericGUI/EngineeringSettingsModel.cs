@@ -142,9 +142,9 @@ namespace GenericGUI
                 }
 
                 // This text is the lookup key for existing entries, so its format must match the
-                // one used when they were created. "X2" pads to two digits, but addresses above
-                // 0xFF produce three or four.
-                string addressHex = string.Format("0x{0:X2}", wordAddr);
+                // one used when they were created, here or by a load from EEPROM (four digits with
+                // 16-bit addressing).
+                string addressHex = string.Format(CTManagerModel.ctManModel.Addressing_16bit ? "0x{0:X4}" : "0x{0:X2}", wordAddr);
 
                 // Collect the source keys for this word address group
                 List<string> sourceKeys = bytes.Select(e => e.Key).ToList();
