@@ -719,7 +719,7 @@ namespace TrackpadModule
         }
 
         public Canvas TPCanvas { get; set; }
-        public Canvas FingerLinesCanvas { get; set; }
+        public Canvas FingerLinesCanvas { get; set; } = new Canvas { Background = Brushes.Transparent };
 
         public List<Brush> FingerBrushes = new List<Brush>() { Brushes.Green, Brushes.Orange };
 
