@@ -103,6 +103,12 @@ namespace TreeSettingsModule
             trackpad.AmountOfCells = rows * columns;
             trackpad.XResolution = TrackpadValue(trackpadNode, "XResolution", trackpad.XResolution);
             trackpad.YResolution = TrackpadValue(trackpadNode, "YResolution", trackpad.YResolution);
+            // The canvas is the resolution fitted into the pane that SetupTrackpadModel measured,
+            // aspect kept, so the 20-pixel ticks and markers keep their size on screen; before the
+            // pane is laid out, the resolution itself.
+            double scale = System.Math.Min(trackpad.TrackpadWidth / System.Math.Max(trackpad.XResolution, 1), trackpad.TrackpadHeight / System.Math.Max(trackpad.YResolution, 1));
+            trackpad.XResolutionScaled = trackpad.XResolution * (scale > 0 ? scale : 1);
+            trackpad.YResolutionScaled = trackpad.YResolution * (scale > 0 ? scale : 1);
             if (trackpadNode.Attributes["SwitchXYBit"] != null)
             {
                 trackpad.SwitchXY = TrackpadValue(trackpadNode, "SwitchXYBit", trackpad.SwitchXY ? 1 : 0) != 0;
@@ -355,6 +361,14 @@ namespace TreeSettingsModule
                 Height = trackpad.XYMarkerSize,
                 Fill = new SolidColorBrush(trackpad.XYLineColor[i])
             });
+            Size(trackpad.WheelOutput, _ => 0);
+            Size(trackpad.Angle, _ => 0.0);
+            Size(trackpad.WheelFingerTouchStrength, _ => 0);
+            Size(trackpad.WheelFingerArea, _ => 0);
+            Size(trackpad.WheelFingerActivityColor, _ => (Brush)Brushes.Transparent);
+            Size(trackpad.WheelXYLineColor, _ => Colors.Black);
+            Size(trackpad.CircleTick, _ => new Ellipse());
+            Size(trackpad.tickadded, _ => false);
         }
     }
 }

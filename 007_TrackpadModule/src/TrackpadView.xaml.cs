@@ -267,6 +267,11 @@ namespace TrackpadModule
                 TrackpadModel.trackpadModel.WheelAngleOffset = Int32.Parse(Node.Attributes["WheelAngleOffset"]?.Value);
             }
 
+            if (Node.Attributes["WheelResolution"]?.Value != null)
+            {
+                TrackpadModel.trackpadModel.WheelResolution = Int32.Parse(Node.Attributes["WheelResolution"]?.Value);
+            }
+
 
             // Only "big", in any case, switches to big-endian.
             if (Node.Attributes["Endian"]?.Value.ToLower() == "big")
