@@ -55,7 +55,8 @@ public class KeyboardModel:INotifyPropertyChanged
 
 	private DispatcherTimer _timer = new();
 	private DispatcherTimer _timer2 = new();
-	private XmlNode KeyboardNode;
+	/// <summary>The node the keys were last drawn from; the view hands it over when it draws.</summary>
+	public XmlNode KeyboardNode;
 	/// <summary>
 	/// This single shared instance is both the view's DataContext and the store the view fills.
 	/// </summary>
@@ -116,8 +117,6 @@ public class KeyboardModel:INotifyPropertyChanged
 					if (i == Count - 1 && input.Count != 0)
 					{
 						int devNumber = 0;
-						// Read afresh, as the view's Reload replaces the document.
-						KeyboardNode = CurrentIC.ICDocument.DocumentElement.SelectSingleNode("/IC/Modules/Keyboard");
 						// For all devices
 						foreach (XmlNode device in KeyboardNode.SelectSingleNode("Devices").ChildNodes)
 						{

@@ -51,6 +51,7 @@ public partial class KeyboardModuleView : UserControl
 			Application.Current.Dispatcher.Invoke(() =>
 			{
 				KeyboardNode = CurrentIC.ICDocument.DocumentElement.SelectSingleNode("/IC/Modules/Keyboard");
+				KeyboardModel.keyboardModel.KeyboardNode = KeyboardNode;
 
 				// Change hieghts here...
 				MainCanvas.Height = int.Parse(KeyboardNode.Attributes["CanvasHeight"]?.Value ?? "1000");
