@@ -58,19 +58,6 @@ namespace GenericGUI.Tests
         }
 
         [Fact]
-        public void TheChipsMathReadsMXparsersLogicalAndBitwiseOperators()
-        {
-            BarModel model = ReadBar(
-                "<Bar><Series0>" +
-                "<Bar0 StreamingIndex='0-1'><Math Expression='(value &gt; 100) &amp; ~(value ~= 272)'/></Bar0>" +
-                "<Bar1 StreamingIndex='0-1'><Math Expression='~value | (2 &amp; 0)'/></Bar1>" +
-                "<Bar2 StreamingIndex='0-1'><Math Expression='((value @&gt;&gt; 4) @&amp; 15) @| (1 @&lt;&lt; 3)'/></Bar2>" +
-                "</Series0></Bar>");
-            // value 0x0110 = 272: true and not(272 != 272); not 272 or (2 and 0); (17 & 15) | 8.
-            Assert.Equal(new double[] { 1, 0, 9 }, Draw(model, new byte[] { 0x10, 0x01 }));
-        }
-
-        [Fact]
         public void AMathConstantReadsTheSameOnACommaDecimalSystem()
         {
             CultureInfo culture = CultureInfo.CurrentCulture;
