@@ -107,8 +107,9 @@ namespace TreeSettingsModule
             // aspect kept, so the 20-pixel ticks and markers keep their size on screen; before the
             // pane is laid out, the resolution itself.
             double scale = System.Math.Min(trackpad.TrackpadWidth / System.Math.Max(trackpad.XResolution, 1), trackpad.TrackpadHeight / System.Math.Max(trackpad.YResolution, 1));
-            trackpad.XResolutionScaled = trackpad.XResolution * (scale > 0 ? scale : 1);
-            trackpad.YResolutionScaled = trackpad.YResolution * (scale > 0 ? scale : 1);
+            if (scale <= 0) scale = 1;
+            trackpad.XResolutionScaled = trackpad.XResolution * scale;
+            trackpad.YResolutionScaled = trackpad.YResolution * scale;
             if (trackpadNode.Attributes["SwitchXYBit"] != null)
             {
                 trackpad.SwitchXY = TrackpadValue(trackpadNode, "SwitchXYBit", trackpad.SwitchXY ? 1 : 0) != 0;
