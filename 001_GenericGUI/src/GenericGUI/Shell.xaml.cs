@@ -48,7 +48,7 @@ namespace GenericGUI
         }
         /// <summary>
         /// Ctrl+E toggles the engineering options. Showing them also enables Start so a custom name
-        /// can be used without a selection, but hiding them leaves Start as it was.
+        /// can be used without a selection, and hiding them enables Start only if a device is selected.
         /// </summary>
         private void CommandBinding_Executed(object sender, ExecutedRoutedEventArgs e)
         {
@@ -70,6 +70,7 @@ namespace GenericGUI
                 EventsModule.EventsModel.eventsModel.EditButtonVisibility = Visibility.Collapsed;
                 ButtonsModule.ButtonsModel.buttonsModel.EditButtonVisibility = Visibility.Collapsed;
                 EngineeringSettingsMenuItem.Visibility = Visibility.Collapsed;
+                StartGUIButton.IsEnabled = DeviceCombo.SelectedValue != null;
             }
         }
 
@@ -134,7 +135,9 @@ namespace GenericGUI
                             tempScopeRegion.SetValue(RegionManager.RegionNameProperty, "ScopeRegion");
 
                             tempBarAnchorable.Content = tempBarRegion;
+                            tempBarAnchorable.ContentId = "BarRegion";
                             tempScopeAnchorable.Content = tempScopeRegion;
+                            tempScopeAnchorable.ContentId = "ScopeRegion";
 
                             tempPane.Children.Add(tempBarAnchorable);
                             tempPane.Children.Add(tempScopeAnchorable);
@@ -159,6 +162,7 @@ namespace GenericGUI
 
                             // Assign the ContentControl to LayoutAnchorable
                             tempAnchorable.Content = tempRegion;
+                            tempAnchorable.ContentId = pane.Attributes["Content"].InnerText;
 
                             // Add LayoutAnchorable to add LayoutAnchorablePane
                             tempPane.Children.Add(tempAnchorable);
@@ -249,13 +253,12 @@ namespace GenericGUI
                 ICModel.CurrentIC.DeviceName = CustomTextBox.Text;
                 // Update the XML and resave the XML into the lib
                 ICModel.CurrentIC.GeneralDocument.SelectSingleNode("/GUI").Attributes["LastCustomIC"].Value = CustomTextBox.Text;
-                // These relative paths resolve against the working directory, while the load below
-                // uses the application base directory, so both agree only when started from that
-                // folder.
+                // The General.xml path resolves against the working directory; the device file
+                // paths below use the application base directory, as the load below does.
                 ICModel.CurrentIC.GeneralDocument.Save(@"lib/General.xml");
 
                 // If XML doesn't exist make new clean XML
-                if (!File.Exists(@"lib/" + CommonModule.ICModel.CurrentIC.DeviceName + "_GUI.xml"))
+                if (!File.Exists(AppDomain.CurrentDomain.BaseDirectory + "/lib/" + CommonModule.ICModel.CurrentIC.DeviceName + "_GUI.xml"))
                 {
                     // Make a document
                     XmlDocument doc = new XmlDocument();
@@ -266,7 +269,7 @@ namespace GenericGUI
 
                     // Make a clean document
                     XmlDocument tempDoc = new XmlDocument();
-                    tempDoc.Load(@"CUSTOMCLEAN_GUI.xml");
+                    tempDoc.Load(AppDomain.CurrentDomain.BaseDirectory + "/CUSTOMCLEAN_GUI.xml");
 
                     XmlNode tempDockingManager = tempDoc.SelectSingleNode("/IC/DockingManager");
                     XmlNode tempCTSettings = tempDoc.SelectSingleNode("/IC/CTSettings");
@@ -283,7 +286,7 @@ namespace GenericGUI
                     doc.SelectSingleNode(@"/IC").AppendChild(CTSettings);
                     doc.SelectSingleNode(@"/IC").AppendChild(Streaming);
                     doc.SelectSingleNode(@"/IC").AppendChild(Modules);
-                    doc.Save(@"lib/" + ICModel.CurrentIC.DeviceName + "_GUI.xml");
+                    doc.Save(AppDomain.CurrentDomain.BaseDirectory + "/lib/" + ICModel.CurrentIC.DeviceName + "_GUI.xml");
                 }
             }
             ProductName.Text = ICModel.CurrentIC.DeviceName;
@@ -325,7 +328,9 @@ namespace GenericGUI
                             tempScopeRegion.SetValue(RegionManager.RegionNameProperty, "ScopeRegion");
 
                             tempBarAnchorable.Content = tempBarRegion;
+                            tempBarAnchorable.ContentId = "BarRegion";
                             tempScopeAnchorable.Content = tempScopeRegion;
+                            tempScopeAnchorable.ContentId = "ScopeRegion";
 
                             tempPane.Children.Add(tempBarAnchorable);
                             tempPane.Children.Add(tempScopeAnchorable);
@@ -350,6 +355,7 @@ namespace GenericGUI
 
                             // Assign the ContentControl to LayoutAnchorable
                             tempAnchorable.Content = tempRegion;
+                            tempAnchorable.ContentId = pane.Attributes["Content"].InnerText;
 
                             // Add LayoutAnchorable to add LayoutAnchorablePane
                             tempPane.Children.Add(tempAnchorable);
