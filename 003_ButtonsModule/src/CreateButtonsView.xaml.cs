@@ -193,9 +193,9 @@ namespace ButtonsModule
             string itemselected = ButtonsListBox.SelectedValue.ToString().Split(':')[1].Trim();
             XmlNode Buttons = ICModel.CurrentIC.ICDocument.SelectSingleNode("/IC/Modules/Buttons");
             XmlNode currentbutton = ICModel.CurrentIC.ICDocument.SelectSingleNode("/IC/Modules/Buttons/" + itemselected);
-            // Only the in-memory document changes here. Nothing is saved to file until a later add
-            // or save.
+            // The document is saved to <XMLDataPath><DeviceName>_GUI.xml straight after the removal.
             Buttons.RemoveChild(currentbutton);
+            ICModel.CurrentIC.ICDocument.Save(ICModel.CurrentIC.XMLDataPath + ICModel.CurrentIC.DeviceName + "_GUI.xml");
             UpdateButtonsListBox();
             ClearForm();
         }
