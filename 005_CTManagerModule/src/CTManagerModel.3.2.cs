@@ -456,9 +456,9 @@ namespace CTManagerModule
                                     CalibrationBytes.Add(StreamedBytes_local[CalibrationIndex[i] + j]);
                                 }
                             }
-                            // The shared CalibrationBytes list itself is added, not a copy, so its
-                            // contents are cleared and refilled by the next frame.
-                            CalibrationModel.calibModel.CalibrationCollection.Add(CalibrationBytes);
+                            // A copy of the shared CalibrationBytes list is added, so clearing and
+                            // refilling it on the next frame leaves this sample intact.
+                            CalibrationModel.calibModel.CalibrationCollection.Add(CalibrationBytes.ToList());
                         }
                         break;
                     case "Interval":
@@ -470,9 +470,9 @@ namespace CTManagerModule
                                 IntervalBytes.Add(StreamedBytes_local[IntervalIndex[i] + j]);
                             }
                         }
-                        // IntervalBytes is added by reference as well and is overwritten on the
-                        // next frame.
-                        CalibrationModel.calibModel.IntervalCollection.Add(IntervalBytes);
+                        // A copy of IntervalBytes is added as well, so the next frame does not
+                        // overwrite it.
+                        CalibrationModel.calibModel.IntervalCollection.Add(IntervalBytes.ToList());
                         break;
                     case "Slider":
                         SliderBytes.Clear();
