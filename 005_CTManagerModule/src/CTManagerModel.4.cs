@@ -374,6 +374,8 @@ namespace CTManagerModule
                     bool found_xy = false;
                     bool found_text = false;
                     bool found_event = false;
+                    bool found_trackpad = false;
+                    bool found_grid = false;
 
                     // The frame is copied, so the assembly buffer can be cleared while the modules
                     // read single_stream.
@@ -554,10 +556,9 @@ namespace CTManagerModule
                                         CalibrationBytes.Add(single_stream[CalibrationIndex[i] + j]);
                                     }
                                 }
-                                // This adds the reused CalibrationBytes list itself, not a copy.
-                                // The next frame clears and refills that same list, unlike the
-                                // other modules, which get ToList copies.
-                                CalibrationModel.calibModel.CalibrationCollection.Add(CalibrationBytes);
+                                // This adds a copy of the reused CalibrationBytes list, as the
+                                // other modules do with ToList copies.
+                                CalibrationModel.calibModel.CalibrationCollection.Add(CalibrationBytes.ToList());
                                 break;
                        
                             case "Interval":
@@ -569,9 +570,9 @@ namespace CTManagerModule
                                         IntervalBytes.Add(single_stream[IntervalIndex[i] + j]);
                                     }
                                 }
-                                // IntervalBytes is added without a copy, so later frames change
+                                // A copy of IntervalBytes is added, so later frames do not change
                                 // what was added.
-                                CalibrationModel.calibModel.IntervalCollection.Add(IntervalBytes);
+                                CalibrationModel.calibModel.IntervalCollection.Add(IntervalBytes.ToList());
                                 break;
                             case "Slider":
                                 SliderBytes.Clear();
@@ -662,8 +663,9 @@ namespace CTManagerModule
 
                         //next part is to setup and bung the grid/trackpad modules appropriately
                         //trackpad is a bit easier because its already completely setup by the loader. So just have to detect if the /trackpad node is preasnet, and if so add it to the collection
-                        if (ICModel.CurrentIC.ICDocument.DocumentElement.SelectSingleNode("/IC/Modules/Trackpad") != null)
+                        if (ICModel.CurrentIC.ICDocument.DocumentElement.SelectSingleNode("/IC/Modules/Trackpad") != null && !found_trackpad)
                         {
+                            found_trackpad = true;
                             TrackpadBytes.Clear();
                             for (int i = 0; i < TrackpadIndex.Count; i++)
                             {
@@ -677,9 +679,10 @@ namespace CTManagerModule
                              TrackpadModule.TrackpadModel.trackpadModel.TPCollection.Enqueue(TrackpadBytes.ToList());
                         }
                        
-                         if (ICModel.CurrentIC.ICDocument.DocumentElement.SelectSingleNode("/IC/Modules/Grid") != null)
+                         if (ICModel.CurrentIC.ICDocument.DocumentElement.SelectSingleNode("/IC/Modules/Grid") != null && !found_grid)
 
                          {
+                            found_grid = true;
                             if (GridModel.gridModel.IsGridActive)
                             {
                                 GridBytes.Clear();
