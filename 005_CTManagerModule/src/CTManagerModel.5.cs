@@ -448,8 +448,8 @@ namespace CTManagerModule
                     }
                     // The trackpad block starts at the byte offset equal to the sum of the
                     // bootstrap lengths. For example, bootstrap lengths 2,4,10 put it at offset
-                    // 16. This reads the bootstrap node again, so that node must exist.
-                    TrackpadIndex.Add(bootstrapStreamingNode.Attributes["Lengths"].Value.Split(',').ToList().Select(int.Parse).ToList().Sum());
+                    // 16. Without a bootstrap Lengths attribute it starts at offset 0.
+                    TrackpadIndex.Add(bootstrapStreamingNode?.Attributes["Lengths"]?.Value.Split(',').ToList().Select(int.Parse).ToList().Sum() ?? 0);
                     TrackpadLengths.Add(AmountOfTrackpadBytes);
 
                     // If no trackpad data was selected, the empty index and length entries are
@@ -614,13 +614,13 @@ namespace CTManagerModule
                     {
                         var (addrStart, addrEnd, offsetBase) = StreamedRanges[i];
 
-                        // The option starts inside a read but runs past its end. Only the part
-                        // beyond the end is appended as a new read.
-                        if (optionStartAddr >= addrStart && optionStartAddr < addrEnd && optionEndAddr > addrEnd)
+                        // The option starts inside the last read but runs past its end. Only the
+                        // part beyond the end is appended as a new read.
+                        if (optionStartAddr >= addrStart && optionStartAddr < addrEnd && optionEndAddr > addrEnd && i == StreamedRanges.Count - 1)
                         {
-                            // The reported offset points into the earlier read. This relies on the
-                            // appended leftover landing at the end of that read in the stream,
-                            // which only holds when that read is the last one so far.
+                            // The reported offset points into the earlier read. The appended
+                            // leftover lands at the end of that read in the stream, because that
+                            // read is the last one so far.
                             fileOffset = offsetBase + ((optionStartAddr - addrStart) * bytesPerAddress);
 
                             // For example, read 0x100 to 0x10A, an option at 0x106 of 20 bytes,
@@ -649,8 +649,8 @@ namespace CTManagerModule
                     }
                 }
 
-                // No overlap was found, so the whole option is appended at the current end of the
-                // stream.
+                // No read holds the option and it does not run on from the last read, so the whole
+                // option is appended at the current end of the stream.
                 if (fileOffset == -1)
                 {
                     fileOffset = runningOffset;
