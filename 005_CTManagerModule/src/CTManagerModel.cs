@@ -501,10 +501,10 @@ using RalveVik;
         }
         public byte I2CAddress
         {
-            // Every read re-parses I2CAddressText, so text that is not hex makes this getter throw
-            // FormatException. Base 16 accepts an optional "0x" prefix, and the byte cast keeps
+            // Every read re-parses I2CAddressText, and text that is not hex leaves the last parsed
+            // address in place. Base 16 accepts an optional "0x" prefix, and the byte cast keeps
             // only the low eight bits: "1FF" reads as 0xFF.
-            get { _i2caddress = (byte)Convert.ToInt32(I2CAddressText, 16); return _i2caddress; }
+            get { try { _i2caddress = (byte)Convert.ToInt32(I2CAddressText, 16); } catch { } return _i2caddress; }
             set
             {
                 _i2caddress = value;
