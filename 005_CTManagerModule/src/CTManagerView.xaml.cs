@@ -704,8 +704,8 @@ namespace CTManagerModule
                             if (ToRead > 32)
                             {
                                 // In this 8-bit branch the chunked reads format the address with
-                                // four hex digits, while the single read above uses two.
-                                bytesList.AddRange(dev.I2CRead(itemtoread.ToString("x4"), 32).ToList().GetRange(4, 32));
+                                // two hex digits, as the single read above does.
+                                bytesList.AddRange(dev.I2CRead(itemtoread.ToString("x2"), 32).ToList().GetRange(4, 32));
                                 ToRead -= 32;
 
                                 if (treeModel.amountofbytesperaddress == 2)
@@ -721,7 +721,7 @@ namespace CTManagerModule
                             }
                             else
                             {
-                                bytesList.AddRange(dev.I2CRead(itemtoread.ToString("x4"), ToRead).ToList().GetRange(4, ToRead));
+                                bytesList.AddRange(dev.I2CRead(itemtoread.ToString("x2"), ToRead).ToList().GetRange(4, ToRead));
                                 ToRead = 0;
                             }
 
