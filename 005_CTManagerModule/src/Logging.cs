@@ -86,8 +86,8 @@ namespace CTManagerModule
 
 
         /// <summary>
-        /// Writes rows in batches of 10. Up to 9 rows still held in the batch are not written when
-        /// the queue ends or the thread is aborted.
+        /// Writes rows in batches of 10. Rows still held in the batch are written when the queue
+        /// ends; up to 9 such rows are not written if the thread is aborted.
         /// </summary>
         public void HandleLogQueue()
         {
@@ -108,6 +108,11 @@ namespace CTManagerModule
                     count = 0;
                 }
 
+            }
+
+            if (message.Count > 0)
+            {
+                LogMessages(message);
             }
         }
 
