@@ -94,8 +94,8 @@ namespace CTManagerModule
                     // A BitIndex containing '-' gets no " Set"/" Cleared" suffix, and neither does
                     // a ValueToStartLogging other than "1" or "0". For example, BitIndex "3" with
                     // value "1" and name "Ready" shows "Ready Set". A node without BitIndex gives
-                    // a null entry, and Contains then throws NullReferenceException.
-                    if (loggingBits.Count > 0 && !loggingBits[0].Contains('-'))
+                    // a null entry and also gets no suffix.
+                    if (loggingBits.Count > 0 && loggingBits[0]?.Contains('-') == false)
                     {
                         if (loggingValues[0] == "1")
                             valueSetOrCleared = " Set";
