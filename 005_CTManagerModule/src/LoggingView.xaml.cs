@@ -126,7 +126,7 @@ namespace CTManagerModule
                     string stateofEvent = "";
                     // A BitIndex containing '-' gets no state suffix. For example, Name "Touch"
                     // with BitIndex "3" and ValueToStartLogging "1" shows "Touch Set".
-                    if (BitInds.Count > 0 && !BitInds[0].Contains('-'))
+                    if (BitInds.Count > 0 && BitInds[0] != null && !BitInds[0].Contains('-'))
                     {
                         if(BitVals[0] == "1")
                         {
@@ -411,14 +411,15 @@ namespace CTManagerModule
 
             var customOptions = TPNode1.SelectSingleNode("CustomStreamingOptions");
 
-            // CustomStreamingOptionsEnabled is read by child position, so it needs an entry for
-            // every child of CustomStreamingOptions. Each enabled child becomes a channel group
-            // named by its Name attribute.
+            // CustomStreamingOptionsEnabled is read by element position, so it needs an entry for
+            // every element child of CustomStreamingOptions. Each enabled child becomes a channel
+            // group named by its Name attribute.
             if (customOptions != null && TPModel.CustomStreamingOptionsEnabled.Contains(true))
             {
                 int counter = 0;
                 foreach (XmlNode child in customOptions.ChildNodes)
                 {
+                    if (child.NodeType != XmlNodeType.Element) continue;
                     int option = counter;
                     if (TPModel.CustomStreamingOptionsEnabled[counter])
                         CreateChannelLoggingGroup(child.Attributes["Name"].Value, true, TPModel, cell => string.Join(" ", cell.CustomStreamingValues[option]));
