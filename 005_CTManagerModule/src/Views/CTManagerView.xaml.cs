@@ -280,12 +280,12 @@ namespace CTManagerModule.Views
         public void StopEntireGUI()
         {
            
-            CT_thread.Abort();
-            BarModule.BarModel.barModel.bar_thread.Abort();
-            ScopeModule.Views.ScopeView.scopeModel.scope_thread.Abort();
-            XYModule.Views.XYView.xyModel.xy_thread.Abort();
-            BarModule.BarModel.barModel.bar_thread_touch_prox.Abort();
-            EventsModule.EventsModule.eventsViewModel.Events_thread.Abort();
+            CT_thread?.Abort();
+            BarModule.BarModel.barModel.bar_thread?.Abort();
+            ScopeModule.Views.ScopeView.scopeModel.scope_thread?.Abort();
+            XYModule.Views.XYView.xyModel.xy_thread?.Abort();
+            BarModule.BarModel.barModel.bar_thread_touch_prox?.Abort();
+            EventsModule.EventsModule.eventsViewModel.Events_thread?.Abort();
             if (Logging.log.log_thread != null)
             {
                 Logging.log.log_thread.Abort();
@@ -300,7 +300,7 @@ namespace CTManagerModule.Views
             ScopeModule.Views.ScopeView.scopeModel.xaxis.Maximum = 500;
             ScopeModule.Views.ScopeView.scopeModel.ScopePlotModel.InvalidatePlot(true);
         }
-        private void DeviceList_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        private async void DeviceList_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
 
             CTManagerModel.ctManModel.StartButton = false;
@@ -333,6 +333,14 @@ namespace CTManagerModule.Views
                                 TempBackEnd.TempBackEnd.Instance.ConnectedDevice = deviceDescriptor;
                             }
 
+                        }
+                    }
+                    if (success == false)
+                    {
+                        await Task.Delay(100);
+                        if (DeviceList.SelectedItem == null)
+                        {
+                            return;
                         }
                     }
 
