@@ -626,9 +626,9 @@ namespace TreeSettingsModule
             XmlNode byteNode = ICModel.CurrentIC.ICDocument.SelectSingleNode("/IC/Modules/Tree/" + MemBlockIDText.Text + "/" + this.ByteIDText.Text);
             XmlNode propertyNode = ICModel.CurrentIC.ICDocument.SelectSingleNode("/IC/Modules/Tree/" + MemBlockIDText.Text + "/" + this.ByteIDText.Text + "/" + 
                 this.PropertyIDText.Text);
-            // The removal changes only the in-memory document. It is not written to the file here,
-            // so it reaches disk with the next save from another action.
+            // The removal is written to the file straight away, like the other edits.
             byteNode.RemoveChild(propertyNode);
+            ICModel.CurrentIC.ICDocument.Save(ICModel.CurrentIC.XMLDataPath + ICModel.CurrentIC.DeviceName + "_GUI.xml");
             UpdatePropertyList(this.MemBlockIDText.Text, this.ByteIDText.Text);
             ClearPropertyInfo();
         }
