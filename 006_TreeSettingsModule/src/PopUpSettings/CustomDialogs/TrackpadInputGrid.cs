@@ -379,6 +379,7 @@ namespace TreeSettingsModule.PopUpSettings.CustomDialogs
 				g.Background = Brushes.Transparent;
 			}
 			TreeSettingsModel.treeModel.TrackpadInputGridSelectedValues[ID] = int.Parse(((((sender as Border).Child as Viewbox).Child) as TextBlock).Text);
+			IsMouseDownEvent = false;
 			// Tooltip comes from the border when the Rx/Tx text was set there, otherwise from the
 			// inner Viewbox.
 			TreeSettingsModel.treeModel.TrackpadInputGridSelectedValuesText[ID] = ((sender as Border).ToolTip ?? ((sender as Border).Child as Viewbox)?.ToolTip)?.ToString();
