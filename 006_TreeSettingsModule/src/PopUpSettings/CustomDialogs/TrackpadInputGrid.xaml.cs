@@ -413,8 +413,8 @@ namespace TreeSettingsModule.PopUpSettings.CustomDialogs
             // 2) Get our index
             // control.Name = "EditBox_" + property
             string[] nameSplit = editBox.Name.Split('_');
-            // The index after the underscore is used both as a ChildNodes index and as an index
-            // into the per-tab lists.
+            // The index after the underscore is the tab index, which also indexes the per-tab
+            // lists.
             if (nameSplit.Length < 2 || !int.TryParse(nameSplit[1], out int property))
             {
                 IsMouseDownEvent = false;
@@ -426,16 +426,32 @@ namespace TreeSettingsModule.PopUpSettings.CustomDialogs
 
             // 3) Guard against missing / out-of-range input-grid node
             System.Xml.XmlNode inputGridNode = trackpadModel.TrackpadInputGridNode;
-            if (inputGridNode == null ||
-                property < 0 ||
-                property >= inputGridNode.ChildNodes.Count)
+            System.Xml.XmlNode childNode = null;
+            if (inputGridNode != null && property >= 0)
+            {
+                // Tabs exist only for child nodes with a dictionary entry, so count those.
+                int tabIndex = 0;
+                foreach (System.Xml.XmlNode node in inputGridNode.ChildNodes)
+                {
+                    if (!treeModel.TrackpadInputGridDictionary.TryGetValue(node.Name, out _))
+                    {
+                        continue;
+                    }
+                    if (tabIndex == property)
+                    {
+                        childNode = node;
+                        break;
+                    }
+                    tabIndex++;
+                }
+            }
+            if (childNode == null)
             {
                 IsMouseDownEvent = false;
                 return;
             }
 
             int value = Convert.ToInt32(editBox.Value);
-            var childNode      = inputGridNode.ChildNodes[property];
             string propertyElement = childNode.Name;               // e.g. ContactRejection, Sensitivity, etc.
             string startAddress    = childNode.Attributes["StartAddress"].Value;
 
