@@ -64,6 +64,7 @@ namespace TreeSettingsModule.PopUpSettings
         {
             // will contain all the indexes of all the combobox items. these have to interpret the same value
             List<int> IndexFoundInAllComboBoxItems = new List<int>();
+            bool firstPath = true;
 
 
             foreach (var kvp in PathAndValues)
@@ -90,8 +91,8 @@ namespace TreeSettingsModule.PopUpSettings
                         throw new Exception("Error with LookUpSlider: Path = " + kvp.Key + " points to an unsupported control.");
                 }
 
-                // If there's already values that are matching from previous iterations, ensure intersection, else initialize with first one we found.
-                if (IndexFoundInAllComboBoxItems.Count > 0)
+                // After the first path, keep only the intersection; the first path initializes the list.
+                if (!firstPath)
                 {
                     foreach (int index in IndexFoundInAllComboBoxItems.ToList())
                     {
@@ -103,6 +104,7 @@ namespace TreeSettingsModule.PopUpSettings
                 }
                 else
                 {
+                    firstPath = false;
                     for (int index = 0; index < kvp.Value.Count; index++)
                     {
                         if (IsValueMatch(primaryRefData, kvp.Value[index]))
