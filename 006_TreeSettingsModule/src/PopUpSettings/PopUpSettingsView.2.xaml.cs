@@ -294,8 +294,8 @@ namespace TreeSettingsModule.PopUpSettings
             {
                 if (SelectAllClick == false)
                 {
-                    ((PopUpSliderWithConversion)SelectAllControls[Parent.KeyToUpdate]).Header.Foreground = Brushes.Red;
-                    ((PopUpSliderWithConversion)SelectAllControls[Parent.KeyToUpdate]).TreeSlider.Value = 0;
+                    ((PopUpSliderWithConversion)TreeSettingsModel.treeModel.SelectAllControls[Parent.KeyToUpdate]).Header.Foreground = Brushes.Red;
+                    ((PopUpSliderWithConversion)TreeSettingsModel.treeModel.SelectAllControls[Parent.KeyToUpdate]).TreeSlider.Value = 0;
                 }
             }
 
@@ -354,8 +354,8 @@ namespace TreeSettingsModule.PopUpSettings
             {
                 if (SelectAllClick == false)
                 {
-                    ((PopUpSlider)SelectAllControls[Parent.KeyToUpdate]).Header.Foreground = Brushes.Red;
-                    ((PopUpSlider)SelectAllControls[Parent.KeyToUpdate]).TreeSlider.Value = 0;
+                    ((PopUpSlider)TreeSettingsModel.treeModel.SelectAllControls[Parent.KeyToUpdate]).Header.Foreground = Brushes.Red;
+                    ((PopUpSlider)TreeSettingsModel.treeModel.SelectAllControls[Parent.KeyToUpdate]).TreeSlider.Value = 0;
                 }
             }
 
@@ -376,8 +376,8 @@ namespace TreeSettingsModule.PopUpSettings
             {
                 if (SelectAllClick == false)
                 {
-                    ((PopUpHexIntInput)SelectAllControls[Parent.KeyToUpdate]).Description.Foreground = Brushes.Red;
-                    ((PopUpHexIntInput)SelectAllControls[Parent.KeyToUpdate]).TreeUpDownInt.Value = 0;
+                    ((PopUpHexIntInput)TreeSettingsModel.treeModel.SelectAllControls[Parent.KeyToUpdate]).Description.Foreground = Brushes.Red;
+                    ((PopUpHexIntInput)TreeSettingsModel.treeModel.SelectAllControls[Parent.KeyToUpdate]).TreeUpDownInt.Value = 0;
                 }
             }
 
@@ -546,6 +546,11 @@ namespace TreeSettingsModule.PopUpSettings
                     {
                         XMLValidator.AddMessage("ERROR", windowName: "PopUpSettings", path: "", nodeText: node.Attributes["Header"]?.Value ?? node.Name,
                         customMessage: $"'CopyPrevious' attribute value of '{node.Attributes["CopyPrevious"].Value}' can not be found. Must point to a valid node under PopUpSettings.");
+                    }
+
+                    if (TabToCopy == null)
+                    {
+                        continue;
                     }
                 }
                 else
@@ -1260,7 +1265,7 @@ namespace TreeSettingsModule.PopUpSettings
                             if (setting.Attributes["AmountOfOptions"]?.Value != null)
                             {
                                 string lookUpDefaultOptionName = setting.Attributes["DefaultOptionName"]?.Value ?? "Default";
-                                List<string> lookUpOptionNames = setting.Attributes["OptionNames"]?.Value.Split(',').ToList();
+                                List<string> lookUpOptionNames = setting.Attributes["OptionNames"]?.Value.Split(',').ToList() ?? new List<string>();
 
                                 if (CopyPreviousIsValid)
                                 {
@@ -1550,6 +1555,7 @@ namespace TreeSettingsModule.PopUpSettings
             foreach (var slider in sliders)
             {
                 List<int> indicesthataretrue = new List<int>();
+                bool candidatesSeeded = false;
 
                 foreach (var Path in slider.PathAndValues)
                 {
@@ -1566,7 +1572,7 @@ namespace TreeSettingsModule.PopUpSettings
                         {
                             // Later paths only narrow the candidates; ToList lets entries be
                             // removed while iterating.
-                            if (indicesthataretrue.Count > 0)
+                            if (candidatesSeeded)
                             {
                                 foreach (var index in indicesthataretrue.ToList())
                                 {
@@ -1611,6 +1617,7 @@ namespace TreeSettingsModule.PopUpSettings
                             }
                             else
                             {
+                                candidatesSeeded = true;
                                 int CurrentIndex = 0;
                                 foreach (var value in Path.Value)
                                 {
