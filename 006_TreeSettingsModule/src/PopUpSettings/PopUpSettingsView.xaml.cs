@@ -235,8 +235,8 @@ namespace TreeSettingsModule.PopUpSettings
             // by that push do not mark the group control red.
             if (n.KeyToUpdate != null && SelectAllClick == false)
             {
-                (SelectAllControls[n.KeyToUpdate] as PopUpSliderWithConversion).Header.Foreground = Brushes.Red;
-                (SelectAllControls[n.KeyToUpdate] as PopUpSliderWithConversion).TreeSlider.Value = 0;
+                (TreeSettingsModel.treeModel.SelectAllControls[n.KeyToUpdate] as PopUpSliderWithConversion).Header.Foreground = Brushes.Red;
+                (TreeSettingsModel.treeModel.SelectAllControls[n.KeyToUpdate] as PopUpSliderWithConversion).TreeSlider.Value = 0;
             }
             DontUpdate = false;
         }
@@ -261,7 +261,7 @@ namespace TreeSettingsModule.PopUpSettings
                     if (ByteDictionary._propertyCache.TryGetValue(xmlNode, out PropertyModel cachedProperty))
                     {
                         cachedProperty.TreeSlider = (int)n.TreeSlider.Value;
-                        break;
+                        continue;
                     }
 
                     foreach (PropertyModel pm in ByteDictionary.GetByte(xmlNode.ParentNode.Attributes["Address"].Value).Properties)
@@ -285,8 +285,8 @@ namespace TreeSettingsModule.PopUpSettings
             PopUpSlider n = ((((sender as Slider).Parent as Grid).Parent) as PopUpSlider);
             if (n.KeyToUpdate != null && SelectAllClick == false)
             {
-                (SelectAllControls[n.KeyToUpdate] as PopUpSlider).Header.Foreground = Brushes.Red;
-                (SelectAllControls[n.KeyToUpdate] as PopUpSlider).TreeSlider.Value = 0;
+                (TreeSettingsModel.treeModel.SelectAllControls[n.KeyToUpdate] as PopUpSlider).Header.Foreground = Brushes.Red;
+                (TreeSettingsModel.treeModel.SelectAllControls[n.KeyToUpdate] as PopUpSlider).TreeSlider.Value = 0;
             }
             DontUpdate = false;
         }
@@ -296,8 +296,8 @@ namespace TreeSettingsModule.PopUpSettings
             PopUpHexIntInput n = ((((sender as IntegerUpDown).Parent as Grid).Parent) as PopUpHexIntInput);
             if (n.KeyToUpdate != null && SelectAllClick == false)
             {
-                (SelectAllControls[n.KeyToUpdate] as PopUpHexIntInput).Description.Foreground = Brushes.Red;
-                ((SelectAllControls[n.KeyToUpdate] as PopUpHexIntInput).TreeUpDownInt.Value) = 0;
+                (TreeSettingsModel.treeModel.SelectAllControls[n.KeyToUpdate] as PopUpHexIntInput).Description.Foreground = Brushes.Red;
+                ((TreeSettingsModel.treeModel.SelectAllControls[n.KeyToUpdate] as PopUpHexIntInput).TreeUpDownInt.Value) = 0;
             }
             DontUpdate = false;
         }
@@ -317,7 +317,7 @@ namespace TreeSettingsModule.PopUpSettings
                     if (ByteDictionary._propertyCache.TryGetValue(xmlNode, out PropertyModel cachedProperty))
                     {
                         cachedProperty.TreeSlider = (int)n.TreeSlider.Value;
-                        break;
+                        continue;
                     }
 
                     foreach (PropertyModel pm in ByteDictionary.GetByte(xmlNode.ParentNode.Attributes["Address"].Value).Properties)
@@ -350,7 +350,7 @@ namespace TreeSettingsModule.PopUpSettings
                     if (ByteDictionary._propertyCache.TryGetValue(xmlNode, out PropertyModel cachedProperty))
                     {
                         cachedProperty.TreeSlider = (int)n.TreeUpDownInt.Value;
-                        break;
+                        continue;
                     }
 
                     foreach (PropertyModel pm in ByteDictionary.GetByte(xmlNode.ParentNode.Attributes["Address"].Value).Properties)
@@ -440,6 +440,11 @@ namespace TreeSettingsModule.PopUpSettings
                     if (popup_loaded == false && copyFromNode == null)
                     {
                         XMLValidator.AddMessage("ERROR", "PopUpSettings", "", xmlnode.Attributes["Header"]?.Value ?? xmlnode.Name, "'CopyPrevious' attribute value of '" + xmlnode.Attributes["CopyPrevious"].Value + "' can not be found. Must point to a valid node under PopUpSettings.");
+                    }
+
+                    if (copyFromNode == null)
+                    {
+                        continue;
                     }
                 }
                 else
@@ -1069,9 +1074,8 @@ namespace TreeSettingsModule.PopUpSettings
                             if (setting.Attributes["AmountOfOptions"]?.Value != null)
                             {
                                 string DefaultOption = setting.Attributes["DefaultOptionName"]?.Value ?? "Default";
-                                // OptionNames must be present whenever AmountOfOptions is, because
-                                // the list is iterated and appended without a null check.
-                                List<string> OptionNames = setting.Attributes["OptionNames"]?.Value.Split(',').ToList();
+                                // Without OptionNames only the default name is added.
+                                List<string> OptionNames = setting.Attributes["OptionNames"]?.Value.Split(',').ToList() ?? new List<string>();
                                 if (CopyPrevious == true)
                                 {
                                     if (find.Contains(','))
