@@ -172,8 +172,8 @@ namespace TreeSettingsModule
             }
 
 
-            // With no tool in slot 1, the import is reported as not written. Execution still
-            // continues and uses DoWriteHFile.
+            // With no tool in slot 1, the import is reported as not written, and the write is
+            // skipped.
             if (DeviceDictionary.GetDevDict(1) == null)
             {
                 MessageClass.PublishMessage("Imported H File: " + sFileName.Split('\\')[sFileName.Split('\\').Length - 1], Brushes.Green);
@@ -183,7 +183,7 @@ namespace TreeSettingsModule
             // The timer is restarted before any write, so it runs during the comms as well.
             dt.Start();
 
-            if (DoWriteHFile)
+            if (DoWriteHFile && DeviceDictionary.GetDevDict(1) != null)
             {
                 await treeModel.Write(false);
                 MessageClass.PublishMessage("Wrote H File to IC: " + sFileName.Split('\\')[sFileName.Split('\\').Length - 1], Brushes.Green);
@@ -701,9 +701,8 @@ namespace TreeSettingsModule
 
             int index = 0;
             int counter = 0;
-            // boolIndex is not reset between bar models, while each model has its own property
-            // list. With several bar models, the index can run past the end of the lists after the
-            // first model.
+            // boolIndex is reset for each bar model, since each model has its own property
+            // list.
             int boolIndex = 0;
 
             //this function uses enablebit in combination with the variant from bar model. if we want to check for max values, that should also be done here
@@ -744,6 +743,7 @@ namespace TreeSettingsModule
                 }
                 index++;
                 counter = 0;
+                boolIndex = 0;
 
             }
 
