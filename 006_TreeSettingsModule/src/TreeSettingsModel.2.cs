@@ -52,7 +52,7 @@ namespace TreeSettingsModule
             {
                 if (dev.StopStreaming() != true)
                 {
-                    return Task.FromResult(true);
+                    return Task.FromResult(false);
                 }
             }
             bool updateStopBit = true;
@@ -61,7 +61,11 @@ namespace TreeSettingsModule
             {
                 if (dev.OpenCommsWindow() == false)
                 {
-                    CommonModule.MessageClass.PublishMessage("Could not open comms window", Brushes.Green);
+                    CommonModule.MessageClass.PublishMessage("Could not open comms window", Brushes.Red);
+                    if (treeModel.DoStopStreamingDuringComms && streaming && !is200)
+                    {
+                        CommonModule.ReStartStreamingClass.ReStartStreaming();
+                    }
                     return Task.FromResult(false);
                 }
             }
@@ -139,10 +143,13 @@ namespace TreeSettingsModule
                             }
                             else
                             {
-                                foreach (byte by in payload2.Skip<byte>(4).Take<byte>(chunk))
+                                CommonModule.MessageClass.PublishMessage("Error reading from device", Brushes.Red);
+                                if (treeModel.DoStopStreamingDuringComms && streaming && !is200)
                                 {
-                                    payload.Add(by);
+                                    CommonModule.ReStartStreamingClass.ReStartStreaming();
                                 }
+                                dt.Start();
+                                return Task.FromResult(false);
                             }
                             remaining -= chunk;
                         }
@@ -161,6 +168,11 @@ namespace TreeSettingsModule
                 if ((payload.Count >= 2 && payload[1] == 0x0E) || payload.Count == 4)
                 {
                     CommonModule.MessageClass.PublishMessage("Error reading from device", Brushes.Red);
+                    if (treeModel.DoStopStreamingDuringComms && streaming && !is200)
+                    {
+                        CommonModule.ReStartStreamingClass.ReStartStreaming();
+                    }
+                    dt.Start();
                     return Task.FromResult(false);
                 }
                 ReadDataList.Add(payload.ToArray());
