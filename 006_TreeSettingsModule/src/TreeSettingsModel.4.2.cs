@@ -459,7 +459,7 @@ namespace TreeSettingsModule
             if (ParentTag == "engineering")
                 tag = ParentTag;
 
-            SetVisibility(tag, ByteTitleControl, newProperty);
+            SetVisibility(tag, newControl.SliderMax < 255 ? ByteTitleControl : newByteTitle, newProperty);
 
             // Sliders with a maximum of 255 or more get the wider width converter and are placed
             // directly under the byte title instead of in an expander.
