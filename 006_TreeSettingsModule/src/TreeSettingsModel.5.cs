@@ -178,7 +178,7 @@ namespace TreeSettingsModule
 				Name = Bit.Name,
 				TypeOfControl = "MultiByteProperty_0",
 				PropertyName = Bit.Attributes["Name"]?.Value ?? Bit.ParentNode.Attributes["Name"]?.Value ?? "<EMPTY>",
-				OtherAddress = (Byte.Attributes["Address"]?.Value?.Contains('_') ?? false) ? Byte.Attributes["Address"]?.Value.Split('_')[0] + "_" + (Int32.Parse(Byte.Attributes["Address"]?.Value.Split('_')[1]) + 1).ToString() : null,
+				OtherAddress = ((Byte.Attributes["Address"]?.Value?.Contains('_') ?? false) && Int32.TryParse(Byte.Attributes["Address"].Value.Split('_')[1], out int otherAddrSuffix)) ? Byte.Attributes["Address"]?.Value.Split('_')[0] + "_" + (otherAddrSuffix + 1).ToString() : null,
 			};
 			var Tag = Bit.Attributes["Tag"]?.Value.ToLower() ?? "basic";
 			var TagParent = Bit.ParentNode.Attributes["Tag"]?.Value.ToLower() ?? "basic";
