@@ -265,8 +265,8 @@ namespace TreeSettingsModule
                 Name = Bit.Name,
                 TypeOfControl = "MultiByteProperty_0_ComboBox_Discrete",
                 AmountOfRadioButtons = radiovalues.Count,
-                StartIndex = int.Parse(Bit.Attributes["BitsIndex"].Value.Split('-')[0]),
-                EndIndex = int.Parse(Bit.Attributes["BitsIndex"].Value.Split('-')[1]),
+                StartIndex = int.TryParse(Bit.Attributes["BitsIndex"].Value.Split('-')[0], out int bitsStart) ? bitsStart : 0,
+                EndIndex = int.TryParse(Bit.Attributes["BitsIndex"].Value.Split('-').Last(), out int bitsEnd) ? bitsEnd : 0,
                 RadioDiscreteValues = radiovalues,
                 PropertyName = Bit.Attributes["Name"]?.Value ?? Bit.ParentNode.Attributes["Name"]?.Value ?? "<EMPTY>",
                 UIControlUsed_Tree = newtreebox
