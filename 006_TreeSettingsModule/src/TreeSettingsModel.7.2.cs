@@ -665,7 +665,7 @@ namespace TreeSettingsModule
                         {
 
                             Property.KeyOfControlToUpdate = TreeSettingNode.Name;
-                            (Property.UIControlUsed_PopUp as PopUpSettings.PopUpSlider).KeyToUpdate = TreeSettingNode.Name;
+                            (Property.UIControlUsed_PopUp as PopUpSettings.PopUpHexIntInput).KeyToUpdate = TreeSettingNode.Name;
                             break;
                         }
                     }
