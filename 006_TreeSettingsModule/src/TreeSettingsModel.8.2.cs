@@ -551,6 +551,8 @@ namespace TreeSettingsModule
             if (!DontUpdate)
             {
                 PopUpHexIntInput control = ((sender as IntegerUpDown).Parent as Grid).Parent as PopUpHexIntInput;
+                if (control.TreeUpDownInt.Value == null)
+                    return;
                 List<object> TreeNodes = new List<object>();
                 SelectAllClick = true;
                 for (int i = 0; i < control.Properties.Split(',').Count(); i++)
@@ -563,8 +565,8 @@ namespace TreeSettingsModule
                     {
                         if (list[j].Name == node.Name)
                         {
-                            // Value is a nullable int, so clearing the input leaves it null and
-                            // .Value throws.
+                            // Value is a nullable int. A cleared input returns before this point,
+                            // so .Value holds a number here.
                             list[j].TreeSlider = (int)control.TreeUpDownInt.Value.Value;
                             break;
                         }
