@@ -582,8 +582,11 @@ namespace TreeSettingsModule
                         {
                             item1.KeyOfControlToUpdate = TreeSettingNode.Name;
 
-                            //if that node already used in the popup page, we need to update also the key there
-                            (item1.UIControlUsed_PopUp as PopUpSlider).KeyToUpdate = TreeSettingNode.Name;
+                            if (item1.UIControlUsed_PopUp is PopUpHexIntInput)
+                            {
+                                //if that node already used in the popup page, we need to update also the key there
+                                (item1.UIControlUsed_PopUp as PopUpHexIntInput).KeyToUpdate = TreeSettingNode.Name;
+                            }
                             property = item1;
                             break;
                         }
@@ -709,8 +712,11 @@ namespace TreeSettingsModule
                         {
                             item1.KeyOfControlToUpdate = TreeSettingNode.Name;
 
-                            //if that node already used in the popup page, we need to update also the key there
-                            (item1.UIControlUsed_PopUp as PopUpSlider).KeyToUpdate = TreeSettingNode.Name;
+                            if (item1.UIControlUsed_PopUp is PopUpHexIntInput)
+                            {
+                                //if that node already used in the popup page, we need to update also the key there
+                                (item1.UIControlUsed_PopUp as PopUpHexIntInput).KeyToUpdate = TreeSettingNode.Name;
+                            }
                             property = item1;
                             break;
                         }
