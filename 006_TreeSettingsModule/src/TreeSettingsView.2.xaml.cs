@@ -707,7 +707,7 @@ namespace TreeSettingsModule
                 }
                 catch
                 {
-                    XMLValidator.AddMessage(@type: "ERROR", module: "Tree", message: "'HexFileDataBlockLength' value of '" + TreeSettingsModel.treeModel.TreeNode.Attributes["HexFileDataBlockLength"].Value + "' can not be parsed as a int.");
+                    XMLValidator.AddMessage(@type: "ERROR", module: "Tree", message: "'HexFileDataBlockLength' value of '" + TreeSettingsModel.treeModel.TreeNode.Attributes["HexFileDataBlockLength"]?.Value + "' can not be parsed as a int.");
                 }
             }
             if (TreeSettingsModel.treeModel.TreeNode.Attributes["MasteryEnabled"]?.Value.ToLower() == "true")
@@ -817,7 +817,7 @@ namespace TreeSettingsModule
                             // Block start addresses longer than 4 characters (for example
                             // "0x1000") are shown as 16-bit addresses; shorter ones are shown as
                             // 8-bit.
-                            if (memoryBlock.Attributes["StartAddress"].Value.Count() > 4)
+                            if (memoryBlock.Attributes["StartAddress"]?.Value.Count() > 4)
                             {
                                 // A byte Address has the form "base_offset". The offset is split
                                 // into whole words and a byte within the word. For example, with 2
@@ -918,7 +918,7 @@ namespace TreeSettingsModule
                         bool hideControlObject = false;
                         // MultiByteProperty skips the bit validation. Every other control hides
                         // itself when ValidateBit fails.
-                        if (prop.Attributes["UIControl"].Value.ToLower() != "multibyteproperty")
+                        if (prop.Attributes["UIControl"]?.Value.ToLower() != "multibyteproperty")
                         {
                             hideControlObject = !XMLValidator.ValidateBit(prop);
                         }
@@ -930,7 +930,7 @@ namespace TreeSettingsModule
                         string path = prop.ParentNode.ParentNode.Name + "/" + prop.ParentNode.Name + "/" + prop.Name;
                         if (prop.Attributes["UIControl"] == null)
                         {
-                            XMLValidator.AddMessage(@type: "ERROR", module: "Tree", address: prop.Attributes["Address"].Value, path: path ?? "", message: "'UIControl' attribute undefined");
+                            XMLValidator.AddMessage(@type: "ERROR", module: "Tree", address: prop.ParentNode.Attributes["Address"]?.Value, path: path ?? "", message: "'UIControl' attribute undefined");
                         }
                         else
                         {
@@ -1081,8 +1081,15 @@ namespace TreeSettingsModule
                             }
                             catch
                             {
-                                int hexIndex = int.Parse(memoryBlock.Attributes["HexIndex"].Value) + hexMemoryBlockIndex;
-                                XMLValidator.AddMessage(@type: "ERROR", module: "Tree", address: Byte.Attributes["Address"].Value, path: Byte.ParentNode.Name + "/" + Byte.Name, message: "'HexIndex' ('" + hexIndex + "')  has already been used for another byte: " + TreeSettingsModel.treeModel.HexFileDictionary[hexIndex].Name);
+                                if (!int.TryParse(memoryBlock.Attributes["HexIndex"].Value, out int hexIndex))
+                                {
+                                    XMLValidator.AddMessage(@type: "ERROR", module: "Tree", address: Byte.Attributes["Address"].Value, path: Byte.ParentNode.Name + "/" + Byte.Name, message: "'HexIndex' ('" + memoryBlock.Attributes["HexIndex"].Value + "')  can not be parsed");
+                                }
+                                else
+                                {
+                                    hexIndex += hexMemoryBlockIndex;
+                                    XMLValidator.AddMessage(@type: "ERROR", module: "Tree", address: Byte.Attributes["Address"].Value, path: Byte.ParentNode.Name + "/" + Byte.Name, message: "'HexIndex' ('" + hexIndex + "')  has already been used for another byte: " + TreeSettingsModel.treeModel.HexFileDictionary[hexIndex].Name);
+                                }
                             }
                         }
                     }
