@@ -690,7 +690,7 @@ namespace TreeSettingsModule
                 }
                 catch
                 {
-                    XMLValidator.AddMessage("ERROR", "Tree", "'HexFileDataBlockLength' value of '" + TreeSettingsModel.treeModel.TreeNode.Attributes["HexFileDataBlockLength"].Value + "' can not be parsed as a int.");
+                    XMLValidator.AddMessage("ERROR", "Tree", "'HexFileDataBlockLength' value of '" + TreeSettingsModel.treeModel.TreeNode.Attributes["HexFileDataBlockLength"]?.Value + "' can not be parsed as a int.");
                 }
             }
             if (TreeSettingsModel.treeModel.TreeNode.Attributes["MasteryEnabled"]?.Value.ToLower() == "true")
@@ -831,7 +831,7 @@ namespace TreeSettingsModule
                         // The bit validation result hides the control. MultiByteProperty controls
                         // are not checked bit by bit here.
                         bool VisibilityOverride = false; // skips the control when its bit does not validate
-                        if (property.Attributes["UIControl"].Value.ToLower() != "multibyteproperty")
+                        if (property.Attributes["UIControl"] != null && property.Attributes["UIControl"].Value.ToLower() != "multibyteproperty")
                         {
                             VisibilityOverride = !XMLValidator.ValidateBit(property);
                         }
@@ -846,7 +846,7 @@ namespace TreeSettingsModule
                         string propertyNodePath = $"{property.ParentNode.ParentNode.Name}/{property.ParentNode.Name}/{property.Name}";
                         if (property.Attributes["UIControl"] == null)
                         {
-                            XMLValidator.AddMessage("ERROR", "Tree", property.Attributes["Address"].Value, propertyNodePath ?? "", "'UIControl' attribute undefined");
+                            XMLValidator.AddMessage("ERROR", "Tree", property.ParentNode.Attributes["Address"]?.Value, propertyNodePath ?? "", "'UIControl' attribute undefined");
                         }
                         else
                         {
@@ -994,7 +994,7 @@ namespace TreeSettingsModule
                             // A block StartAddress longer than four characters, such as "0x1A00",
                             // gives four hex digits from a ushort. A shorter one, such as "0x1A",
                             // gives two digits from a byte.
-                            if (memNode.Attributes["StartAddress"].Value.Count() > 4)
+                            if (memNode.Attributes["StartAddress"]?.Value.Count() > 4)
                             {
                                 //use int or long-int
 
@@ -1117,8 +1117,16 @@ namespace TreeSettingsModule
                             }
                             catch
                             {
-                                int hex_index = int.Parse(memNode.Attributes["HexIndex"].Value) + address_offset_counter;
-                                XMLValidator.AddMessage("ERROR", "Tree", byteNode.Attributes["Address"].Value, byteNode.ParentNode.Name + "/" + byteNode.Name, "'HexIndex' ('" + hex_index + "')  has already been used for another byte: " + TreeSettingsModel.treeModel.HexFileDictionary[hex_index].Name);
+                                int hex_index;
+                                if (!int.TryParse(memNode.Attributes["HexIndex"].Value, out hex_index))
+                                {
+                                    XMLValidator.AddMessage("ERROR", "Tree", byteNode.Attributes["Address"].Value, byteNode.ParentNode.Name + "/" + byteNode.Name, "'HexIndex' ('" + memNode.Attributes["HexIndex"].Value + "')  can not be parsed");
+                                }
+                                else
+                                {
+                                    hex_index += address_offset_counter;
+                                    XMLValidator.AddMessage("ERROR", "Tree", byteNode.Attributes["Address"].Value, byteNode.ParentNode.Name + "/" + byteNode.Name, "'HexIndex' ('" + hex_index + "')  has already been used for another byte: " + TreeSettingsModel.treeModel.HexFileDictionary[hex_index].Name);
+                                }
 
                             }
                         }
