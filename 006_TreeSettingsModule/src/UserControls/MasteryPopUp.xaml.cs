@@ -80,9 +80,11 @@ namespace TreeSettingsModule.UserControls
                 List<string> strings = new List<string>();
                 if (UpdateFWCheck.IsChecked == true)
                 {
+                    List<string> image = new List<string>(TreeSettingsModel.treeModel.IntelHexFile);
                     TreeSettingsModel.treeModel.ReadIntelHexFile(sFileName);
                     TreeSettingsModel.treeModel.ReplaceDataInIntelHexFile(sFileName);
-                    strings = TreeSettingsModel.treeModel.IntelHexFile;
+                    strings = new List<string>(TreeSettingsModel.treeModel.IntelHexFile);
+                    TreeSettingsModel.treeModel.IntelHexFile = image;
                 }
                 else
                 {
