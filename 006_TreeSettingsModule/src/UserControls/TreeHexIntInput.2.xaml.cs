@@ -90,7 +90,7 @@ namespace TreeSettingsModule.UserControls
                 catch
                 {
                     // Parsing as base 16 can itself throw when the hex text is not valid hex.
-                    TreeUpDownInt.Value = Convert.ToInt32(TreeHexInput.Text, 16);
+                    TreeUpDownInt.Value = TreeHexInput.Text == "" ? 0 : Convert.ToInt32(TreeHexInput.Text, 16);
                 }
                 changing = false;
             }
