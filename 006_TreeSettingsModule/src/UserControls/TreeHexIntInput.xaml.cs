@@ -78,7 +78,7 @@ namespace TreeSettingsModule.UserControls
                 }
                 catch
                 {
-                    TreeUpDownInt.Value = Convert.ToInt32(TreeHexInput.Text, 16);
+                    TreeUpDownInt.Value = TreeHexInput.Text == "" ? 0 : Convert.ToInt32(TreeHexInput.Text, 16);
                 }
                 changing = false;
             }
