@@ -150,8 +150,12 @@ namespace TreeSettingsModule.UserControls
             // also scales the result, and the product is rounded to a whole number.
             if (MultiplicationValueNode != null)
             {
-                double dividevalue = GetPropertyModelByNode(MultiplicationValueNode).TreeSlider;
-                FinalVal.Text = (Math.Round((value * MultiplicationValue * dividevalue + AddValue)) + " " + Unit);
+                PropertyModel multiplicationmodel = GetPropertyModelByNode(MultiplicationValueNode);
+                if (multiplicationmodel != null)
+                {
+                    double dividevalue = multiplicationmodel.TreeSlider;
+                    FinalVal.Text = (Math.Round((value * MultiplicationValue * dividevalue + AddValue)) + " " + Unit);
+                }
             }
             else if (PercentageDivideValue == 0)
             {
