@@ -182,8 +182,12 @@ namespace TreeSettingsModule.UserControls
             // MultiplicationValue 0.5, multiplier 4 and AddValue 1 show 21.
             if (MultiplicationValueNode != null)
             {
-                multiplicatievalue = GetPropertyModelByNode(MultiplicationValueNode).TreeSlider;
-                FinalVal.Text = Math.Round(final * MultiplicationValue * multiplicatievalue + AddValue).ToString() + " " + Unit;
+                var multipfinalpropmodel = GetPropertyModelByNode(MultiplicationValueNode);
+                if (multipfinalpropmodel != null)
+                {
+                    multiplicatievalue = multipfinalpropmodel.TreeSlider;
+                    FinalVal.Text = Math.Round(final * MultiplicationValue * multiplicatievalue + AddValue).ToString() + " " + Unit;
+                }
             }
             else
             {
