@@ -1062,6 +1062,7 @@ namespace TrackpadModule
         {
             XmlNode TrackpadNode = ICModel.CurrentIC.ICDocument.DocumentElement.SelectSingleNode("/IC/Modules/Trackpad");
 
+            dt.Tick -= Dt_Tick;
             dt.Tick += Dt_Tick;
             dt.Interval = new TimeSpan(0,0,0,0,ICModel.CurrentIC.TrackpadRefreshRate);
             dt.Start();
@@ -2561,8 +2562,8 @@ namespace TrackpadModule
             else
             {
                 // A single "start-end" range extracts those bits of the combined value, shifted
-                // down to bit 0. A range without '-' makes the [1] index throw.
-                result = GetInteger(result, int.Parse(bitindices.Split('-')?[0] ?? bitindices), int.Parse(bitindices.Split('-')?[1] ?? bitindices));
+                // down to bit 0. A single index without '-' extracts just that bit.
+                result = GetInteger(result, int.Parse(bitindices.Split('-')?[0] ?? bitindices), int.Parse(bitindices.Split('-').ElementAtOrDefault(1) ?? bitindices));
             }
 
 
