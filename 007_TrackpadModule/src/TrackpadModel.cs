@@ -975,6 +975,7 @@ namespace TrackpadModule
                     int snapValuesStartIndex = 0;
                     int relativeXYValuesStartIndex = 0;
                     int fingerValuesStartIndex = 0;
+                    int fingerIDValuesStartIndex = 0;
                     int wheelValuesStartIndex = 0;
 
                     // Two bytes per cell. A 29 by 73 grid gives 4234 bytes for each value section.
@@ -1082,7 +1083,7 @@ namespace TrackpadModule
 
                         // Finger IDs take one byte per finger, and this offset is always
                         // accumulated whatever IsIndexUsed says.
-                        fingerValuesStartIndex = index;
+                        fingerIDValuesStartIndex = index;
 
                         index += MaxAmountOfFingers;
                     }
@@ -1368,7 +1369,7 @@ namespace TrackpadModule
 
                             // One byte per finger, copied directly into FingerID, which needs
                             // MaxAmountOfFingers entries.
-                            for (int i = fingerValuesStartIndex; i < fingerValuesStartIndex + MaxAmountOfFingers; i++)
+                            for (int i = fingerIDValuesStartIndex; i < fingerIDValuesStartIndex + MaxAmountOfFingers; i++)
                             {
                                 FingerID[fingerArrayCounter] = tp[i];
                                 fingerArrayCounter++;
