@@ -554,6 +554,7 @@ namespace TrackpadModule
 
                 foreach (XmlNode child in TrackpadNode.SelectSingleNode("CustomFingerData").ChildNodes)
                 {
+                    if (child.NodeType != XmlNodeType.Element) continue;
                     CustomFingerDataProperty custom = new();
 
                     if (child.Attributes["Name"] != null)
@@ -713,6 +714,7 @@ namespace TrackpadModule
                 int counter = 0; // Keep track of the '_x' prefix added to indicate which custom streaming option it is (e.g. 'SignalToNoiseRatio_1')
                 foreach (XmlNode child in TrackpadNode.SelectSingleNode("CustomStreamingOptions").ChildNodes)
                 {
+                    if (child.NodeType != XmlNodeType.Element) continue;
                     string customName = "";
                     if (child.Attributes["Name"] != null)
                     {
@@ -1543,27 +1545,27 @@ namespace TrackpadModule
                 if (!TrackpadModel.trackpadModel.StreamTouchBitsEnabled)
                 {
                     ((TrackpadCellModel)cell.DataContext).CellColor = System.Windows.Media.Brushes.Transparent;
-                    // Session.thisSession.Trackpad is dereferenced without a null check. This
-                    // handler assumes a session trackpad section exists.
-                    Session.thisSession.Trackpad.StreamTouch = "false";
+                    // Values are saved to the session only when a session trackpad section
+                    // exists.
+                    if (Session.thisSession?.Trackpad != null) { Session.thisSession.Trackpad.StreamTouch = "false"; }
                 }
                 else
                 {
-                    Session.thisSession.Trackpad.StreamTouch = "true";
+                    if (Session.thisSession?.Trackpad != null) { Session.thisSession.Trackpad.StreamTouch = "true"; }
                 }
                 if (!TrackpadModel.trackpadModel.StreamSnapBitsEnabled)
                 {
                     ((TrackpadCellModel)cell.DataContext).CellColor = System.Windows.Media.Brushes.Transparent;
                     // StreamSnap is saved to the session only when the chip XML defines the
                     // attribute, so a chip without it keeps falling back to "false" at load.
-                    if (trackpadModNode.Attributes["StreamSnap"] != null)
+                    if (trackpadModNode.Attributes["StreamSnap"] != null && Session.thisSession?.Trackpad != null)
                     {
                         Session.thisSession.Trackpad.StreamSnap = "false";
                     }
                 }
                 else
                 {
-                    if (trackpadModNode.Attributes["StreamSnap"] != null)
+                    if (trackpadModNode.Attributes["StreamSnap"] != null && Session.thisSession?.Trackpad != null)
                     {
                         Session.thisSession.Trackpad.StreamSnap = "true";
                     }
@@ -1579,7 +1581,7 @@ namespace TrackpadModule
                     cell.ATICompensationViewbox.Visibility = Visibility.Collapsed;
                     cell.DeltaViewbox.Visibility = Visibility.Collapsed;
                     cell.CustomStreamingOptionViewbox.Visibility = Visibility.Collapsed;
-                    Session.thisSession.Trackpad.StreamingOption = "none";
+                    if (Session.thisSession?.Trackpad != null) { Session.thisSession.Trackpad.StreamingOption = "none"; }
                 }
                 else if (TrackpadModel.trackpadModel.StreamCountsEnabled)
                 {
@@ -1589,7 +1591,7 @@ namespace TrackpadModule
                     cell.ATICompensationViewbox.Visibility = Visibility.Collapsed;
                     cell.DeltaViewbox.Visibility = Visibility.Collapsed;
                     cell.CustomStreamingOptionViewbox.Visibility = Visibility.Collapsed;
-                    Session.thisSession.Trackpad.StreamingOption = "counts";
+                    if (Session.thisSession?.Trackpad != null) { Session.thisSession.Trackpad.StreamingOption = "counts"; }
                 }
                 else if (TrackpadModel.trackpadModel.StreamCountsAndRefEnabled)
                 {
@@ -1599,7 +1601,7 @@ namespace TrackpadModule
                     cell.ATICompensationViewbox.Visibility = Visibility.Collapsed;
                     cell.DeltaViewbox.Visibility = Visibility.Collapsed;
                     cell.CustomStreamingOptionViewbox.Visibility = Visibility.Collapsed;
-                    Session.thisSession.Trackpad.StreamingOption = "countsandreferences";
+                    if (Session.thisSession?.Trackpad != null) { Session.thisSession.Trackpad.StreamingOption = "countsandreferences"; }
                 }
                 else if (TrackpadModel.trackpadModel.StreamDeltasEnabled)
                 {
@@ -1609,7 +1611,7 @@ namespace TrackpadModule
                     cell.ATICompensationViewbox.Visibility = Visibility.Collapsed;
                     cell.DeltaViewbox.Visibility = Visibility.Visible;
                     cell.CustomStreamingOptionViewbox.Visibility = Visibility.Collapsed;
-                    Session.thisSession.Trackpad.StreamingOption = "deltas";
+                    if (Session.thisSession?.Trackpad != null) { Session.thisSession.Trackpad.StreamingOption = "deltas"; }
                 }
                 else if (TrackpadModel.trackpadModel.StreamATICompensationEnabled)
                 {
@@ -1619,7 +1621,7 @@ namespace TrackpadModule
                     cell.ATICompensationViewbox.Visibility = Visibility.Visible;
                     cell.DeltaViewbox.Visibility = Visibility.Collapsed;
                     cell.CustomStreamingOptionViewbox.Visibility = Visibility.Collapsed;
-                    Session.thisSession.Trackpad.StreamingOption = "aticompensation";
+                    if (Session.thisSession?.Trackpad != null) { Session.thisSession.Trackpad.StreamingOption = "aticompensation"; }
                 }
                 else if (TrackpadModel.trackpadModel.CustomStreamingOptionsEnabled.Contains(true))
                 {
@@ -1632,7 +1634,7 @@ namespace TrackpadModule
                     // customNumb goes up once per cell, not once per option, so the saved value
                     // reflects the cell count rather than which custom option is selected. At load
                     // none of the switch cases matches "custom_N", so it falls back to counts.
-                    Session.thisSession.Trackpad.StreamingOption = $"custom_{customNumb}";
+                    if (Session.thisSession?.Trackpad != null) { Session.thisSession.Trackpad.StreamingOption = $"custom_{customNumb}"; }
 
                     for (int i = 0; i < TrackpadModel.trackpadModel.CustomStreamingOptionsVisibility.Count; i++)
                     {
@@ -1706,10 +1708,10 @@ namespace TrackpadModule
         private void IntegerUpDown_ValueChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
         {
             // The thickness is saved to the session only when the chip XML defines LineThickness.
-            // Session.thisSession.Trackpad is assumed to be non-null here.
+            // It is also saved only when a session trackpad section exists.
             if (ICModel.CurrentIC.ICDocument.DocumentElement.SelectSingleNode("/IC/Modules/Trackpad").Attributes["LineThickness"]?.Value != null) // Checks if the LineThickness has been set or not
             {
-                if (Session.thisSession != null)
+                if (Session.thisSession?.Trackpad != null)
                 {
                     Session.thisSession.Trackpad.LineThickness = TrackpadModel.trackpadModel.XYLineThickness.ToString();
                 }
