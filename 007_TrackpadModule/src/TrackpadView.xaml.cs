@@ -757,10 +757,11 @@ namespace TrackpadModule
                 }
 
                 // ChildNodes also yields comment and text nodes, whose Attributes is null, so only
-                // element children are expected here. Entries are appended in document order, and
+                // element children are read here. Entries are appended in document order, and
                 // DrawGrid relies on that order to pair each property with its per-finger clone.
                 foreach (XmlNode ChildNode in Node.SelectSingleNode("CustomFingerData").ChildNodes)
                 {
+                    if (ChildNode.NodeType != XmlNodeType.Element) continue;
                     CustomFingerDataProperty CFD = new CustomFingerDataProperty();
 
                     if (ChildNode.Attributes["Name"] != null)
@@ -938,6 +939,7 @@ namespace TrackpadModule
                 int customStreamingIndex = 0;
                 foreach (XmlNode ChildNode in Node.SelectSingleNode("CustomStreamingOptions").ChildNodes)
                 {
+                    if (ChildNode.NodeType != XmlNodeType.Element) continue;
                     string customStreamingOptionName = "";
                     // Only the text before the first ':' labels the radio button, while
                     // CustomStreamingOptionNames keeps the whole attribute. For example,
@@ -1725,7 +1727,8 @@ namespace TrackpadModule
 
             int customStreamingButtonNumber = 0;
             // The session is written inside this per-cell loop, so with no cells on the grid
-            // nothing is saved. Cells are found by walking the visual tree of TrackpadCanvasGrid.
+            // nothing is saved, nor without a session trackpad section. Cells are found by
+            // walking the visual tree of TrackpadCanvasGrid.
             foreach (TrackpadSingleCell element in CommonFunctions.FindVisualChildren<TrackpadSingleCell>(TrackpadCanvasGrid))
             {
                 // When touch or snap streaming is off, each cell colour is reset to transparent so
@@ -1733,11 +1736,11 @@ namespace TrackpadModule
                 if (TrackpadModel.trackpadModel.StreamTouchBitsEnabled == false)
                 {
                     ((TrackpadCellModel)element.DataContext).CellColor = Brushes.Transparent;
-                    Session.thisSession.Trackpad.StreamTouch = "false";
+                    if (Session.thisSession?.Trackpad != null) { Session.thisSession.Trackpad.StreamTouch = "false"; }
                 }
                 else
                 {
-                    Session.thisSession.Trackpad.StreamTouch = "true";
+                    if (Session.thisSession?.Trackpad != null) { Session.thisSession.Trackpad.StreamTouch = "true"; }
                 }
 
                 if (TrackpadModel.trackpadModel.StreamSnapBitsEnabled == false)
@@ -1745,12 +1748,12 @@ namespace TrackpadModule
                     ((TrackpadCellModel)element.DataContext).CellColor = Brushes.Transparent;
                     // StreamSnap goes to the session only when the device description defines
                     // StreamSnap. StreamTouch is always written.
-                    if (Node.Attributes["StreamSnap"] != null)
+                    if (Node.Attributes["StreamSnap"] != null && Session.thisSession?.Trackpad != null)
                     {
                         Session.thisSession.Trackpad.StreamSnap = "false";
                     }
                 }
-                else if (Node.Attributes["StreamSnap"] != null)
+                else if (Node.Attributes["StreamSnap"] != null && Session.thisSession?.Trackpad != null)
                 {
                     Session.thisSession.Trackpad.StreamSnap = "true";
                 }
@@ -1766,7 +1769,7 @@ namespace TrackpadModule
                     element.ATICompensationViewbox.Visibility = System.Windows.Visibility.Collapsed;
                     element.DeltaViewbox.Visibility = System.Windows.Visibility.Collapsed;
                     element.CustomStreamingOptionViewbox.Visibility = System.Windows.Visibility.Collapsed;
-                    Session.thisSession.Trackpad.StreamingOption = "none";
+                    if (Session.thisSession?.Trackpad != null) { Session.thisSession.Trackpad.StreamingOption = "none"; }
 
                     // With nothing streamed, the legend keeps the "Counts" title.
                     TrackpadModel.trackpadModel.HeatMapLegendTitle = "Counts";
@@ -1779,7 +1782,7 @@ namespace TrackpadModule
                     element.ATICompensationViewbox.Visibility = System.Windows.Visibility.Collapsed;
                     element.DeltaViewbox.Visibility = System.Windows.Visibility.Collapsed;
                     element.CustomStreamingOptionViewbox.Visibility = System.Windows.Visibility.Collapsed;
-                    Session.thisSession.Trackpad.StreamingOption = "counts";
+                    if (Session.thisSession?.Trackpad != null) { Session.thisSession.Trackpad.StreamingOption = "counts"; }
 
                     TrackpadModel.trackpadModel.HeatMapLegendTitle = "Counts";
                 }
@@ -1791,7 +1794,7 @@ namespace TrackpadModule
                     element.ATICompensationViewbox.Visibility = System.Windows.Visibility.Collapsed;
                     element.DeltaViewbox.Visibility = System.Windows.Visibility.Collapsed;
                     element.CustomStreamingOptionViewbox.Visibility = System.Windows.Visibility.Collapsed;
-                    Session.thisSession.Trackpad.StreamingOption = "countsandreferences";
+                    if (Session.thisSession?.Trackpad != null) { Session.thisSession.Trackpad.StreamingOption = "countsandreferences"; }
 
                     TrackpadModel.trackpadModel.HeatMapLegendTitle = "Counts";
                 }
@@ -1803,7 +1806,7 @@ namespace TrackpadModule
                     element.ATICompensationViewbox.Visibility = System.Windows.Visibility.Collapsed;
                     element.DeltaViewbox.Visibility = System.Windows.Visibility.Visible;
                     element.CustomStreamingOptionViewbox.Visibility = System.Windows.Visibility.Collapsed;
-                    Session.thisSession.Trackpad.StreamingOption = "deltas";
+                    if (Session.thisSession?.Trackpad != null) { Session.thisSession.Trackpad.StreamingOption = "deltas"; }
 
                     TrackpadModel.trackpadModel.HeatMapLegendTitle = "Deltas";
                 }
@@ -1815,7 +1818,7 @@ namespace TrackpadModule
                     element.ATICompensationViewbox.Visibility = System.Windows.Visibility.Visible;
                     element.DeltaViewbox.Visibility = System.Windows.Visibility.Collapsed;
                     element.CustomStreamingOptionViewbox.Visibility = System.Windows.Visibility.Collapsed;
-                    Session.thisSession.Trackpad.StreamingOption = "aticompensation";
+                    if (Session.thisSession?.Trackpad != null) { Session.thisSession.Trackpad.StreamingOption = "aticompensation"; }
 
                     TrackpadModel.trackpadModel.HeatMapLegendTitle = "ATI Compensation";
                 }
@@ -1827,7 +1830,7 @@ namespace TrackpadModule
                     element.ATICompensationViewbox.Visibility = System.Windows.Visibility.Collapsed;
                     element.DeltaViewbox.Visibility = System.Windows.Visibility.Collapsed;
                     element.CustomStreamingOptionViewbox.Visibility = System.Windows.Visibility.Visible;
-                    Session.thisSession.Trackpad.StreamingOption = "custom_" + customStreamingButtonNumber;
+                    if (Session.thisSession?.Trackpad != null) { Session.thisSession.Trackpad.StreamingOption = "custom_" + customStreamingButtonNumber; }
 
                     // The legend shows the full Name attribute of the first selected custom
                     // option, including any text after ':' that the radio button label leaves out.
@@ -1910,14 +1913,14 @@ namespace TrackpadModule
 
         /// <summary>
         /// Both up-down controls land here, but only LineThickness is saved, and only when the
-        /// description defines it.
+        /// description defines it and a session trackpad section exists.
         /// </summary>
         private void IntegerUpDown_ValueChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
         {
             XmlNode Node = ICModel.CurrentIC.ICDocument.DocumentElement.SelectSingleNode("/IC/Modules/Trackpad");
 
             //new values will be in user.config
-            if (Node.Attributes["LineThickness"]?.Value != null && Session.thisSession != null)
+            if (Node.Attributes["LineThickness"]?.Value != null && Session.thisSession?.Trackpad != null)
             {
                 Session.thisSession.Trackpad.LineThickness = TrackpadModel.trackpadModel.XYLineThickness.ToString();
             }
