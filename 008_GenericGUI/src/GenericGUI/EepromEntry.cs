@@ -60,6 +60,7 @@ namespace GenericGUI
                 {
                     _isImportable_Stored = value;
                     OnPropertyChanged(nameof(IsImportable_Stored));
+                    OnPropertyChanged(nameof(IsDifferent));
                 }
             }
         }
@@ -88,6 +89,7 @@ namespace GenericGUI
                 {
                     _liveValue = value;
                     OnPropertyChanged(nameof(LiveValue));
+                    OnPropertyChanged(nameof(IsDifferent));
                 }
             }
         }
