@@ -159,6 +159,11 @@ namespace GenericGUI
             }
 
             BackEnd.DeviceWrapper devWrap = BackEnd.DeviceDictionary.GetDevDict(1);
+            if (devWrap == null)
+            {
+                Xceed.Wpf.Toolkit.MessageBox.Show("No CT Tool connected", "CT Tool error", MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
+            }
             // Streaming is paused only when the user has opted in and a stream is running. The
             // restart at the end checks the same two flags. Device key 1 is the adapter used by
             // every handler in this view.
@@ -268,6 +273,11 @@ namespace GenericGUI
             }
 
             BackEnd.DeviceWrapper devWrap = BackEnd.DeviceDictionary.GetDevDict(1);
+            if (devWrap == null)
+            {
+                Xceed.Wpf.Toolkit.MessageBox.Show("No CT Tool connected", "CT Tool error", MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
+            }
             if (CommonModule.ICModel.CurrentIC.DoStopStreamingDuringComms && CommonModule.ICModel.CurrentIC.IsStreaming)
             {
                 devWrap.StopStreaming();
@@ -275,13 +285,13 @@ namespace GenericGUI
 
             devWrap.StopBitControl(BackEnd.CT210_constants.STOPBIT_CONTROL.STOPBIT_OFF);
 
-            // With the RAM window shown, the window register (0xF0 + window) is written with the
-            // window number. Otherwise the user's address goes to the IndirectAddress register
+            // With the RAM window shown, the user's address goes to the window register
+            // (0xF0 + window), as in the read. Otherwise it goes to the IndirectAddress register
             // named in the XML.
             if(EngineeringSettingsModel.engineeringSettingsModel.RAMWindowVisibility == Visibility.Visible)
             {
                 string RAMWindowHighAddress = Convert.ToInt16(240 + RAMWindowValue.Value).ToString("X2");
-                devWrap.CommsWrite(RAMWindowHighAddress, new byte[] { (byte)RAMWindowValue.Value });
+                devWrap.CommsWrite(RAMWindowHighAddress, new byte[] { (convertedIndirectAddress) });
             }
             else
             {
@@ -924,13 +934,26 @@ namespace GenericGUI
         private void SendCustomCTCommandButton_Click(object sender, RoutedEventArgs e)
         {
             BackEnd.DeviceWrapper devWrap = BackEnd.DeviceDictionary.GetDevDict(1);
+            if (devWrap == null)
+            {
+                Xceed.Wpf.Toolkit.MessageBox.Show("No CT Tool connected", "CT Tool error", MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
+            }
 
 
             List<byte> customctcommand = new List<byte>();
 
-            foreach (string val in ((CustomCTText.Text).Split(',')).ToList())
+            try
             {
-                customctcommand.Add((byte)Convert.ToInt32(val, 16));
+                foreach (string val in ((CustomCTText.Text).Split(',')).ToList())
+                {
+                    customctcommand.Add((byte)Convert.ToInt32(val, 16));
+                }
+            }
+            catch
+            {
+                Xceed.Wpf.Toolkit.MessageBox.Show("Custom command not in right format", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
             }
 
             devWrap.CustomCTCommand(customctcommand);
@@ -946,6 +969,11 @@ namespace GenericGUI
         private async void SetupDS200Button_Click(object sender, RoutedEventArgs e)
         {
             BackEnd.DeviceWrapper DS = BackEnd.DeviceDictionary.GetDevDict(1);
+            if (DS == null)
+            {
+                Xceed.Wpf.Toolkit.MessageBox.Show("No CT Tool connected", "CT Tool error", MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
+            }
 
             if (CTManagerModule.CTManagerModel.ctManModel.DS200_Voltage_1_8V_Selected)
             {
@@ -1036,6 +1064,11 @@ namespace GenericGUI
         {
 
             BackEnd.DeviceWrapper DS = BackEnd.DeviceDictionary.GetDevDict(1);
+            if (DS == null)
+            {
+                Xceed.Wpf.Toolkit.MessageBox.Show("No CT Tool connected", "CT Tool error", MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
+            }
 
             DS.SetInterrupt(BackEnd.DS200_constants.INTERRUPT_TYPES.DEVICE_READY_INTERRUPT, CTManagerModule.CTManagerModel.ctManModel.DS200_InterruptState, CTManagerModule.CTManagerModel.ctManModel.DS200_ReadyIO);
         }
@@ -1043,12 +1076,22 @@ namespace GenericGUI
         private void DS200PowerOn_Click(object sender, RoutedEventArgs e)
         {
             BackEnd.DeviceWrapper DS = BackEnd.DeviceDictionary.GetDevDict(1);
+            if (DS == null)
+            {
+                Xceed.Wpf.Toolkit.MessageBox.Show("No CT Tool connected", "CT Tool error", MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
+            }
             DS.PowerOn();
         }
 
         private void DS200PowerOff_Click(object sender, RoutedEventArgs e)
         {
             BackEnd.DeviceWrapper DS = BackEnd.DeviceDictionary.GetDevDict(1);
+            if (DS == null)
+            {
+                Xceed.Wpf.Toolkit.MessageBox.Show("No CT Tool connected", "CT Tool error", MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
+            }
             DS.PowerOff();
         }
 
@@ -1109,6 +1152,11 @@ namespace GenericGUI
         private void LogRPiButton_Click(object sender, RoutedEventArgs e)
         {
             BackEnd.DeviceWrapper DS = BackEnd.DeviceDictionary.GetDevDict(1);
+            if (DS == null)
+            {
+                Xceed.Wpf.Toolkit.MessageBox.Show("No CT Tool connected", "CT Tool error", MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
+            }
             if(LogRPiButton.Content.ToString() == "Log")
             {
                 DS.raspberryPiPicoW.RPiLogging = true;
@@ -1151,6 +1199,11 @@ namespace GenericGUI
         private void Button_Click_3(object sender, RoutedEventArgs e)
         {
             BackEnd.DeviceWrapper DS = BackEnd.DeviceDictionary.GetDevDict(1);
+            if (DS == null)
+            {
+                Xceed.Wpf.Toolkit.MessageBox.Show("No CT Tool connected", "CT Tool error", MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
+            }
             if (DS200LogButton.Content.ToString() == "Log")
             {
                 DS.ds200.DS200Logging = true;
