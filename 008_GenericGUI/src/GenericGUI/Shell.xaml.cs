@@ -166,7 +166,7 @@ namespace GenericGUI
                         Visibility.Collapsed;
                 }
 
-                var COMMS = ICModel.CurrentIC.ICDocument.DocumentElement.SelectSingleNode(
+                var COMMS = ICModel.CurrentIC.ICDocument?.DocumentElement.SelectSingleNode(
                     "/IC/Modules/Tree"
                 );
                 if (COMMS != null)
@@ -175,9 +175,13 @@ namespace GenericGUI
                     {
                         foreach (XmlNode entry in categories.ChildNodes)
                         {
-                            ByteDictionary.byteDict[
-                                entry.Attributes["Address"].Value
-                            ].CalculateHexValueFromProperties();
+                            try
+                            {
+                                ByteDictionary.byteDict[
+                                    entry.Attributes["Address"].Value
+                                ].CalculateHexValueFromProperties();
+                            }
+                            catch { }
                         }
                     }
                 }
@@ -639,6 +643,7 @@ namespace GenericGUI
         public void StartGUIwithSelection()
         {
             MainShellGrid.Children.Clear();
+            XMLFiles.Clear();
             ProductName.Text = ICModel.CurrentIC.DeviceName;
 
             ICModel.CurrentIC.MultiXMLFileName = ICModel.CurrentIC.FileName;
