@@ -149,7 +149,7 @@ public class KeyboardModel:INotifyPropertyChanged
 							// "little".
 							var value = CommonFunctions.CalculateValueFromBytes(input, streamoption.Attributes["ByteIndex"].Value, signedvalue ?? "false", endian ?? "little");
 
-							if (streamoption.Attributes["Display"].Value.ToLower() == "bool")
+							if ((streamoption.Attributes["Display"]?.Value ?? "bool").ToLower() == "bool")
 							{
 								if (IsBitSet((byte)value, int.Parse(streamoption.Attributes["BitIndex"].Value)) == true)
 								{
