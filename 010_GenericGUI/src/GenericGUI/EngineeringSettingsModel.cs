@@ -381,16 +381,16 @@ namespace GenericGUI
             }
             // A single GUIRefreshRate_ms attribute on EngineeringSettings sets every view's rate
             // at once. Otherwise the per-view attributes on the GUIRefreshRate_ms child element
-            // are used, and 30 ms applies when there is neither. When that child element exists,
-            // the Bar and Scope attributes must be present. Non-numeric text throws in int.Parse.
+            // are used, and 30 ms applies when there is neither. Non-numeric text throws in
+            // int.Parse.
             ICModel.CurrentIC.BarRefreshRate = int.Parse(set.Attributes["GUIRefreshRate_ms"]?.Value ??
-                                            set.SelectSingleNode("GUIRefreshRate_ms")?.Attributes["BarRefreshRate_ms"].Value ??
+                                            set.SelectSingleNode("GUIRefreshRate_ms")?.Attributes["BarRefreshRate_ms"]?.Value ??
                                             "30");
             ICModel.CurrentIC.ScopeRefreshRate = int.Parse(set.Attributes["GUIRefreshRate_ms"]?.Value ??
-                                            set.SelectSingleNode("GUIRefreshRate_ms")?.Attributes["ScopeRefreshRate_ms"].Value ??
+                                            set.SelectSingleNode("GUIRefreshRate_ms")?.Attributes["ScopeRefreshRate_ms"]?.Value ??
                                             "30");
             ICModel.CurrentIC.EventsRefreshRate = int.Parse(set.Attributes["GUIRefreshRate_ms"]?.Value ??
-                                            set.SelectSingleNode("GUIRefreshRate_ms")?.Attributes["EventsRefreshRate_ms"].Value ??
+                                            set.SelectSingleNode("GUIRefreshRate_ms")?.Attributes["EventsRefreshRate_ms"]?.Value ??
                                             "30");
             EventRefreshRate = ICModel.CurrentIC.EventsRefreshRate;
             // The display time is never taken from the single GUIRefreshRate_ms override. It
@@ -591,10 +591,9 @@ namespace GenericGUI
             {
                 if (IntDisplay)
                 {
-                    // In decimal mode the value must fit a signed 16-bit range (-32768 to 32767).
-                    // In hex mode it must fit 0 to FFFF, so 40000 is rejected as decimal but
-                    // accepted as "9C40".
-                    writeBytes = BitConverter.GetBytes(short.Parse(Value));
+                    // In decimal mode the value must fit -32768 to 65535. In hex mode it must fit
+                    // 0 to FFFF, so 40000 is accepted as decimal and as "9C40".
+                    writeBytes = BitConverter.GetBytes(int.Parse(Value) < 0 ? short.Parse(Value) : unchecked((short)ushort.Parse(Value)));
                 }
                 else if (HexDisplay)
                 {
@@ -626,6 +625,7 @@ namespace GenericGUI
             }
             catch
             {
+                device.StopBitControl(BackEnd.CT210_constants.STOPBIT_CONTROL.STOP_TOOL);
                 MessageBox.Show("Address not defined", "Error", MessageBoxButton.OK, MessageBoxImage.Hand);
                 return;
             }
@@ -699,16 +699,15 @@ namespace GenericGUI
                     if (BigEndianActive && LittleEndian)
                     {
                         // Reverses the two bytes of the 16-bit value, so 4660 (0x1234) becomes
-                        // 13330 (0x3412). short.Parse only accepts -32768 to 32767. Larger values,
-                        // such as 65535 produced from hex "FFFF" by DisplayStyleChange, throw and
-                        // reach the message below.
-                        byte[] wordSwap = BitConverter.GetBytes(short.Parse(Value));
+                        // 13330 (0x3412). Values from -32768 to 65535 are accepted. Anything else
+                        // throws and reaches the message below.
+                        byte[] wordSwap = BitConverter.GetBytes(int.Parse(Value) < 0 ? short.Parse(Value) : unchecked((short)ushort.Parse(Value)));
                         Array.Reverse(wordSwap, 0, wordSwap.Length);
                         Value = BitConverter.ToUInt16(wordSwap, 0).ToString();
                     }
                     else if (LittleEndianActive && BigEndian)
                     {
-                        byte[] wordSwap = BitConverter.GetBytes(short.Parse(Value));
+                        byte[] wordSwap = BitConverter.GetBytes(int.Parse(Value) < 0 ? short.Parse(Value) : unchecked((short)ushort.Parse(Value)));
                         Array.Reverse(wordSwap, 0, wordSwap.Length);
                         Value = BitConverter.ToUInt16(wordSwap, 0).ToString();
                     }
@@ -721,12 +720,12 @@ namespace GenericGUI
                         {
                             // Moves the last two hex digits to the front, so "1234" becomes "3412"
                             // and "ABC" becomes "BC" + "0A" = "BC0A". Values of two or fewer
-                            // digits are only left-padded to four digits, so "34" becomes "0034".
+                            // digits move to the high byte, so "34" becomes "3400".
                             padNumber = Value.Substring(Value.Length - 2, 2) + Value.Substring(0, Value.Length - 2).PadLeft(2, '0');
                         }
                         else
                         {
-                            padNumber = Value.PadLeft(4, '0');
+                            padNumber = Value.PadLeft(2, '0') + "00";
                         }
                         Value = padNumber;
                     }
