@@ -145,6 +145,11 @@ namespace GenericGUI
                 return;
             }
             var analogGUIDevice = DeviceDictionary.GetDevDict(1);
+            if (analogGUIDevice == null)
+            {
+                _ = Xceed.Wpf.Toolkit.MessageBox.Show("No CT Tool connected", "CT Tool error", MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
+            }
 
             // Streaming is stopped only when the option is set. Every exit below restarts it under
             // the same condition.
@@ -237,6 +242,11 @@ namespace GenericGUI
                 return;
             }
             var analogGUIDevice = DeviceDictionary.GetDevDict(1);
+            if (analogGUIDevice == null)
+            {
+                _ = Xceed.Wpf.Toolkit.MessageBox.Show("No CT Tool connected", "CT Tool error", MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
+            }
             if (ICModel.CurrentIC.DoStopStreamingDuringComms)
             {
                 if (ICModel.CurrentIC.IsStreaming)
@@ -248,9 +258,9 @@ namespace GenericGUI
             if (EngineeringSettingsModel.engineeringSettingsModel.RAMWindowVisibility == Visibility.Visible)
             {
                 string EndianWindow = Convert.ToInt16(240 + RAMWindowValue.Value).ToString("X2");
-                // In windowed mode the window number itself is written to its window register, for
+                // In windowed mode the indirect address is written to the window register, for
                 // example 0xF2.
-                analogGUIDevice.CommsWrite(EndianWindow, new byte[] { (byte)RAMWindowValue.Value });
+                analogGUIDevice.CommsWrite(EndianWindow, new byte[] { IndirectAddressConverted });
             }
             else
                 analogGUIDevice.CommsWrite(indRWNode.Attributes["IndirectAddress"].Value.Split('x')[1], new byte[] { IndirectAddressConverted });
@@ -741,17 +751,35 @@ namespace GenericGUI
         private void SendCustomCTCommandButton_Click(object sender, RoutedEventArgs e)
         {
             var iqsDevice = DeviceDictionary.GetDevDict(1);
+            if (iqsDevice == null)
+            {
+                _ = Xceed.Wpf.Toolkit.MessageBox.Show("No CT Tool connected", "CT Tool error", MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
+            }
             List<byte> customList = new List<byte>();
             // The format is the same as the XML custom setup: comma-separated hex bytes, for
             // example "0A,1F".
-            foreach (string num_str in CustomCTText.Text.Split(',').ToList())
-                customList.Add((byte)Convert.ToInt32(num_str, 16));
+            try
+            {
+                foreach (string num_str in CustomCTText.Text.Split(',').ToList())
+                    customList.Add((byte)Convert.ToInt32(num_str, 16));
+            }
+            catch
+            {
+                _ = Xceed.Wpf.Toolkit.MessageBox.Show("Custom command not in right format", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
+            }
             iqsDevice.CustomCTCommand(customList);
         }
 
         private async void SetupDS200Button_Click(object sender, RoutedEventArgs e)
         {
             var DS = DeviceDictionary.GetDevDict(1);
+            if (DS == null)
+            {
+                _ = Xceed.Wpf.Toolkit.MessageBox.Show("No CT Tool connected", "CT Tool error", MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
+            }
             // Each value is taken from its selected option. When no option is selected, the model
             // keeps its previous value.
             if (CTManModel.ctManModel.DS200_Voltage_1_8V_Selected)
@@ -804,16 +832,31 @@ namespace GenericGUI
         private void InterruptButton_Click(object sender, RoutedEventArgs e)
         {
             var DS = DeviceDictionary.GetDevDict(1);
+            if (DS == null)
+            {
+                _ = Xceed.Wpf.Toolkit.MessageBox.Show("No CT Tool connected", "CT Tool error", MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
+            }
             DS.SetInterrupt(DS200_constants.INTERRUPT_TYPES.READY, CTManModel.ctManModel.DS200_InterruptState, CTManModel.ctManModel.DS200_ReadyIO);
         }
         private void DS200PowerOn_Click(object sender, RoutedEventArgs e)
         {
             var DS = DeviceDictionary.GetDevDict(1);
+            if (DS == null)
+            {
+                _ = Xceed.Wpf.Toolkit.MessageBox.Show("No CT Tool connected", "CT Tool error", MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
+            }
             DS.PowerOn();
         }
         private void DS200PowerOff_Click(object sender, RoutedEventArgs e)
         {
             var DS = DeviceDictionary.GetDevDict(1);
+            if (DS == null)
+            {
+                _ = Xceed.Wpf.Toolkit.MessageBox.Show("No CT Tool connected", "CT Tool error", MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
+            }
             DS.PowerOff();
         }
         private void Button_Click_1(object sender, RoutedEventArgs e)
@@ -852,6 +895,11 @@ namespace GenericGUI
         private void LogRPiButton_Click(object sender, RoutedEventArgs e)
         {
             var Device = DeviceDictionary.GetDevDict(1);
+            if (Device == null)
+            {
+                _ = Xceed.Wpf.Toolkit.MessageBox.Show("No CT Tool connected", "CT Tool error", MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
+            }
             // The button caption also holds the logging state. Changing the caption text in the
             // XAML stops this toggle from working.
             if (LogRPiButton.Content.ToString() == "Log")
@@ -888,6 +936,11 @@ namespace GenericGUI
         private void Button_Click_3(object sender, RoutedEventArgs e)
         {
             var Device = DeviceDictionary.GetDevDict(1);
+            if (Device == null)
+            {
+                _ = Xceed.Wpf.Toolkit.MessageBox.Show("No CT Tool connected", "CT Tool error", MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
+            }
             // The caption holds the logging state, as for the other Log button.
             if (DS200LogButton.Content.ToString() == "Log")
             {
