@@ -136,7 +136,7 @@ namespace GenericGUI
                 TrackpadModule.TrackpadModel.trackpadModel.EngineeringSettingsVisibility = Visibility.Visible;
 
                 // Force the hex value to be recalculated
-                XmlNode EngNode = ICModel.CurrentIC.ICDocument.DocumentElement.SelectSingleNode("/IC/Modules/Tree");
+                XmlNode EngNode = ICModel.CurrentIC.ICDocument?.DocumentElement.SelectSingleNode("/IC/Modules/Tree");
 
                 // Only grandchildren of /IC/Modules/Tree are visited. Each one's Address attribute
                 // is used as the byteDict key.
@@ -210,17 +210,21 @@ namespace GenericGUI
                 TrackpadModule.TrackpadModel.trackpadModel.EngineeringSettingsVisibility = Visibility.Hidden;
 
                 // Force the hex value to be recalculated
-                XmlNode EngNode = ICModel.CurrentIC.ICDocument.DocumentElement.SelectSingleNode("/IC/Modules/Tree");
+                XmlNode EngNode = ICModel.CurrentIC.ICDocument?.DocumentElement.SelectSingleNode("/IC/Modules/Tree");
 
                 if (EngNode != null)
                 {
                     foreach (var Node in EngNode.ChildNodes)
                     {
-                        // This loop has no try/catch, so every visited node must carry an Address
-                        // that exists in byteDict.
+                        // A node with no Address, or an Address absent from byteDict, is
+                        // skipped here by the empty catch.
                         foreach (XmlNode childnode in ((XmlNode)Node).ChildNodes)
                         {
-                            TreeSettingsModule.ByteDictionary.byteDict[childnode.Attributes["Address"].Value].CalculateHexValueFromProperties();
+                            try
+                            {
+                                TreeSettingsModule.ByteDictionary.byteDict[childnode.Attributes["Address"].Value].CalculateHexValueFromProperties();
+                            }
+                            catch { }
                         }
                     }
                 }
@@ -402,6 +406,7 @@ namespace GenericGUI
             TheWholeStack.Children.Add(FirstText);
             TheWholeStack.Children.Add(TheGUIsStack);
 
+            XMLFiles.Clear();
             int counter = 0;
             //Create buttons for all GUIs if there are GUIs defined
             foreach (XmlNode childNode in rootNode.ChildNodes)
@@ -987,7 +992,9 @@ namespace GenericGUI
                             ScopeContentControl.SetValue(RegionManager.RegionNameProperty, "ScopeRegion");
 
                             ScopeAnchorable.Content = BarContentControl;
+                            ScopeAnchorable.ContentId = "BarRegion";
                             BarsAnchorable.Content = ScopeContentControl;
+                            BarsAnchorable.ContentId = "ScopeRegion";
 
                             LayoutPane.Children.Add(ScopeAnchorable);
                             LayoutPane.Children.Add(BarsAnchorable);
@@ -1116,6 +1123,7 @@ namespace GenericGUI
                             ViewContentControl.Name = childNode2.Attributes["Content"].InnerText;
                             ViewContentControl.SetValue(RegionManager.RegionNameProperty, childNode2.Attributes["Content"].InnerText);
                             Anchorable.Content = ViewContentControl;
+                            Anchorable.ContentId = childNode2.Attributes["Content"].InnerText;
 
                             LayoutPane.Children.Add(Anchorable);
                             LayoutGroup.Children.Add(LayoutPane);
@@ -1547,6 +1555,14 @@ namespace GenericGUI
 
                 if (extension != null && extension.Equals(".xml", StringComparison.OrdinalIgnoreCase))
                 {
+                    // With a GUI already running, a new process opens the file: a second start
+                    // here would add a second layout and register the regions again.
+                    if (DockingManager != null)
+                    {
+                        Process.Start(Application.ResourceAssembly.Location, "\"" + files[0] + "\"");
+                        Application.Current.Shutdown();
+                        return;
+                    }
                     string[] FileNameTemp = files[0].Split('\\');
 
                     ICModel.CurrentIC.FileName = files[0];
