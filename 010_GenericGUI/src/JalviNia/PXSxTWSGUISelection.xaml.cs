@@ -109,7 +109,7 @@ namespace JalviNia
                 if (!done)
                 {
                     // Clear device lists
-                    deviceList.Clear();
+                    deviceList = new List<string>();
                     BackEnd.BackEnd.Instance.ListOfDevices.Clear();
 
                     // Refresh list of USB devices
@@ -182,20 +182,23 @@ namespace JalviNia
         }
 
 
-        private void DeviceList_SelectionChanged(Object sender, SelectionChangedEventArgs e)
+        private async void DeviceList_SelectionChanged(Object sender, SelectionChangedEventArgs e)
         {
             CTManagerModule.CTManagerModel.ctManModel.StartButton = false;
             bool flag = false;
+            HidDevice selected = null;
 
             if (DeviceList.SelectedItem != null)
             {
 
-                // Enumeration repeats, blocking the UI thread, until no device with this vendor ID
+                // Kept before the awaits below, during which a new scan may reset the list.
+                string selectedEntry = DeviceList.SelectedItem.ToString();
+                // Enumeration repeats, off the UI thread, until no device with this vendor ID
                 // reports an empty product name or serial.
                 while (!flag)
                 {
                     IEnumerable<HidDevice> devices;
-                    devices = new HidDeviceLoader().GetDevices();
+                    devices = await Task.Run(() => new HidDeviceLoader().GetDevices().ToList());
                     flag = true;
                     foreach (var dev in devices)
                     {
@@ -210,14 +213,16 @@ namespace JalviNia
                             // The serial is recovered from the entry text: everything after the
                             // first ':', with spaces removed. "CT210A  :  1234" gives "1234", so
                             // it depends on the format built in ListenForDeviceChange.
-                            if (dev.SerialNumber == DeviceList.SelectedItem.ToString().Split(':')[1].Replace(" ", string.Empty))
+                            if (dev.SerialNumber == selectedEntry.Split(':')[1].Replace(" ", string.Empty))
                             {
                                 BackEnd.BackEnd.Instance.ConnectedDevice = dev;
+                                selected = dev;
                                 System.Windows.Application.Current.Dispatcher.Invoke(() => ConnectAndReadButton.IsEnabled = true);
                             }
                         }
                     }
                 }
+                if (selected == null) return;
 
 
                 if (BackEnd.BackEnd.Instance.USBListenThread != null)
@@ -225,8 +230,8 @@ namespace JalviNia
                     // Releases device
                     BackEnd.BackEnd.Instance.USBListenThread.Abort();
                 }
-                // If no device matched the serial, ConnectedDevice keeps its earlier value. If the
-                // name contains neither tool string, slot 1 keeps whatever wrapper it held before.
+                // If the name contains neither tool string, slot 1 keeps whatever wrapper it held
+                // before.
                 if (BackEnd.BackEnd.Instance.ConnectedDevice.ProductName.ToString().Contains("CT210"))
                 {
                     var device = new DeviceWrapper
