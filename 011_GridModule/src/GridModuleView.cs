@@ -11,6 +11,7 @@ using System.Windows.Shapes;
 using System.Xml;
 using System.Windows.Media.Animation;
 using System.Threading;
+using System.Threading.Tasks;
 using GridModule;
 using TrackpadModule;
 
@@ -119,6 +120,7 @@ namespace GridModule
             int index = 0;
             // Options are numbered in document order: integer choices first, then colour masks, so
             // SelectionOptions must list them in that same order.
+            if (GridModel.gridModel.GridNode.SelectSingleNode("IntegerDisplay") != null)
             foreach (XmlNode item in GridModel.gridModel.GridNode.SelectSingleNode("IntegerDisplay"))
             {
                 RadioButton radioButton = new RadioButton();
@@ -195,9 +197,9 @@ namespace GridModule
 
         /// <summary>
         /// Shared by radio buttons and mask checkboxes: it halts the timer, drops queued samples,
-        /// stops the device and blocks until streaming restarts.
+        /// stops the device and waits until streaming restarts.
         /// </summary>
-        private void IntegerStreamingOption_Checked(object sender, RoutedEventArgs e)
+        private async void IntegerStreamingOption_Checked(object sender, RoutedEventArgs e)
         {
 			// Options are disabled and then 100 ms pass before the timer stops, so a click that
 			// arrives during the restart is not handled again.
@@ -225,11 +227,11 @@ namespace GridModule
 			IsFirstCheck = false;
 			GridModel.gridModel.IsFirstSample = true;
 			
-			// Runs on the UI thread and polls every 100 ms with no timeout, so the window freezes
-			// until IsStreaming turns true again.
+			// Polls every 100 ms without blocking the UI thread until IsStreaming turns true
+			// again.
 			while (!ICModel.CurrentIC.IsStreaming)
 			{
-				Thread.Sleep(100);
+				await Task.Delay(100);
 			}
 			TrackpadModule.TrackpadModel.trackpadModel.VariableStreamingDone = true;
 			GridModel.gridModel.dt.Start();
