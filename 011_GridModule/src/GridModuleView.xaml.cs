@@ -123,6 +123,7 @@ namespace GridModule
             optionsDockPanelText.Margin = new Thickness(0, 0, 0, 5);
 
             int i = 0;
+            if (GridModel.gridModel.GridNode.SelectSingleNode("IntegerDisplay") != null)
             foreach (XmlNode node in GridModel.gridModel.GridNode.SelectSingleNode("IntegerDisplay"))
             {
                 RadioButton radioButton = new RadioButton();
@@ -186,11 +187,11 @@ namespace GridModule
         }
 
         /// <summary>
-        /// Runs on the UI thread and blocks it, including the wait below. The order is: lock the
+        /// Runs on the UI thread, which the wait below does not block. The order is: lock the
         /// panel, stop the timer, drop samples in the old layout, restart the device stream, then
         /// resume drawing.
         /// </summary>
-        private void IntegerStreamingOption_Checked(object sender, RoutedEventArgs e)
+        private async void IntegerStreamingOption_Checked(object sender, RoutedEventArgs e)
         {
            
             GridModel.gridModel.IsStreamingOptionsEnabled = false;
@@ -227,11 +228,11 @@ namespace GridModule
             // DisplayValues.
             GridModel.gridModel.IsFirstSample = true;
 
-            // Returns only once ICModel.CurrentIC.IsStreaming turns true. Until then the UI thread
-            // stays blocked.
+            // Goes on only once ICModel.CurrentIC.IsStreaming turns true. Until then the UI thread
+            // stays free.
             while (!ICModel.CurrentIC.IsStreaming) // Wait until restreaming done
             {
-                System.Threading.Thread.Sleep(100);
+                await System.Threading.Tasks.Task.Delay(100);
             }
 
             TrackpadModel.trackpadModel.VariableStreamingDone = true;
