@@ -121,6 +121,11 @@ namespace GenericGUI
             }
 
             DeviceWrapper deviceWrapper = DeviceDictionary.GetDevDict(1);
+            if (deviceWrapper == null)
+            {
+                MessageBox.Show("No CT Tool connected", "CT Tool error", MessageBoxButton.OK, MessageBoxImage.Hand);
+                return;
+            }
             // Streaming is paused only when the user opted in and it is running. Every exit after
             // this point checks the same two flags before restarting it.
             if (ICModel.CurrentIC.DoStopStreamingDuringComms && ICModel.CurrentIC.IsStreaming)
@@ -232,6 +237,11 @@ namespace GenericGUI
             }
 
             DeviceWrapper deviceWrapper = DeviceDictionary.GetDevDict(1);
+            if (deviceWrapper == null)
+            {
+                MessageBox.Show("No CT Tool connected", "CT Tool error", MessageBoxButton.OK, MessageBoxImage.Hand);
+                return;
+            }
             if (ICModel.CurrentIC.DoStopStreamingDuringComms && ICModel.CurrentIC.IsStreaming)
             {
                 deviceWrapper.StopStreaming();
@@ -240,13 +250,13 @@ namespace GenericGUI
             //Set stopbit high
             deviceWrapper.StopBitControl(CT210_constants.STOPBIT_CONTROL.STOPBIT_HIGH);
 
-            // In RAM-window mode, the byte written to the window register is the window number
-            // itself. Otherwise the indirect address goes to the XML IndirectAddress register.
+            // In RAM-window mode, the indirect address is written to the window register.
+            // Otherwise the indirect address goes to the XML IndirectAddress register.
             if (EngineeringSettingsModel.engineeringSettingsModel.RAMWindowVisibility == Visibility.Visible)
             {
                 string startAddress = Convert.ToInt16(RAMWindowValue.Value + 0xF0).ToString("X2");
                 //Write start address
-                deviceWrapper.CommsWrite((startAddress), new byte[] { (byte)RAMWindowValue.Value.Value });
+                deviceWrapper.CommsWrite((startAddress), new byte[] { indirectAddress });
             }
             else
             {
@@ -743,12 +753,25 @@ namespace GenericGUI
         {
             //Parse Text into list of bytes
             DeviceWrapper DevDict = DeviceDictionary.GetDevDict(1);
+            if (DevDict == null)
+            {
+                MessageBox.Show("No CT Tool connected", "CT Tool error", MessageBoxButton.OK, MessageBoxImage.Hand);
+                return;
+            }
             List<byte> LblSetup = new List<byte>();
             // The text is a comma-separated list of hex bytes. "A0,01,FF" is sent as { 0xA0, 0x01,
             // 0xFF }, and each value is cut to its low 8 bits.
-            foreach (string lbl in CustomCTText.Text.Split(',').ToList())
+            try
             {
-                LblSetup.Add((byte)Convert.ToInt32(lbl, 16));
+                foreach (string lbl in CustomCTText.Text.Split(',').ToList())
+                {
+                    LblSetup.Add((byte)Convert.ToInt32(lbl, 16));
+                }
+            }
+            catch
+            {
+                MessageBox.Show("Custom command not in right format", "Error", MessageBoxButton.OK, MessageBoxImage.Hand);
+                return;
             }
             DevDict.CustomCTCommand(LblSetup);
         }
@@ -777,18 +800,33 @@ namespace GenericGUI
         private void InterruptButton_Click(object sender, RoutedEventArgs e)
         {
             DeviceWrapper DevDict = DeviceDictionary.GetDevDict(1);
+            if (DevDict == null)
+            {
+                MessageBox.Show("No CT Tool connected", "CT Tool error", MessageBoxButton.OK, MessageBoxImage.Hand);
+                return;
+            }
             DevDict.SetInterrupt(CTManagerModel.ctManModel.DS200Interrupt);
         }
 
         private void DS200PowerOn_Click(object sender, RoutedEventArgs e)
         {
             DeviceWrapper DevDict = DeviceDictionary.GetDevDict(1);
+            if (DevDict == null)
+            {
+                MessageBox.Show("No CT Tool connected", "CT Tool error", MessageBoxButton.OK, MessageBoxImage.Hand);
+                return;
+            }
             DevDict.PowerOn();
         }
 
         private void DS200PowerOff_Click(object sender, RoutedEventArgs e)
         {
             DeviceWrapper DevDict = DeviceDictionary.GetDevDict(1);
+            if (DevDict == null)
+            {
+                MessageBox.Show("No CT Tool connected", "CT Tool error", MessageBoxButton.OK, MessageBoxImage.Hand);
+                return;
+            }
             DevDict.PowerOff();
         }
 
@@ -845,6 +883,11 @@ namespace GenericGUI
         private void LogRPiButton_Click(object sender, RoutedEventArgs e)
         {
             DeviceWrapper DevDict = DeviceDictionary.GetDevDict(1);
+            if (DevDict == null)
+            {
+                MessageBox.Show("No CT Tool connected", "CT Tool error", MessageBoxButton.OK, MessageBoxImage.Hand);
+                return;
+            }
 
             // The button caption doubles as the logging state. Both strings here must match the
             // captions this handler sets.
