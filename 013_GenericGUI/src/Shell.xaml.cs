@@ -416,7 +416,7 @@ namespace GenericGUI
         {
             // StartGUIButton starts disabled and is enabled by the first selection, so a selection
             // exists here.
-            string FileName = DeviceCombo.SelectedValue.ToString();
+            string FileName = ((ComboBoxItem)DeviceCombo.SelectedItem).Content.ToString();
             string GUITerminator = "_GUI.xml";
             string XML97Terminator = ".xml";
 
@@ -551,7 +551,9 @@ namespace GenericGUI
                             ScopeControl.SetValue(Prism.Regions.RegionManager.RegionNameProperty, "ScopeRegion");
 
                             BarAnchorable.Content = BarControl;
+                            BarAnchorable.ContentId = "BarRegion";
                             ScopeAnchorable.Content = ScopeControl;
+                            ScopeAnchorable.ContentId = "ScopeRegion";
 
                             Pane.Children.Add(BarAnchorable);
                             Pane.Children.Add(ScopeAnchorable);
@@ -578,6 +580,7 @@ namespace GenericGUI
                                     TabbedControl.Name = TabbedNode.Attributes["Content"].Value;
                                     TabbedControl.SetValue(Prism.Regions.RegionManager.RegionNameProperty, TabbedNode.Attributes["Content"].Value);
                                     TabbedAnchorable.Content = TabbedControl;
+                                    TabbedAnchorable.ContentId = TabbedNode.Attributes["Content"].Value;
                                     Pane.Children.Add(TabbedAnchorable);
                                 }
                                 else
@@ -664,7 +667,7 @@ namespace GenericGUI
 
 
                                     TabbedAnchorable.Content = RegionsGrid;
-                                    TabbedAnchorable.ContentId = RegionsGrid.ToString();
+                                    TabbedAnchorable.ContentId = string.Join(",", RegionsGrid.Children.OfType<ContentControl>().Select(c => c.Name));
 
                                     Pane.Children.Add(TabbedAnchorable);
                                 }
@@ -683,6 +686,7 @@ namespace GenericGUI
                             RegionControl.Name = PaneNode.Attributes["Content"].InnerText;
                             RegionControl.SetValue(Prism.Regions.RegionManager.RegionNameProperty, PaneNode.Attributes["Content"].InnerText);
                             Anchorable.Content = RegionControl;
+                            Anchorable.ContentId = PaneNode.Attributes["Content"].InnerText;
                             Pane.Children.Add(Anchorable);
 
                             PaneGroup.Children.Add(Pane);
@@ -908,6 +912,14 @@ namespace GenericGUI
                 string fileExtension = System.IO.Path.GetExtension(files[0]);
                 if (fileExtension != null && fileExtension.Equals(".xml", StringComparison.OrdinalIgnoreCase))
                 {
+                    // With a GUI already running, a new process opens the file: a second start
+                    // here would add a second docking manager and add the region modules again.
+                    if (DockingManager != null)
+                    {
+                        System.Diagnostics.Process.Start(Application.ResourceAssembly.Location, "\"" + files[0] + "\"");
+                        Application.Current.Shutdown();
+                        return;
+                    }
                     string[] FileName = files[0].Split('\\');
                     ICModel.CurrentIC.FileName = files[0];
                     string DeviceName = FileName[FileName.Count() - 1];
