@@ -33,16 +33,24 @@ namespace CalibrationIQS624_5Module
             if (HallWheelCalibModel.hallWheelCalibModel.BaseCounts_200) BaseCounts = 200;
             // With the box unchecked only the left current box is visible, so the left value is
             // used for both sides.
+            decimal leftCurrent, rightCurrent = 0;
+            if (!Decimal.TryParse(HallWheelCalibModel.hallWheelCalibModel.LeftCurrent, out leftCurrent) ||
+                (HallWheelCalibModel.hallWheelCalibModel.MisalignedMagnetCheck &&
+                 !Decimal.TryParse(HallWheelCalibModel.hallWheelCalibModel.RightCurrent, out rightCurrent)))
+            {
+                MessageBox.Show("Enter a numeric current value.");
+                return;
+            }
             if (HallWheelCalibModel.hallWheelCalibModel.MisalignedMagnetCheck)
                 HallWheelCalibModel.hallWheelCalibModel.HallWheelCalculations(
-                    Decimal.Parse(HallWheelCalibModel.hallWheelCalibModel.LeftCurrent), 
-                    Decimal.Parse(HallWheelCalibModel.hallWheelCalibModel.RightCurrent), 
+                    leftCurrent, 
+                    rightCurrent, 
                     BaseCounts, 
                     HallWheelCalibModel.hallWheelCalibModel.MaxCounts);
             else
                 HallWheelCalibModel.hallWheelCalibModel.HallWheelCalculations(
-                    Decimal.Parse(HallWheelCalibModel.hallWheelCalibModel.LeftCurrent),
-                    Decimal.Parse(HallWheelCalibModel.hallWheelCalibModel.LeftCurrent),
+                    leftCurrent,
+                    leftCurrent,
                     BaseCounts,
                     HallWheelCalibModel.hallWheelCalibModel.MaxCounts);
         }
