@@ -143,6 +143,11 @@ namespace GenericGUI
                 return;
             }
             DeviceWrapper device = DeviceDictionary.GetDevDict(1);
+            if (device == null)
+            {
+                MessageBox.Show("No CT Tool connected", "CT Tool error", MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
+            }
             // Streaming is paused only if the user enabled that option. The same condition gates
             // the restart on every exit path below, so both places must change together.
             if (ICModel.CurrentIC.DoStopStreamingDuringComms && ICModel.CurrentIC.IsStreaming)
@@ -242,6 +247,11 @@ namespace GenericGUI
             }
 
             DeviceWrapper device = DeviceDictionary.GetDevDict(1);
+            if (device == null)
+            {
+                MessageBox.Show("No CT Tool connected", "CT Tool error", MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
+            }
 
             if (ICModel.CurrentIC.DoStopStreamingDuringComms && ICModel.CurrentIC.IsStreaming)
             {
@@ -253,9 +263,8 @@ namespace GenericGUI
             if (EngineeringSettingsModel.engineeringSettingsModel.RAMWindowVisibility == Visibility.Visible)
             {
                 string IndirectRead = Convert.ToInt16(240 + RAMWindowValue.Value).ToString("X2");
-                // In RAM window mode the byte sent is the window number from the up-down control,
-                // not the user's indirect address.
-                device.CommsWrite(IndirectRead, new byte[] { (byte)RAMWindowValue.Value });
+                // In RAM window mode the user's indirect address is sent to the window register.
+                device.CommsWrite(IndirectRead, new byte[] { IndirectAddress });
             }
             else
             {
@@ -865,16 +874,29 @@ namespace GenericGUI
 
         /// <summary>
         /// The text is a comma-separated list of hex bytes, for example "0A,1F". An empty token, a
-        /// non-hex token or no connected tool throws, because nothing here is wrapped.
+        /// non-hex token or no connected tool is reported, and nothing is sent.
         /// </summary>
         private void SendCustomCTCommandButton_Click(object sender, RoutedEventArgs e)
         {
             DeviceWrapper CTdevice = DeviceDictionary.GetDevDict(1);
-            List<byte> CTCommand = new List<byte> { };
-            foreach (var item in CustomCTText.Text.Split(',').ToList())
+            if (CTdevice == null)
             {
-                // Values above FF are truncated to their low byte by the cast.
-                CTCommand.Add((byte)Convert.ToInt32(item, 16));
+                MessageBox.Show("No CT Tool connected", "CT Tool error", MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
+            }
+            List<byte> CTCommand = new List<byte> { };
+            try
+            {
+                foreach (var item in CustomCTText.Text.Split(',').ToList())
+                {
+                    // Values above FF are truncated to their low byte by the cast.
+                    CTCommand.Add((byte)Convert.ToInt32(item, 16));
+                }
+            }
+            catch
+            {
+                MessageBox.Show("Custom command not in right format", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
             }
             CTdevice.CustomCTCommand(CTCommand);
         }
@@ -886,6 +908,11 @@ namespace GenericGUI
         private void SetupDS200Button_Click(object sender, RoutedEventArgs e)
         {
             DeviceWrapper device = DeviceDictionary.GetDevDict(1);
+            if (device == null)
+            {
+                MessageBox.Show("No CT Tool connected", "CT Tool error", MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
+            }
             // Voltage
             if (CTManagerModel.ctManModel.DS200_Voltage_1_8V_Selected)
             {
@@ -968,6 +995,11 @@ namespace GenericGUI
         private void InterruptButton_Click(object sender, RoutedEventArgs e)
         {
             DeviceWrapper device = DeviceDictionary.GetDevDict(1);
+            if (device == null)
+            {
+                MessageBox.Show("No CT Tool connected", "CT Tool error", MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
+            }
             device.SetInterrupt(DS200_constants.INTERRUPT_TYPES.Comms,
                                 CTManagerModel.ctManModel.DS200_InterruptState,
                                 CTManagerModel.ctManModel.DS200_ReadyIO);
@@ -976,11 +1008,21 @@ namespace GenericGUI
         private void DS200PowerOn_Click(object sender, RoutedEventArgs e)
         {
             DeviceWrapper device = DeviceDictionary.GetDevDict(1);
+            if (device == null)
+            {
+                MessageBox.Show("No CT Tool connected", "CT Tool error", MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
+            }
             device.PowerOn();
         }
         private void DS200PowerOff_Click(object sender, RoutedEventArgs e)
         {
             DeviceWrapper device = DeviceDictionary.GetDevDict(1);
+            if (device == null)
+            {
+                MessageBox.Show("No CT Tool connected", "CT Tool error", MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
+            }
             device.PowerOff();
         }
         /// <summary>
@@ -1080,6 +1122,11 @@ namespace GenericGUI
         private void LogRPiButton_Click(object sender, RoutedEventArgs e)
         {
             DeviceWrapper device1 = DeviceDictionary.GetDevDict(1);
+            if (device1 == null)
+            {
+                MessageBox.Show("No CT Tool connected", "CT Tool error", MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
+            }
             // The button caption doubles as the logging state, so the captions must stay exactly
             // "Log" and "Stop Logging".
             if (LogRPiButton.Content.ToString() == "Log")
@@ -1119,6 +1166,11 @@ namespace GenericGUI
         private void Button_Click_3(object sender, RoutedEventArgs e)
         {
             DeviceWrapper device1 = DeviceDictionary.GetDevDict(1);
+            if (device1 == null)
+            {
+                MessageBox.Show("No CT Tool connected", "CT Tool error", MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
+            }
             if (DS200LogButton.Content.ToString() == "Log")
             {
                 device1.ds200.DS200Logging = true;
@@ -1210,6 +1262,7 @@ namespace GenericGUI
             while ((sender as CheckBox).IsChecked.Value)
             {
                 await Task.Delay(period);
+                await System.Windows.Threading.Dispatcher.Yield(System.Windows.Threading.DispatcherPriority.Background);
                 if (pin.Contains("2")) { TogglePinButton_2.RaiseEvent(new RoutedEventArgs(Button.ClickEvent)); }
                 else if (pin.Contains("4")) { TogglePinButton_4.RaiseEvent(new RoutedEventArgs(Button.ClickEvent)); }
                 else if (pin.Contains("6")) { TogglePinButton_6.RaiseEvent(new RoutedEventArgs(Button.ClickEvent)); }
