@@ -312,6 +312,7 @@ namespace GenericGUI
 
             //Loading these devices
             int buttonNum = 0;
+            XMLFiles.Clear();
             foreach(XmlNode node in GUIS.ChildNodes)
             {
                 Button button = new Button();
@@ -679,6 +680,12 @@ namespace GenericGUI
                 };
             }
 
+            if (DockingManager != null)
+            {
+                MainShellGrid.Children.Remove(DockingManager);
+            }
+            layoutAnchorables_engineering.Clear();
+
             // A new DockingManager is built on every start. Reset and the layout save below refer
             // to whichever one was built last.
             DockingManager = new DockingManager();
@@ -769,7 +776,9 @@ namespace GenericGUI
 
 
                             barRegionDoc.Content = barRegionContent;
+                            barRegionDoc.ContentId = "BarRegion";
                             scopeRegionDoc.Content = scopeRegionContent;
+                            scopeRegionDoc.ContentId = "ScopeRegion";
 
                             layoutanchorablepane.Children.Add(barRegionDoc);
                             layoutanchorablepane.Children.Add(scopeRegionDoc);
@@ -910,6 +919,7 @@ namespace GenericGUI
                             con.SetValue(Prism.Regions.RegionManager.RegionNameProperty, AnchorablePanel.Attributes["Content"].InnerText);
 
                             Anchorable.Content = con;
+                            Anchorable.ContentId = AnchorablePanel.Attributes["Content"].InnerText;
 
                             //Add to the layout
                             layoutanchorablepane.Children.Add(Anchorable);
