@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -93,11 +94,11 @@ namespace ScopeModule
             
             for (int x = indexOfStartRange; x <= indexOfEndRange; x++)
             {
-                sbBuffer.Append(((this.DataContext as ScopeModel).Lines[0].Points[x].X).ToString() + ",");
+                sbBuffer.Append(((this.DataContext as ScopeModel).Lines[0].Points[x].X).ToString(CultureInfo.InvariantCulture) + ",");
                 foreach (var ln in (this.DataContext as ScopeModel).Lines)
                 {
                     if ((this.DataContext as ScopeModel).IsCHsEnabled[j])
-                        sbBuffer.Append(ln.Points[x].Y.ToString() + ",");
+                        sbBuffer.Append(ln.Points[x].Y.ToString(CultureInfo.InvariantCulture) + ",");
                     j++;
                 }
                 // Reset per row so the enable flags line up with the channels again.
