@@ -35,6 +35,7 @@ namespace SliderModule
                 SliderModel.sliderModel.Title = SlidersNode.Attributes["Title"]?.Value.ToUpper() ?? "SLIDERS";
                 foreach (XmlNode node in SlidersNode.ChildNodes)
                 {
+                    if (node.NodeType != XmlNodeType.Element) continue;
                   
                     var _slider = new CustomSlider();
                     if (node.Attributes["Title"] != null)
@@ -47,14 +48,16 @@ namespace SliderModule
                         // "Max"/"Min" take precedence over "SliderMax"/"SliderMin". If neither is
                         // present, int.Parse gets null and throws, as it does for text that is not
                         // a number.
-                        SliderModel.sliderModel.SliderMaximums.Add(int.Parse(node.Attributes["Max"]?.Value ?? node.Attributes["SliderMax"]?.Value));
-                        SliderModel.sliderModel.SliderMinimums.Add(int.Parse(node.Attributes["Min"]?.Value ?? node.Attributes["SliderMin"]?.Value));
+                        int _max = int.Parse(node.Attributes["Max"]?.Value ?? node.Attributes["SliderMax"]?.Value);
+                        int _min = int.Parse(node.Attributes["Min"]?.Value ?? node.Attributes["SliderMin"]?.Value);
+                        SliderModel.sliderModel.SliderMaximums.Add(_max);
+                        SliderModel.sliderModel.SliderMinimums.Add(_min);
                     }
                     catch
                     {
                         // The fallback range depends on whether Index contains "-": 0–65535 if it
                         // does, 0–255 if not.
-                        if (node.Attributes["Index"].Value.Contains("-"))
+                        if (node.Attributes["Index"]?.Value.Contains("-") == true)
                         {
                             SliderModel.sliderModel.SliderMaximums.Add(65535);
                             SliderModel.sliderModel.SliderMinimums.Add(0);
