@@ -64,6 +64,7 @@ namespace SliderModule
 
                 foreach (XmlNode SliderNode in SlidersNode.ChildNodes)
                 {
+                    if (SliderNode.NodeType != XmlNodeType.Element) continue;
 
 
                     CustomSlider customSlider = new CustomSlider();
@@ -80,8 +81,9 @@ namespace SliderModule
                     {
                         // Max falls back to SliderMax and Min to SliderMin. If either is missing
                         // or not an integer, Int32.Parse throws and the catch supplies defaults.
-                        SliderModel.sliderModel.SliderMaximums.Add(Int32.Parse(SliderNode.Attributes["Max"]?.Value??SliderNode.Attributes["SliderMax"]?.Value));
+                        int SliderMaximum = Int32.Parse(SliderNode.Attributes["Max"]?.Value??SliderNode.Attributes["SliderMax"]?.Value);
                         SliderModel.sliderModel.SliderMinimums.Add(Int32.Parse(SliderNode.Attributes["Min"]?.Value??SliderNode.Attributes["SliderMin"]?.Value));
+                        SliderModel.sliderModel.SliderMaximums.Add(SliderMaximum);
                     }
 
                     catch
@@ -100,6 +102,11 @@ namespace SliderModule
                                 SliderModel.sliderModel.SliderMaximums.Add(255);
                                 SliderModel.sliderModel.SliderMinimums.Add(0);
                             }
+                        }
+                        else
+                        {
+                            SliderModel.sliderModel.SliderMaximums.Add(255);
+                            SliderModel.sliderModel.SliderMinimums.Add(0);
                         }
                         
                     }
