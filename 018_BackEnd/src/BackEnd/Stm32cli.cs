@@ -295,8 +295,8 @@ namespace BackEnd
         }
 
         /// <summary>
-        /// Returns false only when an exception is thrown; a process that fails to start still
-        /// returns true.
+        /// Returns false when an exception is thrown or the CLI exits with a nonzero code; a
+        /// process that fails to start still returns true.
         /// </summary>
         private bool CallStm32DfuProgram()
         {
@@ -320,11 +320,15 @@ namespace BackEnd
                 };
 
                 process1.StartInfo = startInfo1;
-                // The CLI's exit code is not checked here, so "Upgrade done!" is shown whenever
-                // the process starts and exits.
+                // "Upgrade done!" is shown only when the process starts and exits with code 0.
                 if (process1.Start())
                 {
                     process1.WaitForExit();
+                    if (process1.ExitCode != 0)
+                    {
+                        process1.Dispose();
+                        return false;
+                    }
 
                     ViewModel.Instance.BusyVisibility = Visibility.Collapsed;
                     ViewModel.Instance.StatusVisibility = Visibility.Visible;
@@ -388,6 +392,8 @@ namespace BackEnd
         /// </summary>
         private async void DfuProgramThread()
         {
+            try
+            {
             while (this.threadStatus != ThreadStatus.INACTIVE)
             {
                 if (!cliExePathValid)
@@ -499,6 +505,14 @@ namespace BackEnd
                 this.threadResult = ThreadResult.OK;
                 Ds200BootloadRes(this.threadResult);
                 this.threadStatus = ThreadStatus.INACTIVE;
+            }
+            }
+            catch
+            {
+                WriteLine("CATCH, Stm32cli, DfuProgramThread");
+                this.threadResult = ThreadResult.ERROR;
+                this.threadStatus = ThreadStatus.INACTIVE;
+                Ds200BootloadRes(this.threadResult);
             }
         }
 
