@@ -32,7 +32,7 @@ public class XMLValidator
     {
         var result = false;
         if (popUpSettingsNode == null)
-            result = true;
+            return false;
         HashSet<string> validatedPaths = new HashSet<string>();
         var settingNodes = popUpSettingsNode.SelectNodes(".//Setting[@Path]");
         if (settingNodes == null)
@@ -1395,6 +1395,7 @@ public class XMLValidator
                 {
                     AddMessage("ERROR", modulename, "", mathnode.ParentNode.Name, "'Math' argument ("+argument+") does not contain a '='.");
                     result = true;
+                    continue;
                 }
                 // For an argument such as 'x=i:2-3', the text after the ':' in the value, here
                 // '2-3', is checked against the summed 'AmountOfBytes' of /IC/Streaming/<module>.
@@ -1527,8 +1528,13 @@ public class XMLValidator
         // and '1-8' fail.
         foreach (var eventid in eventid_list)
         {
-            var eventByteIndex = int.Parse(eventid.Split('-')[0]);
-            var eventBitIndex = int.Parse(eventid.Split('-')[1]);
+            var eventidParts = eventid.Split('-');
+            if (eventidParts.Length < 2 || !int.TryParse(eventidParts[0], out int eventByteIndex) || !int.TryParse(eventidParts[1], out int eventBitIndex))
+            {
+                AddMessage("ERROR", modulename, "", BarEventNode.ParentNode.Name + "/" + BarEventNode.Name, "'EventIndex' entry '" + eventid + "' in '" + idxs + "' is not a valid 'byte-bit' pair of integers.");
+                result = true;
+                continue;
+            }
 
             bool found = true;
             if (eventByteIndex >= amountOfEventBytes)
@@ -1562,8 +1568,13 @@ public class XMLValidator
         // least two bars, the second with at least one child.
         foreach (var barid in barid_list)
         {
-            var barIndex = int.Parse(barid.Split('-')[0]);
-            var barSegIndex = int.Parse(barid.Split('-')[1]);
+            var baridParts = barid.Split('-');
+            if (baridParts.Length < 2 || !int.TryParse(baridParts[0], out int barIndex) || !int.TryParse(baridParts[1], out int barSegIndex))
+            {
+                AddMessage("ERROR", modulename, "", BarEventNode.ParentNode.Name + "/" + BarEventNode.Name, "'BarIndex' entry '" + barid + "' in '" + idxs + "' is not a valid 'bar-segment' pair of integers.");
+                result = true;
+                continue;
+            }
 
             if (barIndex > (barNode.ChildNodes.Count - 1))
             {
