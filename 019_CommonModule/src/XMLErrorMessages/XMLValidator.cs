@@ -1712,8 +1712,8 @@ namespace CommonModule.XMLErrorMessages
         // Validate the event index are within the bounds of the streaming bits/option bytes
         private static bool IsEventIndicesValid(XmlNode BarEventNode, string modulename)
         {
-            // Each entry must be "byte-bit" with a dash; an entry without one throws
-            // IndexOutOfRangeException. The byte must be below the summed AmountOfBytes and the
+            // Each entry must be "byte-bit" with a dash; an entry without one, or with a
+            // non-numeric part, is reported as an error. The byte must be below the summed AmountOfBytes and the
             // bit below 8. With AmountOfBytes "2,2", "3-7" passes, while "4-0" and "1-8" fail.
             bool isValidationErrorFound = false;
             // e.g. 2-3 in Event1, 6-7 in Event2
@@ -1744,8 +1744,13 @@ namespace CommonModule.XMLErrorMessages
 
             foreach (string index in result)
             {
-                int firstIndex = int.Parse(index.Split('-')[0]);
-                int secondIndex = int.Parse(index.Split('-')[1]);
+                string[] indexParts = index.Split('-');
+                if (indexParts.Length < 2 || !int.TryParse(indexParts[0], out int firstIndex) || !int.TryParse(indexParts[1], out int secondIndex))
+                {
+                    AddMessage("ERROR", modulename, "", $"{BarEventNode.ParentNode.Name}/{BarEventNode.Name}", $"'EventIndex' entry '{index}' in '{indexes}' is not a valid 'byte-bit' pair of integers.");
+                    isValidationErrorFound = true;
+                    continue;
+                }
 
                 bool isValidIndex = true;
                 if (firstIndex >= maxIndexFromEvents)
@@ -1786,8 +1791,13 @@ namespace CommonModule.XMLErrorMessages
                 // Entry "bar-child" indexes a child of that module and then a child of that child.
                 // With a module holding two bars, the first having three children, "0-2" passes,
                 // while "0-3" and "2-0" fail.
-                int firstIndex = int.Parse(index.Split('-')[0]);
-                int secondIndex = int.Parse(index.Split('-')[1]);
+                string[] indexParts = index.Split('-');
+                if (indexParts.Length < 2 || !int.TryParse(indexParts[0], out int firstIndex) || !int.TryParse(indexParts[1], out int secondIndex))
+                {
+                    AddMessage("ERROR", modulename, "", $"{BarEventNode.ParentNode.Name}/{BarEventNode.Name}", $"'BarIndex' entry '{index}' in '{indexes}' is not a valid 'bar-child' pair of integers.");
+                    isValidationErrorFound = true;
+                    continue;
+                }
 
                 // Invalid root node parameter index
                 if (firstIndex > amountOfByteNodeInStreaming.ChildNodes.Count - 1)
