@@ -27,7 +27,7 @@ namespace BackEnd
         {
             try
             {
-                // Any open failure is swallowed here, so callers never see an exception from Open.
+                // Open failures are passed on to the caller.
                 base.Open();
                 theBaseStream = base.BaseStream;
                 // The base stream is kept from being finalized, and Dispose closes it and
@@ -37,7 +37,7 @@ namespace BackEnd
             }
             catch
             {
-
+                throw;
             }
         }
         public new void Dispose()
@@ -103,6 +103,8 @@ namespace BackEnd
         
         public Dictionary<int, DS200_message> DataReceivedDict = new Dictionary<int, DS200_message>();
         private List<byte> buffer_list = new List<byte>();
+        private readonly object receiveLock = new object();
+        private Task parseTask = Task.FromResult(0);
         public void OpenCOMPortAndStartListening(string VID, string PID,string productname)
         {
             List<ComPort> portList = GetAllSerialPorts();
@@ -224,14 +226,16 @@ namespace BackEnd
             // later are picked up on the next event.
             if (Port.IsOpen == true)
             {           
-                int bytes = Port.BytesToRead;
-                byte[] newbuffer = new byte[bytes];
-                Port.Read(newbuffer, 0, bytes);
+                lock (receiveLock)
+                {
+                    int bytes = Port.BytesToRead;
+                    byte[] newbuffer = new byte[bytes];
+                    Port.Read(newbuffer, 0, bytes);
 
-                // The bytes are copied out on the serial event thread, and parsing then runs on a
-                // pool task. Several tasks can run at once on the shared buffer_list and
-                // DataReceivedDict.
-                Task.Factory.StartNew(() => { return HandleBufferData(newbuffer); });
+                    // The bytes are copied out on the serial event thread, and parsing then runs on a
+                    // pool task. Parsing tasks are chained so they run one at a time, in arrival order.
+                    parseTask = parseTask.ContinueWith(t => HandleBufferData(newbuffer));
+                }
             }
         }
         private Task HandleBufferData(byte[] buffer)
@@ -243,19 +247,19 @@ namespace BackEnd
                 // A chunk is held back when it has fewer than 9 bytes or is shorter than the frame
                 // its byte 8 announces. Frame length is byte 8 plus 11, so a length byte of 4
                 // means a 15-byte frame.
-                if ((buffer.Count() < 9) || (buffer.Count() < (buffer[8]) + 8 + 3))
+                // Held-back bytes go in front of the new chunk so a frame split across two
+                // reads is joined before it is cut.
+                templist.AddRange(buffer_list);
+                templist.AddRange(buffer);
+                if ((templist.Count < 9) || (templist.Count < (templist[8]) + 8 + 3))
                 {
                     buffer_list.AddRange(buffer);
                 }
                 else
                 {
-                    // Held-back bytes go in front of the new chunk so a frame split across two
-                    // reads is joined before it is cut.
-                    templist.AddRange(buffer_list);
-                    templist.AddRange(buffer);
                     int packet_length = templist[8] + 8 + 3;
                     int packet_id = 0;
-                    for (int i = packet_id * packet_length; i < templist.Count; i++)
+                    for (int i = packet_id * packet_length; templist.Count >= 9 && templist.Count >= templist[8] + 8 + 3; i++)
                     {
                         List<byte> packet = new List<byte>();
                         // The length is read again for each frame because frames in one chunk may
@@ -301,9 +305,10 @@ namespace BackEnd
 
                         
                     }
-                    // The held-back bytes are cleared only after they have been joined into
-                    // templist, so they are not parsed twice.
+                    // The held-back bytes were joined into templist, so they are not parsed twice.
+                    // A trailing partial frame is held back for the next read.
                     buffer_list.Clear();
+                    buffer_list.AddRange(templist);
                     templist.Clear();
                 }
             }
