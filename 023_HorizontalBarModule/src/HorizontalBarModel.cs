@@ -114,6 +114,7 @@ namespace HorizontalBarModule
         {
             // Each call starts another consumer on the same queue.
             horizontal_bar_thread = new Thread(() => HandleQueue(metal_detect));
+            horizontal_bar_thread.IsBackground = true;
             horizontal_bar_thread.Start();
         }
 
