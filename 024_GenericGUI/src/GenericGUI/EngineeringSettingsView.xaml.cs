@@ -39,8 +39,13 @@ namespace GenericGUI
 
         private void ReadButton_Click(object sender, RoutedEventArgs e)
         {
-            // The null check used by the power and comms handlers is not repeated here.
+            // The same null check as the power and comms handlers.
             DeviceWrapper dev = DeviceDictionary.GetDevDict(1);
+            if (dev == null)
+            {
+                Xceed.Wpf.Toolkit.MessageBox.Show("No CT Tool connected", "CT Tool error", MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
+            }
             if (EngineeringSettingsModel.engineeringSettingsModel.Address == "")
             {
                 Xceed.Wpf.Toolkit.MessageBox.Show("Address not defined", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
@@ -94,6 +99,11 @@ namespace GenericGUI
         private void WriteButton_Click(object sender, RoutedEventArgs e)
         {
             DeviceWrapper dev = DeviceDictionary.GetDevDict(1);
+            if (dev == null)
+            {
+                Xceed.Wpf.Toolkit.MessageBox.Show("No CT Tool connected", "CT Tool error", MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
+            }
             byte[] TestWriteData;
             byte writeValue=0;
             if (EngineeringSettingsModel.engineeringSettingsModel.Address == "")
@@ -220,6 +230,11 @@ namespace GenericGUI
 
             byte[] ReadData = new byte[] { 0x00 };
             DeviceWrapper dev = DeviceDictionary.GetDevDict(1);
+            if (dev == null)
+            {
+                Xceed.Wpf.Toolkit.MessageBox.Show("No CT Tool connected", "CT Tool error", MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
+            }
 
             if (EngineeringSettingsModel.engineeringSettingsModel.DoStopStreamingDuringComms == true && ICModel.CurrentIC.IsStreaming)
             {
@@ -317,6 +332,11 @@ namespace GenericGUI
             }
 
             DeviceWrapper dev = DeviceDictionary.GetDevDict(1);
+            if (dev == null)
+            {
+                Xceed.Wpf.Toolkit.MessageBox.Show("No CT Tool connected", "CT Tool error", MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
+            }
             if (EngineeringSettingsModel.engineeringSettingsModel.DoStopStreamingDuringComms == true && ICModel.CurrentIC.IsStreaming)
             {
                 dev.StopStreaming();
@@ -327,9 +347,9 @@ namespace GenericGUI
                 // Window register = 240 + window number, as in the indirect read. For example,
                 // window 2 writes to "F2".
                 string comAddress = ((240 + RAMWindowValue.Value) ?? 0).ToString("X2");
-                // In RAM-window mode the byte written is the window number itself, not
-                // IndirectAddress.
-                dev.CommsWrite(comAddress, new byte[] { (byte)(RAMWindowValue.Value ?? 0) });
+                // In RAM-window mode IndirectAddress is written to the window register, as in the
+                // indirect read.
+                dev.CommsWrite(comAddress, new byte[] { IndirectAddress });
             }
             else
             {
