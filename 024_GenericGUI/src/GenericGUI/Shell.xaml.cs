@@ -258,11 +258,9 @@ namespace GenericGUI
         private void StartGUIButton_Click(object sender, RoutedEventArgs e)
         {
             char[] charsP = "_GUI.xml".ToCharArray();
-            // TrimEnd strips any trailing characters in the set {_,G,U,I,.,x,m,l}, not the suffix
-            // as a string. "ABC_GUI.xml" gives "ABC", but a name ending in one of those letters
-            // loses it as well, e.g. "IQSxml_GUI.xml" gives "IQS". The same applies in
-            // LoadXMLButton_Click.
-            ICModel.CurrentIC.DeviceName = DeviceCombo.SelectedValue.ToString().TrimEnd(charsP);//Removes _GUI from the name
+            // RemoveGUISuffix strips the suffix as a whole string, so "ABC_GUI.xml" gives "ABC"
+            // and "IQSxml_GUI.xml" gives "IQSxml". The same applies in LoadXMLButton_Click.
+            ICModel.CurrentIC.DeviceName = RemoveGUISuffix(((ComboBoxItem)DeviceCombo.SelectedItem).Content.ToString(), charsP);//Removes _GUI from the name
             this.ProductName.Text = ICModel.CurrentIC.DeviceName;
             XmlDocument ICDoc = new XmlDocument();
             ICDoc.Load(ICModel.CurrentIC.XMLDataPath + ICModel.CurrentIC.DeviceName + "_GUI.xml");
@@ -338,7 +336,9 @@ namespace GenericGUI
                             ScopeContent.SetValue(Prism.Regions.RegionManager.RegionNameProperty, "ScopeRegion");
 
                             bar.Content = BarContent;
+                            bar.ContentId = "BarRegion";
                             scope.Content = ScopeContent;
+                            scope.ContentId = "ScopeRegion";
 
                             pane.Children.Add(bar);
                             pane.Children.Add(scope);
@@ -357,6 +357,7 @@ namespace GenericGUI
                             content.SetValue(Prism.Regions.RegionManager.RegionNameProperty, Child.Attributes["Content"].InnerText);
 
                             ele.Content = content;
+                            ele.ContentId = Child.Attributes["Content"].InnerText;
                             pane.Children.Add(ele);
                             vertical_Stack.Children.Add(pane);
                         }
@@ -466,7 +467,7 @@ namespace GenericGUI
                 char[] charsP = "_GUI.xml".ToCharArray();
                 // The name is taken from the file, but the XML itself is loaded from the chosen
                 // path rather than from XMLDataPath.
-                string DeviceName = Name.TrimEnd(charsP);
+                string DeviceName = RemoveGUISuffix(Name, charsP);
                 ICModel.CurrentIC.DeviceName = DeviceName;
                 this.ProductName.Text = ICModel.CurrentIC.DeviceName;
                 XmlDocument ICDoc = new XmlDocument();
@@ -474,6 +475,16 @@ namespace GenericGUI
                 ICModel.CurrentIC.ICDocument = ICDoc;
                 this.StartGUI();
             }
+        }
+
+        private static string RemoveGUISuffix(string name, char[] suffix)
+        {
+            string s = new string(suffix);
+            if (name.EndsWith(s, StringComparison.Ordinal))
+            {
+                return name.Substring(0, name.Length - s.Length);
+            }
+            return name.TrimEnd(suffix);
         }
 
         private void MainShellGrid_Drop(object sender, DragEventArgs e)
