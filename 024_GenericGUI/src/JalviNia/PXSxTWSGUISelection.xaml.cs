@@ -95,9 +95,9 @@ namespace JalviNia
                 if (!done)
                 {
 
-                    // deviceList is bound as ItemsSource, so it is cleared and refilled in place
-                    // rather than replaced.
-                    deviceList.Clear();
+                    // deviceList is bound as ItemsSource, so it is replaced by a new list rather
+                    // than cleared and refilled in place.
+                    deviceList = new List<string>();
                     // Get initial list of devices
                     BackEnd.BackEnd.Instance.ListOfDevices.Clear();
                     BackEnd.BackEnd.Instance.GetListofDevices();
@@ -155,14 +155,17 @@ namespace JalviNia
         {
             CTManagerModel.ctManModel.StartButton = false;
             var Found = false;
+            HidDevice selected = null;
             // Fires with a null item whenever ItemsSource is reset; nothing to connect then.
             if (DeviceList.SelectedItem == null) return;
+            // Kept before the awaits below, during which a new scan may reset the list.
+            string selectedEntry = DeviceList.SelectedItem.ToString();
             // Repeats the whole enumeration while any 0x2150 device still reports an empty product
             // name or serial, since such a device cannot be matched yet.
             while (Found == false)
             {
                 HidDeviceLoader loader = new HidDeviceLoader();
-                var Devices = loader.GetDevices();
+                var Devices = await Task.Run(() => loader.GetDevices().ToList());
                 Found = true;
                 foreach (HidDevice device in Devices)
                 {
@@ -175,13 +178,15 @@ namespace JalviNia
                         }
                         // Takes the serial from the text after ':' in the display string, with the
                         // spaces removed, e.g. "CT210  :  1234" gives "1234".
-                        if (device.SerialNumber != DeviceList.SelectedItem.ToString().Split(':')[1].Replace(" ", string.Empty)) continue;
+                        if (device.SerialNumber != selectedEntry.Split(':')[1].Replace(" ", string.Empty)) continue;
 
                         BackEnd.BackEnd.Instance.ConnectedDevice = device;
+                        selected = device;
                         Application.Current.Dispatcher.Invoke(() => ConnectAndReadButton.IsEnabled = true);
                     }                                
                 }
             }
+            if (selected == null) return;
             // Stops the previous device listener before a new wrapper takes over the connection.
             if (BackEnd.BackEnd.Instance.USBListenThread != null)
                 BackEnd.BackEnd.Instance.USBListenThread.Abort();
