@@ -70,6 +70,11 @@ namespace GenericGUI
         private void ReadButton_Click(object sender, RoutedEventArgs e)
         {
             var device = DeviceDictionary.GetDevDict(1);
+            if (device == null)
+            {
+                Xceed.Wpf.Toolkit.MessageBox.Show("No CT Tool connected", "CT Tool error", MessageBoxButton.OK, MessageBoxImage.Hand);
+                return;
+            }
             if (EngineeringSettingsModel.engineeringSettingsModel.Address == "")
             {
                 Xceed.Wpf.Toolkit.MessageBox.Show("Address not defined", "Error", MessageBoxButton.OK, MessageBoxImage.Hand);
@@ -254,15 +259,15 @@ namespace GenericGUI
                     // already active option leaves the value alone.
                     if ((BigEndianActive) && (EngineeringSettingsModel.engineeringSettingsModel.LittleEndian))
                     {
-                        // The decimal text is parsed as signed Int16 but written back as UInt16
+                        // The decimal text is parsed as a 16-bit number but written back as UInt16
                         // after the swap. For example, 4660 (0x1234) becomes 13330 (0x3412).
-                        byte[] bytes = BitConverter.GetBytes(Int16.Parse(EngineeringSettingsModel.engineeringSettingsModel.Value));
+                        byte[] bytes = ParseDecimal16(EngineeringSettingsModel.engineeringSettingsModel.Value);
                         Array.Reverse(bytes, 0, bytes.Length);
                         EngineeringSettingsModel.engineeringSettingsModel.Value = BitConverter.ToUInt16(bytes, 0).ToString();
                     }
                     else if ((LittleEndianActive) && (EngineeringSettingsModel.engineeringSettingsModel.BigEndian))
                     {
-                        byte[] bytes = BitConverter.GetBytes(Int16.Parse(EngineeringSettingsModel.engineeringSettingsModel.Value));
+                        byte[] bytes = ParseDecimal16(EngineeringSettingsModel.engineeringSettingsModel.Value);
                         Array.Reverse(bytes, 0, bytes.Length);
                         EngineeringSettingsModel.engineeringSettingsModel.Value = BitConverter.ToUInt16(bytes, 0).ToString();
                     }
@@ -307,6 +312,17 @@ namespace GenericGUI
             }
         }
 
+        // Accepts signed 16-bit decimal text and, above that range, unsigned 16-bit decimal text.
+        private static byte[] ParseDecimal16(string text)
+        {
+            short signedValue;
+            if (Int16.TryParse(text, out signedValue))
+            {
+                return BitConverter.GetBytes(signedValue);
+            }
+            return BitConverter.GetBytes(UInt16.Parse(text));
+        }
+
         /// <summary>
         /// Method to write 8- or 16-bit (only 8- and 16-bit values are cuurently supported) value to a given register
         /// Value is read out on offset from start address
@@ -316,6 +332,11 @@ namespace GenericGUI
         private void WriteButton_Click(object sender, RoutedEventArgs e)
         {
             var device = DeviceDictionary.GetDevDict(1);
+            if (device == null)
+            {
+                Xceed.Wpf.Toolkit.MessageBox.Show("No CT Tool connected", "CT Tool error", MessageBoxButton.OK, MessageBoxImage.Hand);
+                return;
+            }
             int Offset;
             byte[] Value = new byte[2];
 
@@ -355,9 +376,9 @@ namespace GenericGUI
             {
                 if (EngineeringSettingsModel.engineeringSettingsModel.IntDisplay)
                 {
-                    // Decimal input is parsed as signed Int16, so it accepts -32768..32767. In hex
+                    // Decimal input is parsed as a 16-bit number, so it accepts -32768..65535. In hex
                     // mode the value is parsed as UInt16 (0..FFFF).
-                    Value = System.BitConverter.GetBytes(Int16.Parse(EngineeringSettingsModel.engineeringSettingsModel.Value));
+                    Value = ParseDecimal16(EngineeringSettingsModel.engineeringSettingsModel.Value);
                 }
                 else if(EngineeringSettingsModel.engineeringSettingsModel.HexDisplay)
                 {
@@ -497,6 +518,11 @@ namespace GenericGUI
             }
 
             var device = DeviceDictionary.GetDevDict(1);
+            if (device == null)
+            {
+                Xceed.Wpf.Toolkit.MessageBox.Show("No CT Tool connected", "CT Tool error", MessageBoxButton.OK, MessageBoxImage.Hand);
+                return;
+            }
 
             // Stop streaming, if chosen in settings
             if (EngineeringSettingsModel.engineeringSettingsModel.DoStopStreamingDuringComms && CommonModule.ICModel.CurrentIC.IsStreaming)
@@ -594,6 +620,11 @@ namespace GenericGUI
             }
 
             var device = DeviceDictionary.GetDevDict(1);
+            if (device == null)
+            {
+                Xceed.Wpf.Toolkit.MessageBox.Show("No CT Tool connected", "CT Tool error", MessageBoxButton.OK, MessageBoxImage.Hand);
+                return;
+            }
 
             // Stop streaming, if chosen in settings
             if (EngineeringSettingsModel.engineeringSettingsModel.DoStopStreamingDuringComms && CommonModule.ICModel.CurrentIC.IsStreaming)
@@ -604,10 +635,9 @@ namespace GenericGUI
             device.StopBitControl(CT210_constants.STOPBIT_CONTROL.STOPBIT_DISABLED);
             if (EngineeringSettingsModel.engineeringSettingsModel.RAMWindowVisibility == Visibility.Visible)
             {
-                // In the high window the window number itself is written to register F0+n, not the
-                // indirect address.
+                // In the high window the indirect address is written to register F0+n.
                 string lsb = Convert.ToInt16(0xF0 + RAMWindowValue.Value).ToString("X2");
-                device.CommsWrite(lsb, new byte[]{(byte)RAMWindowValue.Value});
+                device.CommsWrite(lsb, new byte[]{ Address });
             }
             else
             {
@@ -1150,14 +1180,27 @@ namespace GenericGUI
         private void SendCustomCTCommandButton_Click(object sender, RoutedEventArgs e)
         {
             var device = DeviceDictionary.GetDevDict(1);
+            if (device == null)
+            {
+                Xceed.Wpf.Toolkit.MessageBox.Show("No CT Tool connected", "CT Tool error", MessageBoxButton.OK, MessageBoxImage.Hand);
+                return;
+            }
 
             List<byte> CustomCTCommand = new List<byte>();
 
             // Input is comma-separated hex bytes, so "A0,01" sends 0xA0 and 0x01. Bad text or an
-            // empty field throws, because nothing here catches the exception.
-            foreach (var j in CustomCTText.Text.Split(',').ToList())
+            // empty field is reported as an error.
+            try
             {
-                CustomCTCommand.Add((byte)Convert.ToInt32(j, 16));
+                foreach (var j in CustomCTText.Text.Split(',').ToList())
+                {
+                    CustomCTCommand.Add((byte)Convert.ToInt32(j, 16));
+                }
+            }
+            catch
+            {
+                Xceed.Wpf.Toolkit.MessageBox.Show("Command not in right format", "Error", MessageBoxButton.OK, MessageBoxImage.Hand);
+                return;
             }
             device.CustomCTCommand(CustomCTCommand);
         }
