@@ -267,9 +267,10 @@ namespace GenericGUI
             string extension = "_GUI.xml";
             char[] chars = extension.ToCharArray();
             // Strips the "_GUI.xml" suffix by length, so "IQS269A_GUI.xml" becomes "IQS269A";
-            // SelectedValue is a ComboBoxItem whose ToString() includes the item's content, so
-            // this only yields the bare name while that text ends in the suffix.
-            ICModel.CurrentIC.DeviceName = DeviceCombo.SelectedValue.ToString().Remove(DeviceCombo.SelectedValue.ToString().Length - extension.Length, extension.Length);
+            // the name is taken from the content of the selected ComboBoxItem, which holds the
+            // bare file name.
+            string selectedFile = ((ComboBoxItem)DeviceCombo.SelectedItem).Content.ToString();
+            ICModel.CurrentIC.DeviceName = selectedFile.Remove(selectedFile.Length - extension.Length, extension.Length);
             ProductName.Text = ICModel.CurrentIC.DeviceName;
             XmlDocument DeviceDocument = new XmlDocument();
             DeviceDocument.Load(ICModel.CurrentIC.XMLDataPath + ICModel.CurrentIC.DeviceName + "_GUI.xml");
@@ -348,7 +349,9 @@ namespace GenericGUI
                             barView.SetValue(Prism.Regions.RegionManager.RegionNameProperty, "BarRegion");
                             scopeView.SetValue(Prism.Regions.RegionManager.RegionNameProperty, "ScopeRegion");
                             layDockBarWindow.Content = barView;
+                            layDockBarWindow.ContentId = "BarRegion";
                             layDockScopeWindow.Content = scopeView;
+                            layDockScopeWindow.ContentId = "ScopeRegion";
                             layPane.Children.Add(layDockBarWindow);
                             layPane.Children.Add(layDockScopeWindow);
                             vertPanel.Children.Add(layPane);
@@ -365,6 +368,7 @@ namespace GenericGUI
                             view.Name = rowNode.Attributes["Content"].InnerText;
                             view.SetValue(Prism.Regions.RegionManager.RegionNameProperty, rowNode.Attributes["Content"].InnerText);
                             layDockWindow.Content = view;
+                            layDockWindow.ContentId = rowNode.Attributes["Content"].InnerText;
                             layPane.Children.Add(layDockWindow);
                             vertPanel.Children.Add(layPane);
                         }
@@ -473,12 +477,10 @@ namespace GenericGUI
                 string[] parts = filePath.Split(new char[] { '\\' });
                 string FileName = parts[parts.Count() - 1];
                 char[] chars = "_GUI.xml".ToCharArray();
-                // TrimEnd removes any trailing run of the characters in "_GUI.xml", not the suffix
-                // as a unit, so a name ending in one of those letters loses them too:
-                // "ABCX_GUI.xml" gives "ABCX", but "IQS7210A_GUI.xml" gives "IQS7210A" only
-                // because 'A' is not in the set, while a name ending in 'L', 'G' or 'I' is cut
-                // short.
-                ICModel.CurrentIC.DeviceName = FileName.TrimEnd(chars);
+                // A "_GUI.xml" suffix is removed as a unit, so "IQS7210I_GUI.xml" gives
+                // "IQS7210I". Any other name keeps TrimEnd, which removes any trailing run of the
+                // characters in "_GUI.xml".
+                ICModel.CurrentIC.DeviceName = FileName.EndsWith("_GUI.xml") ? FileName.Remove(FileName.Length - chars.Length) : FileName.TrimEnd(chars);
                 ProductName.Text = ICModel.CurrentIC.DeviceName;
                 XmlDocument DeviceDocument = new XmlDocument();
                 DeviceDocument.Load(filePath);
