@@ -278,12 +278,10 @@ namespace GenericGUI
 
             // A single GUIRefreshRate_ms attribute on EngineeringSettings sets every rate at once.
             // Otherwise each rate comes from its own attribute on the child node, and the default
-            // of 30 ms applies only when that child is missing. Here, unlike the lines below, a
-            // missing BarRefreshRate_ms or ScopeRefreshRate_ms attribute on an existing child
-            // throws.
-            CommonModule.ICModel.CurrentIC.BarRefreshRate = int.Parse(commRoot.Attributes["GUIRefreshRate_ms"]?.Value ?? commRoot.SelectSingleNode("GUIRefreshRate_ms")?.Attributes["BarRefreshRate_ms"].Value ?? "30");
-            CommonModule.ICModel.CurrentIC.ScopeRefreshRate = int.Parse(commRoot.Attributes["GUIRefreshRate_ms"]?.Value ?? commRoot.SelectSingleNode("GUIRefreshRate_ms")?.Attributes["ScopeRefreshRate_ms"].Value ?? "30");
-            CommonModule.ICModel.CurrentIC.EventsRefreshRate = int.Parse(commRoot.Attributes["GUIRefreshRate_ms"]?.Value ?? commRoot.SelectSingleNode("GUIRefreshRate_ms")?.Attributes["EventsRefreshRate_ms"].Value ?? "30");
+            // of 30 ms applies when that child or its attribute is missing.
+            CommonModule.ICModel.CurrentIC.BarRefreshRate = int.Parse(commRoot.Attributes["GUIRefreshRate_ms"]?.Value ?? commRoot.SelectSingleNode("GUIRefreshRate_ms")?.Attributes["BarRefreshRate_ms"]?.Value ?? "30");
+            CommonModule.ICModel.CurrentIC.ScopeRefreshRate = int.Parse(commRoot.Attributes["GUIRefreshRate_ms"]?.Value ?? commRoot.SelectSingleNode("GUIRefreshRate_ms")?.Attributes["ScopeRefreshRate_ms"]?.Value ?? "30");
+            CommonModule.ICModel.CurrentIC.EventsRefreshRate = int.Parse(commRoot.Attributes["GUIRefreshRate_ms"]?.Value ?? commRoot.SelectSingleNode("GUIRefreshRate_ms")?.Attributes["EventsRefreshRate_ms"]?.Value ?? "30");
             EventRefreshRate = CommonModule.ICModel.CurrentIC.EventsRefreshRate;
             // Display time ignores the shared GUIRefreshRate_ms attribute and defaults to 300 ms.
             CommonModule.ICModel.CurrentIC.EventsDisplayTime = int.Parse(commRoot.SelectSingleNode("GUIRefreshRate_ms")?.Attributes["EventsDisplayTime_ms"]?.Value ?? "300");
@@ -437,6 +435,11 @@ namespace GenericGUI
         public async void WriteButtonClick()
         {
             DeviceWrapper DwDeviceWrapper = BackEnd.DeviceDictionary.GetDevDict(1);
+            if (DwDeviceWrapper == null)
+            {
+                Xceed.Wpf.Toolkit.MessageBox.Show("No CT Tool connected", "CT Tool error", MessageBoxButton.OK, MessageBoxImage.Hand);
+                return;
+            }
             int m_nOffset;
             byte[] buff = new byte[2];
 
@@ -472,12 +475,12 @@ namespace GenericGUI
 
             try
             {
-                // The decimal value is parsed as a signed 16-bit number, so input above 32767
-                // fails; hex input is parsed as unsigned 16-bit, allowing up to FFFF. BitConverter
+                // The decimal value is parsed as a 16-bit number, allowing -32768 to 65535; hex
+                // input is parsed as unsigned 16-bit, allowing up to FFFF. BitConverter
                 // gives the bytes low byte first on the little-endian platforms .NET Framework
                 // runs on.
                 if (this.IntDisplay == true)
-                    buff = BitConverter.GetBytes(short.Parse(this.Value));
+                    buff = BitConverter.GetBytes(int.Parse(this.Value) < 0 ? short.Parse(this.Value) : unchecked((short)ushort.Parse(this.Value)));
                 else if (this.HexDisplay == true)
                     buff = BitConverter.GetBytes(Convert.ToUInt16(this.Value,16));
             }
@@ -510,6 +513,7 @@ namespace GenericGUI
             }
             catch
             {
+                DwDeviceWrapper.StopBitControl(CT210_constants.STOPBIT_CONTROL.NONE);
                 System.Windows.MessageBox.Show("Address not defined", "Error", MessageBoxButton.OK, MessageBoxImage.Hand);
                 return;
             }
@@ -590,15 +594,15 @@ namespace GenericGUI
                     if ((this.BigEndianActive == true) && (this.LittleEndian == true))
                     {
                         // The decimal word is swapped via its bytes; 4660 (0x1234) becomes 0x3412
-                        // = 13330. Input above 32767 fails short.Parse and shows the error
-                        // message.
-                        byte[] ReversedWord = (BitConverter.GetBytes(short.Parse(this.Value)));
+                        // = 13330. Values from -32768 to 65535 are accepted; anything else shows
+                        // the error message.
+                        byte[] ReversedWord = (BitConverter.GetBytes(int.Parse(this.Value) < 0 ? short.Parse(this.Value) : unchecked((short)ushort.Parse(this.Value))));
                         Array.Reverse(ReversedWord, 0, ReversedWord.Length);
                         this.Value = BitConverter.ToUInt16(ReversedWord, 0).ToString();
                     }
                     else if ((this.LittleEndianActive == true) && (this.BigEndian == true))
                     {
-                        byte[] ReversedWord = (BitConverter.GetBytes(short.Parse(this.Value)));
+                        byte[] ReversedWord = (BitConverter.GetBytes(int.Parse(this.Value) < 0 ? short.Parse(this.Value) : unchecked((short)ushort.Parse(this.Value))));
                         Array.Reverse(ReversedWord, 0, ReversedWord.Length);
                         this.Value = BitConverter.ToUInt16(ReversedWord, 0).ToString();
                     }
