@@ -156,6 +156,11 @@ namespace GenericGUI
 
 
             DeviceWrapper ICInfo = DeviceDictionary.GetDevDict(1);
+            if (ICInfo == null)
+            {
+                Xceed.Wpf.Toolkit.MessageBox.Show("No CT Tool connected", "CT Tool error", MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
+            }
 
             // Streaming is stopped only when the option is enabled, and it is restarted on each
             // return path under the same condition. The restart depends on IsStreaming still being
@@ -253,6 +258,11 @@ namespace GenericGUI
                 return;
             }
             DeviceWrapper ICInfo = DeviceDictionary.GetDevDict(1);
+            if (ICInfo == null)
+            {
+                Xceed.Wpf.Toolkit.MessageBox.Show("No CT Tool connected", "CT Tool error", MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
+            }
 
             if (ICModel.CurrentIC.DoStopStreamingDuringComms == true && ICModel.CurrentIC.IsStreaming)
             {
@@ -266,9 +276,8 @@ namespace GenericGUI
             if (engineeringSettingsModel.RAMWindowVisibility == Visibility.Visible)
             {
                 string indAdrRam = Convert.ToInt16(240 + RAMWindowValue.Value).ToString("X2");
-                // In window mode, the window value itself is written to the window register, and
-                // the typed indirect address is not sent.
-                ICInfo.CommsWrite(indAdrRam, new byte[] { (byte)RAMWindowValue.Value });
+                // In window mode, the typed indirect address is written to the window register.
+                ICInfo.CommsWrite(indAdrRam, new byte[] { indAdress });
             }
             else
             {
@@ -779,6 +788,7 @@ namespace GenericGUI
                         if (P2Level.Text == "LOW" || !IsHighPin2)
                         {
                             ICInfo.WriteIO(CT210_constants.IO_NR.PIN_2, CT210_constants.IO_STATE.HIGH);
+                            IsHighPin2 = true;
                             // On a DS200 the box is updated from the level written. The CT210A
                             // branch below reads the pin back instead, and other tool types leave
                             // the box unchanged.
@@ -790,6 +800,7 @@ namespace GenericGUI
                         else if (P2Level.Text == "HIGH" || IsHighPin2)
                         {
                             ICInfo.WriteIO(CT210_constants.IO_NR.PIN_2, CT210_constants.IO_STATE.LOW);
+                            IsHighPin2 = false;
                             if (ICInfo.TypeOfTool.ToLower().Contains("ds200"))
                             {
                                 P2Level.Text = "LOW";
@@ -835,6 +846,7 @@ namespace GenericGUI
                         if (P4Level.Text == "LOW" || !IsHighPin4)
                         {
                             ICInfo.WriteIO(CT210_constants.IO_NR.PIN_4, CT210_constants.IO_STATE.HIGH);
+                            IsHighPin4 = true;
                             if (ICInfo.TypeOfTool.ToLower().Contains("ds200"))
                             {
                                 P4Level.Text = "HIGH";
@@ -843,6 +855,7 @@ namespace GenericGUI
                         else if (P4Level.Text == "HIGH" || IsHighPin4)
                         {
                             ICInfo.WriteIO(CT210_constants.IO_NR.PIN_4, CT210_constants.IO_STATE.LOW);
+                            IsHighPin4 = false;
                             if (ICInfo.TypeOfTool.ToLower().Contains("ds200"))
                             {
                                 P4Level.Text = "LOW";
@@ -881,6 +894,7 @@ namespace GenericGUI
                         if (P6Level.Text == "LOW" || !IsHighPin6)
                         {
                             ICInfo.WriteIO(CT210_constants.IO_NR.PIN_6, CT210_constants.IO_STATE.HIGH);
+                            IsHighPin6 = true;
                             if (ICInfo.TypeOfTool.ToLower().Contains("ds200"))
                             {
                                 P6Level.Text = "HIGH";
@@ -889,6 +903,7 @@ namespace GenericGUI
                         else if (P6Level.Text == "HIGH" || IsHighPin6)
                         {
                             ICInfo.WriteIO(CT210_constants.IO_NR.PIN_6, CT210_constants.IO_STATE.LOW);
+                            IsHighPin6 = false;
                             if (ICInfo.TypeOfTool.ToLower().Contains("ds200"))
                             {
                                 P6Level.Text = "LOW";
@@ -925,6 +940,7 @@ namespace GenericGUI
                         if (P8Level.Text == "LOW" || !IsHighPin8)
                         {
                             ICInfo.WriteIO(CT210_constants.IO_NR.PIN_8, CT210_constants.IO_STATE.HIGH);
+                            IsHighPin8 = true;
                             if (ICInfo.TypeOfTool.ToLower().Contains("ds200"))
                             {
                                 P8Level.Text = "HIGH";
@@ -933,6 +949,7 @@ namespace GenericGUI
                         else if (P8Level.Text == "HIGH" || IsHighPin8)
                         {
                             ICInfo.WriteIO(CT210_constants.IO_NR.PIN_8, CT210_constants.IO_STATE.LOW);
+                            IsHighPin8 = false;
                             if (ICInfo.TypeOfTool.ToLower().Contains("ds200"))
                             {
                                 P8Level.Text = "LOW";
@@ -984,22 +1001,39 @@ namespace GenericGUI
         private void SendCustomCTCommandButton_Click(object sender, RoutedEventArgs e)
         {
             DeviceWrapper ICInfo = DeviceDictionary.GetDevDict(1);
-            List<byte> customEventCommand = new List<byte>();
-            foreach (string command in CustomCTText.Text.Split(',').ToList())
+            if (ICInfo == null)
             {
-                // Each comma-separated token is parsed as hex and truncated to a byte, so "1,FF"
-                // sends 0x01 and 0xFF. An empty box or an invalid token throws. Tokens with
-                // surrounding spaces still parse, because Convert tolerates leading and trailing
-                // whitespace.
-                customEventCommand.Add((byte)Convert.ToInt32(command, 16));
+                Xceed.Wpf.Toolkit.MessageBox.Show("No CT Tool connected", "CT Tool error", MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
             }
-            // No null check is made on the device here, unlike the power handlers.
+            List<byte> customEventCommand = new List<byte>();
+            try
+            {
+                foreach (string command in CustomCTText.Text.Split(',').ToList())
+                {
+                    // Each comma-separated token is parsed as hex and truncated to a byte, so "1,FF"
+                    // sends 0x01 and 0xFF. An empty box or an invalid token shows an error. Tokens with
+                    // surrounding spaces still parse, because Convert tolerates leading and trailing
+                    // whitespace.
+                    customEventCommand.Add((byte)Convert.ToInt32(command, 16));
+                }
+            }
+            catch
+            {
+                Xceed.Wpf.Toolkit.MessageBox.Show("Custom command not in right format", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
+            }
             ICInfo.CustomCTCommand(customEventCommand);
         }
 
         private void SetupDS200Button_Click(object sender, RoutedEventArgs e)
         {
             DeviceWrapper ICInfo = DeviceDictionary.GetDevDict(1);
+            if (ICInfo == null)
+            {
+                Xceed.Wpf.Toolkit.MessageBox.Show("No CT Tool connected", "CT Tool error", MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
+            }
 
             // Each group keeps the previous model value when none of its options is selected. If
             // several are selected, the last one tested wins.
@@ -1074,18 +1108,33 @@ namespace GenericGUI
         private void InterruptButton_Click(object sender, RoutedEventArgs e)
         {
             DeviceWrapper ICInfo = DeviceDictionary.GetDevDict(1);
+            if (ICInfo == null)
+            {
+                Xceed.Wpf.Toolkit.MessageBox.Show("No CT Tool connected", "CT Tool error", MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
+            }
             ICInfo.SetInterrupt(DS200_constants.INTERRUPT_TYPES.CONFIGURE, ctManModel.DS200_InterruptState, (int)ctManModel.DS200_ReadyIO);
         }
 
         private void DS200PowerOn_Click(object sender, RoutedEventArgs e)
         {
             DeviceWrapper ICInfo = DeviceDictionary.GetDevDict(1);
+            if (ICInfo == null)
+            {
+                Xceed.Wpf.Toolkit.MessageBox.Show("No CT Tool connected", "CT Tool error", MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
+            }
             ICInfo.PowerOn();
         }
 
         private void DS200PowerOff_Click(object sender, RoutedEventArgs e)
         {
             DeviceWrapper ICInfo = DeviceDictionary.GetDevDict(1);
+            if (ICInfo == null)
+            {
+                Xceed.Wpf.Toolkit.MessageBox.Show("No CT Tool connected", "CT Tool error", MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
+            }
             ICInfo.PowerOff();
         }
 
@@ -1140,6 +1189,11 @@ namespace GenericGUI
         private void LogRPiButton_Click(object sender, RoutedEventArgs e)
         {
             DeviceWrapper ICInfo = DeviceDictionary.GetDevDict(1);
+            if (ICInfo == null)
+            {
+                Xceed.Wpf.Toolkit.MessageBox.Show("No CT Tool connected", "CT Tool error", MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
+            }
 
             // The button caption stores the logging state, so changing the caption text breaks the
             // toggle.
@@ -1181,6 +1235,11 @@ namespace GenericGUI
         private void Button_Click_3(object sender, RoutedEventArgs e)
         {
             DeviceWrapper ICInfo = DeviceDictionary.GetDevDict(1);
+            if (ICInfo == null)
+            {
+                Xceed.Wpf.Toolkit.MessageBox.Show("No CT Tool connected", "CT Tool error", MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
+            }
 
             // As with the Pico W log button, the state is tracked through the caption text "Log"
             // or "Stop Logging".
@@ -1286,10 +1345,10 @@ namespace GenericGUI
             // again.
             while ((sender as CheckBox).IsChecked.Value == true)
             {
-                // A period of 0 still yields through Task.Delay, but the toggle handler then
+                // A period of 0 is waited as 1 ms so the loop still yields, but the toggle handler then
                 // blocks the UI thread for 100 ms on every pass, so the effective period is at
                 // least about 100 ms.
-                await Task.Delay(period);
+                await Task.Delay(Math.Max(period, 1));
                 if (pin.Contains("2"))
                 {
                     this.TogglePinButton_2.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
