@@ -399,7 +399,9 @@ namespace GenericGUI {
                             scopeContentControl.SetValue(Prism.Regions.RegionManager.RegionNameProperty, "ScopeRegion");
 
                             barAnchorable.Content = barContentControl;
+                            barAnchorable.ContentId = "BarRegion";
                             scopeAnchorable.Content = scopeContentControl;
+                            scopeAnchorable.ContentId = "ScopeRegion";
 
                             pane1.Children.Add(barAnchorable);
                             pane1.Children.Add(scopeAnchorable);
@@ -423,6 +425,7 @@ namespace GenericGUI {
                                     textContentControl.Name = childnode1.Attributes["Content"].Value;
                                     textContentControl.SetValue(Prism.Regions.RegionManager.RegionNameProperty, childnode1.Attributes["Content"].Value);
                                     textAnchorable.Content = textContentControl;
+                                    textAnchorable.ContentId = childnode1.Attributes["Content"].Value;
                                     pane1.Children.Add(textAnchorable);
                                 }
                                 else {
@@ -478,10 +481,9 @@ namespace GenericGUI {
                                         }
                                     }
                                     textAnchorable.Content = grid;
-                                    // The ContentId comes from Grid.ToString(), which gives the
-                                    // type name. Every grid tab therefore shares the same
-                                    // ContentId.
-                                    textAnchorable.ContentId = grid.ToString();
+                                    // The ContentId is built from the names of the grid's
+                                    // regions, so each grid tab has its own ContentId.
+                                    textAnchorable.ContentId = string.Join(",", grid.Children.OfType<ContentControl>().Select(c => c.Name));
                                     pane1.Children.Add(textAnchorable);
                                 }
 
@@ -503,6 +505,7 @@ namespace GenericGUI {
                             contentControl.Name = childnode.Attributes["Content"].InnerText;
                             contentControl.SetValue(Prism.Regions.RegionManager.RegionNameProperty, childnode.Attributes["Content"].InnerText);
                             Anchorable.Content = contentControl;
+                            Anchorable.ContentId = childnode.Attributes["Content"].InnerText;
                             pane1.Children.Add(Anchorable);
                             pg1.Children.Add(pane1);
                             // CanHide is switched back on only so the pane can be hidden at
@@ -681,6 +684,13 @@ namespace GenericGUI {
                 // case.
                 var extension = Path.GetExtension(Files[0]);
                 if (extension != null && extension.Equals(".xml", StringComparison.OrdinalIgnoreCase)) {
+                    // With a GUI already running, a new process opens the file: a second start
+                    // here would add a second layout and register the regions again.
+                    if (DockingManager != null) {
+                        Process.Start(Application.ResourceAssembly.Location, "\"" + Files[0] + "\"");
+                        App.Current.Shutdown();
+                        return;
+                    }
                     var parts = Files[0].Split('\\');
                     ICModel.CurrentIC.FileName = Files[0];
                     var last = parts[parts.Count() - 1];
