@@ -17,8 +17,8 @@ namespace JalviNia
     public partial class PXSxTWSGUISelection : UserControl
     {
         /// <summary>
-        /// Reused on every refresh and assigned as the combo box's ItemsSource, so it is cleared
-        /// and refilled rather than replaced.
+        /// Replaced with a new list on every refresh and assigned as the combo box's ItemsSource,
+        /// so the bound list is never changed in place.
         /// </summary>
         private List<string> deviceList = new List<string>();
         /// <summary>
@@ -90,7 +90,7 @@ namespace JalviNia
                 await Task.Delay(1000);
                 if (!done)
                 {
-                    deviceList.Clear();
+                    deviceList = new List<string>();
                     BackEnd.BackEnd.Instance.ListOfDevices.Clear();
                     BackEnd.BackEnd.Instance.GetListofDevices();
                     // The snapshot is taken from the same scan that fills the list, so the next
@@ -154,22 +154,25 @@ namespace JalviNia
         /// Finds the HID device whose serial matches the selected entry, then wraps it as tool slot
         /// 1.
         /// </summary>
-        private void DeviceList_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        private async void DeviceList_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             CTManagerModule.CTManagerModel.ctManModel.StartButton = false;
             string[] captureDeviceLine = new string[2];
 
             bool notFoundYet = false;
+            HidSharp.HidDevice selected = null;
 
             if (DeviceList.SelectedItem != null)
             {
-                // Rescans with no delay for as long as any device with this vendor ID reports an
-                // empty product name or serial.
+                // Kept before the awaits below, during which a new scan may reset the list.
+                string selectedEntry = DeviceList.SelectedItem.ToString();
+                // Rescans, off the UI thread, for as long as any device with this vendor ID
+                // reports an empty product name or serial.
                 while (!notFoundYet)
                 {
                     List<HidSharp.HidDevice> foundDevices = new List<HidSharp.HidDevice>();
                     notFoundYet = true;
-                    foreach (HidSharp.HidDevice dev in (new HidSharp.HidDeviceLoader().GetDevices()))
+                    foreach (HidSharp.HidDevice dev in await Task.Run(() => new HidSharp.HidDeviceLoader().GetDevices().ToList()))
                     {
                         if (dev.VendorID == 0x2150)
                         {
@@ -179,16 +182,18 @@ namespace JalviNia
                                 continue;
                             }
                             //if the selected Combobox item is the device, select it
-                            if (dev.SerialNumber == DeviceList.SelectedItem.ToString().Split(':')[1].Replace(" ", String.Empty))
+                            if (dev.SerialNumber == selectedEntry.Split(':')[1].Replace(" ", String.Empty))
                             {
                                 // The serial is taken from the text after ':' with spaces removed,
                                 // matching the format built in ListenForDeviceChange.
                                 BackEnd.BackEnd.Instance.ConnectedDevice = dev;
+                                selected = dev;
                                 Application.Current.Dispatcher.Invoke(() => ConnectAndReadButton.IsEnabled = true);
                             }
                         }
                     }
                 }
+                if (selected == null) return;
 
                 // Any running listen thread is aborted before slot 1 is replaced with a new
                 // wrapper.
@@ -197,8 +202,7 @@ namespace JalviNia
                     BackEnd.BackEnd.Instance.USBListenThread.Abort();
                 }
 
-                // If nothing matched, ConnectedDevice still holds whatever was set earlier. A tool
-                // that is neither CT210 nor DS100 leaves slot 1 unchanged.
+                // A tool that is neither CT210 nor DS100 leaves slot 1 unchanged.
                 if (BackEnd.BackEnd.Instance.ConnectedDevice.ProductName.ToString().Contains("CT210"))
                 {
                     BackEnd.DeviceWrapper ctPlus = new BackEnd.DeviceWrapper { TypeOfTool = "CT210" };
