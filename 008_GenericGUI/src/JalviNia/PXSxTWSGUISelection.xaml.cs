@@ -93,7 +93,7 @@ namespace JalviNia
                 if (done == false)
                 {
                     ///Clear the original devicelist 
-                    deviceList.Clear();
+                    deviceList = new List<string>();
 
                     ///Clear the ListofDevices
                     BackEnd.BackEnd.Instance.ListOfDevices.Clear();
@@ -168,19 +168,22 @@ namespace JalviNia
         /// Binds the selected entry to a HID device and creates the wrapper in slot 1 of the device
         /// dictionary.
         /// </summary>
-        private void DeviceList_SelectionChanged(object sender, RoutedEventArgs e)
+        private async void DeviceList_SelectionChanged(object sender, RoutedEventArgs e)
         {
             CTManagerModel.ctManModel.StartButton = false;
             bool dut_connected = false;
+            HidDevice selected = null;
 
 
             if (DeviceList.SelectedItem != null)
             {
-                // The whole enumeration repeats until every device with this vendor ID reports a
-                // non-empty product name and serial.
+                // Kept before the awaits below, during which a new scan may reset the list.
+                string selectedEntry = DeviceList.SelectedItem.ToString();
+                // The whole enumeration repeats, off the UI thread, until every device with this
+                // vendor ID reports a non-empty product name and serial.
                 while (!dut_connected)
                 {//Assign the Serial number and Product name to the selected device
-                    IEnumerable<HidDevice> loaderList = new HidDeviceLoader().GetDevices();
+                    IEnumerable<HidDevice> loaderList = await Task.Run(() => new HidDeviceLoader().GetDevices().ToList());
                     dut_connected = true;
 
                     ///loop through all the devices connected and match the selected device
@@ -197,23 +200,24 @@ namespace JalviNia
                             else
                             {
                                 ///matching the serial number to the matching name on the dropdown
-                                if (dev.SerialNumber == DeviceList.SelectedItem.ToString().Split(':')[1].Replace(" ", string.Empty))
+                                if (dev.SerialNumber == selectedEntry.Split(':')[1].Replace(" ", string.Empty))
                                 {
                                     BackEnd.BackEnd.Instance.ConnectedDevice = dev;
+                                    selected = dev;
                                     Application.Current.Dispatcher.Invoke(() => ConnectAndReadButton.IsEnabled = true);
                                 }
                             }
                         }
                     }
                 }
+                if (selected == null) return;
                 // Any running USB listen thread is stopped before a new wrapper takes over the
                 // device.
                 if (BackEnd.BackEnd.Instance.USBListenThread != null)
                 {
                     BackEnd.BackEnd.Instance.USBListenThread.Abort();
                 }
-                // If no serial matched, ConnectedDevice keeps its earlier value. A product name
-                // containing neither CT210 nor DS100 leaves slot 1 unchanged.
+                // A product name containing neither CT210 nor DS100 leaves slot 1 unchanged.
                 if (BackEnd.BackEnd.Instance.ConnectedDevice.ProductName.ToString().Contains("CT210"))
                 {
                     BackEnd.DeviceWrapper CT = new BackEnd.DeviceWrapper() { TypeOfTool = "CT210" };
