@@ -93,6 +93,20 @@ namespace GenericGUI.Tests
         }
 
         [Fact]
+        public void AnEntryReportsItsDifferenceAgainWhenTheLiveValueOrTheStoredImportFlagChanges()
+        {
+            var entry = new EepromEntry();
+            var changed = new List<string>();
+            entry.PropertyChanged += (sender, e) => changed.Add(e.PropertyName);
+
+            entry.LiveValue = 5;
+            Assert.Equal(new[] { nameof(EepromEntry.LiveValue), nameof(EepromEntry.IsDifferent) }, changed);
+            changed.Clear();
+            entry.IsImportable_Stored = true;
+            Assert.Equal(new[] { nameof(EepromEntry.IsImportable_Stored), nameof(EepromEntry.IsDifferent) }, changed);
+        }
+
+        [Fact]
         public void TheCustomBytesOfAnEepromHeaderAreReadFromTheirHexText()
         {
             var read = new EepromHeader { CustomBytesString = "0A, ff,1" };
