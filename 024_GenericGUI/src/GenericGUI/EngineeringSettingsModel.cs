@@ -152,16 +152,14 @@ namespace GenericGUI
 
             // A GUIRefreshRate_ms attribute on the EngineeringSettings node overrides all three
             // rates at once; otherwise each rate comes from its own attribute on a
-            // GUIRefreshRate_ms child, and only when that child is absent does the rate fall back
-            // to 30. If the child exists but lacks the named attribute, .Value throws rather than
-            // defaulting.
-            ICModel.CurrentIC.BarRefreshRate = int.Parse(engineeringsettingsnode.Attributes["GUIRefreshRate_ms"]?.Value ?? engineeringsettingsnode.SelectSingleNode("GUIRefreshRate_ms")?.Attributes["BarRefreshRate_ms"].Value ?? "30");
-            ICModel.CurrentIC.ScopeRefreshRate = int.Parse(engineeringsettingsnode.Attributes["GUIRefreshRate_ms"]?.Value ?? engineeringsettingsnode.SelectSingleNode("GUIRefreshRate_ms")?.Attributes["ScopeRefreshRate_ms"].Value ?? "30");
-            ICModel.CurrentIC.EventsRefreshRate = int.Parse(engineeringsettingsnode.Attributes["GUIRefreshRate_ms"]?.Value ?? engineeringsettingsnode.SelectSingleNode("GUIRefreshRate_ms")?.Attributes["EventsRefreshRate_ms"].Value ?? "30");
+            // GUIRefreshRate_ms child, and when that child or its attribute is absent the rate
+            // falls back to 30.
+            ICModel.CurrentIC.BarRefreshRate = int.Parse(engineeringsettingsnode.Attributes["GUIRefreshRate_ms"]?.Value ?? engineeringsettingsnode.SelectSingleNode("GUIRefreshRate_ms")?.Attributes["BarRefreshRate_ms"]?.Value ?? "30");
+            ICModel.CurrentIC.ScopeRefreshRate = int.Parse(engineeringsettingsnode.Attributes["GUIRefreshRate_ms"]?.Value ?? engineeringsettingsnode.SelectSingleNode("GUIRefreshRate_ms")?.Attributes["ScopeRefreshRate_ms"]?.Value ?? "30");
+            ICModel.CurrentIC.EventsRefreshRate = int.Parse(engineeringsettingsnode.Attributes["GUIRefreshRate_ms"]?.Value ?? engineeringsettingsnode.SelectSingleNode("GUIRefreshRate_ms")?.Attributes["EventsRefreshRate_ms"]?.Value ?? "30");
             EventRefreshRate = ICModel.CurrentIC.EventsRefreshRate;
             // Unlike the three rates above, the display time is never taken from the shared
-            // GUIRefreshRate_ms attribute, and a missing attribute on the child falls back to 300
-            // instead of throwing.
+            // GUIRefreshRate_ms attribute. A missing attribute on the child falls back to 300.
             ICModel.CurrentIC.EventsDisplayTime = int.Parse(engineeringsettingsnode.SelectSingleNode("GUIRefreshRate_ms")?.Attributes["EventsDisplayTime_ms"]?.Value ?? "300");
             EventDisplayTime = ICModel.CurrentIC.EventsDisplayTime;
 
