@@ -79,7 +79,7 @@ namespace TreeSettingsModule.PopUpSettings
                 }
                 catch
                 {
-                    TreeUpDownInt.Value = Convert.ToInt32(TreeHexInput.Text, 16);
+                    TreeUpDownInt.Value = TreeHexInput.Text == "" ? 0 : Convert.ToInt32(TreeHexInput.Text, 16);
                 }
 
                 changing = false;
