@@ -660,7 +660,7 @@ namespace TreeSettingsModule
       {
         readoutString = ParentReadoutString;
       }
-      SetVisibility(readoutString, newTreeTitle, p);
+      SetVisibility(readoutString, newTreeSlider.SliderMax < 255 ? newTreeTitle : newByteTitle, p);
 
 
       // The threshold compares the configured maximum, not the bit width. A SliderMax or Max
