@@ -510,6 +510,8 @@ namespace TreeSettingsModule
             if (!DontUpdate)
             {
                 PopUpHexIntInput PopUpSlider = (PopUpHexIntInput)((Grid)((IntegerUpDown)sender).Parent).Parent;
+                if (PopUpSlider.TreeUpDownInt.Value == null)
+                    return;
                 List<object> TreeNodesMult = new List<object>();
                 SelectAllClick = true;
                 for (int i = 0; i < PopUpSlider.Properties.Split(',').Count(); i++)
@@ -523,7 +525,8 @@ namespace TreeSettingsModule
                     {
                         if (property.Name == item.Name)
                         {
-                            // The box must hold a value. If Value is null, reading .Value throws.
+                            // A cleared box returns before this point, so Value holds a number
+                            // here.
                             property.TreeSlider = PopUpSlider.TreeUpDownInt.Value.Value;
                             break;
                         }
