@@ -153,6 +153,7 @@ namespace GridModule
             AmountOfColumns = int.Parse(GridNode.Attributes["AmountOfColumns"]?.Value);
             AmountOfRows = int.Parse(GridNode.Attributes["AmountOfRows"]?.Value);
 
+            if (GridNode.SelectSingleNode("IntegerDisplay") != null)
             foreach (XmlNode node in GridNode.SelectSingleNode("IntegerDisplay"))
             {
                 int index = 0;
