@@ -119,6 +119,7 @@ namespace SliderModule
         {
             foreach (XmlNode sliderNode in SliderNode.ChildNodes)
             {
+                if (sliderNode.NodeType != XmlNodeType.Element) continue;
                 SingleSliderModel sliderModel = new SingleSliderModel(sliderNode);
                 // This adds to the static instance's list, not to this one's. Call it once per
                 // document, because a second call appends a second full set.
