@@ -70,5 +70,20 @@ namespace GenericGUI.Tests
             DisplayModuleTicks.RunUntil(() => false, 0.2);
             Assert.Equal(new[] { 0x0102, -1 }, model.SliderDisplayValues);
         }
+
+        /// <summary>An XML comment among the Slider children is no slider: it gets no model.</summary>
+        [Fact]
+        public void ACommentAmongTheSlidersGetsNoModel()
+        {
+            SliderModel shared = SharedModel();
+            shared.sliderModels.Clear();
+            var document = new XmlDocument();
+            document.LoadXml("<IC><Modules><Slider Title='Wheel'><!-- sliders follow --></Slider></Modules></IC>");
+            ICModel.CurrentIC.ICDocument = document;
+
+            new SliderModel().SetupSliderModels();
+
+            Assert.Empty(shared.sliderModels);
+        }
     }
 }
