@@ -104,6 +104,7 @@ namespace SliderModule
                 if(h == amount - 1)
                 foreach (XmlNode node in SliderNode.ChildNodes)
              {
+                        if (node.NodeType != XmlNodeType.Element) continue;
                         // Each child needs an Index attribute. SignedValue defaults to "false" and
                         // Endian to "little". The result goes to the same position as the child.
                         SliderDisplayValues[_count] = CommonFunctions.CalculateValueFromBytes(_SliderValue, node.Attributes["Index"].Value,node.Attributes["SignedValue"]?.Value??"false", node.Attributes["Endian"]?.Value??"little");
