@@ -19,6 +19,11 @@ namespace GenericGUI
         private void ReadButton_Click(object sender, System.Windows.RoutedEventArgs e)
         {
             DeviceWrapper dev = DeviceDictionary.GetDevDict(1);
+            if (dev == null)
+            {
+                MessageBox.Show("No CT Tool connected", "CT Tool error", MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
+            }
 
             // Address is hex, offset decimal. Text that does not parse throws out of the handler;
             // the byte cast truncates addresses above FF.
@@ -34,6 +39,11 @@ namespace GenericGUI
         private void WriteButton_Click(object sender, System.Windows.RoutedEventArgs e)
         {
             DeviceWrapper dev = DeviceDictionary.GetDevDict(1);
+            if (dev == null)
+            {
+                MessageBox.Show("No CT Tool connected", "CT Tool error", MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
+            }
             byte address = (byte)Convert.ToInt32(EngineeringSettingsModel.engineeringSettingsModel.Address, 16);
             byte write = (byte)Convert.ToInt32(EngineeringSettingsModel.engineeringSettingsModel.Value, 16);
             int offset = int.Parse(EngineeringSettingsModel.engineeringSettingsModel.Offset);
@@ -61,6 +71,11 @@ namespace GenericGUI
             byte address = (byte)Convert.ToInt32(EngineeringSettingsModel.engineeringSettingsModel.IndirectAddress, 16);
 
             DeviceWrapper dev = DeviceDictionary.GetDevDict(1);
+            if (dev == null)
+            {
+                MessageBox.Show("No CT Tool connected", "CT Tool error", MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
+            }
             // The indirect address must be set before the data register is used.
             dev.CommsWrite(new byte[] { indirectAddress, address });
             // Sending only the register address points the next read at the data register.
@@ -78,6 +93,11 @@ namespace GenericGUI
             byte write = (byte)Convert.ToInt32(EngineeringSettingsModel.engineeringSettingsModel.IndirectValue, 16);
 
             DeviceWrapper dev = DeviceDictionary.GetDevDict(1);
+            if (dev == null)
+            {
+                MessageBox.Show("No CT Tool connected", "CT Tool error", MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
+            }
             dev.CommsWrite(new byte[] { indirectAddress, address });
             dev.CommsWrite(new byte[] { indirectData, write });
         }
