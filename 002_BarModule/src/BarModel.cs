@@ -326,11 +326,17 @@ namespace BarModule
                     string[] barIndices = barEvent.Attributes["BarIndex"].Value.Split(',');
                     for (int i = 0; i < Math.Min(eventIndices.Length, barIndices.Length); i++)
                     {
-                        int series = int.Parse(barIndices[i].Split('-')[0]);
-                        int bar = int.Parse(barIndices[i].Split('-')[1]);
+                        string[] barParts = barIndices[i].Split('-');
+                        string[] eventParts = eventIndices[i].Split('-');
+                        if (barParts.Length < 2 || eventParts.Length < 2 ||
+                            !int.TryParse(barParts[0], out int series) || !int.TryParse(barParts[1], out int bar) ||
+                            !int.TryParse(eventParts[0], out int eventByte) || !int.TryParse(eventParts[1], out int eventBit))
+                        {
+                            continue;
+                        }
                         if (series < BarSeriesModels.Count && bar < BarSeriesModels[series].SingleBarModels.Count)
                         {
-                            BarEvents.Add((int.Parse(eventIndices[i].Split('-')[0]), int.Parse(eventIndices[i].Split('-')[1]), series, bar, color));
+                            BarEvents.Add((eventByte, eventBit, series, bar, color));
                         }
                     }
                 }
