@@ -156,5 +156,15 @@ namespace GenericGUI.Tests
             Assert.Equal(OxyColors.Automatic, model.BarSeries[0].Items[0].Color);
             Assert.Equal(OxyColor.FromRgb(255, 165, 0), model.BarSeries[0].Items[1].Color);
         }
+
+        [Fact]
+        public void ABarEventEntryThatIsNotAPairOfNumbersIsSkipped()
+        {
+            BarModel model = ReadBar(
+                "<Events/>" +
+                "<Bar><Series0><Bar0 StreamingIndex='0'/><Bar1 StreamingIndex='0'/></Series0></Bar>" +
+                "<BarEvents><Event0><Touch Name='Touch' EventIndex='0,x-1,0-2' BarIndex='0-0,0-1,0-1'/></Event0></BarEvents>");
+            Assert.Equal((0, 2, 0, 1), model.BarEvents.Select(e => (e.EventByte, e.EventBit, e.Series, e.Bar)).Single());
+        }
     }
 }
