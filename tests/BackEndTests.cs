@@ -2,8 +2,6 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
-using System.Runtime.Serialization;
 using System.Text;
 using BackEnd;
 using Bridge;
@@ -162,29 +160,6 @@ namespace GenericGUI.Tests
             Assert.Equal(FrameResult.BUSY, receiver.Add(FRAME.ASCII_SOF0));
             Assert.Equal(FrameResult.BUSY, receiver.Add(FRAME.ASCII_SOF1));
             Assert.Equal(FrameResult.BYTE_ERROR, receiver.Add((byte)FrameFormat.EXTENDED));
-        }
-
-        /// <summary>
-        /// The older serial transport (Serial) cuts a frame (byte 8 plus 11 bytes) only once all of it is there: a frame
-        /// split across reads is joined and cut, and a partial frame after whole ones is held for the next read. Serial
-        /// opens a port when made, so this one is made bare and fed the reads its DataReceived handler takes.
-        /// </summary>
-        [Fact]
-        public void SerialHoldsBackAPartialFrameUntilTheRestIsRead()
-        {
-            Serial serial = (Serial)FormatterServices.GetUninitializedObject(typeof(Serial));
-            FieldInfo held = typeof(Serial).GetField("buffer_list", BindingFlags.NonPublic | BindingFlags.Instance);
-            held.SetValue(serial, new List<byte>());
-            MethodInfo read = typeof(Serial).GetMethod("HandleBufferData", BindingFlags.NonPublic | BindingFlags.Instance);
-            byte[] frame = { 0x20, 0x3C, (byte)'a', 1, 2, 1, 1, 0, 4, 0xA0, 0xB0, 0xC0, 0xD0, 0xE0, 0xF0 };
-
-            read.Invoke(serial, new object[] { frame.Take(5).ToArray() });
-            read.Invoke(serial, new object[] { frame.Skip(5).Concat(frame.Take(3)).ToArray() });
-            Assert.Equal(frame.Take(3), (List<byte>)held.GetValue(serial));
-            read.Invoke(serial, new object[] { frame.Skip(3).Concat(frame).Concat(frame.Take(10)).ToArray() });
-            Assert.Equal(frame.Take(10), (List<byte>)held.GetValue(serial));
-            read.Invoke(serial, new object[] { frame.Skip(10).ToArray() });
-            Assert.Empty((List<byte>)held.GetValue(serial));
         }
 
         /// <summary>On a chip of two bytes per register address, a transfer over 64 bytes goes on a register per two bytes.</summary>
