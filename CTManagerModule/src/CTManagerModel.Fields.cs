@@ -8,7 +8,7 @@ namespace CTManagerModule
     /// <summary>
     /// The backing fields of the properties in CTManagerModel.cs, the streaming counters, and the DS200 settings that
     /// the engineering panel binds to. Defaults are the chip XML's CTSettings defaults (SetupCTManager) and the DS200
-    /// defaults of CTManagerModel.3.cs.
+    /// defaults of CTManagerModel.CTQueue.cs.
     /// </summary>
     public partial class CTManagerModel : INotifyPropertyChanged
     {
