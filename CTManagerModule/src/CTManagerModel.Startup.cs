@@ -98,7 +98,7 @@ namespace CTManagerModule
             ICModel.CurrentIC.DeviceVersionBytes = new byte[] { buffer[4] , buffer[5] , buffer[6] , buffer[7] };
 
 
-            MessageClass.PublishMessage($"Device Version: {VersionAppProduct}:{VersionAppMajor}:{VersionAppMinor}", (Brush)Brushes.Green);
+            MessageClass.PublishMessage($"Device Version: {VersionAppProduct}:{VersionAppMajor}:{VersionAppMinor}", Brushes.Green);
 
             // The patch is a 32-bit little-endian value written most significant byte first. For
             // example, bytes 10..13 holding 01 02 03 04 give "0x04030201".

@@ -671,7 +671,7 @@ namespace CTManagerModule
 
                 // GridIndex and GridLengths stay parallel, with one entry per option in the same
                 // order as optionData.
-                GridIndex.Add((int)fileOffset);
+                GridIndex.Add(fileOffset);
                 GridLengths.Add(optionLen);
             }
         }

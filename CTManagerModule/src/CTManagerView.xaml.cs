@@ -146,7 +146,7 @@ namespace CTManagerModule
             if (selectedHIDDevice != null)
             {
                 BackEnd.BackEnd.Instance.ConnectedDevice = selectedHIDDevice;
-                ctManModel.PrevSelectedDevice = (string)selectedDevice;
+                ctManModel.PrevSelectedDevice = selectedDevice;
             }
             // The serial port is matched by its whole name, the text after the colon ("DS200  :  COM10" is COM10, not COM1).
             ComPort selectedSerial = BackEnd.SerialComms.comList.FirstOrDefault(dev => dev.name == ctManModel.GetSerialNumber(selectedDevice));
@@ -154,7 +154,7 @@ namespace CTManagerModule
             {
                 BackEnd.BackEnd.Instance.ConnectedSerialDevice = selectedSerial;
                 BackEnd.BackEnd.Instance.CTConnected = true;
-                ctManModel.PrevSelectedDevice = (string)selectedDevice;
+                ctManModel.PrevSelectedDevice = selectedDevice;
             }
 
             // USB change listening is stopped before the type-specific handshake runs.
