@@ -222,7 +222,7 @@ namespace ButtonsModule
             }
             // The read reply carries the register's bytes from index 4.
             byte[] read = device.I2CRead(button.Register, button.ByteIndex + 1);
-            if (read[1] == 0x0e || read.Length < 5 + button.ByteIndex)
+            if (read[1] == (byte)CT210_constants.REPLY_STATUS.I2C_ERROR || read.Length < 5 + button.ByteIndex)
             {
                 return false;
             }
@@ -230,7 +230,7 @@ namespace ButtonsModule
             data[button.ByteIndex] = button.SetsBit
                 ? CommonFunctions.SetBit(data[button.ByteIndex], button.BitIndex)
                 : CommonFunctions.ClearBit(data[button.ByteIndex], button.BitIndex);
-            if (device.CommsWrite(button.Register, data)[1] == 0x0e)
+            if (device.CommsWrite(button.Register, data)[1] == (byte)CT210_constants.REPLY_STATUS.I2C_ERROR)
             {
                 return false;
             }

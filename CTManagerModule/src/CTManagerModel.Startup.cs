@@ -84,7 +84,7 @@ namespace CTManagerModule
             // A reply whose second byte is 14, or one only four bytes long, counts as a failed
             // read; returning false leaves every version property and the device version list
             // untouched.
-            if (buffer[1] == 14 || buffer.Count() == 4)
+            if (buffer[1] == (byte)CT210_constants.REPLY_STATUS.I2C_ERROR || buffer.Count() == 4)
                 return false;
             // Each field is a 16-bit little-endian word. For example, bytes 0x34 then 0x12 give
             // 0x1234, shown as "4660".
