@@ -512,17 +512,13 @@ namespace CalibrationIQS624_5Module
             decimal FinalPhase;
             decimal Sin;
             decimal Cos;
-            decimal Phase1Sub;
-            decimal Phase2Sub;
 
             // Asin(2·amp) gives the phase in radians, and the amplitude is never negative, so the
             // phase falls between 0 and π/2. For example, amp 0.25 gives Asin(0.5) = 0.5236 (30°).
             // An amp above 0.5 is taken as 0.5, so the Asin argument never exceeds 1 and the
             // phase is at most π/2.
-            Phase1Sub = (decimal)Math.Asin(Math.Min((double)FCalAmp1 * 2, 1.0));
-            Phase2Sub = (decimal)Math.Asin(Math.Min((double)FCalAmp2 * 2, 1.0));
-            Phase1 = Phase1Sub;
-            Phase2 = Phase2Sub;
+            Phase1 = (decimal)Math.Asin(Math.Min((double)FCalAmp1 * 2, 1.0));
+            Phase2 = (decimal)Math.Asin(Math.Min((double)FCalAmp2 * 2, 1.0));
             FinalPhase = (Phase1 + Phase2) / 2;
 
             {

@@ -188,8 +188,7 @@ namespace CalibrationIQS624_5Module
             RightTarget.Clear();
 
             BackEnd.DeviceWrapper DevDict = BackEnd.DeviceDictionary.GetDevDict(1);
-            byte[] TrItmpdata = new byte[] { 0x13 };
-            DevDict.CommsWrite("F0", TrItmpdata);
+            DevDict.CommsWrite("F0", new byte[] { 0x13 });
             byte[] DataTr = DevDict.I2CRead("F1", 1);
             // The low nibble is the trim setting, 0 to 15, and it indexes the 16-entry current
             // tables and target lists. Register data in the response starts at index 4, as in the
