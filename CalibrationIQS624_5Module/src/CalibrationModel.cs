@@ -211,12 +211,12 @@ namespace CalibrationIQS624_5Module
             int CH3CalValue = 0;
             int CH4CalValue = 0;
             int CH5CalValue = 0;
-            bool val1 = false;
-            bool val2 = false;
-            bool val3 = false;
-            bool lastval1 = false;
-            bool lastval2 = false;
-            bool lastval3 = false;
+            bool ch2AtLeastCh3 = false;
+            bool ch2AtLeastCh4 = false;
+            bool ch2AtLeastCh5 = false;
+            bool lastCh2AtLeastCh3 = false;
+            bool lastCh2AtLeastCh4 = false;
+            bool lastCh2AtLeastCh5 = false;
             int Countstage = 0;
 
 
@@ -278,31 +278,31 @@ namespace CalibrationIQS624_5Module
                         // A sample counts only when CH2 moves more than 100 counts from the last
                         // counted sample, so small jitter never advances the stages.
                         PrevCalVal = CH2CalValue;
-                        // x < |x| holds only for negative x, so val1 is true when CH2 >= CH3. For
-                        // example, CH2 = 500 and CH3 = 600 gives -100 < 100, so val1 is false.
+                        // x < |x| holds only for negative x, so ch2AtLeastCh3 is true when CH2 >= CH3.
+                        // For example, CH2 = 500 and CH3 = 600 gives -100 < 100, so ch2AtLeastCh3 is false.
                         if (CH2CalValue - CH3CalValue < Math.Abs(CH2CalValue - CH3CalValue))
                         {
-                            val1 = false;
+                            ch2AtLeastCh3 = false;
                         }
                         else
                         {
-                            val1 = true;
+                            ch2AtLeastCh3 = true;
                         }
                         if (CH2CalValue - CH4CalValue < Math.Abs(CH2CalValue - CH4CalValue))
                         {
-                            val2 = false;
+                            ch2AtLeastCh4 = false;
                         }
                         else
                         {
-                            val2 = true;
+                            ch2AtLeastCh4 = true;
                         }
                         if (CH2CalValue - CH5CalValue < Math.Abs(CH2CalValue - CH5CalValue))
                         {
-                            val3 = false;
+                            ch2AtLeastCh5 = false;
                         }
                         else
                         {
-                            val3 = true;
+                            ch2AtLeastCh5 = true;
                         }
 
                         // Stage 0 records the first ordering of CH2 against CH3, CH4 and CH5.
@@ -311,28 +311,28 @@ namespace CalibrationIQS624_5Module
                         switch (Countstage)
                         {
                             case 0:
-                                lastval1 = val1;
-                                lastval2 = val2;
-                                lastval3 = val3;
+                                lastCh2AtLeastCh3 = ch2AtLeastCh3;
+                                lastCh2AtLeastCh4 = ch2AtLeastCh4;
+                                lastCh2AtLeastCh5 = ch2AtLeastCh5;
                                 Countstage++;
                                 break;
                             case 1:
-                                if (lastval1 != val1)
+                                if (lastCh2AtLeastCh3 != ch2AtLeastCh3)
                                 {
                                     CH2CH3DeltaCounter++;
                                 }
-                                if (lastval2 != val2)
+                                if (lastCh2AtLeastCh4 != ch2AtLeastCh4)
                                 {
                                     CH2CH4DeltaCounter++;
                                 }
-                                if (lastval3 != val3)
+                                if (lastCh2AtLeastCh5 != ch2AtLeastCh5)
                                 {
                                     CH2CH5DeltaCounter++;
                                 }
 
-                                lastval1 = val1;
-                                lastval2 = val2;
-                                lastval3 = val3;
+                                lastCh2AtLeastCh3 = ch2AtLeastCh3;
+                                lastCh2AtLeastCh4 = ch2AtLeastCh4;
+                                lastCh2AtLeastCh5 = ch2AtLeastCh5;
 
                                 if (CH2CH3DeltaCounter >= 3 && CH2CH4DeltaCounter >= 3 && CH2CH5DeltaCounter >= 3)
                                 {

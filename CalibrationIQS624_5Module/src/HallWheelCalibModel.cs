@@ -187,9 +187,9 @@ namespace CalibrationIQS624_5Module
             LeftTarget.Clear();
             RightTarget.Clear();
 
-            BackEnd.DeviceWrapper DevDict = BackEnd.DeviceDictionary.GetDevDict(1);
-            DevDict.CommsWrite("F0", new byte[] { 0x13 });
-            byte[] DataTr = DevDict.I2CRead("F1", 1);
+            BackEnd.DeviceWrapper device = BackEnd.DeviceDictionary.GetDevDict(1);
+            device.CommsWrite("F0", new byte[] { 0x13 });
+            byte[] DataTr = device.I2CRead("F1", 1);
             // The low nibble is the trim setting, 0 to 15, and it indexes the 16-entry current
             // tables and target lists. Register data in the response starts at index 4, as in the
             // 0x72 read.
@@ -299,10 +299,10 @@ namespace CalibrationIQS624_5Module
                 #region Regsiter 72: ATI Target
                 BackEnd.DeviceWrapper device = BackEnd.DeviceDictionary.GetDevDict(1);
 
-                byte[] attiTargetData = device.I2CRead("72", 2);
+                byte[] atiTargetData = device.I2CRead("72", 2);
 
-                byte leftATITarget = attiTargetData[4];
-                byte rightATITarget = attiTargetData[5];
+                byte leftATITarget = atiTargetData[4];
+                byte rightATITarget = atiTargetData[5];
 
 
                 // The top two bits are the base code, mapped 0 to 3 onto 75, 100, 150 and 200 in
