@@ -778,8 +778,7 @@ namespace CTManagerModule
                     {
                         // Module Index values count from the byte after the 4 timestamp bytes, so
                         // Index 0 is byte 4 of the reassembled packet.
-                        List<byte> TempStreamedBytes = StreamedBytes_DS200.GetRange(4, StreamedBytes_DS200.Count - 4);
-                        SendDataToModules(TempStreamedBytes, StreamingNode);
+                        SendDataToModules(StreamedBytes_DS200.GetRange(4, StreamedBytes_DS200.Count - 4), StreamingNode);
                     }
                     catch (Exception)
                     {

@@ -637,11 +637,10 @@ namespace CTManagerModule
                     // as many entries as Addresses_16bit, or indexing throws.
                     if (ctManModel.Lengths[Id] <= 32)
                     {
-                        string adresstoread = addressItem.ToString("x4");
                         // Each I2CRead result carries 4 leading bytes ahead of the register data,
                         // so GetRange(4, n) keeps only the n requested bytes. Example: a 10-byte
                         // read returns at least 14 bytes and bytes 4..13 are appended.
-                        bytesList.AddRange(dev.I2CRead(adresstoread, ctManModel.Lengths[Id]).ToList().GetRange(4, ctManModel.Lengths[Id]));
+                        bytesList.AddRange(dev.I2CRead(addressItem.ToString("x4"), ctManModel.Lengths[Id]).ToList().GetRange(4, ctManModel.Lengths[Id]));
                         Id++;
                     }
                     else
@@ -691,8 +690,7 @@ namespace CTManagerModule
 
                     if (ctManModel.Lengths[Id] <= 32)
                     {
-                        string adresstoread = addressItem.ToString("x2");
-                        bytesList.AddRange(dev.I2CRead(adresstoread, ctManModel.Lengths[Id]).ToList().GetRange(4, ctManModel.Lengths[Id]));
+                        bytesList.AddRange(dev.I2CRead(addressItem.ToString("x2"), ctManModel.Lengths[Id]).ToList().GetRange(4, ctManModel.Lengths[Id]));
                         Id++;
                     }
                     else
