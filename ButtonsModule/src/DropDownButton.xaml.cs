@@ -17,7 +17,7 @@ namespace ButtonsModule
         /// </summary>
         private bool IsDropDownBusy { get; set; }
 
-        private bool IsDropDownClick { get; set; }
+        private bool IsMouseOverDropDown { get; set; }
 
         private bool IsMouseOverButton { get; set; }
         
@@ -33,7 +33,7 @@ namespace ButtonsModule
             
             // While the pointer is over the combo, the click is marked handled so it does not
             // travel past the main button.
-            if (IsDropDownClick)
+            if (IsMouseOverDropDown)
             {
                 e.Handled = true;
             }
@@ -48,7 +48,7 @@ namespace ButtonsModule
         {
             // A closed drop-down counts as a main-button click only if the pointer is over the
             // main button and not over the combo.
-            if (IsMouseOverButton && !IsDropDownClick)
+            if (IsMouseOverButton && !IsMouseOverDropDown)
             {
                 // Raises Click on the main button itself, so it goes through Button_Click like a
                 // real press.
@@ -66,12 +66,12 @@ namespace ButtonsModule
             
             // Set on enter and cleared on leave, so this flag only reflects whether the pointer is
             // over the combo.
-            IsDropDownClick = true;
+            IsMouseOverDropDown = true;
         }
 
         private void DropDownCombo_MouseLeave(object sender, MouseEventArgs e)
         {
-            IsDropDownClick = false;
+            IsMouseOverDropDown = false;
         }
 
 
