@@ -3,7 +3,7 @@ namespace CommonModule.Event { }
 
 namespace CommonModule.CustomControls { }
 
-// Other projects import these two (TreeSettingsModule TreeSettingsModel.7.cs): a namespace exists in an assembly
+// Other projects import these two (TreeSettingsModule TreeSettingsModel.RadiosAndLookups.cs): a namespace exists in an assembly
 // only through a type in it.
 namespace CommonModule.ModelClasses { internal static class NamespaceAnchor { } }
 

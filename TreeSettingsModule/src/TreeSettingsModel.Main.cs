@@ -14,8 +14,8 @@ namespace TreeSettingsModule
 {
     /// <summary>
     /// The main part of the settings tree's model: its state, the change watch and the bound
-    /// properties. The other pieces (TreeSettingsModel.cs, .2.cs to .9.cs, .2.2.cs) build the
-    /// tree, read, write and import.
+    /// properties. The other pieces (TreeSettingsModel.cs, .SetupTree.cs, .Read.cs, .Write.cs and
+    /// the pieces named by the controls they build) build the tree, read, write and import.
     /// </summary>
     public partial class TreeSettingsModel : INotifyPropertyChanged
     {
