@@ -16,7 +16,7 @@ namespace TreeSettingsModule
     {
         public async void ReadAllFromChip()
         {
-            TreeSettingsModel treeModel = (TreeSettingsModel)TreeSettingsModule.TreeSettingsModel.treeModel;
+            TreeSettingsModel treeModel = TreeSettingsModule.TreeSettingsModel.treeModel;
             treeModel.TreeButtonEnabled = false;
             treeModel.dt.Stop();
             treeModel.NoChanges = false;
