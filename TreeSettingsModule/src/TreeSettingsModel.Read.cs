@@ -103,8 +103,7 @@ namespace TreeSettingsModule
                 {
                     if (amountofbytes > maxChunk)
                     {
-                        byte[] payload1 = dev.I2CRead(s, maxChunk, updateStopBit);
-                        payload.AddRange(payload1);
+                        payload.AddRange(dev.I2CRead(s, maxChunk, updateStopBit));
                         int remaining = amountofbytes - maxChunk;
                         int StartAddressInt = Convert.ToInt32(s, 16);
                         while (remaining > 0)
@@ -127,18 +126,15 @@ namespace TreeSettingsModule
                             {
                                 StartAddressInt += (maxChunk);
                             }
-                            string s1 = StartAddressInt.ToString("X2");
-
-                            byte[] payload2 = dev.I2CRead(s1, chunk, updateStopBit);
+                            byte[] payload2 = dev.I2CRead(StartAddressInt.ToString("X2"), chunk, updateStopBit);
                             if (payload2 != null)
                             {
-                                byte[] a2 = payload2;
                                 // Continuation replies have their first 4 bytes skipped and at
                                 // most chunk data bytes copied, while the first reply is appended
                                 // whole.
-                                for (int b = 4; b < 4 + chunk && b < a2.Length; b++)
+                                for (int b = 4; b < 4 + chunk && b < payload2.Length; b++)
                                 {
-                                    payload.Add(a2[b]);
+                                    payload.Add(payload2[b]);
                                 }
                             }
                             else
@@ -156,8 +152,7 @@ namespace TreeSettingsModule
                     }
                     else
                     {
-                        byte[] payload1 = dev.I2CRead(s, amountofbytes, updateStopBit);
-                        payload.AddRange(payload1);
+                        payload.AddRange(dev.I2CRead(s, amountofbytes, updateStopBit));
                     }
                 }
 
