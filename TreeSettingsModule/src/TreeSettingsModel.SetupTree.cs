@@ -328,8 +328,7 @@ namespace TreeSettingsModule
 
                                 for (int i = 0; i < amountOfRadioButtons; i++)
                                 {
-                                    bool newBool = false;
-                                    propertyRadioButton.TreeRadioOptions.Add(newBool);
+                                    propertyRadioButton.TreeRadioOptions.Add(false);
 
                                     // Count - 1 is the index of the entry just added. Button i is
                                     // therefore bound to the entry pushed for it in this pass.
@@ -822,8 +821,7 @@ namespace TreeSettingsModule
 
                                 for (int i = 0; i < item.Attributes["Values"].Value.Split(',').Count(); i++)
                                 {
-                                    bool newBool = false;
-                                    propertyRadioButtonDiscrete_0.TreeRadioOptions.Add(newBool);
+                                    propertyRadioButtonDiscrete_0.TreeRadioOptions.Add(false);
                                     propertyRadioButtonDiscrete_0.RadioButtonNames.Add(cmbItems[i].Content.ToString());
 
                                     // Selecting combo item i sets TreeRadioOptions[i]. That entry
@@ -1015,8 +1013,7 @@ namespace TreeSettingsModule
 
                                 for (int i = 0; i < amount; i++)
                                 {
-                                    bool newBool = false;
-                                    propertyComboBoxButton.TreeRadioOptions.Add(newBool);
+                                    propertyComboBoxButton.TreeRadioOptions.Add(false);
 
                                     // Names and bindings are added only for ValueN attributes that
                                     // exist, even empty ones. Unlike the Radio case,
@@ -1103,8 +1100,7 @@ namespace TreeSettingsModule
 
                                 for (int i = 0; i < int.Parse(item.Attributes["AmountOfOptions"].Value); i++)
                                 {
-                                    bool newBool = false;
-                                    propertyRadioButtonDiscrete.TreeRadioOptions.Add(newBool);
+                                    propertyRadioButtonDiscrete.TreeRadioOptions.Add(false);
                                     propertyRadioButtonDiscrete.RadioButtonNames.Add(treeRadioButtonsDiscreteValues[i].Title);
 
 
@@ -1175,8 +1171,7 @@ namespace TreeSettingsModule
 
                                 for (int i = 0; i < int.Parse(item.Attributes["AmountOfOptions"].Value); i++)
                                 {
-                                    bool newBool = false;
-                                    propertyRadioButtonDiscreteDependant.TreeRadioOptions.Add(newBool);
+                                    propertyRadioButtonDiscreteDependant.TreeRadioOptions.Add(false);
                                     propertyRadioButtonDiscreteDependant.RadioButtonNames.Add(treeRadioButtonsDiscreteValuesDep[i].Title);
 
 
