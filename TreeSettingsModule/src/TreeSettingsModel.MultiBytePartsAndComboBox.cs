@@ -27,13 +27,12 @@ namespace TreeSettingsModule
                                               bool AutoExpand, 
                                               TreeView Tree)
         {
-            TreeByteTitle byteItem1 = new TreeByteTitle()
+            TreeByteTitle newByteTreeItem = new TreeByteTitle()
             {
                 Title = Bit.Attributes["Name"]?.Value ?? Bit.ParentNode.Attributes["Name"]?.Value ?? "<EMPTY>",
                 ToolTip = Bit.Attributes["Tooltip"]?.Value
                 
             };
-            TreeByteTitle newByteTreeItem = byteItem1;
             if (AutoExpand)
                 newByteTreeItem.ByteItem.IsExpanded = true;
             // AddressOfOtherByte is required here; a missing attribute throws.
