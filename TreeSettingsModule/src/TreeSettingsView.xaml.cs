@@ -223,9 +223,8 @@ namespace TreeSettingsModule
             // newline, is hashed with MD5 for the suggested file name.
             TreeSettingsModel.treeModel.ReplaceDataInIntelHexFile(filename);
             String hexfile = String.Join(Environment.NewLine, TreeSettingsModel.treeModel.IntelHexFile);
-            string hex = hexfile;
             var sb = new StringBuilder();
-            sb.Append(hex);
+            sb.Append(hexfile);
             sb.Append(Environment.NewLine);
 
             string generatedHash = CommonFunctions.CreateMD5(sb.ToString());
