@@ -163,10 +163,10 @@ namespace TreeSettingsModule
 				ToolTip = Bit.Attributes["Tooltip"]?.Value,
 			};
 
-			// IsBigEndien ends up false only when Endian is "big" (any case); a missing or other
+			// IsLittleEndian ends up false only when Endian is "big" (any case); a missing or other
 			// value keeps it true.
-			bool IsBigEndien = true;
-			if (Bit.Attributes["Endian"]?.Value.ToLower() == "big") IsBigEndien = false;
+			bool IsLittleEndian = true;
+			if (Bit.Attributes["Endian"]?.Value.ToLower() == "big") IsLittleEndian = false;
 
 			if (AutoExpand)
 			{
@@ -189,10 +189,10 @@ namespace TreeSettingsModule
 			newProperty.EndIndex = 7;
 
 
-			// With IsBigEndien true, this byte carries bits 0-7 of the 16-bit value and the second
+			// With IsLittleEndian true, this byte carries bits 0-7 of the 16-bit value and the second
 			// byte bits 8-15. With Endian="big" the halves swap. The second byte's ranges further
 			// down must stay the mirror of these.
-			if (IsBigEndien)
+			if (IsLittleEndian)
 			{
 				newProperty.MultiByteStartIndex = 0;
 				newProperty.MultiByteEndIndex = 7;
@@ -392,7 +392,7 @@ namespace TreeSettingsModule
 			}
 			secondProperty.OtherAddress = otherAddress;
 
-			if (IsBigEndien)
+			if (IsLittleEndian)
 			{
 				secondProperty.MultiByteStartIndex = 8;
 				secondProperty.MultiByteEndIndex = 15;
@@ -578,10 +578,10 @@ namespace TreeSettingsModule
 			}
 			secondProperty.OtherAddress = otherAddress;
 
-			bool IsBigEndien = true;
-			if (Bit.Attributes["Endian"]?.Value.ToLower() == "big") IsBigEndien = false;
+			bool IsLittleEndian = true;
+			if (Bit.Attributes["Endian"]?.Value.ToLower() == "big") IsLittleEndian = false;
 
-			if (IsBigEndien)
+			if (IsLittleEndian)
 			{
 				secondProperty.MultiByteStartIndex = 8;
 				secondProperty.MultiByteEndIndex = 15;
