@@ -111,12 +111,12 @@ namespace TreeSettingsModule.UserControls
             strBuilder.Append(Environment.NewLine);
 
             //Add MD5 character to filename
-            string mD5_Char = CommonFunctions.CreateMD5(strBuilder.ToString());
+            string generatedHash = CommonFunctions.CreateMD5(strBuilder.ToString());
 
             //Saving file
             var dialog = new SaveFileDialog
             {
-                FileName = ICModel.CurrentIC.DeviceName + "_v" + TreeSettingsModel.treeModel.AppMajorVersion + "." + TreeSettingsModel.treeModel.AppMinorVersion + "_mastery_" + mD5_Char,
+                FileName = ICModel.CurrentIC.DeviceName + "_v" + TreeSettingsModel.treeModel.AppMajorVersion + "." + TreeSettingsModel.treeModel.AppMinorVersion + "_mastery_" + generatedHash,
                 DefaultExt = ".hex",
                 Filter = "Hex File (.hex)|*.hex"
             };
