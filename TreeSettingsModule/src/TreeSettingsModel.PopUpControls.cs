@@ -204,7 +204,7 @@ namespace TreeSettingsModule
                 });
 
                 //not to change the original GetByte in the GenerateSendMessage to check the Enable List value, we handle it on the UI side. If the pop-up node of the Combining changes, we handle the UI behaviour.
-                newPopUpComboBox.ComboBox.SelectionChanged += ComboBox_SelectionChanged;
+                newPopUpComboBox.ComboBox.SelectionChanged += SharedComboBox_SelectionChanged;
 
                 //change the header fore color to red, so the user knows the message will be subscribed
                 newPopUpComboBox.ComboText.Foreground = Brushes.Red;
@@ -239,7 +239,7 @@ namespace TreeSettingsModule
                 }
                 // Single-node controls get a different SelectionChanged handler from the one
                 // attached to multi-node controls above.
-                newPopUpComboBox.ComboBox.SelectionChanged += ComboBox_SelectionChanged1;
+                newPopUpComboBox.ComboBox.SelectionChanged += LinkedComboBox_SelectionChanged;
             }
         }
 
@@ -356,7 +356,7 @@ namespace TreeSettingsModule
                         DependantPropertyValue = PopUpSettingNode.Attributes["DependantPropertyValueToActivate"]?.Value });
 
                 //not to change the original GetByte in the GenerateSendMessage to check the Enable List value, we handle it on the UI side. If the pop-up node of the Combining changes, we handle the UI behaviour.
-                newPopUpComboBox.ComboBox.SelectionChanged += ComboBox_SelectionChanged;
+                newPopUpComboBox.ComboBox.SelectionChanged += SharedComboBox_SelectionChanged;
 
                 //change the header fore color to red, so the user knows the message will be subscribed
                 newPopUpComboBox.ComboText.Foreground = Brushes.Red;
@@ -379,7 +379,7 @@ namespace TreeSettingsModule
                         }
                     }
                 }
-                newPopUpComboBox.ComboBox.SelectionChanged += ComboBox_SelectionChanged1;
+                newPopUpComboBox.ComboBox.SelectionChanged += LinkedComboBox_SelectionChanged;
             }
         }
 
@@ -461,7 +461,7 @@ namespace TreeSettingsModule
                     });
 
                 //not to change the original GetByte in the GenerateSendMessage to check the Enable List value, we handle it on the UI side. If the pop-up node of the Combining changes, we handle the UI behaviour.
-                newPopUpSlider.TreeSlider.ValueChanged += TreeSlider_ValueChanged;
+                newPopUpSlider.TreeSlider.ValueChanged += SharedSlider_ValueChanged;
 
                 //change the header fore color to red, so the user knows the message will be subscribed
                 newPopUpSlider.Header.Foreground = Brushes.Red;
@@ -491,7 +491,7 @@ namespace TreeSettingsModule
                     }
                 }
                 //not to change the original GetByte in the GenerateSendMessage to check the Enable List value, we handle it on the UI side. If the pop-up node of the Combining changes, we handle the UI behaviour.
-                newPopUpSlider.TreeSlider.ValueChanged += TreeSlider_ValueChanged1;
+                newPopUpSlider.TreeSlider.ValueChanged += LinkedSlider_ValueChanged;
             }
 
             //add setting from treeSetting, as the pop_up properties are not used directly
@@ -603,7 +603,7 @@ namespace TreeSettingsModule
                     });
 
                 //not to change the original GetByte in the GenerateSendMessage to check the Enable List value, we handle it on the UI side. If the pop-up node of the Combining changes, we handle the UI behaviour.
-                popupHex.TreeUpDownInt.ValueChanged += TreeUpDownInt_ValueChanged;
+                popupHex.TreeUpDownInt.ValueChanged += SharedHexIntInput_ValueChanged;
 
                 //change the header fore color to red, so the user knows the message will be subscribed
                 popupHex.Description.Foreground = Brushes.Red;
@@ -626,7 +626,7 @@ namespace TreeSettingsModule
                 }
                 
                 //not to change the original GetByte in the GenerateSendMessage to check the Enable List value, we handle it on the UI side. If the pop-up node of the Combining changes, we handle the UI behaviour.
-                popupHex.TreeUpDownInt.ValueChanged += TreeUpDownInt_ValueChanged1;
+                popupHex.TreeUpDownInt.ValueChanged += LinkedHexIntInput_ValueChanged;
             }
 
             //add setting from treeSetting, as the pop_up properties are not used directly
@@ -733,7 +733,7 @@ namespace TreeSettingsModule
                     });
 
                 //not to change the original GetByte in the GenerateSendMessage to check the Enable List value, we handle it on the UI side. If the pop-up node of the Combining changes, we handle the UI behaviour.
-                popupHex.TreeUpDownInt.ValueChanged += TreeUpDownInt_ValueChanged;
+                popupHex.TreeUpDownInt.ValueChanged += SharedHexIntInput_ValueChanged;
 
                 //change the header fore color to red, so the user knows the message will be subscribed
                 popupHex.Description.Foreground = Brushes.Red;
@@ -765,7 +765,7 @@ namespace TreeSettingsModule
                     }
                 }
                 //not to change the original GetByte in the GenerateSendMessage to check the Enable List value, we handle it on the UI side. If the pop-up node of the Combining changes, we handle the UI behaviour.
-                popupHex.TreeUpDownInt.ValueChanged += TreeUpDownInt_ValueChanged1;
+                popupHex.TreeUpDownInt.ValueChanged += LinkedHexIntInput_ValueChanged;
             }
 
             //add setting from treeSetting, as the pop_up properties are not used directly

@@ -93,7 +93,7 @@ namespace TreeSettingsModule
                     }
                     // Registered with its dependency attributes, which stay null when absent.
                     treeModel.MultipleSettingsControls.Add(new MultipleSettingsControl() { control = slider, DependantPropertyPath = SettingNode.Attributes["DependantProperty"]?.Value, DependantPropertyValue = SettingNode.Attributes["DependantPropertyValueToActivate"]?.Value });
-                    slider.TreeSlider.ValueChanged += TreeSlider_ValueChanged;
+                    slider.TreeSlider.ValueChanged += SharedSlider_ValueChanged;
                     // Red marks a shared control whose value has not been pushed to its settings
                     // yet. The ValueChanged handler turns it black again.
                     slider.Header.Foreground = Brushes.Red;
@@ -127,7 +127,7 @@ namespace TreeSettingsModule
                     }
                     // This handler only flags and resets a shared control. The value itself
                     // reaches the property through the binding above.
-                    slider.TreeSlider.ValueChanged += TreeSlider_ValueChanged1;
+                    slider.TreeSlider.ValueChanged += LinkedSlider_ValueChanged;
                 }
 
                 // Range and tooltip are copied from the tree slider of the same property, so the
@@ -198,7 +198,7 @@ namespace TreeSettingsModule
                     }
                 }
                 treeModel.MultipleSettingsControls.Add(new MultipleSettingsControl() { control = sliderWithConversion, DependantPropertyPath = SettingNode.Attributes["DependantProperty"]?.Value, DependantPropertyValue = SettingNode.Attributes["DependantPropertyValueToActivate"]?.Value });
-                sliderWithConversion.TreeSlider.ValueChanged += TreeSlider_ValueChanged2;
+                sliderWithConversion.TreeSlider.ValueChanged += SharedSliderWithConversion_ValueChanged;
                 sliderWithConversion.Header.Foreground = Brushes.Red;
             }
             else
@@ -226,7 +226,7 @@ namespace TreeSettingsModule
                         }
                     }
                 }
-                sliderWithConversion.TreeSlider.ValueChanged += TreeSlider_ValueChanged3;
+                sliderWithConversion.TreeSlider.ValueChanged += LinkedSliderWithConversion_ValueChanged;
             }
 
             sliderWithConversion.SliderMax = ((TreeSliderWithConversion)conversionProperty.UIControlUsed_Tree).SliderMax;
@@ -302,7 +302,7 @@ namespace TreeSettingsModule
                     }
                 }
                 treeModel.MultipleSettingsControls.Add(new MultipleSettingsControl() { control = slider, DependantPropertyPath = SettingNode.Attributes["DependantProperty"]?.Value, DependantPropertyValue = SettingNode.Attributes["DependantPropertyValueToActivate"]?.Value });
-                slider.TreeSlider.ValueChanged += TreeSlider_ValueChanged2;
+                slider.TreeSlider.ValueChanged += SharedSliderWithConversion_ValueChanged;
                 slider.Header.Foreground = Brushes.Red;
             }
             else
@@ -330,7 +330,7 @@ namespace TreeSettingsModule
                         }
                     }
                 }
-                slider.TreeSlider.ValueChanged += TreeSlider_ValueChanged3;
+                slider.TreeSlider.ValueChanged += LinkedSliderWithConversion_ValueChanged;
             }
 
             slider.SliderMax = ((TreeSliderWithConversion)treeProperty.UIControlUsed_Tree).SliderMax;
@@ -373,7 +373,7 @@ namespace TreeSettingsModule
         /// control and the change did not come from the shared control, the shared control is
         /// marked red and reset to 0.
         /// </summary>
-        private void TreeSlider_ValueChanged3(object sender, RoutedPropertyChangedEventArgs<double> e)
+        private void LinkedSliderWithConversion_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
         {
             // DontUpdate stops the shared control's own handler from pushing that reset 0 to every
             // linked setting.
@@ -398,7 +398,7 @@ namespace TreeSettingsModule
         /// Pushes the shared conversion slider's value to every property listed in its
         /// comma-separated Properties.
         /// </summary>
-        private void TreeSlider_ValueChanged2(object sender, RoutedPropertyChangedEventArgs<double> e)
+        private void SharedSliderWithConversion_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
         {
             if (!DontUpdate)
             {
@@ -434,9 +434,9 @@ namespace TreeSettingsModule
         }
 
         /// <summary>
-        /// The plain-slider counterpart of TreeSlider_ValueChanged3.
+        /// The plain-slider counterpart of LinkedSliderWithConversion_ValueChanged.
         /// </summary>
-        private void TreeSlider_ValueChanged1(object sender, RoutedPropertyChangedEventArgs<double> e)
+        private void LinkedSlider_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
         {
             DontUpdate = true;
             PopUpSlider PopUpSlider = (PopUpSlider)((Grid)((Slider)sender).Parent).Parent;
@@ -455,7 +455,7 @@ namespace TreeSettingsModule
         /// The hex/int input counterpart. It resets the shared box to 0 and turns its Description
         /// red.
         /// </summary>
-        private void TreeUpDownInt_ValueChanged1(object sender, RoutedPropertyChangedEventArgs<object> e)
+        private void LinkedHexIntInput_ValueChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
         {
             DontUpdate = true;
             PopUpHexIntInput PopUpSlider = (PopUpHexIntInput)((Grid)((IntegerUpDown)sender).Parent).Parent;
@@ -471,9 +471,9 @@ namespace TreeSettingsModule
         }
 
         /// <summary>
-        /// The plain-slider counterpart of TreeSlider_ValueChanged2.
+        /// The plain-slider counterpart of SharedSliderWithConversion_ValueChanged.
         /// </summary>
-        private void TreeSlider_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
+        private void SharedSlider_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
         {
             if (!DontUpdate)
             {
@@ -505,7 +505,7 @@ namespace TreeSettingsModule
         /// <summary>
         /// Pushes the shared integer box's value to every listed property.
         /// </summary>
-        private void TreeUpDownInt_ValueChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
+        private void SharedHexIntInput_ValueChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
         {
             if (!DontUpdate)
             {
@@ -541,7 +541,7 @@ namespace TreeSettingsModule
         /// <summary>
         /// The check box counterpart. It unticks the shared box and turns its text red.
         /// </summary>
-        private void PopUpCheck_Click1(object sender, RoutedEventArgs e)
+        private void LinkedCheckBox_Click(object sender, RoutedEventArgs e)
         {
             DontUpdate = true;
             // The CheckBox's direct parent is the PopUpCheckBox.
@@ -561,7 +561,7 @@ namespace TreeSettingsModule
         /// Pushes the shared tick state to every listed property. IsChecked must not be null here,
         /// so a three-state null would throw.
         /// </summary>
-        private void PopUpCheck_Click(object sender, RoutedEventArgs e)
+        private void SharedCheckBox_Click(object sender, RoutedEventArgs e)
         {
             if (!DontUpdate)
             {
@@ -593,7 +593,7 @@ namespace TreeSettingsModule
         /// <summary>
         /// Radio edits only flag the shared group red. Unlike the other controls, nothing is reset.
         /// </summary>
-        private void RadioStack_MouseDown1(object sender, System.Windows.Input.MouseButtonEventArgs e)
+        private void LinkedRadio_MouseDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
             DontUpdate = true;
             PopUpRadio PopUpSlider = (PopUpRadio)((StackPanel)sender).Parent;
@@ -610,7 +610,7 @@ namespace TreeSettingsModule
         /// <summary>
         /// Copies the shared radio group's selection to every listed property.
         /// </summary>
-        private void RadioStack_MouseDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
+        private void SharedRadio_MouseDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
             if (!DontUpdate)
             {
@@ -656,7 +656,7 @@ namespace TreeSettingsModule
         /// <summary>
         /// The drop-down counterpart. It clears the shared selection with SelectedIndex -1.
         /// </summary>
-        private void ComboBox_SelectionChanged1(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
+        private void LinkedComboBox_SelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
         {
             DontUpdate = true;
             // The ComboBox sits in a StackPanel whose parent is the PopUpComboBox.
@@ -675,7 +675,7 @@ namespace TreeSettingsModule
         /// Copies the shared selection index into each linked property's own pop-up ComboBox
         /// instead of writing the property directly.
         /// </summary>
-        private void ComboBox_SelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
+        private void SharedComboBox_SelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
         {
             if (!DontUpdate)
             {

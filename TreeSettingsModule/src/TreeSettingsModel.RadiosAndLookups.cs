@@ -531,7 +531,7 @@ namespace TreeSettingsModule
                 }
 
                 treeModel.MultipleSettingsControls.Add(new MultipleSettingsControl() { control = PopUpCheck, DependantPropertyPath = PopUpSettingNode.Attributes["DependantProperty"]?.Value, DependantPropertyValue = PopUpSettingNode.Attributes["DependantPropertyValueToActivate"]?.Value });
-                PopUpCheck.PopUpCheck.Click += PopUpCheck_Click;
+                PopUpCheck.PopUpCheck.Click += SharedCheckBox_Click;
                 // Red text marks a control that sets several settings together.
                 PopUpCheck.PopUpCheckText.Foreground = Brushes.Red;
             }
@@ -561,17 +561,17 @@ namespace TreeSettingsModule
 
             }
 
-            // Multiple mode has already attached PopUpCheck_Click, so each check box gets exactly
+            // Multiple mode has already attached SharedCheckBox_Click, so each check box gets exactly
             // one of the two click handlers.
             if (IsMultipleNodes == false)
             {
-                PopUpCheck.PopUpCheck.Click += PopUpCheck_Click1;
+                PopUpCheck.PopUpCheck.Click += LinkedCheckBox_Click;
             }
         }
 
         /// <summary>
         /// Builds a pop-up radio group for one setting or, in multiple mode, one group that drives
-        /// several settings, with clicks handled through RadioStack_MouseDown.
+        /// several settings, with clicks handled through SharedRadio_MouseDown.
         /// </summary>
         public void HandleRadio_PopUp(XmlNode TreeSettingNode, XmlNode PopUpSettingNode, XmlNode TabNode, List<XmlNode> TreeNodesMult, BlockView newBlock, int StackCounter, bool IsVertical, bool IsMultipleNodes)
         {
@@ -671,7 +671,7 @@ namespace TreeSettingsModule
                     DependantPropertyValue = PopUpSettingNode.Attributes["DependantPropertyValueToActivate"]?.Value
                 });
 
-                PopUpRadio.RadioStack.MouseDown += RadioStack_MouseDown;
+                PopUpRadio.RadioStack.MouseDown += SharedRadio_MouseDown;
                 // Red text marks a control that sets several settings together.
                 PopUpRadio.RadioHeader.Foreground = Brushes.Red;
             }
@@ -697,7 +697,7 @@ namespace TreeSettingsModule
                     }
                 }
 
-                PopUpRadio.RadioStack.MouseDown += RadioStack_MouseDown1;
+                PopUpRadio.RadioStack.MouseDown += LinkedRadio_MouseDown;
             }
         }
 
