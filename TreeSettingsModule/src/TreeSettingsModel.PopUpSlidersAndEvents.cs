@@ -458,13 +458,13 @@ namespace TreeSettingsModule
         private void LinkedHexIntInput_ValueChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
         {
             DontUpdate = true;
-            PopUpHexIntInput PopUpSlider = (PopUpHexIntInput)((Grid)((IntegerUpDown)sender).Parent).Parent;
-            if (PopUpSlider.KeyToUpdate != null)
+            PopUpHexIntInput popupHex = (PopUpHexIntInput)((Grid)((IntegerUpDown)sender).Parent).Parent;
+            if (popupHex.KeyToUpdate != null)
             {
                 if (!SelectAllClick)
                 {
-                    ((PopUpHexIntInput)SelectAllControls[PopUpSlider.KeyToUpdate]).Description.Foreground = Brushes.Red;
-                    ((PopUpHexIntInput)SelectAllControls[PopUpSlider.KeyToUpdate]).TreeUpDownInt.Value = 0;
+                    ((PopUpHexIntInput)SelectAllControls[popupHex.KeyToUpdate]).Description.Foreground = Brushes.Red;
+                    ((PopUpHexIntInput)SelectAllControls[popupHex.KeyToUpdate]).TreeUpDownInt.Value = 0;
                 }
             }
             DontUpdate = false;
@@ -509,14 +509,14 @@ namespace TreeSettingsModule
         {
             if (!DontUpdate)
             {
-                PopUpHexIntInput PopUpSlider = (PopUpHexIntInput)((Grid)((IntegerUpDown)sender).Parent).Parent;
-                if (PopUpSlider.TreeUpDownInt.Value == null)
+                PopUpHexIntInput popupHex = (PopUpHexIntInput)((Grid)((IntegerUpDown)sender).Parent).Parent;
+                if (popupHex.TreeUpDownInt.Value == null)
                     return;
                 List<object> TreeNodesMult = new List<object>();
                 SelectAllClick = true;
-                for (int i = 0; i < PopUpSlider.Properties.Split(',').Count(); i++)
+                for (int i = 0; i < popupHex.Properties.Split(',').Count(); i++)
                 {
-                    TreeNodesMult.Add(CommonModule.ICModel.CurrentIC.ICDocument.DocumentElement.SelectSingleNode("/IC/Modules/Tree/" + PopUpSlider.Properties.Split(',')[i]));
+                    TreeNodesMult.Add(CommonModule.ICModel.CurrentIC.ICDocument.DocumentElement.SelectSingleNode("/IC/Modules/Tree/" + popupHex.Properties.Split(',')[i]));
                 }
 
                 foreach (XmlNode item in TreeNodesMult)
@@ -527,14 +527,14 @@ namespace TreeSettingsModule
                         {
                             // A cleared box returns before this point, so Value holds a number
                             // here.
-                            property.TreeSlider = PopUpSlider.TreeUpDownInt.Value.Value;
+                            property.TreeSlider = popupHex.TreeUpDownInt.Value.Value;
                             break;
                         }
                     }
                 }
                 SelectAllClick = false;
 
-                PopUpSlider.Description.Foreground = Brushes.Black;
+                popupHex.Description.Foreground = Brushes.Black;
             }
         }
 
@@ -545,13 +545,13 @@ namespace TreeSettingsModule
         {
             DontUpdate = true;
             // The CheckBox's direct parent is the PopUpCheckBox.
-            PopUpCheckBox PopUpSlider = (PopUpCheckBox)((CheckBox)sender).Parent;
-            if (PopUpSlider.KeyToUpdate != null)
+            PopUpCheckBox PopUpCheck = (PopUpCheckBox)((CheckBox)sender).Parent;
+            if (PopUpCheck.KeyToUpdate != null)
             {
                 if (!SelectAllClick)
                 {
-                    ((PopUpCheckBox)SelectAllControls[PopUpSlider.KeyToUpdate]).PopUpCheckText.Foreground = Brushes.Red;
-                    ((PopUpCheckBox)SelectAllControls[PopUpSlider.KeyToUpdate]).PopUpCheck.IsChecked = false;
+                    ((PopUpCheckBox)SelectAllControls[PopUpCheck.KeyToUpdate]).PopUpCheckText.Foreground = Brushes.Red;
+                    ((PopUpCheckBox)SelectAllControls[PopUpCheck.KeyToUpdate]).PopUpCheck.IsChecked = false;
                 }
             }
             DontUpdate = false;
@@ -565,12 +565,12 @@ namespace TreeSettingsModule
         {
             if (!DontUpdate)
             {
-                PopUpCheckBox PopUpSlider = (PopUpCheckBox)((CheckBox)sender).Parent;
+                PopUpCheckBox PopUpCheck = (PopUpCheckBox)((CheckBox)sender).Parent;
                 List<object> TreeNodesMult = new List<object>();
                 SelectAllClick = true;
-                for (int i = 0; i < PopUpSlider.Properties.Split(',').Count(); i++)
+                for (int i = 0; i < PopUpCheck.Properties.Split(',').Count(); i++)
                 {
-                    TreeNodesMult.Add(CommonModule.ICModel.CurrentIC.ICDocument.DocumentElement.SelectSingleNode("/IC/Modules/Tree/" + PopUpSlider.Properties.Split(',')[i]));
+                    TreeNodesMult.Add(CommonModule.ICModel.CurrentIC.ICDocument.DocumentElement.SelectSingleNode("/IC/Modules/Tree/" + PopUpCheck.Properties.Split(',')[i]));
                 }
 
                 foreach (XmlNode item in TreeNodesMult)
@@ -579,14 +579,14 @@ namespace TreeSettingsModule
                     {
                         if (property.Name == item.Name)
                         {
-                            property.TreeCheck = PopUpSlider.PopUpCheck.IsChecked.Value;
+                            property.TreeCheck = PopUpCheck.PopUpCheck.IsChecked.Value;
                             break;
                         }
                     }
                 }
                 SelectAllClick = false;
 
-                PopUpSlider.PopUpCheckText.Foreground = Brushes.Black;
+                PopUpCheck.PopUpCheckText.Foreground = Brushes.Black;
             }
         }
 
@@ -596,12 +596,12 @@ namespace TreeSettingsModule
         private void LinkedRadio_MouseDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
             DontUpdate = true;
-            PopUpRadio PopUpSlider = (PopUpRadio)((StackPanel)sender).Parent;
-            if (PopUpSlider.KeyToUpdate != null)
+            PopUpRadio PopUpRadio = (PopUpRadio)((StackPanel)sender).Parent;
+            if (PopUpRadio.KeyToUpdate != null)
             {
                 if (!SelectAllClick)
                 {
-                    ((PopUpRadio)SelectAllControls[PopUpSlider.KeyToUpdate]).RadioHeader.Foreground = Brushes.Red;
+                    ((PopUpRadio)SelectAllControls[PopUpRadio.KeyToUpdate]).RadioHeader.Foreground = Brushes.Red;
                 }
             }
             DontUpdate = false;
@@ -614,12 +614,12 @@ namespace TreeSettingsModule
         {
             if (!DontUpdate)
             {
-                PopUpRadio PopUpSlider = (PopUpRadio)((StackPanel)sender).Parent;
+                PopUpRadio PopUpRadio = (PopUpRadio)((StackPanel)sender).Parent;
                 List<object> TreeNodesMult = new List<object>();
                 SelectAllClick = true;
-                for (int i = 0; i < PopUpSlider.Properties.Split(',').Count(); i++)
+                for (int i = 0; i < PopUpRadio.Properties.Split(',').Count(); i++)
                 {
-                    TreeNodesMult.Add(CommonModule.ICModel.CurrentIC.ICDocument.DocumentElement.SelectSingleNode("/IC/Modules/Tree/" + PopUpSlider.Properties.Split(',')[i]));
+                    TreeNodesMult.Add(CommonModule.ICModel.CurrentIC.ICDocument.DocumentElement.SelectSingleNode("/IC/Modules/Tree/" + PopUpRadio.Properties.Split(',')[i]));
                 }
 
                 foreach (XmlNode item in TreeNodesMult)
@@ -631,7 +631,7 @@ namespace TreeSettingsModule
                             // Radio buttons are matched to TreeRadioOptions by their visual order.
                             // Each property needs at least as many options as there are buttons.
                             int i = 0;
-                            foreach (var option in CommonModule.CommonFunctions.FindVisualChildren<RadioButton>(PopUpSlider.RadioStack))
+                            foreach (var option in CommonModule.CommonFunctions.FindVisualChildren<RadioButton>(PopUpRadio.RadioStack))
                             {
                                 if (option.IsChecked.Value)
                                 {
@@ -649,7 +649,7 @@ namespace TreeSettingsModule
                 }
                 SelectAllClick = false;
 
-                PopUpSlider.RadioHeader.Foreground = Brushes.Black;
+                PopUpRadio.RadioHeader.Foreground = Brushes.Black;
             }
         }
 
@@ -660,13 +660,13 @@ namespace TreeSettingsModule
         {
             DontUpdate = true;
             // The ComboBox sits in a StackPanel whose parent is the PopUpComboBox.
-            PopUpComboBox PopUpSlider = (PopUpComboBox)((StackPanel)((ComboBox)sender).Parent).Parent;
-            if (PopUpSlider.KeyToUpdate != null)
+            PopUpComboBox PopUpCombo = (PopUpComboBox)((StackPanel)((ComboBox)sender).Parent).Parent;
+            if (PopUpCombo.KeyToUpdate != null)
             {
                 if (!SelectAllClick)
                 {
-                    ((PopUpComboBox)SelectAllControls[PopUpSlider.KeyToUpdate]).ComboText.Foreground = Brushes.Red;
-                    ((PopUpComboBox)SelectAllControls[PopUpSlider.KeyToUpdate]).ComboBox.SelectedIndex = -1;
+                    ((PopUpComboBox)SelectAllControls[PopUpCombo.KeyToUpdate]).ComboText.Foreground = Brushes.Red;
+                    ((PopUpComboBox)SelectAllControls[PopUpCombo.KeyToUpdate]).ComboBox.SelectedIndex = -1;
                 }
             }
             DontUpdate = false;
@@ -679,12 +679,12 @@ namespace TreeSettingsModule
         {
             if (!DontUpdate)
             {
-                PopUpComboBox PopUpSlider = (PopUpComboBox)((StackPanel)((ComboBox)sender).Parent).Parent;
+                PopUpComboBox PopUpCombo = (PopUpComboBox)((StackPanel)((ComboBox)sender).Parent).Parent;
                 List<object> TreeNodesMult = new List<object>();
                 SelectAllClick = true;
-                for (int i = 0; i < PopUpSlider.Properties.Split(',').Count(); i++)
+                for (int i = 0; i < PopUpCombo.Properties.Split(',').Count(); i++)
                 {
-                    TreeNodesMult.Add(CommonModule.ICModel.CurrentIC.ICDocument.DocumentElement.SelectSingleNode("/IC/Modules/Tree/" + PopUpSlider.Properties.Split(',')[i]));
+                    TreeNodesMult.Add(CommonModule.ICModel.CurrentIC.ICDocument.DocumentElement.SelectSingleNode("/IC/Modules/Tree/" + PopUpCombo.Properties.Split(',')[i]));
                 }
 
                 foreach (XmlNode item in TreeNodesMult)
@@ -695,7 +695,7 @@ namespace TreeSettingsModule
                         {
                             for (int i = 0; i < property.TreeRadioOptions.Count; i++)
                             {
-                                ((PopUpComboBox)property.UIControlUsed_PopUp).ComboBox.SelectedIndex = PopUpSlider.ComboBox.SelectedIndex;
+                                ((PopUpComboBox)property.UIControlUsed_PopUp).ComboBox.SelectedIndex = PopUpCombo.ComboBox.SelectedIndex;
                             }
                             break;
                         }
@@ -703,7 +703,7 @@ namespace TreeSettingsModule
                 }
                 SelectAllClick = false;
 
-                PopUpSlider.ComboText.Foreground = Brushes.Black;
+                PopUpCombo.ComboText.Foreground = Brushes.Black;
             }
         }
 
