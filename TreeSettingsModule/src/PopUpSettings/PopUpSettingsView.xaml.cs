@@ -224,7 +224,7 @@ namespace TreeSettingsModule.PopUpSettings
             }
         }
 
-        private void TreeSlider_ValueChanged3(object sender, RoutedPropertyChangedEventArgs<double> e)
+        private void LinkedSliderWithConversion_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
         {
             // DontUpdate stays set while the group control is reset to 0, so the group handler
             // ignores that programmatic change. Red marks the group value as no longer matching
@@ -240,7 +240,7 @@ namespace TreeSettingsModule.PopUpSettings
             }
             DontUpdate = false;
         }
-        private void TreeSlider_ValueChanged2(object sender, RoutedPropertyChangedEventArgs<double> e)
+        private void SharedSliderWithConversion_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
         {
             if (DontUpdate != true)
             {
@@ -279,7 +279,7 @@ namespace TreeSettingsModule.PopUpSettings
             }
         }
 
-        private void TreeSlider_ValueChanged1(object sender, RoutedPropertyChangedEventArgs<double> e)
+        private void LinkedSlider_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
         {
             DontUpdate = true;
             PopUpSlider n = ((((sender as Slider).Parent as Grid).Parent) as PopUpSlider);
@@ -290,7 +290,7 @@ namespace TreeSettingsModule.PopUpSettings
             }
             DontUpdate = false;
         }
-        private void TreeUpDownInt_ValueChanged1(object sender, RoutedPropertyChangedEventArgs<object> e)
+        private void LinkedHexIntInput_ValueChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
         {
             DontUpdate = true;
             PopUpHexIntInput n = ((((sender as IntegerUpDown).Parent as Grid).Parent) as PopUpHexIntInput);
@@ -301,7 +301,7 @@ namespace TreeSettingsModule.PopUpSettings
             }
             DontUpdate = false;
         }
-        private void TreeSlider_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
+        private void SharedSlider_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
         {
             if (DontUpdate != true)
             {
@@ -334,7 +334,7 @@ namespace TreeSettingsModule.PopUpSettings
             }
         }
 
-        private void TreeUpDownInt_ValueChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
+        private void SharedHexIntInput_ValueChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
         {
             if (DontUpdate != true)
             {
