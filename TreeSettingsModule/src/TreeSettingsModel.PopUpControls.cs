@@ -160,13 +160,13 @@ namespace TreeSettingsModule
                     }
 
                     //find the properties in that node
-                    if (ByteDictionary._propertyCache.TryGetValue(item4, out PropertyModel propetry))
+                    if (ByteDictionary._propertyCache.TryGetValue(item4, out PropertyModel cachedProperty))
                     {
                         // Each node here must already have a PopUpComboBox as its pop-up control.
                         // Otherwise the as-cast on the next line yields null and the KeyToUpdate
                         // assignment throws.
-                        propetry.KeyOfControlToUpdate = TreeSettingNode.Name;//if there is subscribe message for this combobox, the key will change to true futher
-                        (propetry.UIControlUsed_PopUp as PopUpComboBox).KeyToUpdate = TreeSettingNode.Name;//if that node already used in the popup page, we need to update also the key there
+                        cachedProperty.KeyOfControlToUpdate = TreeSettingNode.Name;//if there is subscribe message for this combobox, the key will change to true futher
+                        (cachedProperty.UIControlUsed_PopUp as PopUpComboBox).KeyToUpdate = TreeSettingNode.Name;//if that node already used in the popup page, we need to update also the key there
                         // Tag is compared case-insensitively, and a missing Tag never matches. In
                         // multi mode the binding is made only inside this loop. With an empty
                         // TreeNodesMult, or when no property matches, the control keeps its
@@ -212,11 +212,11 @@ namespace TreeSettingsModule
             else
             {
                 //bind the properties
-                if (ByteDictionary._propertyCache.TryGetValue(TreeSettingNode, out PropertyModel propetry))
+                if (ByteDictionary._propertyCache.TryGetValue(TreeSettingNode, out PropertyModel cachedProperty))
                 {
                     // This sets the pop-up control even when every item was an "empty"
                     // placeholder, so that none of the loop bindings above assigned it.
-                    propetry.UIControlUsed_PopUp = newPopUpComboBox;
+                    cachedProperty.UIControlUsed_PopUp = newPopUpComboBox;
                     if (TreeSettingNode.Attributes["Tag"]?.Value.ToLower() == "engineering")
                     {
                         CommonFunctions.BindData(treeModel, newPopUpComboBox, "IsEngineeringVisibility", UIElement.VisibilityProperty);
@@ -327,12 +327,12 @@ namespace TreeSettingsModule
                     }
 
                     //find the properties in that node
-                    if (ByteDictionary._propertyCache.TryGetValue(item4, out PropertyModel propetry))
+                    if (ByteDictionary._propertyCache.TryGetValue(item4, out PropertyModel cachedProperty))
                     {
                         // Same precondition as in HandleComboBox_PopUp: the node's pop-up control
                         // must already be a PopUpComboBox, or the next line throws.
-                        propetry.KeyOfControlToUpdate = TreeSettingNode.Name;//if there is subscribe message for this combobox, the key will change to true futher
-                        (propetry.UIControlUsed_PopUp as PopUpComboBox).KeyToUpdate = TreeSettingNode.Name;//if that node already used in the popup page, we need to update also the key there
+                        cachedProperty.KeyOfControlToUpdate = TreeSettingNode.Name;//if there is subscribe message for this combobox, the key will change to true futher
+                        (cachedProperty.UIControlUsed_PopUp as PopUpComboBox).KeyToUpdate = TreeSettingNode.Name;//if that node already used in the popup page, we need to update also the key there
                     }
                     else
                     {
@@ -364,9 +364,9 @@ namespace TreeSettingsModule
             else
             {
                 //bind the properties
-                if (ByteDictionary._propertyCache.TryGetValue(TreeSettingNode, out PropertyModel propetry))
+                if (ByteDictionary._propertyCache.TryGetValue(TreeSettingNode, out PropertyModel cachedProperty))
                 {
-                    propetry.UIControlUsed_PopUp = newPopUpComboBox;
+                    cachedProperty.UIControlUsed_PopUp = newPopUpComboBox;
                 }
                 else
                 {
@@ -470,11 +470,11 @@ namespace TreeSettingsModule
             {
                 // Bound through the "TreeSlider" path on the property, the same path the number
                 // inputs below bind to.
-                if (ByteDictionary._propertyCache.TryGetValue(TreeSettingNode, out PropertyModel propetry))
+                if (ByteDictionary._propertyCache.TryGetValue(TreeSettingNode, out PropertyModel cachedProperty))
                 {
-                    CommonFunctions.BindData(propetry, newPopUpSlider.TreeSlider, "TreeSlider", System.Windows.Controls.Primitives.RangeBase.ValueProperty);
-                    propetry.UIControlUsed_PopUp = newPopUpSlider;
-                    property = propetry;
+                    CommonFunctions.BindData(cachedProperty, newPopUpSlider.TreeSlider, "TreeSlider", System.Windows.Controls.Primitives.RangeBase.ValueProperty);
+                    cachedProperty.UIControlUsed_PopUp = newPopUpSlider;
+                    property = cachedProperty;
                 }
                 else
                 {
@@ -741,14 +741,14 @@ namespace TreeSettingsModule
             else
             {
                 //bind the properties
-                if (ByteDictionary._propertyCache.TryGetValue(TreeSettingNode, out PropertyModel propetry))
+                if (ByteDictionary._propertyCache.TryGetValue(TreeSettingNode, out PropertyModel cachedProperty))
                 {
                     //bind the properties with the IntUpDown
-                    CommonFunctions.BindData(propetry, popupHex.TreeUpDownInt, "TreeSlider", Xceed.Wpf.Toolkit.Primitives.UpDownBase<Nullable<int>>.ValueProperty);
-                    propetry.UIControlUsed_PopUp = popupHex;
+                    CommonFunctions.BindData(cachedProperty, popupHex.TreeUpDownInt, "TreeSlider", Xceed.Wpf.Toolkit.Primitives.UpDownBase<Nullable<int>>.ValueProperty);
+                    cachedProperty.UIControlUsed_PopUp = popupHex;
                     // Setting property here as well as in the fallback search keeps the final copy
                     // of limits valid on both paths.
-                    property = propetry;
+                    property = cachedProperty;
                 }
                 else
                 {
