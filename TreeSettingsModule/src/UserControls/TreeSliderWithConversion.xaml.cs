@@ -107,7 +107,7 @@ namespace TreeSettingsModule.UserControls
         /// </summary>
         private void TreeSlider_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
         {
-            double multiplicatievalue, final;
+            double multiplier, final;
 
             if (property.UpdateOtherProperties)
             {
@@ -182,11 +182,11 @@ namespace TreeSettingsModule.UserControls
             // MultiplicationValue 0.5, multiplier 4 and AddValue 1 show 21.
             if (MultiplicationValueNode != null)
             {
-                var multipfinalpropmodel = GetPropertyModelByNode(MultiplicationValueNode);
-                if (multipfinalpropmodel != null)
+                var multiplierProperty = GetPropertyModelByNode(MultiplicationValueNode);
+                if (multiplierProperty != null)
                 {
-                    multiplicatievalue = multipfinalpropmodel.TreeSlider;
-                    FinalVal.Text = Math.Round(final * MultiplicationValue * multiplicatievalue + AddValue).ToString() + " " + Unit;
+                    multiplier = multiplierProperty.TreeSlider;
+                    FinalVal.Text = Math.Round(final * MultiplicationValue * multiplier + AddValue).ToString() + " " + Unit;
                 }
             }
             else
@@ -232,7 +232,7 @@ namespace TreeSettingsModule.UserControls
         /// </summary>
         private void TreeSlider_Loaded(object sender, RoutedEventArgs e)
         {
-            double multiplicatievalue, final;
+            double multiplier, final;
 
             final = (int)TreeSlider.Value;
 
@@ -275,21 +275,21 @@ namespace TreeSettingsModule.UserControls
 
             if (MultiplicationValueNode != null)
             {
-                var multipfinalpropmodel = GetPropertyModelByNode(MultiplicationValueNode);
+                var multiplierProperty = GetPropertyModelByNode(MultiplicationValueNode);
 
-                if (multipfinalpropmodel != null)
+                if (multiplierProperty != null)
                 {
-                    multiplicatievalue = multipfinalpropmodel.TreeSlider;
+                    multiplier = multiplierProperty.TreeSlider;
 
 
                     if (!done)
                     {
                         // Makes later changes to the multiplier raise Loaded on this slider, so
                         // the scaled text follows the multiplier.
-                        multipfinalpropmodel.UpdateOtherProperties = true;
-                        multipfinalpropmodel.PropertiesToUpdate.Add((Slider)sender);
+                        multiplierProperty.UpdateOtherProperties = true;
+                        multiplierProperty.PropertiesToUpdate.Add((Slider)sender);
                     }
-                    FinalVal.Text = Math.Round((final * MultiplicationValue) * multiplicatievalue + AddValue).ToString() + " " + Unit;
+                    FinalVal.Text = Math.Round((final * MultiplicationValue) * multiplier + AddValue).ToString() + " " + Unit;
                 }
 
             }
