@@ -160,7 +160,7 @@ namespace TreeSettingsModule
                 // A reply of exactly 4 bytes or with 0x0E as its second byte counts as a failed
                 // read. The loop stops, and LastReadData and the snapshot keep their earlier
                 // values.
-                if ((payload.Count >= 2 && payload[1] == 0x0E) || payload.Count == 4)
+                if ((payload.Count >= 2 && payload[1] == (byte)BackEnd.CT210_constants.REPLY_STATUS.I2C_ERROR) || payload.Count == 4)
                 {
                     CommonModule.MessageClass.PublishMessage("Error reading from device", Brushes.Red);
                     if (treeModel.DoStopStreamingDuringComms && streaming && !is200)

@@ -72,7 +72,7 @@ namespace TreeSettingsModule
                                 // A reply with 14 in its second byte, or one only 4 bytes long, is
                                 // treated as a failed read. The reconfigure is then abandoned,
                                 // though "Device Reconfigured" is still published afterwards.
-                                if (ReadReply[1] == 14 || ReadReply.Count() == 4)
+                                if (ReadReply[1] == (byte)REPLY_STATUS.I2C_ERROR || ReadReply.Count() == 4)
                                 {
                                     MessageClass.PublishMessage("Could not reconfigure device", Brushes.Red);
                                     break;

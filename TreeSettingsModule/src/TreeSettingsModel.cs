@@ -245,7 +245,7 @@ namespace TreeSettingsModule
                                 byte[] Read = CurrentTool.I2CRead(startAddress, amountofbytes + 1);
                                 // A second byte of 0x0e, or a result of only 4 bytes with no
                                 // payload, counts as a failed read and nothing is written.
-                                if (Read[1] == 0x0e || Read.Count() == 4)
+                                if (Read[1] == (byte)BackEnd.CT210_constants.REPLY_STATUS.I2C_ERROR || Read.Count() == 4)
                                 {
                                     MessageClass.PublishMessage("Could not reconfigure device", Brushes.Red);
                                     break;

@@ -189,7 +189,7 @@ namespace TreeSettingsModule.PopUpSettings
                             byte[] x = dev.I2CRead(addvalue, addlength + 1);
                             // A reply of only four bytes, or one with 0x0e at index 1, is reported
                             // as a failure, and the remaining commands of this node are skipped.
-                            if (x[1] == 0x0e || x.Count() == 4)
+                            if (x[1] == (byte)BackEnd.CT210_constants.REPLY_STATUS.I2C_ERROR || x.Count() == 4)
                             {
                                 MessageClass.PublishMessage("ATI could not be done", Brushes.Red);
                                 break;
