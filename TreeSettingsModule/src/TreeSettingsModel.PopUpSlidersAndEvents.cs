@@ -33,7 +33,7 @@ namespace TreeSettingsModule
 
             // The byte that owns this setting is found through the parent node's Address. That
             // attribute must exist, or reading its Value throws.
-            string parentNodeAdress = TreeSettingNode.ParentNode.Attributes["Address"].Value;
+            string parentNodeAddress = TreeSettingNode.ParentNode.Attributes["Address"].Value;
             string treeSettingTag = TreeSettingNode.Attributes["Tag"]?.Value?.ToLower();
 
             if (!conversionNodeExists)
@@ -112,7 +112,7 @@ namespace TreeSettingsModule
                     }
                     else
                     {
-                        foreach (var property in ByteDictionary.GetByte(parentNodeAdress).Properties)
+                        foreach (var property in ByteDictionary.GetByte(parentNodeAddress).Properties)
                         {
                             if (property.Name == TreeSettingNode.Name)
                             {
@@ -163,7 +163,7 @@ namespace TreeSettingsModule
             if (treeSettingTag == "engineering")
                 CommonModule.CommonFunctions.BindData(treeModel, sliderWithConversion, "IsEngineeringVisibility", UIElement.VisibilityProperty);
 
-            foreach (var property in ByteDictionary.GetByte(parentNodeAdress).Properties)
+            foreach (var property in ByteDictionary.GetByte(parentNodeAddress).Properties)
             {
                 if (property.Name == TreeSettingNode.Name)
                 {
@@ -213,7 +213,7 @@ namespace TreeSettingsModule
                 }
                 else
                 {
-                    foreach (var property in ByteDictionary.GetByte(parentNodeAdress).Properties)
+                    foreach (var property in ByteDictionary.GetByte(parentNodeAddress).Properties)
                     {
                         if (property.Name == TreeSettingNode.Name)
                         {
@@ -266,9 +266,9 @@ namespace TreeSettingsModule
             if (TreeSettingNode.Attributes["Tag"]?.Value.ToLower() == "engineering")
                 CommonModule.CommonFunctions.BindData(treeModel, slider, "IsEngineeringVisibility", UIElement.VisibilityProperty);
 
-            string parentNodeAdress = TreeSettingNode.ParentNode.Attributes["Address"].Value;
+            string parentNodeAddress = TreeSettingNode.ParentNode.Attributes["Address"].Value;
 
-            foreach (var property in ByteDictionary.GetByte(parentNodeAdress).Properties)
+            foreach (var property in ByteDictionary.GetByte(parentNodeAddress).Properties)
             {
                 if (property.Name == TreeSettingNode.Name)
                 {
@@ -317,7 +317,7 @@ namespace TreeSettingsModule
                 }
                 else
                 {
-                    foreach (var property in ByteDictionary.GetByte(parentNodeAdress).Properties)
+                    foreach (var property in ByteDictionary.GetByte(parentNodeAddress).Properties)
                     {
                         if (property.Name == TreeSettingNode.Name)
                         {
