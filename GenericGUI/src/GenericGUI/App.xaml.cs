@@ -248,14 +248,14 @@ namespace GenericGUI
                     CommonModule.ICModel.CurrentIC.DeviceName = pathwithoutfile;
                 }
                 var chars = pathwithoutfile.ToCharArray();
-                CommonModule.ICModel.CurrentIC.XMLDataPath = e.Args[0].ToString().TrimEnd(chars);
+                CommonModule.ICModel.CurrentIC.XMLDataPath = e.Args[0].TrimEnd(chars);
                 // The crash handler writes its error log under this folder.
                 CommonModule.ICModel.CurrentIC.AppDataPath = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + "\\Obvevo\\Generic Software\\";
 
                 XmlDocument xmlDoc = new XmlDocument();
                 // A missing or malformed file throws here, before ICDocument and
                 // IsGUIOpenedWithFile are set.
-                xmlDoc.Load(e.Args[0].ToString());
+                xmlDoc.Load(e.Args[0]);
 
                 CommonModule.ICModel.CurrentIC.ICDocument = xmlDoc;
                 CommonModule.ICModel.CurrentIC.IsGUIOpenedWithFile = true;

@@ -314,7 +314,7 @@ namespace GenericGUI
                 {
                     // only use 1 byte of address
                     list.Add((byte)(addr & 0xFF));
-                    list.Add((byte)0);
+                    list.Add(0);
                 }
                 else
                 {

@@ -579,7 +579,7 @@ namespace GenericGUI
                     }
                     else
                     {
-                        devWrap.EventMode((byte)2, CTManagerModule.CTManagerModel.ctManModel.PollingSpeed, CTManagerModule.CTManagerModel.ctManModel.PollingDuration, CTManagerModule.CTManagerModel.ctManModel.PollingWindow , 1);
+                        devWrap.EventMode(2, CTManagerModule.CTManagerModel.ctManModel.PollingSpeed, CTManagerModule.CTManagerModel.ctManModel.PollingDuration, CTManagerModule.CTManagerModel.ctManModel.PollingWindow , 1);
                     }
                 }
                 else
@@ -1050,7 +1050,7 @@ namespace GenericGUI
 
             await DS.SetupDevice(CTManagerModule.CTManagerModel.ctManModel.DS200_PollingState, CTManagerModule.CTManagerModel.ctManModel.DS200_PollingInterval,
                                 CTManagerModule.CTManagerModel.ctManModel.DS200PeriphType, CTManagerModule.CTManagerModel.ctManModel.DS200PeriphSelect,
-                                CTManagerModule.CTManagerModel.ctManModel.DS200_ReadyIO, (int)CTManagerModule.CTManagerModel.ctManModel.DS200_I2CAddress,
+                                CTManagerModule.CTManagerModel.ctManModel.DS200_ReadyIO, CTManagerModule.CTManagerModel.ctManModel.DS200_I2CAddress,
                                 CTManagerModule.CTManagerModel.ctManModel.DS200_ForceComms, 0, CTManagerModule.CTManagerModel.ctManModel.DS200SPIChipSelectIO,
                                 CTManagerModule.CTManagerModel.ctManModel.DS200SPIChipSelectActive, CTManagerModule.CTManagerModel.ctManModel.DS200SPIPollingMode,
                                 CTManagerModule.CTManagerModel.ctManModel.DS200SPIAugmentFunc, CTManagerModule.CTManagerModel.ctManModel.DS200SPIAugmentParms,

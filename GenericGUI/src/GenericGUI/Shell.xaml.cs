@@ -1835,13 +1835,13 @@ namespace GenericGUI
                             }
 
                             if (
-                                ((LayoutContent)selectedContent).ContentId.Contains("Grid")
+                                selectedContent.ContentId.Contains("Grid")
                                 || (
-                                    ((LayoutContent)selectedContent).ContentId.Contains("Bar")
+                                    selectedContent.ContentId.Contains("Bar")
                                     && BarModule.BarModule1.barModels?.Count > 0
                                 )
                                 || (
-                                    ((LayoutContent)selectedContent).ContentId.Contains("Scope")
+                                    selectedContent.ContentId.Contains("Scope")
                                     && ScopeModule.ScopeModule1.scopeModels?.Count > 0
                                 )
                             )

@@ -218,13 +218,13 @@ namespace JalviNia
                     BackEnd.BackEnd.Instance.USBListenThread.Abort();
                 }
                 // A product name containing neither CT210 nor DS100 leaves slot 1 unchanged.
-                if (BackEnd.BackEnd.Instance.ConnectedDevice.ProductName.ToString().Contains("CT210"))
+                if (BackEnd.BackEnd.Instance.ConnectedDevice.ProductName.Contains("CT210"))
                 {
                     BackEnd.DeviceWrapper CT = new BackEnd.DeviceWrapper() { TypeOfTool = "CT210" };
                     CT.InitializeModel(BackEnd.BackEnd.Instance.ConnectedDevice);
                     BackEnd.DeviceDictionary.SetDevDict(1, CT);
                 }
-                else if (BackEnd.BackEnd.Instance.ConnectedDevice.ProductName.ToString().Contains("DS100"))
+                else if (BackEnd.BackEnd.Instance.ConnectedDevice.ProductName.Contains("DS100"))
                 {
                     BackEnd.DeviceWrapper DS = new BackEnd.DeviceWrapper() { TypeOfTool = "DS100" };
                     DS.InitializeModel(BackEnd.BackEnd.Instance.ConnectedDevice);
