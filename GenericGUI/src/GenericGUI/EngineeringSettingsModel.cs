@@ -1194,7 +1194,7 @@ namespace GenericGUI
 
             // The reply carries a 4-byte header before the data. A reply of exactly 4 bytes, or
             // one with 14 in its second byte, counts as a failed read.
-            if (readData[1] == 14 || readData.Count() == 4)
+            if (readData[1] == (byte)CT210_constants.REPLY_STATUS.I2C_ERROR || readData.Count() == 4)
             {
                 MessageBox.Show("Could not read from device", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
                 return;
@@ -1359,7 +1359,7 @@ namespace GenericGUI
 
                 // The reply must hold the 4-byte header plus every requested byte before the patch
                 // loop below indexes into it.
-                if (currentData == null || currentData.Length < (4 + totalBytesNeeded) || currentData[1] == 14 || currentData.Length == 4)
+                if (currentData == null || currentData.Length < (4 + totalBytesNeeded) || currentData[1] == (byte)CT210_constants.REPLY_STATUS.I2C_ERROR || currentData.Length == 4)
                 {
                     Xceed.Wpf.Toolkit.MessageBox.Show("Could not read from device", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
                     return;
@@ -1385,7 +1385,7 @@ namespace GenericGUI
                 // inspected.
                 if (CT.TypeOfTool == "CT210")
                 {
-                    if (returnedMessage == null || returnedMessage.Length < 2 || returnedMessage[1] == 14)
+                    if (returnedMessage == null || returnedMessage.Length < 2 || returnedMessage[1] == (byte)CT210_constants.REPLY_STATUS.I2C_ERROR)
                     {
                         Value = "ERROR";
                         Xceed.Wpf.Toolkit.MessageBox.Show("I2C Write Error", "Error", MessageBoxButton.OK, MessageBoxImage.Error);

@@ -206,7 +206,7 @@ namespace GenericGUI
                 // The reply is read by index: the data byte is at index 4. A reply with 0x0E at
                 // index 1 and 0x03 at index 5 is reported as a read timeout. Only this branch
                 // checks for it.
-                if(returnedData[1] == 0x0E && returnedData[5] == 0x03)
+                if(returnedData[1] == (byte)BackEnd.CT210_constants.REPLY_STATUS.I2C_ERROR && returnedData[5] == BackEnd.CTDevice.ERR_TIMEOUT)
                 {
                     MessageBox.Show("I2C Read Time Out", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
                     // Streaming is restarted before this early return, so a timeout does not leave

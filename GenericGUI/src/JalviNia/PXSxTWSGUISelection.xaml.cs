@@ -191,7 +191,7 @@ namespace JalviNia
                     {
 
 
-                        if (dev.VendorID == 0x2150)
+                        if (dev.VendorID == BackEnd.BackEnd.HID_VENDOR_ID)
                         {
                             if (dev.ProductName == "" || dev.SerialNumber == "")
                             {
