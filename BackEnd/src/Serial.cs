@@ -203,10 +203,8 @@ namespace BackEnd
         {
             if (LogList.Count > 0)
             {
-                List<string> Templist;
                 StringBuilder stringBuilder = new StringBuilder();           
-                Templist = LogList;
-                foreach(string s in Templist)
+                foreach(string s in LogList)
                 {
                     stringBuilder.Append(s);
                 }
@@ -347,8 +345,7 @@ namespace BackEnd
                 string pattern = string.Format("^VID_{0}.PID_{1}", VID, PID);
                 Regex _rx = new Regex(pattern, RegexOptions.IgnoreCase);
                 RegistryKey captMan = Registry.LocalMachine.OpenSubKey("SYSTEM\\CurrentControlSet\\Enum");
-                string[] reg1 = captMan.GetSubKeyNames();
-                foreach (string s1 in reg1)
+                foreach (string s1 in captMan.GetSubKeyNames())
                 {
                     RegistryKey captMan_level2 = captMan.OpenSubKey(s1);
                     foreach (string s2 in captMan_level2.GetSubKeyNames())

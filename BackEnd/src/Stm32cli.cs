@@ -103,8 +103,7 @@ namespace BackEnd
             catch
             {
                 WriteLine("ERROR, invalid .exe path \"" + path + "\"");
-                string pwd = Directory.GetCurrentDirectory();
-                WriteLine("PWD= " + pwd);
+                WriteLine("PWD= " + Directory.GetCurrentDirectory());
                 cliExePath = "";
                 cliExePathValid = false;
             }
@@ -126,8 +125,7 @@ namespace BackEnd
             catch
             {
                 WriteLine("ERROR, invalid .hex path \"" + path + "\"");
-                string pwd = Directory.GetCurrentDirectory();
-                WriteLine("PWD= " + pwd);
+                WriteLine("PWD= " + Directory.GetCurrentDirectory());
                 hexPath = "";
                 hexPathValid = false;
             }

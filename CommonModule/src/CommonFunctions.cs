@@ -315,15 +315,13 @@ namespace CommonModule
         public static OxyColor GetOXYColorFromRGB(string RGB)
         {
             string[] rgbValues = RGB.Split(',');
-            OxyColor c = OxyColor.FromRgb(byte.Parse(rgbValues[0]), byte.Parse(rgbValues[1]), byte.Parse(rgbValues[2]));
-            return c;
+            return OxyColor.FromRgb(byte.Parse(rgbValues[0]), byte.Parse(rgbValues[1]), byte.Parse(rgbValues[2]));
         }
 
         public static SolidColorBrush GetSolidColorBrushFromRGB(string RGB)
         {
             string[] rgbValues = RGB.Split(',');
-            SolidColorBrush scb = new SolidColorBrush(Color.FromRgb(byte.Parse(rgbValues[0]), byte.Parse(rgbValues[1]), byte.Parse(rgbValues[2])));
-            return scb;
+            return new SolidColorBrush(Color.FromRgb(byte.Parse(rgbValues[0]), byte.Parse(rgbValues[1]), byte.Parse(rgbValues[2])));
         }
 
         /// <summary>

@@ -218,8 +218,6 @@ namespace GenericGUI
                 var elems = e.Args[0].Split('\\');
                 var filename = elems[elems.Count() - 1];
 
-                string pathwithoutfile = "";
-                pathwithoutfile = filename;
                 string toremove1 = "_GUI.xml";
                 string toremove2 = "_GUIS.xml";
                 string toremove3 = ".xml";
@@ -227,28 +225,27 @@ namespace GenericGUI
                 // "_GUI.xml" and "_GUIS.xml" must be tested before ".xml", which matches both.
                 // EndsWith is case-sensitive, so "IQS9150_GUI.xml" gives "IQS9150" but
                 // "IQS9150_gui.xml" gives "IQS9150_gui".
-                if (pathwithoutfile.EndsWith(toremove1))
+                if (filename.EndsWith(toremove1))
                 {
                     //Strip Off _GUI;
-                    CommonModule.ICModel.CurrentIC.DeviceName = (pathwithoutfile.Substring(0, pathwithoutfile.Length - toremove1.Length));
+                    CommonModule.ICModel.CurrentIC.DeviceName = (filename.Substring(0, filename.Length - toremove1.Length));
                 }
-                else if (pathwithoutfile.EndsWith(toremove2))
+                else if (filename.EndsWith(toremove2))
                 {
                     //GUIS  support
                     //Strip Off _GUIS;
-                    CommonModule.ICModel.CurrentIC.DeviceName = (pathwithoutfile.Substring(0, pathwithoutfile.Length - toremove2.Length));
+                    CommonModule.ICModel.CurrentIC.DeviceName = (filename.Substring(0, filename.Length - toremove2.Length));
                 }
-                else if (pathwithoutfile.EndsWith(toremove3))
+                else if (filename.EndsWith(toremove3))
                 {
                     //Strip Off .xml
-                    CommonModule.ICModel.CurrentIC.DeviceName = (pathwithoutfile.Substring(0, pathwithoutfile.Length - toremove3.Length));
+                    CommonModule.ICModel.CurrentIC.DeviceName = (filename.Substring(0, filename.Length - toremove3.Length));
                 }
                 else
                 {
-                    CommonModule.ICModel.CurrentIC.DeviceName = pathwithoutfile;
+                    CommonModule.ICModel.CurrentIC.DeviceName = filename;
                 }
-                var chars = pathwithoutfile.ToCharArray();
-                CommonModule.ICModel.CurrentIC.XMLDataPath = e.Args[0].TrimEnd(chars);
+                CommonModule.ICModel.CurrentIC.XMLDataPath = e.Args[0].TrimEnd(filename.ToCharArray());
                 // The crash handler writes its error log under this folder.
                 CommonModule.ICModel.CurrentIC.AppDataPath = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + "\\Obvevo\\Generic Software\\";
 

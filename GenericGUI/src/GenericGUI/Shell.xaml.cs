@@ -1205,28 +1205,26 @@ namespace GenericGUI
 
                 foreach (XmlNode xmlnode in dockingnode.ChildNodes)
                 {
-                    var layoutAnchorablePaneGroup1 = new LayoutAnchorablePaneGroup();
-                    layoutAnchorablePaneGroup1.DockWidth = new GridLength(
+                    var layoutAnchorablePaneGroup = new LayoutAnchorablePaneGroup();
+                    layoutAnchorablePaneGroup.DockWidth = new GridLength(
                         double.Parse(
                             xmlnode.Attributes["Width"]?.Value ?? "1",
                             CultureInfo.InvariantCulture
                         ),
                         GridUnitType.Star
                     );
-                    layoutAnchorablePaneGroup1.Orientation = Orientation.Vertical;
-                    var layoutAnchorablePaneGroup = layoutAnchorablePaneGroup1;
+                    layoutAnchorablePaneGroup.Orientation = Orientation.Vertical;
 
                     foreach (XmlNode xmlAnchorablePaneNode in xmlnode.ChildNodes)
                     {
-                        var layoutAnchorablePane1 = new LayoutAnchorablePane();
-                        layoutAnchorablePane1.DockHeight = new GridLength(
+                        var layoutAnchorablePane = new LayoutAnchorablePane();
+                        layoutAnchorablePane.DockHeight = new GridLength(
                             double.Parse(
                                 xmlAnchorablePaneNode.Attributes["Height"]?.Value ?? "1",
                                 CultureInfo.InvariantCulture
                             ),
                             GridUnitType.Star
                         );
-                        var layoutAnchorablePane = layoutAnchorablePane1;
                         if (xmlAnchorablePaneNode.Attributes["Content"] == null)
                         {
                             XMLValidator.AddMessage(

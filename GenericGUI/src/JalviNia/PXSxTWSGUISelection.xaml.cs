@@ -231,8 +231,6 @@ namespace JalviNia
                     BackEnd.DeviceDictionary.SetDevDict(1, DS);
                 }
 
-                BackEnd.DeviceWrapper check = BackEnd.DeviceDictionary.GetDevDict(1);
-
             }
         }
 
