@@ -41,7 +41,7 @@ namespace GenericGUI
         public App()
         {
             //Logging error
-            AppDomain.CurrentDomain.UnhandledException += new UnhandledExceptionEventHandler(MyHandler);
+            AppDomain.CurrentDomain.UnhandledException += new UnhandledExceptionEventHandler(OnUnhandledException);
         }
 
         protected override void ConfigureModuleCatalog(IModuleCatalog moduleCatalog)
@@ -68,7 +68,7 @@ namespace GenericGUI
         }
 
         //Logging error
-        static void MyHandler(object sender, UnhandledExceptionEventArgs args)
+        static void OnUnhandledException(object sender, UnhandledExceptionEventArgs args)
         {
             // ExceptionObject need not be an Exception, so e can be null; the message below then
             // falls back to the object's ToString.

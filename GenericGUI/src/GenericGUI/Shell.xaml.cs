@@ -99,10 +99,10 @@ namespace GenericGUI
 
                 TrackpadModule.TrackpadModel.trackpadModel.EngineeringSettingsVisibility = Visibility.Visible;
 
-                var COMMS = ICModel.CurrentIC.ICDocument?.DocumentElement.SelectSingleNode("/IC/Modules/Tree");
-                if (COMMS != null)
+                var treeNode = ICModel.CurrentIC.ICDocument?.DocumentElement.SelectSingleNode("/IC/Modules/Tree");
+                if (treeNode != null)
                 {
-                    foreach (XmlNode categories in COMMS.ChildNodes)
+                    foreach (XmlNode categories in treeNode.ChildNodes)
                     {
                         foreach (XmlNode entry in categories.ChildNodes)
                         {
@@ -166,12 +166,12 @@ namespace GenericGUI
                         Visibility.Collapsed;
                 }
 
-                var COMMS = ICModel.CurrentIC.ICDocument?.DocumentElement.SelectSingleNode(
+                var treeNode = ICModel.CurrentIC.ICDocument?.DocumentElement.SelectSingleNode(
                     "/IC/Modules/Tree"
                 );
-                if (COMMS != null)
+                if (treeNode != null)
                 {
-                    foreach (XmlNode categories in COMMS.ChildNodes)
+                    foreach (XmlNode categories in treeNode.ChildNodes)
                     {
                         foreach (XmlNode entry in categories.ChildNodes)
                         {
@@ -1434,14 +1434,14 @@ namespace GenericGUI
                                     }
                                     else if (
                                         xmlTabNode.SelectSingleNode("Tabs")
-                                        is XmlNode xmlNode___Tabs
+                                        is XmlNode xmlTabsNode
                                     )
                                     {
                                         //Create a tabcontrol
                                         RenratixTabControl azqtabcon = new RenratixTabControl();
 
                                         if (
-                                            xmlNode___Tabs.Attributes["TabStripPlacement"] == null
+                                            xmlTabsNode.Attributes["TabStripPlacement"] == null
                                         )
                                         {
                                             XMLValidator.AddMessage(
