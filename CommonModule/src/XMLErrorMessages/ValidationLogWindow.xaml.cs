@@ -50,7 +50,7 @@ namespace CommonModule.XMLErrorMessages
             ApplyErrorFilter();
         }
 
-        private void Button_Click(object sender, RoutedEventArgs e)
+        private void OpenFileButton_Click(object sender, RoutedEventArgs e)
         {
             try
             {

@@ -89,7 +89,7 @@ namespace GenericGUI
             CommonModule.CommonFunctions.BindData(CTManagerModule.CTManagerModel.ctManModel, DS200FI08Freq_1MHz, "DS200GPIO8Freq1MHz", ListBoxItem.IsSelectedProperty);
 
             // Here the refresh rates are only stored on the current IC. The timers pick them up
-            // when "Apply Refresh Rates" runs Button_Click_1.
+            // when "Apply Refresh Rates" runs ApplyRefreshRatesButton_Click.
             CommonModule.CommonFunctions.BindData(CommonModule.ICModel.CurrentIC, BarRefreshRate, "BarRefreshRate", IntegerUpDown.ValueProperty);
             CommonModule.CommonFunctions.BindData(CommonModule.ICModel.CurrentIC, ScopeRefreshRate, "ScopeRefreshRate", IntegerUpDown.ValueProperty);
             CommonModule.CommonFunctions.BindData(CommonModule.ICModel.CurrentIC, EventsRefreshRate, "EventsRefreshRate", IntegerUpDown.ValueProperty);
@@ -1099,7 +1099,7 @@ namespace GenericGUI
         /// TimeSpan's fifth argument is milliseconds, so a rate of 50 gives a 50 ms timer interval.
         /// EventsRefreshRate drives both the bar event timers and the events module timers.
         /// </summary>
-        private void Button_Click_1(object sender, RoutedEventArgs e)
+        private void ApplyRefreshRatesButton_Click(object sender, RoutedEventArgs e)
         {
             // The trackpad and slider each have a single timer; the other modules set every
             // instance in their lists.
@@ -1173,7 +1173,7 @@ namespace GenericGUI
         /// The path is built by plain string concatenation, so AppDataPath must end with a
         /// directory separator or the file is not found.
         /// </summary>
-        private void Button_Click_2(object sender, RoutedEventArgs e)
+        private void OpenErrorLogButton_Click(object sender, RoutedEventArgs e)
         {
             string patternerrorerrorfilepath = CommonModule.ICModel.CurrentIC.AppDataPath + CommonModule.ICModel.CurrentIC.DeviceName + "_errorlog.txt";
             if (File.Exists(patternerrorerrorfilepath))
@@ -1196,7 +1196,7 @@ namespace GenericGUI
         /// The caption is used as the logging state here as well; the compared strings and the
         /// captions set here must stay identical.
         /// </summary>
-        private void Button_Click_3(object sender, RoutedEventArgs e)
+        private void DS200LogButton_Click(object sender, RoutedEventArgs e)
         {
             BackEnd.DeviceWrapper DS = BackEnd.DeviceDictionary.GetDevDict(1);
             if (DS == null)
@@ -1337,7 +1337,7 @@ namespace GenericGUI
             }    
         }
 
-        private void Button_Click(object sender, RoutedEventArgs e)
+        private void OpenAppDataFolderButton_Click(object sender, RoutedEventArgs e)
         {
             string folderPath = CommonModule.ICModel.CurrentIC.AppDataPath ;
 
