@@ -389,15 +389,15 @@ namespace CommonModule
             {
                 startIndex = endIndex = int.Parse(bitindex);
             }
-            int dashIndex1 = streamingindex.IndexOf('-');
+            int streamingDashIndex = streamingindex.IndexOf('-');
             int valueFromBytes = 0;
-            if (dashIndex1 >= 0)
+            if (streamingDashIndex >= 0)
             {
-                int startIndex1 = int.Parse(streamingindex.Substring(0, dashIndex1));
-                int endIndex1 = int.Parse(streamingindex.Substring(dashIndex1 + 1));
+                int streamingStart = int.Parse(streamingindex.Substring(0, streamingDashIndex));
+                int streamingEnd = int.Parse(streamingindex.Substring(streamingDashIndex + 1));
                 // Combine bytes in little-endian order (LSB first)
-                for (int index = startIndex1; index <= endIndex1; index += 1)
-                    valueFromBytes |= (values[index] << (8 * (index - startIndex1)));
+                for (int index = streamingStart; index <= streamingEnd; index += 1)
+                    valueFromBytes |= (values[index] << (8 * (index - streamingStart)));
             }
             else
                 valueFromBytes = values[int.Parse(streamingindex)];

@@ -653,7 +653,7 @@ namespace CommonModule.XMLErrorMessages
             bool isValidationErrorFound = false;
 
             string targetAddress = Bit.Attributes["AddressOfOtherByte"].Value;
-            string refressAddress = Bit.ParentNode.Attributes["Address"].Value;
+            string ownAddress = Bit.ParentNode.Attributes["Address"].Value;
             string childName = Bit.Name;
 
             XmlNode? lookForChildInTarget = null;
@@ -671,7 +671,7 @@ namespace CommonModule.XMLErrorMessages
                         string? otherBitReference = otherChild.Attributes?["AddressOfOtherByte"]?.Value;
                         string otherChildName = otherChild.Name;
 
-                        if (otherBitReference == refressAddress && otherChildName == childName)
+                        if (otherBitReference == ownAddress && otherChildName == childName)
                         {
                             // We found a reciprocal connection ! meaning 2 nodes are partial Values of eachothers true Value
                             foundReciprocal = true;
@@ -971,10 +971,10 @@ namespace CommonModule.XMLErrorMessages
             if (Bit.Attributes["AddressOfOtherByte"] != null && Bit.ParentNode.Attributes["Address"] != null)
             {
                 string? targetAddress = Bit.Attributes["AddressOfOtherByte"].Value;  // Points to "46_0"
-                string? refressAddress = Bit.ParentNode.Attributes["Address"].Value; // "46_0"
+                string? ownAddress = Bit.ParentNode.Attributes["Address"].Value; // "46_0"
 
                 // We are pointing to ourselves and so we don't need to check for the other field having a reciprocal reference back to us
-                if (targetAddress == refressAddress)
+                if (targetAddress == ownAddress)
                 {
                     AddMessage("ERROR", "Tree", Bit.ParentNode.Attributes["Address"]?.Value,
                         $"{Bit.ParentNode.ParentNode.Name}/{Bit.ParentNode.Name}/{Bit.Name}",
@@ -1000,7 +1000,7 @@ namespace CommonModule.XMLErrorMessages
                                 string? otherBitReference = otherChild.Attributes?["AddressOfOtherByte"]?.Value;
                                 string otherChildName = otherChild.Name;
 
-                                if (otherBitReference == refressAddress && otherChildName == childName)
+                                if (otherBitReference == ownAddress && otherChildName == childName)
                                 {
                                     // We found a reciprocal connection ! meaning 2 nodes are partial Values of eachothers true Value
                                     foundReciprocal = true;
@@ -1024,7 +1024,7 @@ namespace CommonModule.XMLErrorMessages
                     {
                         AddMessage("ERROR", "Tree", Bit.ParentNode.Attributes["Address"]?.Value,
                             $"{Bit.ParentNode.ParentNode.Name}/{Bit.ParentNode.Name}/{Bit.Name}",
-                           $"References '{targetAddress}', but no child node of the referenced node (with the same name '{childName}') links back to this node's Address '{refressAddress}'");
+                           $"References '{targetAddress}', but no child node of the referenced node (with the same name '{childName}') links back to this node's Address '{ownAddress}'");
                         isValidationErrorFound = true;
                     }
                 }

@@ -1175,12 +1175,12 @@ namespace GenericGUI
         /// </summary>
         private void OpenErrorLogButton_Click(object sender, RoutedEventArgs e)
         {
-            string patternerrorerrorfilepath = CommonModule.ICModel.CurrentIC.AppDataPath + CommonModule.ICModel.CurrentIC.DeviceName + "_errorlog.txt";
-            if (File.Exists(patternerrorerrorfilepath))
+            string errorLogPath = CommonModule.ICModel.CurrentIC.AppDataPath + CommonModule.ICModel.CurrentIC.DeviceName + "_errorlog.txt";
+            if (File.Exists(errorLogPath))
             {
                 try
                 {
-                    System.Diagnostics.Process.Start("notepad.exe", patternerrorerrorfilepath);
+                    System.Diagnostics.Process.Start("notepad.exe", errorLogPath);
                 }
                 catch (Exception ex)
                 {
