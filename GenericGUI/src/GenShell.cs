@@ -20,9 +20,9 @@ public class GenShell
     public static void SaveConfiguration()
     {
         // Serializes the static shell instance, so shell must be assigned before saving.
-        var settings = JsonConvert.SerializeObject(shell, Formatting.Indented);
+        var json = JsonConvert.SerializeObject(shell, Formatting.Indented);
 
-        File.WriteAllText(configFilePath, settings);
+        File.WriteAllText(configFilePath, json);
     }
 
     /// <summary>

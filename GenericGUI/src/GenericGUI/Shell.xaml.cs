@@ -338,7 +338,7 @@ namespace GenericGUI
                 GenShell.shell.LastUsedXMLLoadingFolderPath = ICModel.CurrentIC.FileName.TrimEnd(ICModel.CurrentIC.FileName.Split('\\')[(ICModel.CurrentIC.FileName.Split('\\').Count()) - 1].ToCharArray());
 
                 string appDataPath = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + "\\" + "Obvevo" + "\\" + "Generic Software" + "\\gen.json";
-                string json2 = JsonConvert.SerializeObject(GenShell.shell, Newtonsoft.Json.Formatting.Indented);
+                string json = JsonConvert.SerializeObject(GenShell.shell, Newtonsoft.Json.Formatting.Indented);
                 try
                 {
                     string directoryPath = Path.GetDirectoryName(appDataPath);
@@ -350,7 +350,7 @@ namespace GenericGUI
                     {
                         using (File.Create(appDataPath)) { }
                     }
-                    System.IO.File.WriteAllText(appDataPath, json2);
+                    System.IO.File.WriteAllText(appDataPath, json);
                 }
                 catch (Exception) { }
 
@@ -1755,16 +1755,16 @@ namespace GenericGUI
                         );
                     }
 
-                    string json2 = JsonConvert.SerializeObject(GenShell.shell, Newtonsoft.Json.Formatting.Indented);
-                    System.IO.File.WriteAllText(appDataPath, json2);
+                    string json = JsonConvert.SerializeObject(GenShell.shell, Newtonsoft.Json.Formatting.Indented);
+                    System.IO.File.WriteAllText(appDataPath, json);
                 }
                 else
                 {
                     // First start with a file argument: there is no gen.json yet to read.
                     GenShell.shell ??= new GenShell();
                     GenShell.shell.LastUsedXMLFileName = ICModel.CurrentIC.FileName;
-                    string json2 = JsonConvert.SerializeObject(GenShell.shell, Newtonsoft.Json.Formatting.Indented);
-                    System.IO.File.WriteAllText(appDataPath, json2);
+                    string json = JsonConvert.SerializeObject(GenShell.shell, Newtonsoft.Json.Formatting.Indented);
+                    System.IO.File.WriteAllText(appDataPath, json);
                 }
             }
             ResetLayoutMenuItem.Visibility = Visibility.Visible;
