@@ -37,8 +37,8 @@ namespace BackEnd
         public delegate void Ds200BootloadResDelegate(ThreadResult res);
         private Ds200BootloadResDelegate Ds200BootloadRes = DefaultDs200BootloadRes;
 
-        private Process process1 = new Process();
-        private ProcessStartInfo startInfo1 = new ProcessStartInfo();
+        private Process programProcess = new Process();
+        private ProcessStartInfo programStartInfo = new ProcessStartInfo();
         private string cliExePath;
         private bool cliExePathValid;
         private string hexPath;
@@ -310,21 +310,21 @@ namespace BackEnd
                 string arguments = par3 + par2;
                 Console.WriteLine(arguments);
 
-                process1 = new Process();
-                startInfo1 = new ProcessStartInfo
+                programProcess = new Process();
+                programStartInfo = new ProcessStartInfo
                 {
                     FileName = cliExePath,
                     Arguments = arguments
                 };
 
-                process1.StartInfo = startInfo1;
+                programProcess.StartInfo = programStartInfo;
                 // "Upgrade done!" is shown only when the process starts and exits with code 0.
-                if (process1.Start())
+                if (programProcess.Start())
                 {
-                    process1.WaitForExit();
-                    if (process1.ExitCode != 0)
+                    programProcess.WaitForExit();
+                    if (programProcess.ExitCode != 0)
                     {
-                        process1.Dispose();
+                        programProcess.Dispose();
                         return false;
                     }
 
@@ -341,7 +341,7 @@ namespace BackEnd
                         STFirmwareUpgrader.UpdateWindow.Hide();
                     }));
 
-                    process1.Dispose();
+                    programProcess.Dispose();
                 }
             }
             catch
