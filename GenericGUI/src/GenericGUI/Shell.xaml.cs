@@ -923,7 +923,7 @@ namespace GenericGUI
                 }
                 else
                 {
-                    var msgBoxResult = Xceed.Wpf.Toolkit.MessageBox.Show(
+                    Xceed.Wpf.Toolkit.MessageBox.Show(
                         "The last used XML can no longer be found \n "
                             + GenShell.shell.LastUsedXMLFileName,
                         "Recent XML",
