@@ -1685,7 +1685,7 @@ namespace TrackpadModule
                                 // The displayed angle divides by XResolution, while the tick
                                 // position below divides by WheelResolution. A position of 256
                                 // with a resolution of 1024 reads 90.0 degrees.
-                                Angle[dCounter] = Math.Round((double)((tp[i] + (tp[i + 1] << 8)) / (double)XResolution * 360.0), 1);
+                                Angle[dCounter] = Math.Round((tp[i] + (tp[i + 1] << 8)) / (double)XResolution * 360.0, 1);
 
                                 WheelFingerTouchStrength[dCounter] = tp[i + 4] | tp[i + 5] << 8;
 
@@ -1711,7 +1711,7 @@ namespace TrackpadModule
                                     // angle is 0 and the tick sits at the right edge, halfway
                                     // down. Canvas Y grows downward, so larger angles move
                                     // clockwise on screen.
-                                    double currentAngle = (double)((tp[i] + (tp[i + 1] << 8)) / (double)WheelResolution * 360.0) + WheelAngleOffset; // Offset sets where the wheel's touch starts
+                                    double currentAngle = (tp[i] + (tp[i + 1] << 8)) / (double)WheelResolution * 360.0 + WheelAngleOffset; // Offset sets where the wheel's touch starts
                                     double val1 = (XResolutionScaled / 2.0) * Math.Cos(currentAngle * Math.PI / 180);
                                     double val2 = (YResolutionScaled / 2.0) * Math.Sin(currentAngle * Math.PI / 180);
                                     // The ellipse is centred on the canvas midpoint, with radii of
