@@ -260,9 +260,9 @@ namespace GridModule
             }
             // Sort options based on their byte index
             finalOptions.Sort((a, b) => {
-                int t_a = Convert.ToInt32(a.StartAddress.Replace("0x", ""), 16);
-                int t_b = Convert.ToInt32(b.StartAddress.Replace("0x", ""), 16);
-                return t_a.CompareTo(t_b);
+                int addressA = Convert.ToInt32(a.StartAddress.Replace("0x", ""), 16);
+                int addressB = Convert.ToInt32(b.StartAddress.Replace("0x", ""), 16);
+                return addressA.CompareTo(addressB);
             });
 
             // Calculate cumulative offsets
@@ -345,12 +345,12 @@ namespace GridModule
                 for (int i = 0; i < amountofsamples; i++)
                 {
                   
-                    if (GridValues.TryDequeue(out List<byte> ds))
+                    if (GridValues.TryDequeue(out List<byte> sample))
                     {
                      
 
                         // If the last sample is empty, nothing is drawn this tick.
-                        if (ds.Count == 0) { continue; };
+                        if (sample.Count == 0) { continue; };
 
                         // Only Update Graphs at the final sample
                         if (i == amountofsamples - 1)
@@ -401,22 +401,22 @@ namespace GridModule
                                             {
                                                 var offset = option.CurrentOffsetInStream;
 
-                                                string sV;
-                                                int cV;
+                                                string valueText;
+                                                int value;
 
                                                 // The byte range is passed as text: offset 6 gives
                                                 // "6" for one byte and "6-7" for two.
                                                 if (option.AmountOfBytesPerValue != 2)
                                                 {
-                                                    cV = CommonFunctions.CalculateValueFromByte(ds, $"{offset}", option.IsSignedValue, option.BitIndex);
-                                                    sV = cV.ToString();
+                                                    value = CommonFunctions.CalculateValueFromByte(sample, $"{offset}", option.IsSignedValue, option.BitIndex);
+                                                    valueText = value.ToString();
 
                                                 }
                                                 else
                                                 {
-                                                    cV = CommonFunctions.CalculateValueFromByte(ds, $"{offset}-{offset + 1}", option.IsSignedValue, option.BitIndex);
+                                                    value = CommonFunctions.CalculateValueFromByte(sample, $"{offset}-{offset + 1}", option.IsSignedValue, option.BitIndex);
 
-                                                    sV = cV.ToString();
+                                                    valueText = value.ToString();
                                                 }
 
                                                 // Disabled cells are not written, but the offset
@@ -425,7 +425,7 @@ namespace GridModule
                                                 {
                                                     if (IsFirstSample)
                                                     {
-                                                        gridDict[cellkey].DisplayValues.Add(sV);
+                                                        gridDict[cellkey].DisplayValues.Add(valueText);
                                                     }
                                                     else
                                                     {
@@ -433,11 +433,11 @@ namespace GridModule
                                                         // and appends when this option has no slot yet.
                                                         if (k < gridDict[cellkey].DisplayValues.Count)
                                                         {
-                                                            gridDict[cellkey].DisplayValues[k] = sV;
+                                                            gridDict[cellkey].DisplayValues[k] = valueText;
                                                         }
                                                         else
                                                         {
-                                                            gridDict[cellkey].DisplayValues.Add(sV); // Add new value if this is first sample of new SelectionOption
+                                                            gridDict[cellkey].DisplayValues.Add(valueText); // Add new value if this is first sample of new SelectionOption
                                                         }
                                                     }
                                                 }
@@ -461,9 +461,9 @@ namespace GridModule
                                                 if (gridDict[cellkey].IsCellEnabled)
                                                 {
                                                     // Picks the bit position within the current byte.
-                                                    // ds[offset] throws if the offset runs past the end
+                                                    // sample[offset] throws if the offset runs past the end
                                                     // of the sample.
-                                                    if (CommonFunctions.IsBitSet(ds[offset], option.CurrentBitIndex % 8))
+                                                    if (CommonFunctions.IsBitSet(sample[offset], option.CurrentBitIndex % 8))
                                                     {
                                                         gridDict[cellkey].CellColor = option.ColorRGB;
                                                         isbitset = true;
@@ -530,8 +530,8 @@ namespace GridModule
                 // grow. The loop stops when TryDequeue finds nothing.
                 if(GridValues.Count > 0)
                 {
-                    List<byte> ds;
-                    do { } while (GridValues.TryDequeue(out ds));
+                    List<byte> sample;
+                    do { } while (GridValues.TryDequeue(out sample));
                 }
                 
             }
