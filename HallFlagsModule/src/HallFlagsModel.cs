@@ -267,8 +267,7 @@ namespace HallFlagsModule
                 for (int i = 0; i < numitems; i++)
                 {
                     List<byte> data = new List<byte>();
-                    bool success = HallFlagsQueue.TryDequeue(out data);
-                    if (success)
+                    if (HallFlagsQueue.TryDequeue(out data))
                     {
                         HallSPlotModel.InvalidatePlot(true);
                         HallNPlotModel.InvalidatePlot(true);
@@ -319,8 +318,7 @@ namespace HallFlagsModule
                 for (int i = 0; i < numitems; i++)
                 {
                     List<byte> data = new List<byte>();
-                    bool success = HallFlagsQueue.TryDequeue(out data);
-                    if (success)
+                    if (HallFlagsQueue.TryDequeue(out data))
                         if (i == numitems - 1)
                         {
                             HallOutputValue = "Hall Output:	" + CalculateValue(data, HallStreamingIndex, IsSignedValue, Endian).ToString();
