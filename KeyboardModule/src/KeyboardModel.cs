@@ -53,8 +53,8 @@ public class KeyboardModel:INotifyPropertyChanged
 		set { _engineeringbuttonvisibility = value; OnPropertyChanged(nameof(EngineeringButtonVisibility)); }
 	}
 
-	private DispatcherTimer _timer = new();
-	private DispatcherTimer _timer2 = new();
+	private DispatcherTimer _keyScanTimer = new();
+	private DispatcherTimer _keyboardTimer = new();
 	/// <summary>The node the keys were last drawn from; the view hands it over when it draws.</summary>
 	public XmlNode KeyboardNode;
 	/// <summary>
@@ -83,7 +83,7 @@ public class KeyboardModel:INotifyPropertyChanged
 
 	public void StopKeyScanning()
 	{
-		_timer.Stop();
+		_keyScanTimer.Stop();
 	}
 	/// <summary>
 	/// The interval is KeyScanRefreshRate in milliseconds. Each call adds another Tick handler, and
@@ -91,9 +91,9 @@ public class KeyboardModel:INotifyPropertyChanged
 	/// </summary>
 	public void StartKeyboard()
 	{
-		_timer2.Interval = new TimeSpan(0, 0, 0, 0, ICModel.CurrentIC.KeyScanRefreshRate);
-		_timer2.Tick += _timer2_Tick;
-		_timer2.Start();
+		_keyboardTimer.Interval = new TimeSpan(0, 0, 0, 0, ICModel.CurrentIC.KeyScanRefreshRate);
+		_keyboardTimer.Tick += KeyboardTimer_Tick;
+		_keyboardTimer.Start();
 	}
 
 	/// <summary>
@@ -101,7 +101,7 @@ public class KeyboardModel:INotifyPropertyChanged
 	/// dropped. Frames queued during the tick wait for the next tick. An empty last frame leaves
 	/// the display unchanged.
 	/// </summary>
-	private void _timer2_Tick(object? sender, EventArgs e)
+	private void KeyboardTimer_Tick(object? sender, EventArgs e)
 	{
 			int Count = KeyboardCollection.Count;
 
@@ -175,7 +175,7 @@ public class KeyboardModel:INotifyPropertyChanged
 	/// </summary>
 	public void StopKeyboard()
 	{
-		_timer2.Stop();
+		_keyboardTimer.Stop();
 
 		foreach (var pair in KeyDictionary)
 		{
