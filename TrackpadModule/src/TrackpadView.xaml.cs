@@ -1074,8 +1074,7 @@ namespace TrackpadModule
                     // index.
                     for (int i = 0; i < 10; i++)
                     {
-                        List<CustomFingerDataProperty> temp = TrackpadModel.trackpadModel.CustomFingerDataProperties.Select(obj => (CustomFingerDataProperty)obj.Clone()).ToList();
-                        TrackpadModel.trackpadModel.AllCustomFingerData.Add(temp);
+                        TrackpadModel.trackpadModel.AllCustomFingerData.Add(TrackpadModel.trackpadModel.CustomFingerDataProperties.Select(obj => (CustomFingerDataProperty)obj.Clone()).ToList());
                     }
 
 
