@@ -1095,18 +1095,18 @@ namespace TrackpadModule
                             foreach (CustomFingerDataProperty CFD in TrackpadModel.trackpadModel.CustomFingerDataProperties)
                             {
                                 // index walks CustomFingerDataProperties in the same order the
-                                // clones were made, so temp is this finger's copy of CFD.
-                                CustomFingerDataProperty temp = TrackpadModel.trackpadModel.AllCustomFingerData[i][index];
+                                // clones were made, so fingerCopy is this finger's copy of CFD.
+                                CustomFingerDataProperty fingerCopy = TrackpadModel.trackpadModel.AllCustomFingerData[i][index];
 
                                 if (CFD.IsFingerX)
                                 {
-                                    BindData(temp, xyc.XValue, "FinalDisplayedValue", TextBlock.TextProperty);
+                                    BindData(fingerCopy, xyc.XValue, "FinalDisplayedValue", TextBlock.TextProperty);
                                     xyc.XValueLabel.Visibility = System.Windows.Visibility.Visible;
                                     xyc.XValue.Visibility = System.Windows.Visibility.Visible;
                                 }
                                 else if (CFD.IsFingerY)
                                 {
-                                    BindData(temp, xyc.YValue, "FinalDisplayedValue", TextBlock.TextProperty);
+                                    BindData(fingerCopy, xyc.YValue, "FinalDisplayedValue", TextBlock.TextProperty);
                                     xyc.YValueLabel.Visibility = System.Windows.Visibility.Visible;
                                     xyc.YValue.Visibility = System.Windows.Visibility.Visible;
                                 }
@@ -1119,7 +1119,7 @@ namespace TrackpadModule
                                         FontSize = 9,
                                         FontWeight = FontWeights.Bold,
                                         VerticalAlignment = VerticalAlignment.Center,
-                                        Text = temp.Name 
+                                        Text = fingerCopy.Name 
                                     };
 
                                     Border StatusFlag = new Border()
@@ -1139,7 +1139,7 @@ namespace TrackpadModule
                                     // Each badge needs its own style because the trigger binding
                                     // names this finger's property object as its Source. The
                                     // Border's inherited DataContext is not that object.
-                                    Style badgeStyle = CloneBadgeStyleWithSource(temp);
+                                    Style badgeStyle = CloneBadgeStyleWithSource(fingerCopy);
                                     StatusFlag.Style = badgeStyle;
                                     xyc.StatusFlagsPanel.Children.Add(StatusFlag);
                                 }
@@ -1150,7 +1150,7 @@ namespace TrackpadModule
 
                                     nameOfBool.FontSize = 10;
                                     nameOfBool.Foreground = Brushes.Black;
-                                    nameOfBool.Text = temp.Name + ":";
+                                    nameOfBool.Text = fingerCopy.Name + ":";
                                     if( CFD.Tooltip != null )
                                     {
                                         nameOfBool.ToolTip = CFD.Tooltip;
@@ -1159,7 +1159,7 @@ namespace TrackpadModule
                                     valueOfBool.FontSize = 10;
                                     valueOfBool.FontWeight = FontWeights.Medium;
                                     valueOfBool.Foreground = Brushes.Black;
-                                    BindData(temp, valueOfBool, "FinalDisplayedValue", TextBlock.TextProperty);
+                                    BindData(fingerCopy, valueOfBool, "FinalDisplayedValue", TextBlock.TextProperty);
 
                                     // Set custom finger data to be displayed 2 per row
 
