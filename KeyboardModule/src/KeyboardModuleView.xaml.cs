@@ -74,10 +74,10 @@ public partial class KeyboardModuleView : UserControl
 					singleDevice.MainGrid.RowDefinitions.Add(new RowDefinition());
 
 
-					TextBlock txt = new TextBlock() { Text = $"Device {devNumber}", HorizontalAlignment = System.Windows.HorizontalAlignment.Center, VerticalAlignment = System.Windows.VerticalAlignment.Center, FontWeight = System.Windows.FontWeights.Bold };
-					txt.SetValue(Grid.RowProperty, 0);
-					txt.SetValue(Grid.ColumnSpanProperty, 2);
-					singleDevice.MainGrid.Children.Add(txt);
+					TextBlock headingText = new TextBlock() { Text = $"Device {devNumber}", HorizontalAlignment = System.Windows.HorizontalAlignment.Center, VerticalAlignment = System.Windows.VerticalAlignment.Center, FontWeight = System.Windows.FontWeights.Bold };
+					headingText.SetValue(Grid.RowProperty, 0);
+					headingText.SetValue(Grid.ColumnSpanProperty, 2);
+					singleDevice.MainGrid.Children.Add(headingText);
 
 					SettingsPanel.Children.Add(singleDevice);
 
@@ -98,7 +98,7 @@ public partial class KeyboardModuleView : UserControl
 					{
 						singleDevice.MainGrid.RowDefinitions.Add(new RowDefinition());
 
-						TextBlock txt1 = new TextBlock() { Text = stream.Attributes["Label"].Value + ":", HorizontalAlignment = System.Windows.HorizontalAlignment.Left, VerticalAlignment = System.Windows.VerticalAlignment.Center, Margin = new Thickness(1, 0, 2, 0) };
+						TextBlock labelText = new TextBlock() { Text = stream.Attributes["Label"].Value + ":", HorizontalAlignment = System.Windows.HorizontalAlignment.Left, VerticalAlignment = System.Windows.VerticalAlignment.Center, Margin = new Thickness(1, 0, 2, 0) };
 
 						
 						// Create controls
@@ -106,12 +106,12 @@ public partial class KeyboardModuleView : UserControl
 
 						var displaytype = stream.Attributes["Display"]?.Value ?? "bool";
 						// TextBlock
-						TextBlock txt3 = new TextBlock() { HorizontalAlignment = System.Windows.HorizontalAlignment.Center, VerticalAlignment = System.Windows.VerticalAlignment.Center, Margin = new Thickness(2, 0, 2, 0) };
+						TextBlock valueText = new TextBlock() { HorizontalAlignment = System.Windows.HorizontalAlignment.Center, VerticalAlignment = System.Windows.VerticalAlignment.Center, Margin = new Thickness(2, 0, 2, 0) };
 						// Add to device collection
 						KeyboardModel.keyboardModel.DevDictionary[$"{devNumber}"].CustomStreamingDisplayValues.Add("-");
 
 						// Bind to correct streamingoptions slot
-						CommonModule.CommonFunctions.BindData(KeyboardModel.keyboardModel.DevDictionary[$"{devNumber}"], txt3, $"CustomStreamingDisplayValues[{counter - 1}]", TextBlock.TextProperty);
+						CommonModule.CommonFunctions.BindData(KeyboardModel.keyboardModel.DevDictionary[$"{devNumber}"], valueText, $"CustomStreamingDisplayValues[{counter - 1}]", TextBlock.TextProperty);
 
 						// reset value
 						if (displaytype == "bool")
@@ -121,13 +121,13 @@ public partial class KeyboardModuleView : UserControl
 
 
 						// Add control to UI
-						txt1.SetValue(Grid.RowProperty, counter);
-						txt3.SetValue(Grid.RowProperty, counter);
-						txt3.SetValue(Grid.ColumnProperty, 1);
+						labelText.SetValue(Grid.RowProperty, counter);
+						valueText.SetValue(Grid.RowProperty, counter);
+						valueText.SetValue(Grid.ColumnProperty, 1);
 
 
-						singleDevice.MainGrid.Children.Add(txt1);
-						singleDevice.MainGrid.Children.Add(txt3);
+						singleDevice.MainGrid.Children.Add(labelText);
+						singleDevice.MainGrid.Children.Add(valueText);
 						counter++;
 
 					}
