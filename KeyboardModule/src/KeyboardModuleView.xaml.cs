@@ -88,10 +88,9 @@ public partial class KeyboardModuleView : UserControl
 					// Create GUIs for streamingoptions controls
 					int counter = 1;
 					// Need a new keyboard single device model object per
-					SingleDeviceModel mod = new SingleDeviceModel();
 					// Add throws if this device key already exists, which is why a reload clears
 					// both dictionaries first.
-					KeyboardModel.keyboardModel.DevDictionary.Add($"{devNumber}", mod);
+					KeyboardModel.keyboardModel.DevDictionary.Add($"{devNumber}", new SingleDeviceModel());
 
 					// For each device, redraw streaming options
 					foreach (XmlNode stream in device.SelectSingleNode("DeviceStreamingOptions"))
