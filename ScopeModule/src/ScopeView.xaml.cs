@@ -59,10 +59,10 @@ namespace ScopeModule
             #region Legend population
             // Solid and dashed lines each use their own position in ColorDictionary, so the first
             // dashed channel gets the same default colour as the first solid one.
-            int pen_counter = 0;
+            int solid_counter = 0;
             int dash_counter = 0;
             // Populate the scope panel with regions that populate the legend
-            int n_colors = 0;
+            int channel_index = 0;
             if (done == false)
             {
                 foreach (System.Xml.XmlNode Node in scopeModel.ScopeNode.ChildNodes)
@@ -73,7 +73,7 @@ namespace ScopeModule
                     {
                         if (Node.Attributes["Style"].Value == "Solid")
                         {
-                            LegendItemView tempLegendItem = new LegendItemView() { scope_id = scopeModel.scope_id, Text = Node.Attributes["Label"].Value, Color = new SolidColorBrush(System.Windows.Media.Color.FromRgb(scopeModel.ColorDictionary[pen_counter].R, scopeModel.ColorDictionary[pen_counter].G, scopeModel.ColorDictionary[pen_counter].B))};
+                            LegendItemView tempLegendItem = new LegendItemView() { scope_id = scopeModel.scope_id, Text = Node.Attributes["Label"].Value, Color = new SolidColorBrush(System.Windows.Media.Color.FromRgb(scopeModel.ColorDictionary[solid_counter].R, scopeModel.ColorDictionary[solid_counter].G, scopeModel.ColorDictionary[solid_counter].B))};
                             // handle custom line color configuration
                             if (Node.Attributes["ColorRGB"] != null) 
                             {
@@ -82,9 +82,9 @@ namespace ScopeModule
                                 tempLegendItem.Color = (new SolidColorBrush(System.Windows.Media.Color.FromRgb((byte)int.Parse(Node.Attributes["ColorRGB"].Value.Split(',')[0]), (byte)int.Parse(Node.Attributes["ColorRGB"].Value.Split(',')[1]), (byte)int.Parse(Node.Attributes["ColorRGB"].Value.Split(',')[2]))));
                             }
 
-                            tempLegendItem.Index = n_colors;
-                            CommonFunctions.BindData(scopeModel, tempLegendItem.LegendCheck, "IsCHsEnabled[" + n_colors.ToString() + "]", ToggleButton.IsCheckedProperty);
-                            pen_counter++;
+                            tempLegendItem.Index = channel_index;
+                            CommonFunctions.BindData(scopeModel, tempLegendItem.LegendCheck, "IsCHsEnabled[" + channel_index.ToString() + "]", ToggleButton.IsCheckedProperty);
+                            solid_counter++;
                             LegendPanel.Children.Add(tempLegendItem);
                         }
                         else if (Node.Attributes["Style"].Value == "Dashed")
@@ -96,8 +96,8 @@ namespace ScopeModule
                                 tempDashLegendItem.Color = (new SolidColorBrush(System.Windows.Media.Color.FromRgb((byte)int.Parse(Node.Attributes["ColorRGB"].Value.Split(',')[0]), (byte)int.Parse(Node.Attributes["ColorRGB"].Value.Split(',')[1]), (byte)int.Parse(Node.Attributes["ColorRGB"].Value.Split(',')[2]))));
                             }
 
-                            tempDashLegendItem.Index = n_colors;
-                            CommonFunctions.BindData(scopeModel, tempDashLegendItem.LegendCheck, "IsCHsEnabled[" + n_colors.ToString() + "]", ToggleButton.IsCheckedProperty);
+                            tempDashLegendItem.Index = channel_index;
+                            CommonFunctions.BindData(scopeModel, tempDashLegendItem.LegendCheck, "IsCHsEnabled[" + channel_index.ToString() + "]", ToggleButton.IsCheckedProperty);
                             dash_counter++;
                             LegendPanel.Children.Add(tempDashLegendItem);
                         }
@@ -107,7 +107,7 @@ namespace ScopeModule
                         System.Windows.MessageBox.Show("Scope: " + Node.Name + " has a problem with its definition");
                         throw new Exception("Scope: " + Node.Name + " has a problem with its definition");
                     }
-                    n_colors++;
+                    channel_index++;
                 }
                 // Select All is added last so it sits below the channel items.
                 SelectAllCheck.Click += SelectAllCheck_Click;
