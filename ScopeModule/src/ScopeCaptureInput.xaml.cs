@@ -115,8 +115,7 @@ namespace ScopeModule
             saveFileDialog.Filter = "CSV File (.csv)|*.csv|TXT File (.txt)|*.txt"; // Filter files by extension
 
             // Set the initial directory for the SaveFileDialog
-            string documentsPath = System.Environment.GetFolderPath(Environment.SpecialFolder.Personal);
-            saveFileDialog.InitialDirectory = documentsPath + @"\Obvevo\Resources";
+            saveFileDialog.InitialDirectory = System.Environment.GetFolderPath(Environment.SpecialFolder.Personal) + @"\Obvevo\Resources";
 
             bool? result = saveFileDialog.ShowDialog();
 
