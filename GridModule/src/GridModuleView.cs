@@ -124,7 +124,7 @@ namespace GridModule
             foreach (XmlNode item in GridModel.gridModel.GridNode.SelectSingleNode("IntegerDisplay"))
             {
                 RadioButton radioButton = new RadioButton();
-                radioButton.Click += IntegerStreamingOption_Checked;
+                radioButton.Click += StreamingOption_Click;
 
                 TextBlock label = new TextBlock();
                 label.Text = item.Attributes["Name"].Value;
@@ -169,7 +169,7 @@ namespace GridModule
 
                     // Create and Add CheckBox Element:
                     CheckBox checkBoxUC = new CheckBox();
-                    checkBoxUC.Click += IntegerStreamingOption_Checked;
+                    checkBoxUC.Click += StreamingOption_Click;
                     // Create and add the text label with wrapping enabled
                     TextBlock labelUC = new TextBlock();
                     labelUC.Text = item.Attributes["Name"].Value;
@@ -199,7 +199,7 @@ namespace GridModule
         /// Shared by radio buttons and mask checkboxes: it halts the timer, drops queued samples,
         /// stops the device and waits until streaming restarts.
         /// </summary>
-        private async void IntegerStreamingOption_Checked(object sender, RoutedEventArgs e)
+        private async void StreamingOption_Click(object sender, RoutedEventArgs e)
         {
 			// Options are disabled and then 100 ms pass before the timer stops, so a click that
 			// arrives during the restart is not handled again.

@@ -129,7 +129,7 @@ namespace GridModule
                 RadioButton radioButton = new RadioButton();
                 // Click fires on user action, not when IsSelected is set in code below, so the
                 // initial selection does not restart the stream.
-                radioButton.Click += IntegerStreamingOption_Checked;
+                radioButton.Click += StreamingOption_Click;
 
                 TextBlock checkBoxTextBlock = new TextBlock();
                 checkBoxTextBlock.Text = node.Attributes["Name"].Value;
@@ -162,7 +162,7 @@ namespace GridModule
                     rectangle.Fill = CommonFunctions.GetSolidColorBrushFromRGB(node.Attributes["ColorRGB"].Value);
                     rectangle.Margin = new Thickness(2, 0, 0, 0);
                     CheckBox streamingOptionCheckBox = new CheckBox();
-                    streamingOptionCheckBox.Click += IntegerStreamingOption_Checked;
+                    streamingOptionCheckBox.Click += StreamingOption_Click;
                     TextBlock checkBoxTextBlock = new TextBlock();
                     checkBoxTextBlock.Text = node.Attributes["Name"].Value;
                     checkBoxTextBlock.TextWrapping = TextWrapping.Wrap;
@@ -191,7 +191,7 @@ namespace GridModule
         /// panel, stop the timer, drop samples in the old layout, restart the device stream, then
         /// resume drawing.
         /// </summary>
-        private async void IntegerStreamingOption_Checked(object sender, RoutedEventArgs e)
+        private async void StreamingOption_Click(object sender, RoutedEventArgs e)
         {
            
             GridModel.gridModel.IsStreamingOptionsEnabled = false;
