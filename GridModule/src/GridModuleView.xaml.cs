@@ -200,8 +200,8 @@ namespace GridModule
             GridModel.gridModel.dt.Stop();
             
 
-            List<byte> ds;
-            do { } while (GridModel.gridModel.GridValues.TryDequeue(out ds));
+            List<byte> sample;
+            do { } while (GridModel.gridModel.GridValues.TryDequeue(out sample));
 
             foreach (KeyValuePair<string, GridCellModel> pair in GridModel.gridModel.gridDict)
             {
