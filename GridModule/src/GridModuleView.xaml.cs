@@ -214,9 +214,8 @@ namespace GridModule
 
             //Stop an start streaming in a target-dependent manner
 
-            BackEnd.DeviceBase m_Device = BackEnd.DeviceDictionary.GetDevDict(1);
             // If no device is registered under key 1, there is nothing to stop.
-            m_Device?.StopStreaming();
+            BackEnd.DeviceDictionary.GetDevDict(1)?.StopStreaming();
 
             ICModel.CurrentIC.IsStreaming = false;      
 
