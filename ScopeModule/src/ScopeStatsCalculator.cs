@@ -157,16 +157,14 @@ namespace ScopeModule
             double Q1 = GetPercentile(25);
             double Q3 = GetPercentile(75);
 
-            double IQR = Q3 - Q1;
-            return IQR;
+            return Q3 - Q1;
         }
 
         public double GetSkewness()
         {
             // Needs Mean, StdDev and NumberofPoints cached by the earlier getters. Rounded to 2
             // decimals.
-            var n = sortedNumbers.Sum(x => Math.Pow(x - Mean, 3)) / NumberofPoints / Math.Pow(StdDev, 3);
-            return Math.Round(n,2);
+            return Math.Round(sortedNumbers.Sum(x => Math.Pow(x - Mean, 3)) / NumberofPoints / Math.Pow(StdDev, 3),2);
         }
 
         public int CountOutliers()
@@ -179,8 +177,7 @@ namespace ScopeModule
             double lowerBound = Q1 - 1.5 * IQR;
             double upperBound = Q3 + 1.5 * IQR;
 
-            int outlierCount = sortedNumbers.Count(x => x < lowerBound || x > upperBound);
-            return outlierCount;
+            return sortedNumbers.Count(x => x < lowerBound || x > upperBound);
         }
     }
 }
