@@ -45,13 +45,11 @@ namespace ScopeModule
         {
             if (LegendCheck.IsChecked == true)
             {
-                var series = ScopeModule1.scopeModels[scope_id].Lines[Index];
-                ((OxyPlot.Series.Series)series).IsVisible = true;
+                ((OxyPlot.Series.Series)ScopeModule1.scopeModels[scope_id].Lines[Index]).IsVisible = true;
             }
             else
             {
-                var series = ScopeModule1.scopeModels[scope_id].Lines[Index];
-                ((OxyPlot.Series.Series)series).IsVisible = false;
+                ((OxyPlot.Series.Series)ScopeModule1.scopeModels[scope_id].Lines[Index]).IsVisible = false;
             }
 
             ScopeModule1.scopeModels[scope_id].UpdateEnabledCHsInXML();
@@ -63,15 +61,13 @@ namespace ScopeModule
         /// </summary>
         private void LegendCheck_Checked(object sender, RoutedEventArgs e)
         {
-            var series = ScopeModule1.scopeModels[scope_id].Lines[Index];
-            ((OxyPlot.Series.Series)series).IsVisible = true;
+            ((OxyPlot.Series.Series)ScopeModule1.scopeModels[scope_id].Lines[Index]).IsVisible = true;
             ScopeModule1.scopeModels[scope_id].UpdateEnabledCHsInXML();
         }
 
         private void LegendCheck_Unchecked(object sender, RoutedEventArgs e)
         {
-            var series = ScopeModule1.scopeModels[scope_id].Lines[Index];
-            ((OxyPlot.Series.Series)series).IsVisible = false;
+            ((OxyPlot.Series.Series)ScopeModule1.scopeModels[scope_id].Lines[Index]).IsVisible = false;
             ScopeModule1.scopeModels[scope_id].UpdateEnabledCHsInXML();
         }
     }
