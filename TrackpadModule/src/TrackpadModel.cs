@@ -1672,7 +1672,7 @@ namespace TrackpadModule
                         }
                         if (CircularDisplayActive)
                         {
-                            int dCounter = 0;
+                            int wheelFinger = 0;
                             // Each wheel finger has a fixed 8-byte stride, read little-endian,
                             // with bytes 2 and 3 unused. The offset calculation above matches this
                             // stride only when four finger data fields are available.
@@ -1680,31 +1680,31 @@ namespace TrackpadModule
                             {
                                 // WheelOutput, Angle and the two wheel lists need
                                 // MaxAmountOfFingers entries.
-                                WheelOutput[dCounter] = tp[i] | tp[i + 1] << 8;
+                                WheelOutput[wheelFinger] = tp[i] | tp[i + 1] << 8;
 
                                 // The displayed angle divides by XResolution, while the tick
                                 // position below divides by WheelResolution. A position of 256
                                 // with a resolution of 1024 reads 90.0 degrees.
-                                Angle[dCounter] = Math.Round((tp[i] + (tp[i + 1] << 8)) / (double)XResolution * 360.0, 1);
+                                Angle[wheelFinger] = Math.Round((tp[i] + (tp[i + 1] << 8)) / (double)XResolution * 360.0, 1);
 
-                                WheelFingerTouchStrength[dCounter] = tp[i + 4] | tp[i + 5] << 8;
+                                WheelFingerTouchStrength[wheelFinger] = tp[i + 4] | tp[i + 5] << 8;
 
-                                WheelFingerArea[dCounter] = tp[i + 6] | tp[i + 7] << 8;
+                                WheelFingerArea[wheelFinger] = tp[i + 6] | tp[i + 7] << 8;
 
-                                if (WheelOutput[dCounter] != 65535)
+                                if (WheelOutput[wheelFinger] != 65535)
                                 {
-                                    WheelFingerActivityColor[dCounter] = Brushes.LightGreen;
+                                    WheelFingerActivityColor[wheelFinger] = Brushes.LightGreen;
 
-                                    CircleTick[dCounter].Height = 20; // still used to differentiate the active from not active, which is duplicated anyway
-                                    CircleTick[dCounter].Width = 20;
-                                    CircleTick[dCounter].Fill = new SolidColorBrush(WheelXYLineColor[dCounter]);
-                                    CircleTick[dCounter].Margin = new Thickness(-10, -10, 0, 0);
+                                    CircleTick[wheelFinger].Height = 20; // still used to differentiate the active from not active, which is duplicated anyway
+                                    CircleTick[wheelFinger].Width = 20;
+                                    CircleTick[wheelFinger].Fill = new SolidColorBrush(WheelXYLineColor[wheelFinger]);
+                                    CircleTick[wheelFinger].Margin = new Thickness(-10, -10, 0, 0);
                                     // The tick stays on the canvas once added. An inactive tick is
                                     // only made transparent.
-                                    if (!tickadded[dCounter])
+                                    if (!tickadded[wheelFinger])
                                     {
-                                        FingerLinesCanvas.Children.Add(CircleTick[dCounter]);
-                                        tickadded[dCounter] = true;
+                                        FingerLinesCanvas.Children.Add(CircleTick[wheelFinger]);
+                                        tickadded[wheelFinger] = true;
                                     }
 
                                     // With WheelResolution 360, position 90 and offset -90, the
@@ -1712,23 +1712,23 @@ namespace TrackpadModule
                                     // down. Canvas Y grows downward, so larger angles move
                                     // clockwise on screen.
                                     double currentAngle = (tp[i] + (tp[i + 1] << 8)) / (double)WheelResolution * 360.0 + WheelAngleOffset; // Offset sets where the wheel's touch starts
-                                    double val1 = (XResolutionScaled / 2.0) * Math.Cos(currentAngle * Math.PI / 180);
-                                    double val2 = (YResolutionScaled / 2.0) * Math.Sin(currentAngle * Math.PI / 180);
+                                    double offsetX = (XResolutionScaled / 2.0) * Math.Cos(currentAngle * Math.PI / 180);
+                                    double offsetY = (YResolutionScaled / 2.0) * Math.Sin(currentAngle * Math.PI / 180);
                                     // The ellipse is centred on the canvas midpoint, with radii of
                                     // half the scaled resolution. The -10 margin centres the
                                     // 20-pixel tick on the computed point.
-                                    CircleTick[dCounter].SetValue(Canvas.LeftProperty, val1 + (XResolutionScaled / 2.0));
-                                    CircleTick[dCounter].SetValue(Canvas.TopProperty, val2 + (YResolutionScaled / 2.0));
+                                    CircleTick[wheelFinger].SetValue(Canvas.LeftProperty, offsetX + (XResolutionScaled / 2.0));
+                                    CircleTick[wheelFinger].SetValue(Canvas.TopProperty, offsetY + (YResolutionScaled / 2.0));
 
                                 }
                                 else
                                 {
-                                    CircleTick[dCounter].Fill = Brushes.Transparent;
+                                    CircleTick[wheelFinger].Fill = Brushes.Transparent;
 
-                                    WheelFingerActivityColor[dCounter] = Brushes.Transparent;
+                                    WheelFingerActivityColor[wheelFinger] = Brushes.Transparent;
                                 }
 
-                                dCounter++;
+                                wheelFinger++;
                             }
                         }
                     }
