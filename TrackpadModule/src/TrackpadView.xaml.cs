@@ -1624,36 +1624,36 @@ namespace TrackpadModule
         /// </summary>
         private void RotateButton_Click(object sender, RoutedEventArgs e)
         {
-            RotateTransform test = new RotateTransform();
+            RotateTransform rotation = new RotateTransform();
             if (rotate_click_counter == 0)
             {
-                test.Angle = 90;
-                test.CenterX = TrackpadModel.trackpadModel.XResolution / 2;
-                test.CenterY = TrackpadModel.trackpadModel.YResolution / 2;
+                rotation.Angle = 90;
+                rotation.CenterX = TrackpadModel.trackpadModel.XResolution / 2;
+                rotation.CenterY = TrackpadModel.trackpadModel.YResolution / 2;
                 rotate_click_counter++;
             }
             else if (rotate_click_counter == 1)
             {
-                test.Angle = 180;
-                test.CenterX = TrackpadModel.trackpadModel.XResolution / 2;
-                test.CenterY = TrackpadModel.trackpadModel.YResolution / 2;
+                rotation.Angle = 180;
+                rotation.CenterX = TrackpadModel.trackpadModel.XResolution / 2;
+                rotation.CenterY = TrackpadModel.trackpadModel.YResolution / 2;
                 rotate_click_counter++;
             }
             else if (rotate_click_counter == 2)
             {
-                test.Angle = 270;
-                test.CenterX = TrackpadModel.trackpadModel.XResolution / 2;
-                test.CenterY = TrackpadModel.trackpadModel.YResolution / 2;
+                rotation.Angle = 270;
+                rotation.CenterX = TrackpadModel.trackpadModel.XResolution / 2;
+                rotation.CenterY = TrackpadModel.trackpadModel.YResolution / 2;
                 rotate_click_counter++;
             }
             else if (rotate_click_counter == 3)
             {
-                test.Angle = 360;
-                test.CenterX = TrackpadModel.trackpadModel.XResolution / 2;
-                test.CenterY = TrackpadModel.trackpadModel.YResolution / 2;
+                rotation.Angle = 360;
+                rotation.CenterX = TrackpadModel.trackpadModel.XResolution / 2;
+                rotation.CenterY = TrackpadModel.trackpadModel.YResolution / 2;
                 rotate_click_counter = 0;
             }
-            TrackpadCanvas.RenderTransform = test;
+            TrackpadCanvas.RenderTransform = rotation;
         }
         /// <summary>
         /// Shared by the Finger Data button and the panel's own Hide button.
