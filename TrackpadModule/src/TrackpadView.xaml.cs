@@ -1512,7 +1512,7 @@ namespace TrackpadModule
         /// </summary>
         private static Style CloneBadgeStyleWithSource(object source)
         {
-            Style s = new Style(typeof(Border))
+            Style style = new Style(typeof(Border))
             {
                 Setters =
             {
@@ -1520,7 +1520,7 @@ namespace TrackpadModule
                 new Setter(TextElement.ForegroundProperty, BadgeInactiveForeground)
             }
             };
-            DataTrigger t = new DataTrigger
+            DataTrigger trigger = new DataTrigger
             {
                 Binding = new System.Windows.Data.Binding("FinalDisplayedValue")
                 {
@@ -1530,10 +1530,10 @@ namespace TrackpadModule
                 },
                 Value = "true"
             };
-            t.Setters.Add(new Setter(Border.BackgroundProperty, BadgeActiveBackground));
-            t.Setters.Add(new Setter(TextElement.ForegroundProperty, Brushes.White));
-            s.Triggers.Add(t);
-            return s;
+            trigger.Setters.Add(new Setter(Border.BackgroundProperty, BadgeActiveBackground));
+            trigger.Setters.Add(new Setter(TextElement.ForegroundProperty, Brushes.White));
+            style.Triggers.Add(trigger);
+            return style;
         }
 
 
