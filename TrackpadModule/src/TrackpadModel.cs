@@ -1383,7 +1383,7 @@ namespace TrackpadModule
                                 // Standard 1D CXD Touch trackpad finger data I.E. 29 x 73 5" trackpad
                                 if (!IsCustomFingerDataDefined)
                                 {
-                                    int fwCounter = 0;
+                                    int currentFinger = 0;
                                     // The stride is two bytes per available field. X, Y, strength
                                     // and area are always taken from offsets 0, 2, 4 and 6, and
                                     // position is always read from offsets 0 and 2, so the stream
@@ -1397,16 +1397,16 @@ namespace TrackpadModule
                                         {
                                             // Low byte first: 0x34 then 0x12 gives 0x1234 = 4660.
                                             if (XAvailable)
-                                                FingerX[fwCounter] = tp[i] | tp[i + 1] << 8;
+                                                FingerX[currentFinger] = tp[i] | tp[i + 1] << 8;
 
                                             if (YAvailable)
-                                                FingerY[fwCounter] = tp[i + 2] | tp[i + 3] << 8;
+                                                FingerY[currentFinger] = tp[i + 2] | tp[i + 3] << 8;
 
                                             if (TSAvailable)
-                                                FingerTouchStrength[fwCounter] = tp[i + 4] | tp[i + 5] << 8;
+                                                FingerTouchStrength[currentFinger] = tp[i + 4] | tp[i + 5] << 8;
 
                                             if (AreaAvailable)
-                                                FingerArea[fwCounter] = tp[i + 6] | tp[i + 7] << 8;
+                                                FingerArea[currentFinger] = tp[i + 6] | tp[i + 7] << 8;
 
                                             currentx = tp[i] | tp[i + 1] << 8;
                                             currenty = tp[i + 2] | tp[i + 3] << 8;
@@ -1415,16 +1415,16 @@ namespace TrackpadModule
                                         {
                                             // High byte first: 0x12 then 0x34 gives 0x1234 = 4660.
                                             if (XAvailable)
-                                                FingerX[fwCounter] = tp[i] << 8 | tp[i + 1];
+                                                FingerX[currentFinger] = tp[i] << 8 | tp[i + 1];
 
                                             if (YAvailable)
-                                                FingerY[fwCounter] = tp[i + 2] << 8 | tp[i + 3];
+                                                FingerY[currentFinger] = tp[i + 2] << 8 | tp[i + 3];
 
                                             if (TSAvailable)
-                                                FingerTouchStrength[fwCounter] = tp[i + 4] << 8 | tp[i + 5];
+                                                FingerTouchStrength[currentFinger] = tp[i + 4] << 8 | tp[i + 5];
 
                                             if (AreaAvailable)
-                                                FingerArea[fwCounter] = tp[i + 6] << 8 | tp[i + 7];
+                                                FingerArea[currentFinger] = tp[i + 6] << 8 | tp[i + 7];
 
                                             currentx = tp[i] << 8 | tp[i + 1];
                                             currenty = tp[i + 2] << 8 | tp[i + 3];
@@ -1432,18 +1432,18 @@ namespace TrackpadModule
                                         // An X of 65535 (0xFFFF) marks the slot as empty.
                                         if (currentx != 65535)
                                         {
-                                            FingerActivityColor[fwCounter] = Brushes.LightGreen;
+                                            FingerActivityColor[currentFinger] = Brushes.LightGreen;
 
                                             // Trails are only collected for the 2D view. The first
                                             // valid sample only records the start point, and a
                                             // line is drawn from the second sample on.
                                             if (LineCheckEnabled && !IsTrackpad3D)
                                             {
-                                                if (FingerCounter[fwCounter] == 0)
+                                                if (FingerCounter[currentFinger] == 0)
                                                 {
-                                                    PrevFingerX[fwCounter] = currentx;
-                                                    PrevFingerY[fwCounter] = currenty;
-                                                    FingerCounter[fwCounter]++;
+                                                    PrevFingerX[currentFinger] = currentx;
+                                                    PrevFingerY[currentFinger] = currenty;
+                                                    FingerCounter[currentFinger]++;
                                                 }
                                                 else
                                                 {
@@ -1457,15 +1457,15 @@ namespace TrackpadModule
 
                                                     // Raw position scaled to canvas units: X 512 with a
                                                     // resolution of 1024 on a 400-wide canvas gives 200.
-                                                    double prevx = PrevFingerX[fwCounter] / XResolution * XResolutionScaled;
-                                                    double prevy = PrevFingerY[fwCounter] / YResolution * YResolutionScaled;
+                                                    double prevx = PrevFingerX[currentFinger] / XResolution * XResolutionScaled;
+                                                    double prevy = PrevFingerY[currentFinger] / YResolution * YResolutionScaled;
                                                     double currx = currentx / (double)XResolution * XResolutionScaled;
                                                     double curry = currenty / (double)YResolution * YResolutionScaled;
 
-                                                    linesToDraw.Add((fwCounter, prevx, prevy, currx, curry));
+                                                    linesToDraw.Add((currentFinger, prevx, prevy, currx, curry));
 
-                                                    PrevFingerX[fwCounter] = currentx;
-                                                    PrevFingerY[fwCounter] = currenty;
+                                                    PrevFingerX[currentFinger] = currentx;
+                                                    PrevFingerY[currentFinger] = currenty;
                                                 }
                                             }
 
@@ -1473,33 +1473,33 @@ namespace TrackpadModule
                                             // above use every frame in the tick.
                                             if (isLatestFrame)
                                             {
-                                                isFingerValid[fwCounter] = true;
-                                                fingerScreenPosX[fwCounter] = currentx;
-                                                fingerScreenPosY[fwCounter] = currenty;
+                                                isFingerValid[currentFinger] = true;
+                                                fingerScreenPosX[currentFinger] = currentx;
+                                                fingerScreenPosY[currentFinger] = currenty;
                                             }
 
                                         }
                                         else
                                         {
-                                            FingerActivityColor[fwCounter] = Brushes.Transparent;
+                                            FingerActivityColor[currentFinger] = Brushes.Transparent;
 
                                             // Resetting the counter makes the next valid sample
                                             // start a new trail instead of joining the lift-off
                                             // point.
-                                            FingerCounter[fwCounter] = 0;
+                                            FingerCounter[currentFinger] = 0;
 
                                             if (isLatestFrame)
                                             {
-                                                isFingerValid[fwCounter] = false;
+                                                isFingerValid[currentFinger] = false;
                                             }
                                         }
 
-                                        fwCounter++;
+                                        currentFinger++;
                                     }
                                 }
                                 else
                                 {
-                                    int fwCounter = 0;
+                                    int currentFinger = 0;
                                     // Finger Data with a different structure to X, Y, Touch Strength, Area
                                     for (int i = fingerValuesStartIndex; i < fingerValuesStartIndex + MaxAmountOfFingers * AmountOfBytesPerFinger; i += AmountOfBytesPerFinger)
                                     {
@@ -1510,7 +1510,7 @@ namespace TrackpadModule
                                         // AllCustomFingerData needs one property list per finger.
                                         // Each property decodes from this finger's full
                                         // AmountOfBytesPerFinger-byte slice.
-                                        foreach (CustomFingerDataProperty cfd in AllCustomFingerData[fwCounter])
+                                        foreach (CustomFingerDataProperty cfd in AllCustomFingerData[currentFinger])
                                         {
                                             List<byte> currfingerdatalist = tp.GetRange(i, AmountOfBytesPerFinger);
 
@@ -1535,15 +1535,15 @@ namespace TrackpadModule
 
                                         if (drawfinger && currentx != 65535)
                                         {
-                                            FingerActivityColor[fwCounter] = Brushes.LightGreen;
+                                            FingerActivityColor[currentFinger] = Brushes.LightGreen;
 
                                             if (LineCheckEnabled && !IsTrackpad3D)
                                             {
-                                                if (FingerCounter[fwCounter] == 0)
+                                                if (FingerCounter[currentFinger] == 0)
                                                 {
-                                                    PrevFingerX[fwCounter] = currentx;
-                                                    PrevFingerY[fwCounter] = currenty;
-                                                    FingerCounter[fwCounter]++;
+                                                    PrevFingerX[currentFinger] = currentx;
+                                                    PrevFingerY[currentFinger] = currenty;
+                                                    FingerCounter[currentFinger]++;
                                                 }
                                                 else
                                                 {
@@ -1553,37 +1553,37 @@ namespace TrackpadModule
                                                     if (YResolution == 0)
                                                         YResolution = 1;
 
-                                                    double prevx = PrevFingerX[fwCounter] / XResolution * XResolutionScaled;
-                                                    double prevy = PrevFingerY[fwCounter] / YResolution * YResolutionScaled;
+                                                    double prevx = PrevFingerX[currentFinger] / XResolution * XResolutionScaled;
+                                                    double prevy = PrevFingerY[currentFinger] / YResolution * YResolutionScaled;
                                                     double currx = currentx / (double)XResolution * XResolutionScaled;
                                                     double curry = currenty / (double)YResolution * YResolutionScaled;
 
-                                                    linesToDraw.Add((fwCounter, prevx, prevy, currx, curry));
+                                                    linesToDraw.Add((currentFinger, prevx, prevy, currx, curry));
 
-                                                    PrevFingerX[fwCounter] = currentx;
-                                                    PrevFingerY[fwCounter] = currenty;
+                                                    PrevFingerX[currentFinger] = currentx;
+                                                    PrevFingerY[currentFinger] = currenty;
                                                 }
                                             }
 
                                             if (isLatestFrame)
                                             {
-                                                isFingerValid[fwCounter] = true;
-                                                fingerScreenPosX[fwCounter] = currentx;
-                                                fingerScreenPosY[fwCounter] = currenty;
+                                                isFingerValid[currentFinger] = true;
+                                                fingerScreenPosX[currentFinger] = currentx;
+                                                fingerScreenPosY[currentFinger] = currenty;
                                             }
                                         }
                                         else
                                         {
-                                            FingerActivityColor[fwCounter] = Brushes.Transparent;
-                                            FingerCounter[fwCounter] = 0;
+                                            FingerActivityColor[currentFinger] = Brushes.Transparent;
+                                            FingerCounter[currentFinger] = 0;
 
                                             if (isLatestFrame)
                                             {
-                                                isFingerValid[fwCounter] = false;
+                                                isFingerValid[currentFinger] = false;
                                             }
                                         }
 
-                                        fwCounter++;
+                                        currentFinger++;
                                     }
                                 }
                             }
