@@ -952,7 +952,7 @@ namespace TrackpadModule
             for (int d = 0; d <= count - 1; d++)
             {
                 // throw away old data
-                if (TPCollection.TryDequeue(out List<byte> tp) && tp.Count != 0)
+                if (TPCollection.TryDequeue(out List<byte> frame) && frame.Count != 0)
                 {
                     // Only the last dequeued frame updates cell values, marker positions and
                     // relative XY. If that frame is empty or fails the length check, these stay as
@@ -960,7 +960,7 @@ namespace TrackpadModule
                     bool isLatestFrame = d == count - 1;
                     if (isLatestFrame)
                     {
-                        latestFrame = tp;
+                        latestFrame = frame;
                     }
                     // index walks the frame in this fixed order: counts, references, deltas, ATI
                     // compensation, custom option, touch bits, snap bits, relative XY, finger IDs,
@@ -1129,7 +1129,7 @@ namespace TrackpadModule
                     // A frame whose length differs from the computed layout is skipped entirely,
                     // including its finger and wheel data. This keeps reads inside the frame when
                     // the enabled options and the stream disagree.
-                    if (IsIndexUsed || index == tp.Count)
+                    if (IsIndexUsed || index == frame.Count)
                     {
                         if (isLatestFrame)
                         {
@@ -1173,12 +1173,12 @@ namespace TrackpadModule
                                     // Each value is read from two consecutive bytes of its
                                     // section, at the same cell offset startIndex.
                                     if (trackpadModel.StreamCountsEnabled || trackpadModel.StreamCountsAndRefEnabled || (Is3DHeatMapActive && StreamNoneEnabled && ThreeDVisibility == Visibility.Visible))
-                                        curCell.Counts = CommonFunctions.CalculateValueFromBytes(tp, $"{startIndex + countValuesStartIndex}-{startIndex + 1 + countValuesStartIndex}", "false", byteOrder);
+                                        curCell.Counts = CommonFunctions.CalculateValueFromBytes(frame, $"{startIndex + countValuesStartIndex}-{startIndex + 1 + countValuesStartIndex}", "false", byteOrder);
                                     if (trackpadModel.StreamCountsAndRefEnabled)
-                                        curCell.LTA = CommonFunctions.CalculateValueFromBytes(tp, $"{startIndex + refValuesStartIndex}-{startIndex + refValuesStartIndex + 1}", "false", byteOrder);
+                                        curCell.LTA = CommonFunctions.CalculateValueFromBytes(frame, $"{startIndex + refValuesStartIndex}-{startIndex + refValuesStartIndex + 1}", "false", byteOrder);
                                     if (trackpadModel.StreamDeltasEnabled)
                                     {
-                                        curCell.Delta = CommonFunctions.CalculateValueFromBytes(tp, $"{startIndex + deltaValuesStartIndex}-{startIndex + 1 + deltaValuesStartIndex}", "true", byteOrder);
+                                        curCell.Delta = CommonFunctions.CalculateValueFromBytes(frame, $"{startIndex + deltaValuesStartIndex}-{startIndex + 1 + deltaValuesStartIndex}", "true", byteOrder);
                                         // The delta scale keeps the extremes seen since the
                                         // properties were last set, not the current frame's
                                         // extremes.
@@ -1188,7 +1188,7 @@ namespace TrackpadModule
                                             MinAchievedDelta = curCell.Delta;
                                     }
                                     if (trackpadModel.StreamATICompensationEnabled)
-                                        curCell.ATICompensation = CommonFunctions.CalculateValueFromBytes(tp, $"{startIndex + aticomValuesStartIndex}-{startIndex + 1 + aticomValuesStartIndex}", "false", byteOrder);
+                                        curCell.ATICompensation = CommonFunctions.CalculateValueFromBytes(frame, $"{startIndex + aticomValuesStartIndex}-{startIndex + 1 + aticomValuesStartIndex}", "false", byteOrder);
 
                                     //*****2***** CELL CUSTOM STREAMING OPTIONS
                                     if (trackpadModel.CustomStreamingOptionsEnabled.Contains(true))
@@ -1208,9 +1208,9 @@ namespace TrackpadModule
                                         {
                                             // the [l] unwrapping happens within the calculateValueFromBytes function
                                             if (currCustomOption_AmountOfByte == 2)
-                                                curCell.CustomStreamingValues[customStreamingIndexForCurrentOption][l] = CommonFunctions.CalculateValueFromByte(tp, $"{startIndex + customOptionValuesStartIndex}-{startIndex + 1 + customOptionValuesStartIndex}", "false", currentCustomOption_BitIndexCombos[l]).ToString();
+                                                curCell.CustomStreamingValues[customStreamingIndexForCurrentOption][l] = CommonFunctions.CalculateValueFromByte(frame, $"{startIndex + customOptionValuesStartIndex}-{startIndex + 1 + customOptionValuesStartIndex}", "false", currentCustomOption_BitIndexCombos[l]).ToString();
                                             else if (currCustomOption_AmountOfByte == 1)
-                                                curCell.CustomStreamingValues[customStreamingIndexForCurrentOption][l] = CommonFunctions.CalculateValueFromByte(tp, $"{startIndex + customOptionValuesStartIndex}", "false", currentCustomOption_BitIndexCombos[l]).ToString();
+                                                curCell.CustomStreamingValues[customStreamingIndexForCurrentOption][l] = CommonFunctions.CalculateValueFromByte(frame, $"{startIndex + customOptionValuesStartIndex}", "false", currentCustomOption_BitIndexCombos[l]).ToString();
                                         }
                                         // In 1D, startIndex then advances by the option's width
                                         // instead of 2. In 2D the step stays at 2 bytes.
@@ -1226,7 +1226,7 @@ namespace TrackpadModule
                                     // taken in order.
                                     if (!IsBigEndian)
                                     {
-                                        isTouch = CommonFunctions.IsBitSet(tp[touchValuesStartIndex + cellsInCurrRow], byteBitCounter);
+                                        isTouch = CommonFunctions.IsBitSet(frame[touchValuesStartIndex + cellsInCurrRow], byteBitCounter);
                                     }
                                     else
                                     {
@@ -1237,7 +1237,7 @@ namespace TrackpadModule
                                         // data.
                                         var byteColumnSelector = (TouchBytesPerRow_2D - 1) - (cellsInCurrRow % TouchBytesPerRow_2D);
                                         var byteRowSelector = (touchValuesStartIndex + cellsInCurrRow) - (cellsInCurrRow % TouchBytesPerRow_2D);
-                                        isTouch = CommonFunctions.IsBitSet(tp[byteRowSelector + byteColumnSelector], byteBitCounter % 8);
+                                        isTouch = CommonFunctions.IsBitSet(frame[byteRowSelector + byteColumnSelector], byteBitCounter % 8);
                                     }
 
                                     // A touch in any frame of this tick marks the cell.
@@ -1308,7 +1308,7 @@ namespace TrackpadModule
                                 {
                                     // Snap bits are read without the big-endian byte reversal used
                                     // for touch bits.
-                                    if (CommonFunctions.IsBitSet(tp[snapValuesStartIndex + cellsInCurrCol], snapBitCounter))
+                                    if (CommonFunctions.IsBitSet(frame[snapValuesStartIndex + cellsInCurrCol], snapBitCounter))
                                     {
                                         snapIdentified[curIndexingDataIndex] = true;
                                     }
@@ -1371,7 +1371,7 @@ namespace TrackpadModule
                             // MaxAmountOfFingers entries.
                             for (int i = fingerIDValuesStartIndex; i < fingerIDValuesStartIndex + MaxAmountOfFingers; i++)
                             {
-                                FingerID[fingerArrayCounter] = tp[i];
+                                FingerID[fingerArrayCounter] = frame[i];
                                 fingerArrayCounter++;
                             }
                         }
@@ -1397,37 +1397,37 @@ namespace TrackpadModule
                                         {
                                             // Low byte first: 0x34 then 0x12 gives 0x1234 = 4660.
                                             if (XAvailable)
-                                                FingerX[currentFinger] = tp[i] | tp[i + 1] << 8;
+                                                FingerX[currentFinger] = frame[i] | frame[i + 1] << 8;
 
                                             if (YAvailable)
-                                                FingerY[currentFinger] = tp[i + 2] | tp[i + 3] << 8;
+                                                FingerY[currentFinger] = frame[i + 2] | frame[i + 3] << 8;
 
                                             if (TSAvailable)
-                                                FingerTouchStrength[currentFinger] = tp[i + 4] | tp[i + 5] << 8;
+                                                FingerTouchStrength[currentFinger] = frame[i + 4] | frame[i + 5] << 8;
 
                                             if (AreaAvailable)
-                                                FingerArea[currentFinger] = tp[i + 6] | tp[i + 7] << 8;
+                                                FingerArea[currentFinger] = frame[i + 6] | frame[i + 7] << 8;
 
-                                            currentx = tp[i] | tp[i + 1] << 8;
-                                            currenty = tp[i + 2] | tp[i + 3] << 8;
+                                            currentx = frame[i] | frame[i + 1] << 8;
+                                            currenty = frame[i + 2] | frame[i + 3] << 8;
                                         }
                                         else
                                         {
                                             // High byte first: 0x12 then 0x34 gives 0x1234 = 4660.
                                             if (XAvailable)
-                                                FingerX[currentFinger] = tp[i] << 8 | tp[i + 1];
+                                                FingerX[currentFinger] = frame[i] << 8 | frame[i + 1];
 
                                             if (YAvailable)
-                                                FingerY[currentFinger] = tp[i + 2] << 8 | tp[i + 3];
+                                                FingerY[currentFinger] = frame[i + 2] << 8 | frame[i + 3];
 
                                             if (TSAvailable)
-                                                FingerTouchStrength[currentFinger] = tp[i + 4] << 8 | tp[i + 5];
+                                                FingerTouchStrength[currentFinger] = frame[i + 4] << 8 | frame[i + 5];
 
                                             if (AreaAvailable)
-                                                FingerArea[currentFinger] = tp[i + 6] << 8 | tp[i + 7];
+                                                FingerArea[currentFinger] = frame[i + 6] << 8 | frame[i + 7];
 
-                                            currentx = tp[i] << 8 | tp[i + 1];
-                                            currenty = tp[i + 2] << 8 | tp[i + 3];
+                                            currentx = frame[i] << 8 | frame[i + 1];
+                                            currenty = frame[i + 2] << 8 | frame[i + 3];
                                         }
                                         // An X of 65535 (0xFFFF) marks the slot as empty.
                                         if (currentx != 65535)
@@ -1512,7 +1512,7 @@ namespace TrackpadModule
                                         // AmountOfBytesPerFinger-byte slice.
                                         foreach (CustomFingerDataProperty cfd in AllCustomFingerData[currentFinger])
                                         {
-                                            List<byte> currfingerdatalist = tp.GetRange(i, AmountOfBytesPerFinger);
+                                            List<byte> currfingerdatalist = frame.GetRange(i, AmountOfBytesPerFinger);
 
                                             cfd.CalculateFinalDisplayedValue(currfingerdatalist);
 
@@ -1591,26 +1591,26 @@ namespace TrackpadModule
                             {
                                 // Finger Data with a different structure to X, Y, Touch Strength, Area
                                 if (XAvailable)
-                                    FingerX[0] = (tp[fingerValuesStartIndex] << 4) + (tp[fingerValuesStartIndex + 2] & 0x0F);
+                                    FingerX[0] = (frame[fingerValuesStartIndex] << 4) + (frame[fingerValuesStartIndex + 2] & 0x0F);
                                 // PXM positions are 12-bit: bytes 0 and 1 hold the high 8 bits of
                                 // X and Y, and byte 2 holds their low nibbles (X low, Y high).
                                 // Bytes 0x12, 0x34, 0xA5 give X = 0x125 = 293 and Y = 0x34A = 842.
                                 if (YAvailable)
-                                    FingerY[0] = (tp[fingerValuesStartIndex + 1] << 4) + ((tp[fingerValuesStartIndex + 2] & 0xF0) >> 4);
+                                    FingerY[0] = (frame[fingerValuesStartIndex + 1] << 4) + ((frame[fingerValuesStartIndex + 2] & 0xF0) >> 4);
                                 // Touch strength is big-endian: byte 3 is the high byte and byte 4
                                 // the low byte.
                                 if (TSAvailable)
-                                    FingerTouchStrength[0] = tp[fingerValuesStartIndex + 4] + (tp[fingerValuesStartIndex + 3] << 8);
+                                    FingerTouchStrength[0] = frame[fingerValuesStartIndex + 4] + (frame[fingerValuesStartIndex + 3] << 8);
 
                                 // The second finger repeats the same 5-byte layout at offset 5.
                                 // This writes index 1 even when MaxAmountOfFingers is 1, so these
                                 // lists need two entries.
                                 if (XAvailable)
-                                    FingerX[1] = (tp[fingerValuesStartIndex + 5] << 4) + (tp[fingerValuesStartIndex + 7] & 0x0F);
+                                    FingerX[1] = (frame[fingerValuesStartIndex + 5] << 4) + (frame[fingerValuesStartIndex + 7] & 0x0F);
                                 if (YAvailable)
-                                    FingerY[1] = (tp[fingerValuesStartIndex + 6] << 4) + ((tp[fingerValuesStartIndex + 7] & 0xF0) >> 4);
+                                    FingerY[1] = (frame[fingerValuesStartIndex + 6] << 4) + ((frame[fingerValuesStartIndex + 7] & 0xF0) >> 4);
                                 if (TSAvailable)
-                                    FingerTouchStrength[1] = tp[fingerValuesStartIndex + 9] + (tp[fingerValuesStartIndex + 8] << 8);
+                                    FingerTouchStrength[1] = frame[fingerValuesStartIndex + 9] + (frame[fingerValuesStartIndex + 8] << 8);
 
                                 // Only the first one or two slots are checked, as set by
                                 // zoomStartFrameLimit.
@@ -1680,16 +1680,16 @@ namespace TrackpadModule
                             {
                                 // WheelOutput, Angle and the two wheel lists need
                                 // MaxAmountOfFingers entries.
-                                WheelOutput[wheelFinger] = tp[i] | tp[i + 1] << 8;
+                                WheelOutput[wheelFinger] = frame[i] | frame[i + 1] << 8;
 
                                 // The displayed angle divides by XResolution, while the tick
                                 // position below divides by WheelResolution. A position of 256
                                 // with a resolution of 1024 reads 90.0 degrees.
-                                Angle[wheelFinger] = Math.Round((tp[i] + (tp[i + 1] << 8)) / (double)XResolution * 360.0, 1);
+                                Angle[wheelFinger] = Math.Round((frame[i] + (frame[i + 1] << 8)) / (double)XResolution * 360.0, 1);
 
-                                WheelFingerTouchStrength[wheelFinger] = tp[i + 4] | tp[i + 5] << 8;
+                                WheelFingerTouchStrength[wheelFinger] = frame[i + 4] | frame[i + 5] << 8;
 
-                                WheelFingerArea[wheelFinger] = tp[i + 6] | tp[i + 7] << 8;
+                                WheelFingerArea[wheelFinger] = frame[i + 6] | frame[i + 7] << 8;
 
                                 if (WheelOutput[wheelFinger] != 65535)
                                 {
@@ -1711,7 +1711,7 @@ namespace TrackpadModule
                                     // angle is 0 and the tick sits at the right edge, halfway
                                     // down. Canvas Y grows downward, so larger angles move
                                     // clockwise on screen.
-                                    double currentAngle = (tp[i] + (tp[i + 1] << 8)) / (double)WheelResolution * 360.0 + WheelAngleOffset; // Offset sets where the wheel's touch starts
+                                    double currentAngle = (frame[i] + (frame[i + 1] << 8)) / (double)WheelResolution * 360.0 + WheelAngleOffset; // Offset sets where the wheel's touch starts
                                     double offsetX = (XResolutionScaled / 2.0) * Math.Cos(currentAngle * Math.PI / 180);
                                     double offsetY = (YResolutionScaled / 2.0) * Math.Sin(currentAngle * Math.PI / 180);
                                     // The ellipse is centred on the canvas midpoint, with radii of
