@@ -2175,13 +2175,11 @@ namespace TrackpadModule
         {
             if (trackpadModel.StreamSnapBitsEnabled && cell.SnapActive)
             {
-                SolidColorBrush SnapColorBrush = (SolidColorBrush)new BrushConverter().ConvertFrom("#EA4958");
-                return SnapColorBrush;
+                return (SolidColorBrush)new BrushConverter().ConvertFrom("#EA4958");
             }
             else if (trackpadModel.StreamTouchBitsEnabled && cell.TouchActive)
             {
-                SolidColorBrush TouchColorBrush = (SolidColorBrush)new BrushConverter().ConvertFrom("#92a8d2");
-                return TouchColorBrush;
+                return (SolidColorBrush)new BrushConverter().ConvertFrom("#92a8d2");
             }
 
             return initialColor;
@@ -2688,8 +2686,7 @@ namespace TrackpadModule
         /// </summary>
         public Color ConvertHexToBrush(string hex)
         {
-            Color converted = (Color)ColorConverter.ConvertFromString(hex);
-            return converted;
+            return (Color)ColorConverter.ConvertFromString(hex);
         }
 
         /// <summary>
