@@ -2651,7 +2651,7 @@ namespace TrackpadModule
             trackpadModel.MaxFingersChanged = true;
         }
 
-        public System.Windows.Media.Color ConvertHexToBrush(string hex)
+        public System.Windows.Media.Color ConvertHexToColor(string hex)
         {
             // Throws for text that WPF's ColorConverter cannot parse.
             return (Color)ColorConverter.ConvertFromString(hex);

@@ -2684,7 +2684,7 @@ namespace TrackpadModule
         /// <summary>
         /// Returns a Color. Text that WPF cannot parse as a colour, such as "#GG0000", throws.
         /// </summary>
-        public Color ConvertHexToBrush(string hex)
+        public Color ConvertHexToColor(string hex)
         {
             return (Color)ColorConverter.ConvertFromString(hex);
         }

@@ -145,7 +145,7 @@ namespace TrackpadModule
                 string[] colors = TrackpadNode.Attributes["LineColors"].Value.Split(',');
                 foreach (var color in colors)
                 {
-                    TrackpadModel.trackpadModel.XYLineColor.Add(TrackpadModel.trackpadModel.ConvertHexToBrush(color.Trim()));
+                    TrackpadModel.trackpadModel.XYLineColor.Add(TrackpadModel.trackpadModel.ConvertHexToColor(color.Trim()));
                 }
             }
             else
@@ -235,7 +235,7 @@ namespace TrackpadModule
                     foreach (var color in colors)
                     {
                         // Session colours are not trimmed, unlike the XML colours above.
-                        TrackpadModel.trackpadModel.XYLineColor.Add(TrackpadModel.trackpadModel.ConvertHexToBrush(color));
+                        TrackpadModel.trackpadModel.XYLineColor.Add(TrackpadModel.trackpadModel.ConvertHexToColor(color));
                     }
                 }
 

@@ -195,7 +195,7 @@ namespace TrackpadModule
                 foreach (string color in Colors)
                 {
                     // Entries are trimmed, so spaces after the commas are accepted.
-                    TrackpadModel.trackpadModel.XYLineColor.Add(TrackpadModel.trackpadModel.ConvertHexToBrush(color.Trim()));
+                    TrackpadModel.trackpadModel.XYLineColor.Add(TrackpadModel.trackpadModel.ConvertHexToColor(color.Trim()));
                 }
             }
             else
@@ -330,7 +330,7 @@ namespace TrackpadModule
                     String[] Colors = Session.thisSession.Trackpad.LineColors.Split(',');
                     foreach (String color in Colors)
                     {
-                        TrackpadModel.trackpadModel.XYLineColor.Add(TrackpadModel.trackpadModel.ConvertHexToBrush(color));
+                        TrackpadModel.trackpadModel.XYLineColor.Add(TrackpadModel.trackpadModel.ConvertHexToColor(color));
                     }
                 }
 
