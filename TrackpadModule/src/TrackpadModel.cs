@@ -2697,9 +2697,8 @@ namespace TrackpadModule
         public bool IsBitIndexOnlyOneByte(string v)
         {
             bool oneByte = true;
-            string[] indicesArray = v.Split(';');
 
-            foreach (string val in indicesArray)
+            foreach (string val in v.Split(';'))
             {
                 // For a range only the end index is checked, since it is the larger one in a
                 // "start-end" entry.
