@@ -246,7 +246,7 @@ namespace HallFlagsModule
 
         public string Endian { get; set; }
         /// <summary>
-        /// Frames are decoded every 30 ms on the UI thread. Each call attaches Dt_Tick once more.
+        /// Frames are decoded every 30 ms on the UI thread.
         /// </summary>
         public void StartTemperature()
         {

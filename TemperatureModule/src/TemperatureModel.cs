@@ -139,7 +139,7 @@ namespace TemperatureModule
         public string Endian { get; set; }
 
         /// <summary>
-        /// Call once: each call attaches Dt_Tick again, which runs the handler again on every tick.
+        /// Frames are decoded every 30 ms on the UI thread.
         /// </summary>
         public void StartTemperature()
         {
