@@ -1896,8 +1896,7 @@ namespace TrackpadModule
                             // With no streaming option the histogram value is 0, so colour follows
                             // counts while height stays at the floor.
                             var colorValue = trackpadModel.StreamNoneEnabled ? curCell.Counts : histogramValue;
-                            var streamingColor = GetStreamingValueColor(colorValue);
-                            brush = streamingColor;
+                            brush = GetStreamingValueColor(colorValue);
                         }
 
                         var chosenColor = GetHistogramColor(curCell, brush);

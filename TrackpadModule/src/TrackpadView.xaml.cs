@@ -1139,8 +1139,7 @@ namespace TrackpadModule
                                     // Each badge needs its own style because the trigger binding
                                     // names this finger's property object as its Source. The
                                     // Border's inherited DataContext is not that object.
-                                    Style badgeStyle = CloneBadgeStyleWithSource(fingerCopy);
-                                    StatusFlag.Style = badgeStyle;
+                                    StatusFlag.Style = CloneBadgeStyleWithSource(fingerCopy);
                                     xyc.StatusFlagsPanel.Children.Add(StatusFlag);
                                 }
                                 else
