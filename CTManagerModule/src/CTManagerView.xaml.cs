@@ -20,7 +20,7 @@ using static CTManagerModule.LoggingModel;
 using Xceed.Wpf.Toolkit;
 using ScopeModule;
 using System.Runtime.InteropServices;
-using static CommonModule.ImportFromEEPROMClas;
+using static CommonModule.ImportFromEEPROMClass;
 using TreeSettingsModule;
 using System.Data;
 

@@ -831,7 +831,7 @@ namespace CommonModule
         }
     }
 
-    public class DrawTPInputGridlass
+    public class DrawTPInputGridClass
     {
         /// <summary>
         /// Tells TPInputGrid to refresh
@@ -895,7 +895,7 @@ namespace CommonModule
             EventAg.ReadStreamingDataEventAggregator.GetEvent<PubSubEvent>().Publish();
         }
     }
-    public class ImportFromEEPROMClas
+    public class ImportFromEEPROMClass
     {
         public static void ImportFromEEPROM()
         {

@@ -242,7 +242,7 @@ namespace CommonModule
             EventAg.DrawRxTxMappingEventAggregator.GetEvent<PubSubEvent>().Publish();
         }
     }
-    public class DrawTPInputGridlass
+    public class DrawTPInputGridClass
     {
         public static void DrawTPInputGrid()
         {
@@ -293,7 +293,7 @@ namespace CommonModule
             EventAg.ReadStreamingDataEventAggregator.GetEvent<PubSubEvent<Visibility>>().Publish(visibility);
         }
     }
-    public class ImportFromEEPROMClas
+    public class ImportFromEEPROMClass
     {
         public static void ImportFromEEPROM()
         {

@@ -150,7 +150,7 @@ namespace TreeSettingsModule
         {
             if (TrackpadModel.trackpadModel.TrackpadInputGridNode != null)
             {
-                DrawTPInputGridlass.DrawTPInputGrid();
+                DrawTPInputGridClass.DrawTPInputGrid();
             }
         }
 

@@ -182,7 +182,7 @@ namespace TreeSettingsModule.PopUpSettings
             {
                 // Memory-content import replaces the H-file decode for buttons marked
                 // ImportFrom="EEPROM".
-                CommonModule.ImportFromEEPROMClas.ImportFromEEPROM();
+                CommonModule.ImportFromEEPROMClass.ImportFromEEPROM();
             }
 
 

@@ -151,7 +151,7 @@ namespace TreeSettingsModule.PopUpSettings
             {
                 // A memory import does no file or version checks, and ATI still follows if RedoATI
                 // is set.
-                ImportFromEEPROMClas.ImportFromEEPROM();
+                ImportFromEEPROMClass.ImportFromEEPROM();
             }
 
             bool IsATIDone = false;
