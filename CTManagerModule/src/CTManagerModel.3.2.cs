@@ -291,7 +291,7 @@ namespace CTManagerModule
                         TemperatureModel.temperatureModel?.StartTemperature();
                         break;
                     case "HallFlags":
-                        HallFlagsModel.hallFlagsModel?.StartTemperature();
+                        HallFlagsModel.hallFlagsModel?.StartHallFlags();
                         break;
                     case "Trackpad":
                         TrackpadModel.trackpadModel?.StartTrackpad();

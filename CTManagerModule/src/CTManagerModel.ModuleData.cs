@@ -314,7 +314,7 @@ namespace CTManagerModule
                         break;
 
                     case "HallFlags":
-                        HallFlagsModule.HallFlagsModel.hallFlagsModel?.StartTemperature();
+                        HallFlagsModule.HallFlagsModel.hallFlagsModel?.StartHallFlags();
                         break;
 
                     case "Trackpad":

@@ -248,7 +248,7 @@ namespace HallFlagsModule
         /// <summary>
         /// Frames are decoded every 30 ms on the UI thread.
         /// </summary>
-        public void StartTemperature()
+        public void StartHallFlags()
         {
             // One handler however often Start is pressed.
             dt.Tick -= Dt_Tick;

@@ -4,7 +4,7 @@ namespace HallFlagsModule
 {
     /// <summary>
     /// The N and S pole charts with the output and reference texts. CTManager fills
-    /// HallFlagsQueue and calls StartTemperature when streaming starts; the view only binds.
+    /// HallFlagsQueue and calls StartHallFlags when streaming starts; the view only binds.
     /// </summary>
     public partial class HallFlagsView : UserControl
     {
