@@ -158,10 +158,9 @@ namespace GenericGUI
                 return;
             }
 
-            BackEnd.DeviceWrapper devWrap = BackEnd.DeviceDictionary.GetDevDict(1);
+            BackEnd.DeviceWrapper devWrap = ConnectedTool();
             if (devWrap == null)
             {
-                Xceed.Wpf.Toolkit.MessageBox.Show("No CT Tool connected", "CT Tool error", MessageBoxButton.OK, MessageBoxImage.Error);
                 return;
             }
             // Streaming is paused only when the user has opted in and a stream is running. The
@@ -272,10 +271,9 @@ namespace GenericGUI
                 return;
             }
 
-            BackEnd.DeviceWrapper devWrap = BackEnd.DeviceDictionary.GetDevDict(1);
+            BackEnd.DeviceWrapper devWrap = ConnectedTool();
             if (devWrap == null)
             {
-                Xceed.Wpf.Toolkit.MessageBox.Show("No CT Tool connected", "CT Tool error", MessageBoxButton.OK, MessageBoxImage.Error);
                 return;
             }
             if (CommonModule.ICModel.CurrentIC.DoStopStreamingDuringComms && CommonModule.ICModel.CurrentIC.IsStreaming)
@@ -928,15 +926,28 @@ namespace GenericGUI
         }
 
         /// <summary>
-        /// The text is comma-separated hex: "A0,01" gives {0xA0, 0x01}. Entries above FF are cut to
-        /// their low byte.
+        /// The adapter in device slot 1, or null once the user has been told that no CT tool is
+        /// connected.
         /// </summary>
-        private void SendCustomCTCommandButton_Click(object sender, RoutedEventArgs e)
+        private static BackEnd.DeviceWrapper ConnectedTool()
         {
             BackEnd.DeviceWrapper devWrap = BackEnd.DeviceDictionary.GetDevDict(1);
             if (devWrap == null)
             {
                 Xceed.Wpf.Toolkit.MessageBox.Show("No CT Tool connected", "CT Tool error", MessageBoxButton.OK, MessageBoxImage.Error);
+            }
+            return devWrap;
+        }
+
+        /// <summary>
+        /// The text is comma-separated hex: "A0,01" gives {0xA0, 0x01}. Entries above FF are cut to
+        /// their low byte.
+        /// </summary>
+        private void SendCustomCTCommandButton_Click(object sender, RoutedEventArgs e)
+        {
+            BackEnd.DeviceWrapper devWrap = ConnectedTool();
+            if (devWrap == null)
+            {
                 return;
             }
 
@@ -968,10 +979,9 @@ namespace GenericGUI
         /// </summary>
         private async void SetupDS200Button_Click(object sender, RoutedEventArgs e)
         {
-            BackEnd.DeviceWrapper DS = BackEnd.DeviceDictionary.GetDevDict(1);
+            BackEnd.DeviceWrapper DS = ConnectedTool();
             if (DS == null)
             {
-                Xceed.Wpf.Toolkit.MessageBox.Show("No CT Tool connected", "CT Tool error", MessageBoxButton.OK, MessageBoxImage.Error);
                 return;
             }
 
@@ -1063,10 +1073,9 @@ namespace GenericGUI
         private void InterruptButton_Click(object sender, RoutedEventArgs e)
         {
 
-            BackEnd.DeviceWrapper DS = BackEnd.DeviceDictionary.GetDevDict(1);
+            BackEnd.DeviceWrapper DS = ConnectedTool();
             if (DS == null)
             {
-                Xceed.Wpf.Toolkit.MessageBox.Show("No CT Tool connected", "CT Tool error", MessageBoxButton.OK, MessageBoxImage.Error);
                 return;
             }
 
@@ -1075,10 +1084,9 @@ namespace GenericGUI
 
         private void DS200PowerOn_Click(object sender, RoutedEventArgs e)
         {
-            BackEnd.DeviceWrapper DS = BackEnd.DeviceDictionary.GetDevDict(1);
+            BackEnd.DeviceWrapper DS = ConnectedTool();
             if (DS == null)
             {
-                Xceed.Wpf.Toolkit.MessageBox.Show("No CT Tool connected", "CT Tool error", MessageBoxButton.OK, MessageBoxImage.Error);
                 return;
             }
             DS.PowerOn();
@@ -1086,10 +1094,9 @@ namespace GenericGUI
 
         private void DS200PowerOff_Click(object sender, RoutedEventArgs e)
         {
-            BackEnd.DeviceWrapper DS = BackEnd.DeviceDictionary.GetDevDict(1);
+            BackEnd.DeviceWrapper DS = ConnectedTool();
             if (DS == null)
             {
-                Xceed.Wpf.Toolkit.MessageBox.Show("No CT Tool connected", "CT Tool error", MessageBoxButton.OK, MessageBoxImage.Error);
                 return;
             }
             DS.PowerOff();
@@ -1151,10 +1158,9 @@ namespace GenericGUI
         /// </summary>
         private void LogRPiButton_Click(object sender, RoutedEventArgs e)
         {
-            BackEnd.DeviceWrapper DS = BackEnd.DeviceDictionary.GetDevDict(1);
+            BackEnd.DeviceWrapper DS = ConnectedTool();
             if (DS == null)
             {
-                Xceed.Wpf.Toolkit.MessageBox.Show("No CT Tool connected", "CT Tool error", MessageBoxButton.OK, MessageBoxImage.Error);
                 return;
             }
             if(LogRPiButton.Content.ToString() == "Log")
@@ -1198,10 +1204,9 @@ namespace GenericGUI
         /// </summary>
         private void DS200LogButton_Click(object sender, RoutedEventArgs e)
         {
-            BackEnd.DeviceWrapper DS = BackEnd.DeviceDictionary.GetDevDict(1);
+            BackEnd.DeviceWrapper DS = ConnectedTool();
             if (DS == null)
             {
-                Xceed.Wpf.Toolkit.MessageBox.Show("No CT Tool connected", "CT Tool error", MessageBoxButton.OK, MessageBoxImage.Error);
                 return;
             }
             if (DS200LogButton.Content.ToString() == "Log")
