@@ -147,8 +147,7 @@ namespace TreeSettingsModule
                         Stopped = CT.StopStreaming();
                     }
                 }
-                // When stopping the stream fails, nothing is written, yet the method still returns
-                // true.
+                // When stopping the stream fails, nothing is written and the method returns false.
                 if (Stopped == true)
                 {
                     //nodes in tree - addresses
@@ -277,7 +276,7 @@ namespace TreeSettingsModule
                         CheckCommsForceBitClass.CheckCommsForceBit();
                     }
                 }
-                return Task.FromResult(true);
+                return Task.FromResult(Stopped);
             }
             return Task.FromResult(false);
         }
