@@ -894,7 +894,7 @@ namespace TreeSettingsModule
             DeviceWrapper CT = BackEnd.DeviceDictionary.GetDevDict(1);
             TrackpadClass.trackpadModel.dt.Stop();
 
-            for (int i = 0; i < TrackpadClass.trackpadModel.TPCollection.Count; i++)
+            for (int i = 0, queued = TrackpadClass.trackpadModel.TPCollection.Count; i < queued; i++)
             {
                 TrackpadClass.trackpadModel.TPCollection.TryDequeue(out List<byte> _);
             }
