@@ -429,12 +429,12 @@ namespace CalibrationIQS624_5Module
             this.LeftCurrent = LeftCurrent.ToString("#.##");
             this.RightCurrent = RightCurrent.ToString("#.##");
 
-            // Only the flag matching the stored base is set. A base outside these four sets no
-            // flag, though the calculation still uses the stored number.
-            if (BaseCounts == 75) BaseCounts_75 = true;
-            if (BaseCounts == 100) BaseCounts_100 = true;
-            if (BaseCounts == 150) BaseCounts_150 = true;
-            if (BaseCounts == 200) BaseCounts_200 = true;
+            // Only the flag matching the stored base is set and the others are cleared. A base
+            // outside these four sets no flag, though the calculation still uses the stored number.
+            BaseCounts_75 = BaseCounts == 75;
+            BaseCounts_100 = BaseCounts == 100;
+            BaseCounts_150 = BaseCounts == 150;
+            BaseCounts_200 = BaseCounts == 200;
 
             HallWheelCalculations(LeftCurrent, RightCurrent, BaseCounts, this.MaxCounts);
             ApplyTargetsAndBase();
