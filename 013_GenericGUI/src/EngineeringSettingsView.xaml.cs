@@ -395,7 +395,7 @@ namespace GenericGUI
             DeviceWrapper DevDict = DeviceDictionary.GetDevDict(1);
             if (DevDict != null)
             {
-                DevDict.PowerOff();
+                DevDict.SetICType((CT210_constants.IC_TYPE)CTManagerModel.ctManModel.ICType);
             }
             else
             {

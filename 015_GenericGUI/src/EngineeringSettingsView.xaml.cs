@@ -401,7 +401,7 @@ namespace GenericGUI
             DeviceWrapper CTdevice = DeviceDictionary.GetDevDict(1);
             if (CTdevice != null)
             {
-                CTdevice.PowerOff();
+                CTdevice.SetICType((CT210_constants.IC_TYPE)CTManagerModel.ctManModel.ICType);
             }
             else
             {

@@ -764,8 +764,7 @@ namespace GenericGUI
 
             if (device != null)
             {
-                //Power the device OFF.
-                device.PowerOff();
+                device.SetICType((CT210_constants.IC_TYPE)CTManagerModule.CTManagerModel.ctManModel.ICType);
             }
             else
             {

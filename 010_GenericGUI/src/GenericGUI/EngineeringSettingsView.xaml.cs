@@ -360,7 +360,7 @@ namespace GenericGUI
         {
             var iqsDevice = DeviceDictionary.GetDevDict(1);
             if (iqsDevice != null)
-                iqsDevice.PowerOff();
+                iqsDevice.SetICType((CT210_constants.IC_TYPE)CTManModel.ctManModel.ICType);
             else
                 _ = Xceed.Wpf.Toolkit.MessageBox.Show("No CT Tool connected", "CT Tool error", MessageBoxButton.OK, MessageBoxImage.Error);
         }

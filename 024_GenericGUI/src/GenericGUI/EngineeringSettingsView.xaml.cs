@@ -452,7 +452,7 @@ namespace GenericGUI
                 Xceed.Wpf.Toolkit.MessageBox.Show("No CT Tool connected", "CT Tool error", MessageBoxButton.OK, MessageBoxImage.Error);
                 return;
             }
-            dev.PowerOff();
+            dev.SetICType((CT210_constants.IC_TYPE)CTManagerModel.ctManModel.ICType);
         }
 
         private void SetVoltageButton_Click(object sender, RoutedEventArgs e)

@@ -403,7 +403,7 @@ namespace GenericGUI
             DeviceWrapper ICInfo = DeviceDictionary.GetDevDict(1);
             if (ICInfo != null)
             {
-                ICInfo.PowerOff();
+                ICInfo.SetICType((CT210_constants.IC_TYPE)CTManagerModel.ctManModel.ICType);
             }
             else
             {

@@ -426,7 +426,7 @@ namespace GenericGUI
             BackEnd.DeviceWrapper devWrap = BackEnd.DeviceDictionary.GetDevDict(1);
             if (devWrap != null)
             {
-                devWrap.PowerOff();
+                devWrap.SetICType((BackEnd.CT210_constants.IC_TYPE)CTManagerModule.CTManagerModel.ctManModel.ICType);
             }
             else
             {
