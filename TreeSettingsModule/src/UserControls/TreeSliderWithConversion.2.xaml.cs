@@ -231,9 +231,10 @@ namespace TreeSettingsModule.UserControls
             }
         }
         /// <summary>
-        /// Runs forever and recomputes the formula once a second from the argument sliders, so the
-        /// display follows changes made elsewhere. Evaluation errors are ignored so the loop keeps
-        /// going. This requires a non-null expression.
+        /// Runs forever and recomputes the formula once a second from the argument sliders, through
+        /// the same conversion as a slider change (signed reading, scaling, unit, FinalValue), so
+        /// the display follows changes made elsewhere. Evaluation errors are ignored so the loop
+        /// keeps going. This requires a non-null expression.
         /// </summary>
         public async Task CheckNode()
         {
@@ -251,7 +252,7 @@ namespace TreeSettingsModule.UserControls
                 {
                     // The text update is marshalled to the UI thread, because the loop resumes off
                     // it after the delay.
-                    Application.Current.Dispatcher.Invoke(() => FinalVal.Text = Math.Round(expression.calculate(), DecimalPlaces) + " " + Unit);
+                    Application.Current.Dispatcher.Invoke(() => TreeSlider_ValueChanged(TreeSlider, null));
                 }
                 catch { }
             }
