@@ -217,7 +217,10 @@ namespace CalibrationIQS624_5Module
             if (TrimValue != 0)
             {
                 // This uses the built-in defaults, not the values currently held in the
-                // properties.
+                // properties, and so the default base flag, which a loaded calibration may have
+                // changed.
+                BaseCounts_75 = BaseCounts_100 = BaseCounts_150 = false;
+                BaseCounts_200 = true;
                 HallWheelCalculations(2.6m, 2.6m, 200, 1500);
                 ApplyTargetsAndBase();
             }
@@ -450,7 +453,8 @@ namespace CalibrationIQS624_5Module
             // Written invariantly, as LoadCalibrationData reads them.
             rootElement.Attributes["Phase"].Value = CalibrationModel.calibModel.PhaseDecimal.ToString(CultureInfo.InvariantCulture);
             rootElement.Attributes["LeftCurrent"].Value = decimal.Parse(this.LeftCurrent).ToString(CultureInfo.InvariantCulture);
-            rootElement.Attributes["RightCurrent"].Value = decimal.Parse(this.RightCurrent).ToString(CultureInfo.InvariantCulture);
+            // Without a misaligned magnet only the left box is shown and used for both sides.
+            rootElement.Attributes["RightCurrent"].Value = decimal.Parse(MisalignedMagnetCheck ? this.RightCurrent : this.LeftCurrent).ToString(CultureInfo.InvariantCulture);
 
             // The last set flag wins, as in ApplyTargetsAndBase. With none set, the stored base is
             // left unchanged.
