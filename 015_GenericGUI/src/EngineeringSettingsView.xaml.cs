@@ -1204,6 +1204,9 @@ namespace GenericGUI
             CTManagerModel.ctManModel.SetupDS200Manager();
         }
 
+        /// <summary>Counts the periodic toggle loops started, so that only the newest one toggles.</summary>
+        private int periodRun;
+
         /// <summary>
         /// While checked, this loop toggles the chosen pin every period and disables the other
         /// pins' periodic controls, so only one pin toggles at a time. Unchecking ends the loop
@@ -1259,9 +1262,12 @@ namespace GenericGUI
             }
             // The await returns to the UI thread, so the checkbox state and the toggle click are
             // always handled there. A period of 0 toggles as fast as the dispatcher allows.
+            int run = ++periodRun;
             while ((sender as CheckBox).IsChecked.Value)
             {
                 await Task.Delay(period);
+                // A newer loop, started by checking the box again, takes over; this one stops untoggled.
+                if (run != periodRun) break;
                 await System.Windows.Threading.Dispatcher.Yield(System.Windows.Threading.DispatcherPriority.Background);
                 if (pin.Contains("2")) { TogglePinButton_2.RaiseEvent(new RoutedEventArgs(Button.ClickEvent)); }
                 else if (pin.Contains("4")) { TogglePinButton_4.RaiseEvent(new RoutedEventArgs(Button.ClickEvent)); }

@@ -972,6 +972,9 @@ namespace GenericGUI
         {
             CTManModel.ctManModel.SetupDS200Manager();
         }
+        /// <summary>Counts the periodic toggle loops started, so that only the newest one toggles.</summary>
+        private int periodRun;
+
         private async void Pin_Period_Check_Click(object sender, RoutedEventArgs e)
         {
             // Trim removes the listed characters from both ends, for example "Pin2_Period_Check"
@@ -1037,11 +1040,14 @@ namespace GenericGUI
                 }
             }
 
+            int run = ++periodRun;
             while (toggle)
             {
                 // The await resumes on the UI thread, so raising the button click here runs
                 // Toggle_IO_Click there.
                 await Task.Delay(period);
+                // A newer loop, started by checking the box again, takes over; this one stops untoggled.
+                if (run != periodRun) break;
                 if (pin.Contains("2"))
                 {
                     TogglePinButton_2.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
@@ -1058,8 +1064,8 @@ namespace GenericGUI
                 {
                     TogglePinButton_8.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
                 }
-                // The check box is read again after each toggle. This is the only way the loop
-                // ends.
+                // The check box is read again after each toggle. This, or a newer loop, ends the
+                // loop.
                 toggle = (sender as CheckBox).IsChecked.Value;         
             }
         }

@@ -1274,6 +1274,9 @@ namespace GenericGUI
             ctManModel.SetupDS200Manager();
         }
 
+        /// <summary>Counts the periodic toggle loops started, so that only the newest one toggles.</summary>
+        private int periodRun;
+
         private async void Pin_Period_Check_Click(object sender, RoutedEventArgs e)
         {
             // Trim removes any of the characters in "_Check_Click" from both ends, not the literal
@@ -1343,12 +1346,15 @@ namespace GenericGUI
             // The loop only ends when this checkbox is unchecked; each pass waits the period read
             // at start, so edits to the period box take effect only after unchecking and checking
             // again.
+            int run = ++periodRun;
             while ((sender as CheckBox).IsChecked.Value == true)
             {
                 // A period of 0 is waited as 1 ms so the loop still yields, but the toggle handler then
                 // blocks the UI thread for 100 ms on every pass, so the effective period is at
                 // least about 100 ms.
                 await Task.Delay(Math.Max(period, 1));
+                // A newer loop, started by checking the box again, takes over; this one stops untoggled.
+                if (run != periodRun) break;
                 if (pin.Contains("2"))
                 {
                     this.TogglePinButton_2.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));

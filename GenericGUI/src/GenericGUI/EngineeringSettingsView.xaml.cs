@@ -1245,6 +1245,9 @@ namespace GenericGUI
             CTManagerModule.CTManagerModel.ctManModel.SetupDS200Manager();
         }
 
+        /// <summary>Counts the periodic toggle loops started, so that only the newest one toggles.</summary>
+        private int periodRun;
+
         /// <summary>
         /// Only one IO can auto-toggle at a time. Checking a box disables the other three period
         /// groups, and unchecking any box enables all four again. The pin's level must already show
@@ -1318,9 +1321,12 @@ namespace GenericGUI
                 // period plus the time the IO write takes. Unchecking ends the loop only after the
                 // current delay. The period is read once, when the box is checked; later spinner
                 // changes only take effect after the box is cleared and checked again.
+                int run = ++periodRun;
                 while ((sender as CheckBox).IsChecked.Value)
                 {
                     await System.Threading.Tasks.Task.Delay(period);
+                    // A newer loop, started by checking the box again, takes over; this one stops untoggled.
+                    if (run != periodRun) break;
 
                     if (pin.Contains("2"))
                     {
