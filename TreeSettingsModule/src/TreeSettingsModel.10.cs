@@ -245,14 +245,12 @@ namespace TreeSettingsModule
 
                             //write the new byte data with the zeroth address taken out
                             CT.CommsWrite(Address, retList.ToArray());
+                            MessageClass.PublishMessage("Device Reconfigured", Brushes.Green);
                             
                             break;
                         }
                     }
 
-                    // This message is shown even when the read failed or no button matched
-                    // ReconfigureDeviceButtonID. In both cases the loop only breaks.
-                    MessageClass.PublishMessage("Device Reconfigured", Brushes.Green);
                     
                 }
                 #endregion

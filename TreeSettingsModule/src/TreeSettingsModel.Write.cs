@@ -71,7 +71,7 @@ namespace TreeSettingsModule
 
                                 // A reply with 14 in its second byte, or one only 4 bytes long, is
                                 // treated as a failed read. The reconfigure is then abandoned,
-                                // though "Device Reconfigured" is still published afterwards.
+                                // and only "Could not reconfigure device" is published.
                                 if (ReadReply[1] == (byte)REPLY_STATUS.I2C_ERROR || ReadReply.Count() == 4)
                                 {
                                     MessageClass.PublishMessage("Could not reconfigure device", Brushes.Red);
@@ -87,11 +87,11 @@ namespace TreeSettingsModule
                                     bytes.Add(ReadReply[i]);
                                 }
                                 CT.CommsWrite(StartAdd, bytes.ToArray());
+                                MessageClass.PublishMessage("Device Reconfigured", Brushes.Green);
 
                                 break;
                             }
                         }
-                        MessageClass.PublishMessage("Device Reconfigured", Brushes.Green);
                     }
                     await Task.Delay(10);
                     if (await treeModel.Read() == true)

@@ -260,11 +260,11 @@ namespace TreeSettingsModule
                                 }
 
                                 CurrentTool.CommsWrite(startAddress, ByteData.ToArray());
+                                MessageClass.PublishMessage("Device Reconfigured", Brushes.Green);
 
                                 break;
                             }
                         }
-                        MessageClass.PublishMessage("Device Reconfigured", Brushes.Green);
                     }
 
                     // The tree button is re-enabled here only when a readback was requested,
