@@ -161,7 +161,7 @@ namespace TreeSettingsModule
                             bool ParentChanged = false;
                             List<byte> BytesTemp = new List<byte>();
                             StartAddress = parent.Attributes["StartAddress"]?.Value.Split('x')[1];
-                            AmountOfBytes = int.Parse(parent.Attributes["AmountOfBytes"] != null ? parent.Attributes["AmountOfBytes"].Value : parent.ChildNodes.Count.ToString());
+                            AmountOfBytes = CalculateAmountOfBytes(parent);
                             for (int bytei = 0; bytei < AmountOfBytes; bytei++)
                             {
                                 ByteModel byteM = ByteDictionary.GetByte("0x" + StartAddress + "_" + bytei.ToString());
