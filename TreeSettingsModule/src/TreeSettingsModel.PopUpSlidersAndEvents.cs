@@ -628,20 +628,18 @@ namespace TreeSettingsModule
                     {
                         if (property.Name == item.Name)
                         {
-                            // Radio buttons are matched to TreeRadioOptions by their visual order.
-                            // Each property needs at least as many options as there are buttons.
-                            int i = 0;
+                            // Each radio button carries its option index in Tag, as unlabelled
+                            // options get no button. Each property needs at least as many options.
                             foreach (var option in CommonModule.CommonFunctions.FindVisualChildren<RadioButton>(PopUpRadio.RadioStack))
                             {
                                 if (option.IsChecked.Value)
                                 {
-                                    property.TreeRadioOptions[i] = true;
+                                    property.TreeRadioOptions[(int)option.Tag] = true;
                                 }
                                 else
                                 {
-                                    property.TreeRadioOptions[i] = false;
+                                    property.TreeRadioOptions[(int)option.Tag] = false;
                                 }
-                                i++;
                             }
                             break;
                         }

@@ -602,6 +602,7 @@ namespace TreeSettingsModule
                 {
                     var radioButton = new RadioButton
                     {
+                        Tag = i,
                         GroupName = TreeSettingNode.Name + TreeSettingNode.ParentNode.Attributes["Address"]?.Value,
                         Content = new TextBlock
                         {
@@ -671,7 +672,9 @@ namespace TreeSettingsModule
                     DependantPropertyValue = PopUpSettingNode.Attributes["DependantPropertyValueToActivate"]?.Value
                 });
 
-                PopUpRadio.RadioStack.MouseDown += SharedRadio_MouseDown;
+                // A radio button handles the mouse itself, so the stack takes the release even when
+                // handled, after the click has checked the button.
+                PopUpRadio.RadioStack.AddHandler(UIElement.MouseLeftButtonUpEvent, new System.Windows.Input.MouseButtonEventHandler(SharedRadio_MouseDown), true);
                 // Red text marks a control that sets several settings together.
                 PopUpRadio.RadioHeader.Foreground = Brushes.Red;
             }
@@ -697,7 +700,7 @@ namespace TreeSettingsModule
                     }
                 }
 
-                PopUpRadio.RadioStack.MouseDown += LinkedRadio_MouseDown;
+                PopUpRadio.RadioStack.AddHandler(UIElement.MouseLeftButtonUpEvent, new System.Windows.Input.MouseButtonEventHandler(LinkedRadio_MouseDown), true);
             }
         }
 
