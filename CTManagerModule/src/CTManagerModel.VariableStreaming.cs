@@ -83,7 +83,9 @@ namespace CTManagerModule
                     // trackpad pair.
                     isFirstAddVariableStreaming = false;
 
-                    if (TrackpadModel.trackpadModel.StreamCountsAndRefEnabled || TrackpadModel.trackpadModel.StreamCountsEnabled)
+                    // Counts are also read for the visible 3D heat map with None chosen, which the
+                    // trackpad decodes from them.
+                    if (TrackpadModel.trackpadModel.StreamCountsAndRefEnabled || TrackpadModel.trackpadModel.StreamCountsEnabled || (TrackpadModel.trackpadModel.Is3DHeatMapActive && TrackpadModel.trackpadModel.StreamNoneEnabled && TrackpadModel.trackpadModel.ThreeDVisibility == Visibility.Visible))
                     {
                         if (Addressing_8bit)
                         {
