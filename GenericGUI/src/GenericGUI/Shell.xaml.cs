@@ -643,6 +643,8 @@ namespace GenericGUI
         public void StartGUIwithSelection()
         {
             MainShellGrid.Children.Clear();
+            // The update notification lives in this grid, so it is put back for the update check.
+            MainShellGrid.Children.Add(UpdateNotification);
             XMLFiles.Clear();
             ProductName.Text = ICModel.CurrentIC.DeviceName;
 
