@@ -136,6 +136,7 @@ namespace TreeSettingsModule
                 {
                     RadioButton TreeRadioButton = new RadioButton
                     {
+                        Tag = i,
                         GroupName = TreeSettingNode.Name + TreeSettingNode.ParentNode.Attributes["Address"].Value+"2",
                         Content = new TextBlock { Text = RadioText, TextWrapping = TextWrapping.Wrap }
                     };
@@ -188,9 +189,9 @@ namespace TreeSettingsModule
                     DependantPropertyPath = PopUpSettingNode.Attributes["DependantProperty"]?.Value,
                     DependantPropertyValue = PopUpSettingNode.Attributes["DependantPropertyValueToActivate"]?.Value
                 });
-                // Radio changes are picked up through a mouse-down on the whole stack and not
-                // through the individual buttons.
-                TreeRadio.RadioStack.MouseDown += RadioStack_MouseDown;
+                // Radio changes are picked up through the release of a click on the whole stack,
+                // handled or not, after the button is checked, and not through the individual buttons.
+                TreeRadio.RadioStack.AddHandler(UIElement.MouseLeftButtonUpEvent, new System.Windows.Input.MouseButtonEventHandler(RadioStack_MouseDown), true);
                 TreeRadio.RadioHeader.Foreground = Brushes.Red;
             }
             else
@@ -206,7 +207,7 @@ namespace TreeSettingsModule
                     }
                 }
 
-                TreeRadio.RadioStack.MouseDown += RadioStack_MouseDown1;
+                TreeRadio.RadioStack.AddHandler(UIElement.MouseLeftButtonUpEvent, new System.Windows.Input.MouseButtonEventHandler(RadioStack_MouseDown1), true);
             }
 
 

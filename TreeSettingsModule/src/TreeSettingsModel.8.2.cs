@@ -657,16 +657,13 @@ namespace TreeSettingsModule
                     {
                         if (list[j].Name == node.Name)
                         {
-                            int i = 0;
-                            // Options are matched by position. The visual order of the
-                            // RadioButtons must match the order of TreeRadioOptions, or the wrong
-                            // option gets set.
+                            // Each button carries its option index in Tag, as unlabelled options
+                            // get no button.
                             foreach (RadioButton rd in control.RadioStack.FindVisualChildren<RadioButton>())
                             {
                                 if (rd.IsChecked.Value)
-                                    list[j].TreeRadioOptions[i] = true;
-                                else list[j].TreeRadioOptions[i] = false;
-                                i++;
+                                    list[j].TreeRadioOptions[(int)rd.Tag] = true;
+                                else list[j].TreeRadioOptions[(int)rd.Tag] = false;
                             }
                             break;
                         }
