@@ -83,9 +83,7 @@ namespace CTManagerModule
                     // trackpad pair.
                     isFirstAddVariableStreaming = false;
 
-                    // Counts are also read for the visible 3D heat map with None chosen, which the
-                    // trackpad decodes from them.
-                    if (TrackpadModel.trackpadModel.StreamCountsAndRefEnabled || TrackpadModel.trackpadModel.StreamCountsEnabled || (TrackpadModel.trackpadModel.Is3DHeatMapActive && TrackpadModel.trackpadModel.StreamNoneEnabled && TrackpadModel.trackpadModel.ThreeDVisibility == Visibility.Visible))
+                    if (TrackpadModel.trackpadModel.CountsStreamed)
                     {
                         if (Addressing_8bit)
                         {

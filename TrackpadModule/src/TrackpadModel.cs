@@ -409,6 +409,13 @@ namespace TrackpadModule
             set { _streamcountsenabled = value; OnPropertyChanged("StreamCountsEnabled"); }
         }
 
+        /// <summary>
+        /// Whether a frame holds the counts block: for Counts, Counts and References, and for the
+        /// visible 3D heat map with None chosen, which colours its bars by counts. The streamed
+        /// reads and the decoding both follow this.
+        /// </summary>
+        public bool CountsStreamed => StreamCountsEnabled || StreamCountsAndRefEnabled || (Is3DHeatMapActive && StreamNoneEnabled && ThreeDVisibility == Visibility.Visible);
+
         private bool _streamcountandrefsenabled;
         public bool StreamCountsAndRefEnabled
         {
@@ -982,10 +989,8 @@ namespace TrackpadModule
                     int numberOfCellsInPacket = !Is2D ? trackpadModel.AmountOfRows * trackpadModel.AmountOfColumns * 2 : trackpadModel.MaxRxs * trackpadModel.MaxTxs * 2;
 
                     // get the index of the start address for each value
-                    if (StreamCountsEnabled || StreamCountsAndRefEnabled || (Is3DHeatMapActive && StreamNoneEnabled && ThreeDVisibility == Visibility.Visible))
+                    if (CountsStreamed)
                     {
-                        // Counts are also read when nothing is streamed but the 3D heatmap is
-                        // active and visible, because the heatmap then colours bars by counts.
                         countValuesStartIndex = !IsIndexUsed ? index : CountValuesStartIndex;
 
                         if (!IsIndexUsed)
@@ -1172,7 +1177,7 @@ namespace TrackpadModule
                                 {
                                     // Each value is read from two consecutive bytes of its
                                     // section, at the same cell offset startIndex.
-                                    if (trackpadModel.StreamCountsEnabled || trackpadModel.StreamCountsAndRefEnabled || (Is3DHeatMapActive && StreamNoneEnabled && ThreeDVisibility == Visibility.Visible))
+                                    if (CountsStreamed)
                                         curCell.Counts = CommonFunctions.CalculateValueFromBytes(frame, $"{startIndex + countValuesStartIndex}-{startIndex + 1 + countValuesStartIndex}", "false", byteOrder);
                                     if (trackpadModel.StreamCountsAndRefEnabled)
                                         curCell.LTA = CommonFunctions.CalculateValueFromBytes(frame, $"{startIndex + refValuesStartIndex}-{startIndex + refValuesStartIndex + 1}", "false", byteOrder);
